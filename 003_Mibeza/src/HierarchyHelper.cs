@@ -1,0 +1,8 @@
+using Mibeza;
+using UnityEngine;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+public class HierarchyHelper
+{}

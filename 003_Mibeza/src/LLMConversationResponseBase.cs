@@ -1,0 +1,30 @@
+using Mibeza.LLM;
+using System;
+using UnityEngine;
+
+public class LLMConversationResponseBase
+{
+    [ReadOnly] public LLMResponseStatus status;
+    [ReadOnly] public string chatId;
+    [ReadOnly] public LLMError error;
+    [ReadOnly] public LLMConversationReply reply;
+
+    public virtual void ReceiveResponse(string response)
+    {
+        // Abstract method - intentionally empty here
+    }
+    
+    public void ReceiveError(Exception ex)
+    {
+        // If ex is not a RequestException, errorString is null. The response body is otherwise
+        // parsed for its error field before status becomes Failed.
+        Proyecto26.RequestException exception = ex as Proyecto26.RequestException;
+        string errorString = exception?.Response;
+
+        LLMResponseData llmres = JsonUtility.FromJson<LLMResponseData>(errorString);
+        error = llmres.error;
+        status = LLMResponseStatus.Failed;
+
+        Debug.Log("LLM LLMResponse failed. " + errorString);
+    }
+}

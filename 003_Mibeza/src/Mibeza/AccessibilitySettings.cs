@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Events;
+
+namespace Mibeza {
+
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	public class AccessibilitySettings {
+	}
+}

@@ -1,0 +1,52 @@
+using Mibeza.UI;
+using System.Collections;
+using UnityEngine;
+using I2.Loc;
+using System;
+using Mibeza.Content;
+
+namespace Mibeza
+{
+    /// <summary>
+    /// Fetches customisation data for the selected customisation and current language, then
+    /// deserialises it as CustomisationFlat behind a loading dialog.
+    /// </summary>
+    public class GetCurrentUniqueUnitCustomisation : Sequence
+    {
+        [SerializeField] DialogUI loadingUI;
+
+        [ReadOnly]
+        public string customisationID;
+
+        protected override System.Collections.IEnumerator TimelineCR()
+        {
+            // This local hides the serialised customisationID field, so that field is never
+            // written here.
+            string customisationID = ContentTracker.selectedCustomisationID;
+            string locale = LocalizationManager.CurrentLanguageCode;
+
+            yield return loadingUI.ShowCR();
+
+            var operationHandle = CustomisationsStorage.FetchCustomisationData<bool>(customisationID, locale);
+            yield return new WaitUntil(() => operationHandle.IsCompleted);
+            // Waits for a true result as well as completion; a fetch that finishes with false
+            // keeps this sequence waiting forever.
+            yield return new WaitUntil(() => operationHandle.Result);
+
+            try
+            {
+                // Deserialisation errors are only logged, so the loading dialog is always hidden
+                // and the sequence continues.
+                CustomisationsStorage.DeserializeCustomisationData<CustomisationFlat>();
+            }
+            catch (Exception ex)
+            {
+                Debug.LogError(ex);
+            }
+
+            yield return loadingUI.HideCR();
+        }
+
+        public override bool AllowUserSkip() => false;
+    }
+}

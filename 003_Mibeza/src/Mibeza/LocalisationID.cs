@@ -1,0 +1,15 @@
+using System;
+
+namespace Mibeza
+{
+    [Serializable]
+    public class LocalisationID
+    {
+        public string key;
+
+        public LocalisationID(string _key)
+        {
+            key = _key;
+        }
+    }
+}

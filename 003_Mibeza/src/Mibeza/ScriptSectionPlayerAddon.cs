@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Mibeza
+{
+    /// <summary>
+    /// This component has no members.
+    /// </summary>
+    public class ScriptSectionPlayerAddon : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Mibeza.Slippin_Slidin.Scripts;
+using Sirenix.OdinInspector;
+using UnityEngine;
+using UnityEngine.Serialization;
+
+namespace Mibeza.Utility
+{
+    public class ScriptPopulationTool
+    {
+        
+    }
+}

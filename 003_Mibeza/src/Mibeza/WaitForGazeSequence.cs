@@ -1,0 +1,63 @@
+using System.Collections;
+using Mibeza.Animation;
+using Mibeza.Utility;
+using Sirenix.OdinInspector;
+using UnityEngine;
+
+namespace Mibeza
+{
+    public class WaitForGazeSequence : Sequence
+    {
+        [Header("Set via Node")]
+        [ReadOnly]
+        public string gazeTargetID;
+        [ReadOnly]
+        public Script reminderScript;
+        [ReadOnly]
+        public string reminderPart;
+        [ReadOnly]
+        public float reminderTime = 3f;
+        [ReadOnly]
+        public float exitTime = 10f;
+        
+        bool lookingAtTarget;
+
+        protected override IEnumerator TimelineCR()
+        {
+            Singleton<GazeTracking>.Instance.StartTracking();
+
+            var timer = 0.0f;
+            bool reminderPlayed = false;
+
+            // lookingAtTarget is never reset, so a second run of the same instance ends at once.
+            while (!lookingAtTarget)
+            {
+                timer += Time.deltaTime;
+
+                if (GazeTracking.SumGazeTimeForTargets(gazeTargetID) > 0)
+                {
+                    lookingAtTarget = true;
+                    break;
+                }
+                
+                yield return null;
+
+                // The reminder plays once after reminderTime; the timer then restarts, so the exit
+                // occurs exitTime after the reminder finishes.
+                if (timer > reminderTime && !reminderPlayed && reminderScript != null)
+                {
+                    yield return Singleton<AnimationManager>.Instance.PlaySection(reminderScript.GetSectionUsingID(reminderPart));
+                    reminderPlayed = true;
+                    timer = 0;
+                }
+                
+                if (timer > exitTime)
+                {
+                    break;
+                }
+            }
+            
+            Singleton<GazeTracking>.Instance.StopTracking();
+        }
+    }
+}

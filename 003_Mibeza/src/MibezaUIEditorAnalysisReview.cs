@@ -1,0 +1,9 @@
+using UnityEngine;
+
+    /// <summary>
+    /// Adds nothing to MibezaUIEditorSpawner.
+    /// </summary>
+    public class MibezaUIEditorAnalysisReview : MibezaUIEditorSpawner
+    {
+
+    }

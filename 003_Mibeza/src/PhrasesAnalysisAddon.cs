@@ -1,0 +1,111 @@
+using Mibeza;
+using Mibeza.UI;
+using Mibeza.Utility;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+/// <summary>
+/// Counts keyword matches for each phrase set when the recording ends, then adds one to the winning
+/// set's score and plays the matching TV animation.
+/// </summary>
+public class PhrasesAnalysisAddon : MonoBehaviour
+{
+    [SerializeField] private string localisationID;
+    [SerializeField] private bool shouldAnimate = true;
+
+    private string transcript = "";
+    private Mibeza.UI.TVAnimationMaster tvAnimationMaster;
+    private AzureSpeechRecognitionManager speechRecognitionManager;
+    private RecordingSequence recordingSequence;
+    private List<PhrasesSetInfo> phrasesSet;
+    private bool isVoiceAlternativeInputIsOn;
+
+    private class PhrasesSetInfo
+    {
+        public string ID;
+        public int score;
+        public string phraseBucket;
+        public int matchedPhrasesCount;
+
+        public PhrasesSetInfo(string setID, int score, string phraseBucket)
+        {
+            this.ID = setID;
+            this.score = score;
+            this.phraseBucket = phraseBucket;
+            this.matchedPhrasesCount = 0;
+        }
+    }
+
+    void Start()
+    {
+        isVoiceAlternativeInputIsOn = ConfigManager.GetBool("voiceAlternativeInput", false);
+        GetCategories();
+        recordingSequence = GetComponentInParent<RecordingSequence>();
+        recordingSequence.OnRecordingFinished += AnalyseOnRecordingFinished;
+        speechRecognitionManager = Singleton<AzureSpeechRecognitionManager>.Instance;
+        if (speechRecognitionManager != null)
+            speechRecognitionManager.PhraseProcessedEvent.AddListener(ReceivePhrase);
+    }
+
+    private void GetCategories()
+    {
+        phrasesSet = new List<PhrasesSetInfo>();
+        foreach (string foundPath in Localisation.GetPartialKeyMatches(localisationID))
+        {
+            string setID = Path.GetFileName(foundPath);
+            string stateValue = Singleton<ScenarioManager>.Instance.currentSession.GetState(setID);
+            // The session state for every set ID must already hold an integer, or int.Parse throws
+            // here.
+            phrasesSet.Add(new PhrasesSetInfo(setID, int.Parse(stateValue), Localisation.GetText(foundPath)));
+        }
+    }
+
+    private void OnDestroy()
+    {
+        recordingSequence.OnRecordingFinished -= AnalyseOnRecordingFinished;
+        if (speechRecognitionManager != null) 
+            speechRecognitionManager.PhraseProcessedEvent.RemoveListener(ReceivePhrase);
+        Singleton<ScenarioManager>.Instance.SaveCurrentSessionToLocalStorage();
+    }
+
+    private void ReceivePhrase(string spokenPhrase)
+    {
+        if (isVoiceAlternativeInputIsOn)
+            return;
+        transcript += spokenPhrase + " ";//Adding
+    }
+
+    private void AnalyseOnRecordingFinished()
+    {
+        if (isVoiceAlternativeInputIsOn)
+        {
+            // With typed input the spoken transcript is ignored, and the latest typed entry
+            // replaces it.
+            transcript = RecordingSequence.GetTheMostRecentEntryInTranscript();
+        }
+        for (int i = 0; i < phrasesSet.Count; i++)
+        {
+            phrasesSet[i].matchedPhrasesCount = TextUtils.GetKeywordMatchesOrAlternatives(transcript, phrasesSet[i].phraseBucket).Count();
+        }
+        // Ties go to the earliest set in list order. If nothing matches, the first set still gains
+        // a point, and an empty set list throws.
+        PhrasesSetInfo winSetInfo = phrasesSet.OrderByDescending(item => item.matchedPhrasesCount).First();
+        winSetInfo.score++;
+        Singleton<ScenarioManager>.Instance.currentSession.SetState(winSetInfo.ID, winSetInfo.score.ToString());
+        // With set "a" going from score 1 to 2, this plays animation "a_2".
+        AnimateFiller($"{winSetInfo.ID}_{winSetInfo.score}");
+    }
+
+    private void AnimateFiller(string animationID)
+    {
+        if (!shouldAnimate)
+            return;
+        if (!tvAnimationMaster)
+        {
+            tvAnimationMaster = FindObjectOfType<Mibeza.UI.TVAnimationMaster>();
+        }
+        tvAnimationMaster.StartAnimation(animationID);
+    }
+}

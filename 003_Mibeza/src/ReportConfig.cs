@@ -1,0 +1,7 @@
+/// <summary>
+/// Assessment setup for a whole report.
+/// </summary>
+public class ReportConfig
+{
+    public AssessmentConfig[] assessmentConfig;
+}

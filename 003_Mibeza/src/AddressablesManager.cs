@@ -307,7 +307,7 @@ public class AddressablesManager
     /// The loaded avatar is recorded by role: user avatar or scenario avatar. UnloadUserAvatar
     /// checks this record so that an avatar still used by the scenario is not released.
     /// </summary>
-    public static async Task<AddressableStatus> LoadAvatarAsync(string avatarName, bool user)
+    public static async Task<AddressableStatus> LoadAvatarAsync(string avatarName, bool user = true)
     {
         AvatarBank.AvatarInfo avatarInfo = Singleton<AvatarManager>.Instance.avatarBank.GetAvatarInfoByID(avatarName);
         if (avatarInfo == null)

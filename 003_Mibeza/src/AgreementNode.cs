@@ -1,7 +1,6 @@
 using UnityEngine;
 using Mibeza;
 using Mibeza.Utility;
-using Mibeza.Environments;
 using XNode;
 
 [CreateNodeMenu("Lobby/Agreement")]

@@ -34,6 +34,6 @@ public class AnalysisPanel
     /// </summary>
     public string GetId()
     {
-        return id.Replace(Singleton<ScenarioManager>.Instance.currentSession.GetStates());
+        return Mustache.Replace(id, Singleton<ScenarioManager>.Instance.currentSession.GetStates());
     }
 }

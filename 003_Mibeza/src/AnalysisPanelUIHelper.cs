@@ -6,7 +6,7 @@ public static class AnalysisPanelUIHelper
     /// VR is checked before internet, so a panel needing both reports the VR message first. When
     /// the needed feature is present, the message falls back to insufficient data.
     /// </summary>
-    public static string SetErrorStatusText(bool requiresInternet, bool requiresVR)
+    public static string SetErrorStatusText(bool requiresInternet = false, bool requiresVR = false)
     {
         if (requiresVR && !AppSettings.Features.VR)
         {

@@ -13,7 +13,7 @@ public static class ApplicationExtensions{
 	public static void StopUnitPlay(){
 		foreach (var avatar in AvatarManager.Instance.GetActiveAvatars()) {
 			if (avatar != null && avatar.gameObject.activeSelf) {
-				ScreenFade.Active.FadeOut(0.5f, fade_complete: () => {
+				ScreenFade.Active.FadeOut(0.5f, onComplete: () => {
 					AvatarManager.Instance.UnloadAll(true, () => {
 						ScreenFade.Active.FadeIn(0.5f);
 					});

@@ -2,6 +2,7 @@ using Mibeza.Utility;
 using System.Linq;
 using Unity.Collections;
 using UnityEngine;
+using Mibeza;
 
 [RequireComponent(typeof(ValuesToTexture))]
 public class AudioFFTVisualiserUI : MonoBehaviour

@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
+using Utility = Mibeza.Utility;
 
 /// <summary>
 /// Draws a scrolling graph of volume or pitch, one bar per sampleFrameCount frames. While listening

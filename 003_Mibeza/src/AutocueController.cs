@@ -1,4 +1,4 @@
-using Mibeza.AppSettings;
+using static Mibeza.AppSettings;
 using Mibeza.Utility;
 using System;
 using UnityEngine;

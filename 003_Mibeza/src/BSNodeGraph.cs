@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using XNode;
+using Mibeza;
 
 [CreateAssetMenu(fileName = "BSNodeGraph", menuName = "Mibeza/Node Graph")]
 public class BSNodeGraph : NodeGraph

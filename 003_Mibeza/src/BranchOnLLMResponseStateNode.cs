@@ -1,6 +1,7 @@
 using Mibeza.LLM;
 using UnityEngine;
 using XNode;
+using Mibeza;
 
 /// <summary>
 /// Exits through completedExit only when the stored response status is Success; anything else,

@@ -3,7 +3,6 @@ using Mibeza.VR;
 using UnityEngine;
 using Mibeza.Utility;
 using Mibeza.Avatars;
-using Mibeza.Utility.Debugging;
 using Random = UnityEngine.Random;
 using Avatar = Mibeza.Avatars.Avatar;
 using System;
@@ -27,7 +26,7 @@ public class CameraDirector : Singleton<CameraDirector>
             return;
 
         // Get the actual camera direction for the current session substituting the dynamic teamplate
-        string cameraDirectionID = cameraInstruction.cameraDirectionID.Replace(ScenarioManager.Instance.currentSession.GetStates());
+        string cameraDirectionID = Mustache.Replace(cameraInstruction.cameraDirectionID, ScenarioManager.Instance.currentSession.GetStates());
         // The ID can hold session-state placeholders, so it is resolved before the lookup. The
         // error below logs the unresolved template.
         var direction = Singleton<ScenarioManager>.Instance.CurrentScenario.cameraDirectionBank.GetCameraDirectionByID(cameraDirectionID);
@@ -89,7 +88,7 @@ public class CameraDirector : Singleton<CameraDirector>
 
         if (hiddenEmbodiedAvatar)
         {
-            AvatarManager.Instance.GetCurrentlyEmbodiedAvatar().SetBodyForFirstPersonPoV();
+            AvatarManager.Instance.GetCurrentlyEmbodiedAvatar().SetBodyForFirstPersonPoV(true);
             hiddenEmbodiedAvatar.SetHidden(false);
             hiddenEmbodiedAvatar = null;
         }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Mibeza.Animation;
-using Utility = Mibeza.Utility.Utility;
 using Mibeza;
 using Mibeza.VR;
 

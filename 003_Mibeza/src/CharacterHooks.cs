@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Mibeza.Animation;
 using Mibeza.Avatars;
-using Utility = Mibeza.Utility.Utility;
+using Mibeza;
 
 /// <summary>
 /// Didn't need this hook complicated so these are all hard coded into personalStory hooks

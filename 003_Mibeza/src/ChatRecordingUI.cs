@@ -171,7 +171,7 @@ public class ChatRecordingUI : MonoBehaviour
     {
         string localisationString = Localisation.GetText(localisationId);
         // Localised strings can hold session-state placeholders, which are filled in here.
-        textField.text = localisationString.Replace(ScenarioManager.Instance.currentSession.GetStates());
+        textField.text = Mustache.Replace(localisationString, ScenarioManager.Instance.currentSession.GetStates());
     }
 
     private void FinishButtonClick()

@@ -1,4 +1,4 @@
-using Mibeza.ReportingEvents;
+using static Mibeza.ReportingEvents;
 using Mibeza;
 using UnityEngine;
 using Mibeza.Content;
@@ -98,7 +98,7 @@ public class CheckpointNode : StepNode
                     // and skips session and module progression.
                     ReportingManager.Handler.Checkpoint("onboarding", 0, Session.ToJson(sm.currentSession), (result) =>
                     {
-                        Debug.Log(result == IReporting.ResultCode.OK ? "Posted Checkpoint OK" : "Post checkpoint failed");
+                        Debug.Log(result == IReporting.ResultCode.Ok ? "Posted Checkpoint OK" : "Post checkpoint failed");
                     });
                     
                     
@@ -144,7 +144,7 @@ public class CheckpointNode : StepNode
             // The percentage is rounded up for reporting, so 12.1 is sent as 13.
             ReportingManager.Handler?.Checkpoint(stateString, Mathf.CeilToInt(modulePercentage), Session.ToJson(session), (result) =>
             {
-                Debug.Log(result == IReporting.ResultCode.OK ? "Checkpoint save OK" : "Checkpoint save failed");
+                Debug.Log(result == IReporting.ResultCode.Ok ? "Checkpoint save OK" : "Checkpoint save failed");
             });
             
             ReportingManager.Handler?.PostEvent(Verbs.Passed, stateString, JsonConvert.SerializeObject(

@@ -61,7 +61,7 @@ public class CheckpointSelectionNode : StepNode
                         avatar.Say(null);
                         avatar.SetToIdleAnimation();
                     }
-                    Singleton<PlayerRigManager>.Instance.ActiveRig.SwitchToAvatarsPoV(avatarManager.GetUserAvatar());
+                    Singleton<PlayerRigManager>.Instance.ActiveRig.SwitchToAvatarsPoV(avatarManager.GetUserAvatar(), PlayerRig.PoVMode.Embodied);
 
                     MenuActions.SetSoftPauseState(false);
                     

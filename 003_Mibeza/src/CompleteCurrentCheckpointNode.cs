@@ -38,7 +38,7 @@ public class CompleteCurrentCheckpointNode : StepNode
             // which rounds up.
             ReportingManager.Handler.Checkpoint(lastPassedCheckpoint, (int)modulePercentage, Session.ToJson(session), (result) =>
             {
-                Debug.Log(result == IReporting.ResultCode.OK ? "Posted Checkpoint OK" : "Post checkpoint failed");
+                Debug.Log(result == IReporting.ResultCode.Ok ? "Posted Checkpoint OK" : "Post checkpoint failed");
             });
         }
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Mibeza;
 using UnityEngine;
 using XNode;
+using Mibeza.Utility;
 
 /// <summary>
 /// The conversation sequence drives the exit; the restart port is used when an answer's

@@ -1,6 +1,5 @@
 using Mibeza;
 using Mibeza.Content;
-using Mibeza.Evaluations;
 using Mibeza.Utility;
 using UnityEngine;
 using XNode;

@@ -210,7 +210,7 @@ public class DebugModeController : Mibeza.Utility.Singleton<DebugModeController>
     public void ToggleTerminal(CommandArg[] args)
     {
         // Opens the small terminal when it is closed, and closes it otherwise.
-        terminalOverlay.SetState(terminalOverlay.IsClosed ? TerminalState.OpenSmall : TerminalState.Closed);
+        terminalOverlay.SetState(terminalOverlay.IsClosed ? TerminalState.OpenSmall : TerminalState.Close);
         terminalOverlay.initial_open = true;
     }
 

@@ -6,6 +6,7 @@ using Mibeza.Utility;
 using UnityEngine;
 using XNode;
 using CharacterInfo = Mibeza.CharacterInfo;
+using Mibeza.Avatars;
 
 [Node.NodeTint("#007b99")]
 [Node.CreateNodeMenu("Common/DynamicStaging")]

@@ -43,7 +43,7 @@ public class EndNode : Node
 
         // icing on the cake
         if(fadeOut) {
-            ScreenFade.Active.FadeOut(0.5f, audioAffected:true);
+            ScreenFade.Active.FadeOut(0.5f, affectAudio:true);
             // A fixed 500 ms wait matches the 0.5 s fade so the pop happens on a black screen.
             await System.Threading.Tasks.Task.Delay(Mathf.RoundToInt(500));
         }

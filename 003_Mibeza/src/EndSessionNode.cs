@@ -1,4 +1,5 @@
 using XNode;
+using Mibeza;
 
 /// <summary>
 /// Passes straight through without calling base.OnEnter.

@@ -1,5 +1,4 @@
 using Mibeza;
-using Mibeza.Evaluations;
 using UnityEngine;
 using XNode;
 

@@ -5,7 +5,6 @@ using Proyecto26;
 using Mibeza.Utility;
 using UnityEngine;
 using Mibeza.Content;
-using Mibeza.NextGenAI;
 
 /// <summary>
 /// Backend reporting: sessions, checkpoints, and events queued and then posted in batches to the

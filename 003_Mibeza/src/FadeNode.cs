@@ -26,10 +26,10 @@ public class FadeNode : StepNode
         switch (fadeMode)
         {
             case FadeMode.FadeIn:
-                ScreenFade.Active.FadeIn(duration, audioAffected: affectAudio);
+                ScreenFade.Active.FadeIn(duration, affectAudio: affectAudio);
                 break;
             case FadeMode.FadeOut:
-                ScreenFade.Active.FadeOut(duration, audioAffected: affectAudio);
+                ScreenFade.Active.FadeOut(duration, affectAudio: affectAudio);
                 break;
         }
 

@@ -1,6 +1,7 @@
 using Mibeza;
 using UnityEngine;
 using XNode;
+using Mibeza.Utility;
 
 /// <summary>
 /// Starts the feedback survey sequence, which decides when the node exits.

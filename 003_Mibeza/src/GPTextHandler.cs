@@ -6,7 +6,6 @@ using UnityEngine;
 using Mibeza;
 using TMPro;
 using UnityEngine.UI;
-using Utility = Mibeza.Utility.Utility;
 
 
 public class GPTextHandler : MonoBehaviour

@@ -5,8 +5,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Mibeza;
 using Mibeza.Audio;
-using Utility = Mibeza.Utility.Utility;
 using Behaviour = Mibeza.Avatars.Behaviour;
+using Mibeza.Utility;
 
 /// <summary>
 /// turning this off - not used in current stories! That doesn't mean this mustn't work

@@ -1,4 +1,3 @@
-using Mibeza.UI.Galleries;
 using Mibeza.Utility;
 using Newtonsoft.Json;
 using TMPro;

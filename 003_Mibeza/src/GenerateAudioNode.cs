@@ -98,7 +98,7 @@ public class GenerateAudioNode : StepNode
             else
                 speechPart.scriptAudio[0] = newSpeechPartAudioData;
             // Captions are replaced wholesale, so any earlier caption timing on this part is lost.
-            speechPart.captions = new List<SpeechPart.Caption>() { new(transcript, blockUntilDelay: 0) };
+            speechPart.captions = new List<SpeechPart.Caption>() { new(transcript, timing: 0) };
         }
 
         // The exit runs even when generation failed, so the flow never stalls on this node.

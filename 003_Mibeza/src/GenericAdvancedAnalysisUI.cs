@@ -5,8 +5,7 @@ using System.Collections.Generic;
 using Mibeza;
 using TMPro;
 using DG.Tweening;
-using Mibeza.Utility.AttributesDrawers;
-using Mibeza.ReportingEvents;
+using static Mibeza.ReportingEvents;
 using Newtonsoft.Json;
 using UnityEngine.Events;
 

@@ -149,7 +149,9 @@ public enum LLMEmotion
     shouting,
     terrified,
     unfriendly,
-    chat
+    chat,
+    Neutral,
+    chat_positive
 }
 
 public enum LLMMessageType

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utility = Mibeza.Utility.Utility;
 
 public class HookManager : Mibeza.Utility.Singleton<HookManager>
 {

@@ -1,6 +1,5 @@
 using Mibeza.Avatars;
 using Mibeza.Content;
-using Mibeza.Net;
 using Mibeza.Utility;
 using System;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using Mibeza.Net;
 using System;
 using Mibeza.LLM;
 using Mibeza.Utility;
@@ -37,7 +36,7 @@ public class LLMFeedbackUI : MonoBehaviour
     /// </summary>
     public void SendFeedback()
     {
-        if (feedback != LLMFeedbackScore.None)
+        if (feedback != LLMFeedbackScore.NotSet)
         {
             LLMManager.Instance.SendFeedbackRequest(feedbackID, feedback);
         }

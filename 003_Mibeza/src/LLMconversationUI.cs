@@ -1,5 +1,5 @@
 using Mibeza;
-using Mibeza.LLMConversationSequence;
+using static Mibeza.LLMConversationSequence;
 using Mibeza.Utility;
 using DG.Tweening;
 using System.Collections.Generic;

@@ -29,7 +29,7 @@ public class LaunchModuleNode : StepNode
                 Debug.LogError("Module " + moduleID +" not found check the manifest " + scenarioManager.Manifest.ID);
                 return;
             }
-            scenarioManager.SetLaunchSettings(unitInfo);
+            scenarioManager.SetLaunchSettings(unitInfo, null);
             
             // Load the assets it's going to need
             await Task.WhenAll(
@@ -63,7 +63,7 @@ public class LaunchModuleNode : StepNode
         AudioInstance instance = audioController.GetInstanceFor(nameToHash);
         if (instance != null)
         {
-            instance.Stop(2, null);
+            instance.Stop(2);
         }
     }
 

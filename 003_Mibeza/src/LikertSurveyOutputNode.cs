@@ -1,5 +1,7 @@
 using UnityEngine;
 using XNode;
+using Mibeza;
+using Mibeza.Utility;
 
 
 /// <summary>

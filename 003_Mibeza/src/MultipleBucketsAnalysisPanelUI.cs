@@ -5,7 +5,6 @@ using UnityEngine.Networking;
 using Newtonsoft.Json;
 using UnityEngine.Events;
 using Mibeza;
-using Mibeza.Analytics;
 using Mibeza.Utility;
 using TMPro;
 using System.Linq;

@@ -6,7 +6,6 @@ using UnityEngine.Events;
 using TMPro;
 
 using Mibeza;
-using Mibeza.Analytics;
 using Mibeza.Utility;
 
 using static UnityEngine.Debug;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Mibeza;
 using UnityEngine;
 using XNode;
+using Mibeza.Utility;
 
 
 /// <summary>

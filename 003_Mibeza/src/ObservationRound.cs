@@ -1,4 +1,5 @@
 using UnityEngine;
+using Mibeza.Utility;
 
 [CreateAssetMenu(
     fileName = "ObservationRound",

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Task = System.Threading.Tasks.Task;
+using Mibeza;
 
 /// <summary>
 /// Moves through the children of pageHolder either one page at a time (pageTurning) or by sliding

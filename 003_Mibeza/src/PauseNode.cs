@@ -2,6 +2,7 @@ using System.Collections;
 using Mibeza.Utility;
 using UnityEngine;
 using XNode;
+using Mibeza;
 
 
 /// <summary>

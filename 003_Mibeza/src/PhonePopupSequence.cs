@@ -4,6 +4,7 @@ using Mibeza;
 using Mibeza.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using Mibeza.Utility;
 
 public class PhonePopupSequence : Sequence
 {

@@ -4,10 +4,10 @@ using UnityEngine.Networking;
 using Newtonsoft.Json;
 using UnityEngine.Events;
 using Mibeza;
-using Mibeza.Analytics;
 using Mibeza.Utility;
 using TMPro;
 using System.Linq;
+using Utility = Mibeza.Utility;
 
 /// <summary>
 /// Panel that shows every scored phrase as a word, said phrases highlighted first and missed ones

@@ -102,7 +102,7 @@ public class PhrasesDetectionSlideUpdate : MonoBehaviour
         {
             tvAnimationMaster = FindObjectOfType<Mibeza.UI.TVAnimationMaster>();
         }
-        for (int i = 0; i < tvAnimationMaster.tvAnimators.Length; i++)
+        for (int i = 0; i < tvAnimationMaster.tvAnimators.Count; i++)
         {
             Mibeza.UI.TVAnimator tvAnimator = tvAnimationMaster.tvAnimators[i];
             for (int j = 0; j < tvAnimator.animationData.Count; j++)

@@ -84,7 +84,7 @@ public class PincodeRedeem : MonoBehaviour
                     yield return licenseManager.CreateGuestUser_CR();
                     busy = false;
 
-                    if (licenseManager.Status != LicenseManager.ProgressStatus.Success)
+                    if (licenseManager.Status != LicenseManager.ErrorCodes.OK)
                     {
                         // The status name with its first letter lowered becomes the localisation
                         // key, for example a status named InvalidCode looks up
@@ -114,7 +114,7 @@ public class PincodeRedeem : MonoBehaviour
                     yield return licenseManager.RedeemCode_CR(codeEntryUI.Result);
                     busy = false;
 
-                    if (licenseManager.Status != LicenseManager.ProgressStatus.Success)
+                    if (licenseManager.Status != LicenseManager.ErrorCodes.OK)
                     {
                         string errorString = licenseManager.Status.ToString();
                         errorString = char.ToLowerInvariant(errorString[0]) + errorString.Substring(1);

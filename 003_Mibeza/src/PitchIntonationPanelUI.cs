@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
 using Mibeza;
-using Mibeza.Analytics;
 using Mibeza.Utility;
 
 using static UnityEngine.Debug;

@@ -37,7 +37,7 @@ public class PlaybackNode : StepNode
         // Returning to the recorded body applies only to USER playback. Every other type forces it
         // off.
         seq.returnToRecordedBodyAfterPlayback =
-            playbackType == PlaybackSequence.PlaybackType.USER ? returnToRecordedBodyAfterPlayback : false;
+            playbackType == PlaybackSequence.PlaybackType.FromUserAvatar ? returnToRecordedBodyAfterPlayback : false;
         // Without the override, the take ID is the recording's own ID, so recordingData must be
         // set.
         seq.takeID = overrideTakeID ? takeID : recordingData.ID;

@@ -7,7 +7,6 @@ using UnityEngine.Events;
 using TMPro;
 
 using Mibeza;
-using Mibeza.Analytics;
 using Mibeza.Utility;
 
 using static UnityEngine.Debug;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Mibeza.VoiceMetadata;
+using static Mibeza.VoiceMetadata;
+using Mibeza;
 
 /// <summary>
 /// Auto run prosody test

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Mibeza;
 
 /// <summary>
 /// Data for a questionnaire introduction screen; valid only when title and description are both

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Mibeza;
 
 /// <summary>
 /// Data for a Likert rating question; valid only when title and description are both non-empty.

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Mibeza;
 
 /// <summary>
 /// Data for the quiz result screen; pass percentage must be 0 to 100 and both messages must be

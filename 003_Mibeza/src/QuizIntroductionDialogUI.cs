@@ -2,7 +2,6 @@ using System;
 using Mibeza;
 using Mibeza.Activities;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
@@ -49,7 +48,7 @@ public class QuizIntroductionDialogUI : EvaluationDialog
             // only once this dialog has finished hiding.
             Hide(() =>
             {
-                data.RaiseContinueEvent(data.id);
+                data.RaiseContinueEvent(data.id, "");
             });
         });
 

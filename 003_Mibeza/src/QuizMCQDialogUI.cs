@@ -4,7 +4,6 @@ using Mibeza;
 using Mibeza.Activities;
 using Paroxe.PdfRenderer;
 using TMPro;
-using UI;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Mibeza;
 using Mibeza.Avatars;
 using Mibeza.Content;
-using Mibeza.Scenario;
 using Mibeza.UI;
 using Mibeza.Utility;
 using UnityEngine;

@@ -1,12 +1,10 @@
 using Mibeza;
-using Mibeza.ErrorReporting;
-using Mibeza.Localisation;
 using Mibeza.Utility;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Serialization;
-using static Mibeza.Content.Content;
+using Mibeza.Content;
 
 /// <summary>
 /// This class is used to define the scenarios catalogue, as well as the shared on-boarding experience that is decided from this 

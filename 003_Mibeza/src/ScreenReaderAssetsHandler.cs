@@ -4,7 +4,7 @@ using System.IO.Compression;
 using UnityEngine;
 using UnityEngine.Networking;
 using System.Threading.Tasks;
-using Mibeza.AppSettings;
+using static Mibeza.AppSettings;
 
 
 /// <summary>

@@ -9,7 +9,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Mibeza.Voice;
-using Mibeza.Networking;
 using Mibeza;
 using UnityEngine;
 using UnityEngine.AddressableAssets;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Mibeza;
 using UnityEngine;
 using UnityEngine.Serialization;
+using Mibeza.Avatars;
 
 /// <summary>
 /// The Mibeza Script object. This is a container for multiple sections that make up the avatar performance

@@ -50,6 +50,6 @@ public class ScriptSection
 	/// </summary>
 	public SpeechPart GetRandomPart()
 	{
-		return parts.GetRandomElement();
+		return ArrayUtil.GetRandomElement(parts);
 	}
 }

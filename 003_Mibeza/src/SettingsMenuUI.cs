@@ -422,9 +422,9 @@ public class SettingsMenuUI : DialogUI
 
     public void ApplySettings()
     {
-        // A personal usage mode writes to the personal config layer; either shared mode writes to
-        // the shared layer.
-        var layer = usageMode == USAGEMODE_PERSONAL ? ConfigManager.Layer.Personal : ConfigManager.Layer.Shared;
+        // A personal usage mode writes to the persistent config layer; either shared mode writes to
+        // the volatile layer, which is not saved.
+        var layer = usageMode == USAGEMODE_PERSONAL ? ConfigManager.Layer.Persistent : ConfigManager.Layer.Volatile;
         if (reactivate)
         {
             AddressablesManager.ClearCache();

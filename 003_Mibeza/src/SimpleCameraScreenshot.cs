@@ -1,7 +1,6 @@
 using System.Collections;
 using System.IO;
 using System.Text;
-using Mibeza.Scenarios;
 using Mibeza.UI;
 using UnityEngine;
 using UnityEngine.Serialization;

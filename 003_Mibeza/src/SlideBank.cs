@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Mibeza;
 
 [CreateAssetMenu(fileName = "SlideBank", menuName = "Mibeza/SlideBank", order = 1)]
 public class SlideBank : ScriptableObject

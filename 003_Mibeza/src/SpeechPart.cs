@@ -4,6 +4,7 @@ using Mibeza;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using Audio = Mibeza.Audio;
+using Mibeza.Avatars;
 
 [Serializable]
 public class SpeechPart

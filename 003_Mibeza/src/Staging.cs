@@ -3,6 +3,7 @@ using System.Linq;
 using Mibeza;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using Mibeza.Avatars;
 
 /// <summary>
 /// In very simple terms, this class contains all of the data required to set the stage for

@@ -73,7 +73,7 @@ public class StateScorePanelUI : MonoBehaviour, IAnalysisPanel
 
         if (!ready) {
             this.overallScore = GradeType.Unknown;
-            this.stat = AnalysisPanelUIHelper.SetErrorStatusText(withPronoun: false);
+            this.stat = AnalysisPanelUIHelper.SetErrorStatusText();
         }
         else {
             this.overallScore = scoreCriteria.gradeTypesInOrder[scoreCriteria.CalculatedGrade];

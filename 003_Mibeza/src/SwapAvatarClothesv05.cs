@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Mibeza;
-using Mibeza.Reveal;
+using static Mibeza.Reveal;
 using Mibeza.Utility;
 using UnityEngine;
 using static Scenario;
@@ -115,7 +115,7 @@ public class SwapAvatarClothesv05 : MonoBehaviour
             
             if (switcher == null) continue;
             // The switcher material arrays must have at least materialIndex + 1 entries.
-            switcher.ralretraMaterials[materialIndex] = ralretraSkinMaterial;
+            switcher.bdspMaterials[materialIndex] = ralretraSkinMaterial;
             switcher.urpMaterials[materialIndex] = urpSkinMaterial;
             switcher.SwitchMaterials(MaterialType.URP);
         }

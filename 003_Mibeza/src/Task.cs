@@ -1,6 +1,6 @@
 using System.Collections;
 
-public class Task
+public class CoroutineTask
 {
     public delegate void FinishedHandler(bool manual);
     public event FinishedHandler Finished;
@@ -12,7 +12,7 @@ public class Task
     /// With autoStart left true the coroutine starts inside the constructor, before callers can
     /// subscribe to Finished.
     /// </summary>
-    public Task(IEnumerator c, bool autoStart = true)
+    public CoroutineTask(IEnumerator c, bool autoStart = true)
     {
         task = TaskManager.CreateTask(c);
         task.Finished += TaskFinished;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Mibeza.VR;
 using Mibeza.Utility;
+using Mibeza;
 
 /// <summary>
 /// Sets the game object's lodBias based on the VR FoV.

@@ -1,10 +1,8 @@
-using Mibeza.Enums;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Windows;
-using static Mibeza.Analytics.ScoreCriteria;
-using static Mibeza.LeftButtonHandleUI;
+using static ScoreCriteria;
 
 namespace Mibeza
 {

@@ -10,7 +10,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Paroxe.PdfRenderer.Internal;
 using UnityEngine.XR;
-using Mibeza.Interaction;
 
 namespace Mibeza
 {

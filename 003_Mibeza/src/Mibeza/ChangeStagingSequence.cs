@@ -258,7 +258,7 @@ namespace Mibeza
 					foreach (string seat in staging.seats)
 					{
 						avatar.SetBodyStance(Singleton<EnvironmentManager>.Instance.GetSeat(seat).standingSeat ?
-								Stances.Standing_Interacting_Idle : Stances.Seated_Idle);
+								Stances.Stand_Neutral : Stances.Neutral);
 
 						avatar.LookAt(Singleton<AvatarManager>.Instance.GetUserAvatar());
 					}
@@ -322,7 +322,7 @@ namespace Mibeza
 					return;
 				}
 
-				avatar.SetBodyStance(avatarSeat.standingSeat ? Stances.Standing_Interacting_Idle : Stances.Seated_Idle);
+				avatar.SetBodyStance(avatarSeat.standingSeat ? Stances.Stand_Neutral : Stances.Neutral);
 				avatar.PlaceInSeat(avatarSeat);
 			}
 		}
@@ -366,7 +366,7 @@ namespace Mibeza
 			if (userAvatar) // User has an embodiable avatar
 			{
 				userAvatar.PlaceInSeat(userSeat);
-				userAvatar.SetBodyStance(userSeat.standingSeat ? Stances.Standing_Interacting_Idle : Stances.Seated_Idle);
+				userAvatar.SetBodyStance(userSeat.standingSeat ? Stances.Stand_Neutral : Stances.Neutral);
 				playerHeightManager.ActiveRig.SwitchToAvatarsPoV(userAvatar, PlayerRig.PoVMode.Embodied);
 				userAvatar.StartPuppeting(playerHeightManager.ActiveRig);
 				playerHeightManager.ShowDefaultHands(false);

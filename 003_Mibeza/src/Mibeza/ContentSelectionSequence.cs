@@ -405,7 +405,7 @@ namespace Mibeza
                     appUI.OpenPanel(ApplicationUI.PanelType.Pincode);
                 return;
             }
-            else if (userProfileManager.userProfile.userType == UserType.Anonymous && !AppSettings.DemoMode)
+            else if (userProfileManager.userProfile.userType == UserProfile.UserType.Anon && !AppSettings.DemoMode)
             {
                 DisplayAnonWarning();
             }
@@ -434,7 +434,7 @@ namespace Mibeza
                 #region Step 3 : prompt to clear progress
                 // Anonymous users are offered a fresh start; signed-in users are offered sign-out
                 // instead.
-                if(userProfileManager.userProfile.userType == UserType.Anonymous)
+                if(userProfileManager.userProfile.userType == UserProfile.UserType.Anon)
                 {
                     SystemUIManager.Show(SystemUIManager.UIType.FitText,
                         new SystemUIManager.PopupOptions("",
@@ -442,7 +442,7 @@ namespace Mibeza
                         Localisation.GetText(ID_RESUME, true),
                         Localisation.GetText(ID_STARTFROMBEGINNING, true),
                         ""),
-                        onComplete: (x) =>
+                        callback: (x) =>
                         {
                             // start from beginning
                             if (x == 1)
@@ -471,7 +471,7 @@ namespace Mibeza
                         Localisation.GetText(ID_CONTINUE, true),
                         Localisation.GetText(ID_SIGNOUT, true),
                         ""),
-                        onComplete: (x) =>
+                        callback: (x) =>
                         {
                             // sign out
                             if (x == 1)
@@ -537,7 +537,7 @@ namespace Mibeza
                             Localisation.GetText("languageNotSupported", true),
                             Localisation.GetText(ID_CONTINUE, true),
                             Localisation.GetText("CANCEL", true), ""),
-                            onComplete: (x) =>
+                            callback: (x) =>
                             {
                                 // Button 0 is Continue; cancel leaves the language unchanged and
                                 // skips onComplete.

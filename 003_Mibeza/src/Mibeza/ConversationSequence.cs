@@ -332,7 +332,7 @@ namespace Mibeza
 
                 if(i < reviewResponses.Count)
                 {
-                    item.SetLocalisedText("Text", conversation.ID + "/" + reviewResponses[i].dialogID + "/feedbackTitle" + reviewResponses[i].responseIndex.ToString());
+                    TextUtils.SetLocalisedText(item, "Text", conversation.ID + "/" + reviewResponses[i].dialogID + "/feedbackTitle" + reviewResponses[i].responseIndex.ToString());
                     // A tick marks a wrong answer the user avoided, a cross one the user chose.
                     item.Find("Tick").SetActive(!reviewResponses[i].userSelected);
                     item.Find("Cross").SetActive(reviewResponses[i].userSelected);
@@ -766,7 +766,7 @@ namespace Mibeza
             {
                 PositionForUser.CSPivot overridePivot = (PositionForUser.CSPivot)part.menuSide;
                 // Default menu side maps to the right pivot.
-                if(part.menuSide == Conversation.MenuSideEnum.Default)
+                if(part.menuSide == ConversationPart.MenuSide.Default)
                     overridePivot = PositionForUser.CSPivot.Right;
                 ui.GetComponent<PositionForUser>().SetPosition(overridePivot);
             }

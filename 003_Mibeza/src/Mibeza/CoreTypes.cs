@@ -220,12 +220,6 @@ namespace Mibeza
         IEnumerator TransitionFXDown(float duration);
     }
 
-    public struct Locale
-    {
-        public string code;
-        public SystemLanguage systemLanguage;
-    }
-
     public static class NodesConsts
     {
         public const string SCENE_ID_KEY = "sceneID";

@@ -135,7 +135,7 @@ namespace Mibeza
 
 			GameObject courseButton = Instantiate(courseButtonPrefab, currentPage);
 			courseButton.GetComponent<Button>().onClick.AddListener(() => SetupButtonListener(courseStatus, selection));
-			courseButton.GetComponent<Selectable>().UpdateSpeechKey(Localisation.GetLocalised(course.title));
+			UIInput.UpdateSpeechKey(courseButton.GetComponent<Selectable>(), Localisation.GetLocalised(course.title));
 
 			float userProgress = course.GetUserProgressViaLockedUnits();
 			// A duration of 0 means none was set, so the units' durations are added up instead.

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Mibeza.Activities;
-using Mibeza.Assets;
 using Mibeza.Content;
 using Mibeza.Utility;
 using UnityEngine;

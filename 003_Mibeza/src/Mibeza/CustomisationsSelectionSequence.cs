@@ -5,7 +5,6 @@ using DG.Tweening;
 using Mibeza.Activities;
 using JetBrains.Annotations;
 using I2.Loc;
-using Language = Mibeza.Samples.Language;
 using UnityEngine;
 using UnityEngine.Networking;
 using Vector3 = UnityEngine.Vector3;

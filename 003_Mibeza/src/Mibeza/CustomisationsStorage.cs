@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Mibeza.Characters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

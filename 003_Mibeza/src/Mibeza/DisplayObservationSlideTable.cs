@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using Mibeza.Utility;
 
 namespace Mibeza
 {
@@ -196,7 +197,7 @@ namespace Mibeza
                         foreach (var observation in categories)
                         {
                             //select the container based on the category order
-                            currentColumnIndex = observation.category == Observation.CategoryEnum.A ? 0 : 1;
+                            currentColumnIndex = observation.category == Observation.CategoryEnum.Positive ? 0 : 1;
                             //instantiate the copy
                             GameObject go = Instantiate(observationUITableItem, observationContainers[currentColumnIndex]);
                             go.GetComponent<Mibeza.UI.TVAnimator>().animationData[0].id = observation.key;

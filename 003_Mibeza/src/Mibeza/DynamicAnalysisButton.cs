@@ -1,5 +1,4 @@
 using Mibeza;
-using Mibeza.Enums;
 using Mibeza.Utility;
 using System;
 using System.Collections.Generic;

@@ -33,11 +33,11 @@ namespace Mibeza
 
             SystemUIManager.PopupOptions popupOptions = new SystemUIManager.PopupOptions
             {
-                description = Localisation.GetText("loading"),
+                message = Localisation.GetText("loading"),
                 title = string.Empty,
-                positiveText = string.Empty,
-                negativeText = string.Empty,
-                neutralText = string.Empty
+                button1 = string.Empty,
+                button2 = string.Empty,
+                button3 = string.Empty
             };
             SystemUIManager.Show(SystemUIManager.UIType.Loading, popupOptions);
 
@@ -98,7 +98,7 @@ namespace Mibeza
                 }
 
                 // Loading is attempted even when the download failed.
-                var loadAvatarTask = AddressablesManager.LoadAvatarAsync(config.avatars[i]);
+                var loadAvatarTask = AddressablesManager.LoadAvatarAsync(config.avatars[i], false);
                 yield return new WaitUntil(() => loadAvatarTask.IsCompleted);
             }
         }
@@ -132,10 +132,10 @@ namespace Mibeza
             var options = new SystemUIManager.PopupOptions
             {
                 title = Localisation.GetText("ERROR_TITLE"),
-                description = Localisation.GetText(localisationKey),
-                positiveText = Localisation.GetText("CONTINUE"),
-                negativeText = "",
-                neutralText = ""
+                message = Localisation.GetText(localisationKey),
+                button1 = Localisation.GetText("CONTINUE"),
+                button2 = "",
+                button3 = ""
             };
             yield return SystemUIManager.Instance.ShowCR(SystemUIManager.UIType.Error, options);
         }

@@ -1,6 +1,6 @@
-using static ErrorBank;
 using System.Linq;
 using Mibeza.Utility;
+using UnityEngine;
 
 namespace Mibeza
 {
@@ -135,7 +135,7 @@ namespace Mibeza
                     buttonCallback();
                 }
             },
-            postShowActions: () =>
+            onCompleteShow: () =>
             {
                 // The hard pause is applied after the popup is shown, so the popup itself is in
                 // place before the game pauses.
@@ -150,7 +150,7 @@ namespace Mibeza
             // The error code is set as user metadata only for this one send, then cleared so later
             // reports do not carry it.
             DashboardReporter.SetUserMetadata(REPORT_ERROR_KEY, errorCode);
-            DashboardReporter.Send(message: MESSAGE + ": " + errorCode, stackTrace: stackTrace);
+            DashboardReporter.Send(logTitle: MESSAGE + ": " + errorCode, stackTrace: stackTrace);
             DashboardReporter.SetUserMetadata(REPORT_ERROR_KEY, "");
         }
 

@@ -16,7 +16,7 @@ using Debug = UnityEngine.Debug;
 using System.Diagnostics;
 using Mibeza.UI;
 using Mibeza.Content;
-using static Mibeza.NetworkConnections;
+using static NetworkConnections;
 
 namespace Mibeza
 {

@@ -322,7 +322,7 @@ namespace Mibeza
             // shown.
             if (systemUI != null)
             {
-                yield return systemUI.ShowCR(SystemUIManager.UIType.Error, options, bridgeLinking: false);
+                yield return systemUI.ShowCR(SystemUIManager.UIType.Error, options);
             }
         }
     }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Mibeza.Environments;
 using System;
 using Mibeza.Avatars;
 using XNode;

@@ -1,13 +1,13 @@
-using Mibeza.Enums;
 using Mibeza.Utility;
 using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static Mibeza.Analytics.ScoreCriteria;
+using static ScoreCriteria;
 
 namespace Mibeza
 {
+    using Status = ScoreCriteria.Status;
     /// <summary>
     /// Analysis panel for the CAR breakdown; fills in once its score criteria are complete, and
     /// otherwise waits for the LLM response event.

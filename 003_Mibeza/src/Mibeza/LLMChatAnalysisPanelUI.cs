@@ -1,13 +1,13 @@
-using Mibeza.Enums;
 using System.Linq;
 using System.Security.Cryptography;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static Mibeza.Analytics.ScoreCriteria;
+using static ScoreCriteria;
 
 namespace Mibeza
 {
+    using Status = ScoreCriteria.Status;
     /// <summary>
     /// Analysis panel showing the LLM chat analysis text for the first score criteria the panel
     /// lists.

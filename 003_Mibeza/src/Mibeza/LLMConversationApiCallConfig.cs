@@ -22,12 +22,12 @@ namespace Mibeza
         public List<string> chatInitOverrides = new List<string>();
 
         /// <summary>
-        /// A request type other than NONE and a conversation UI are both needed for the call to be
+        /// A request type other than Unknown and a conversation UI are both needed for the call to be
         /// usable.
         /// </summary>
         public override bool IsValid()
         {
-            return conversationRequestType != LLMConversation.ConversationLLMRequestType.NONE && llmConversationUI != null;
+            return conversationRequestType != LLMConversation.ConversationLLMRequestType.Unknown && llmConversationUI != null;
         }
     }
 }

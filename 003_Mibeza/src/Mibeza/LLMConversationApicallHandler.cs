@@ -2,10 +2,7 @@ using System.Threading.Tasks;
 using UnityEngine;
 using XNode;
 using Mibeza.Activities;
-using Mibeza.Features;
 using Mibeza.LLM;
-using Mibeza.Metrics;
-using Mibeza.Report;
 using Mibeza.Utility;
 
 namespace Mibeza
@@ -34,7 +31,7 @@ namespace Mibeza
         {
             SetState(ActivityState.Running);
 
-            data.llmConversationUI.UpdateButtonStates(exitBtnActive: false, receiveBtnActive: false, helpBtnActive: true);
+            data.llmConversationUI.UpdateButtonStates(exit: false, action: false, helpMe: true);
 
             // regardless of what triggers the request - we need to determine conversation from the mode
             LLMRequestsData currentRequestsData = ScenarioManager.Instance.CurrentScenario.llmRequestsData;

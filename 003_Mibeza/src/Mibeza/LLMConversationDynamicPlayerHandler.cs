@@ -5,10 +5,7 @@ using Assets.App.Scripts.LLM;
 using Mibeza.Activities;
 using Mibeza.Animation;
 using Mibeza.Avatars;
-using Mibeza.Features;
 using Mibeza.LLM;
-using Mibeza.Metrics;
-using Mibeza.Report;
 using Mibeza.Utility;
 using Mibeza.Voice;
 using static Mibeza.Voice.AzureTextToSpeech;
@@ -53,7 +50,7 @@ namespace Mibeza
             // the previous run.
             SetDefaults();
 
-            data.llmConversationUI.UpdateButtonStates(exitBtnActive: false, receiveBtnActive: false, helpBtnActive: true);
+            data.llmConversationUI.UpdateButtonStates(exit: false, action: false, helpMe: true);
 
             await Task.Yield();
 
@@ -135,7 +132,7 @@ namespace Mibeza
                                 new SerializableKeyValuePair("emotion", emotion.ToString()),
                                 new SerializableKeyValuePair("intensity", emotionIntensity)
                             };
-                            replyAudioClip = await TTSService.GenerateAudioClip(text: reply, voiceId: characterInfo.voiceID, parameters, languageCode: AppSettings.CurrentLanguageCode);
+                            replyAudioClip = await TTSService.GenerateAudioClip(text: reply, voiceKey: characterInfo.voiceID, parameters, language: AppSettings.CurrentLanguageCode);
                         }
                         else
                         {
@@ -194,7 +191,7 @@ namespace Mibeza
                 character = characterInfo.avatarName,
                 captions = new List<SpeechPart.Caption>()
                 {
-                    new(reply, spokenDuration: 0),
+                    new(reply, timing: 0),
                 },
                 animations = new List<AvatarDirection>(),
             };
@@ -202,7 +199,7 @@ namespace Mibeza
             // Picks one of three gesture animations at random by avatar gender; Random.Range with
             // an int upper bound excludes that bound.
             string defaultName = AvatarManager.Instance.GetAvatar(characterInfo.avatarName).gender == Gender.Female ? femaleAnimations[Random.Range(0, femaleAnimations.Count)] : maleAnimations[Random.Range(0, maleAnimations.Count)];
-            AvatarDirection avatarDirection = new AvatarDirection(part.character, defaultName, irisTarget: "user", emotion: facialAnimationEmotion, employment: Stances.NoChange);
+            AvatarDirection avatarDirection = new AvatarDirection(part.character, defaultName, lookAt: "user", emotion: facialAnimationEmotion, stance: Stances.NoChange);
             avatarDirection.timeCode = 0f;
             avatarDirection.attractAvatarsAttention = false;
             part.animations.Add(avatarDirection);
@@ -260,7 +257,7 @@ namespace Mibeza
 
         private System.Collections.IEnumerator WaitForAnimationManager(SpeechPart speechPart, TaskCompletionSource<bool> tcs)
         {
-            yield return AnimationManager.Instance.PlayPart(speechPart, useTimeCodes: false, resetFacial: true);
+            yield return AnimationManager.Instance.PlayPart(speechPart);
             // Completes the task only after AnimationManager.PlayPart has finished yielding.
             tcs.SetResult(true);
         }

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using XNode;
 using Mibeza.Activities;
-using Mibeza.Features;
 using Mibeza.UI;
 
 namespace Mibeza
@@ -40,7 +39,7 @@ namespace Mibeza
         {
             SetState(ActivityState.Running);
 
-            data.llmConversationUI.UpdateButtonStates(exitBtnActive: false, receiveBtnActive: false, helpBtnActive: true);
+            data.llmConversationUI.UpdateButtonStates(exit: false, action: false, helpMe: true);
 
             // A listener is added on every run and never removed, so repeated runs stack extra
             // Hide calls on the same button.

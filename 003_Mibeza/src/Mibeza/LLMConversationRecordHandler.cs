@@ -1,13 +1,9 @@
 using System.Threading.Tasks;
 using Mibeza.Activities;
-using Mibeza.Features;
-using Mibeza.Metrics;
-using Mibeza.Report;
 using Mibeza.UI;
 using Mibeza.Utility;
 using UnityEngine;
 using UnityEngine.UI;
-using VRKeyboard.Utils;
 using XNode;
 
 namespace Mibeza
@@ -52,7 +48,7 @@ namespace Mibeza
         {
             SetState(ActivityState.Running);
 
-            data.llmConversationUI.UpdateButtonStates(exitBtnActive: true, receiveBtnActive: true, helpBtnActive: true);
+            data.llmConversationUI.UpdateButtonStates(exit: true, action: true, helpMe: true);
 
             // Resets per-run state because the same instance handles every turn.
             result = "";
@@ -149,7 +145,7 @@ namespace Mibeza
 
             string text = freeformTypeInFormHandler.GetText();
             LLMConversationSequence.userMessage = text;
-            await reportManager.StopCollectingSample(recordedSpeech: text);
+            await reportManager.StopCollectingSample(transcript: text);
             data.llmConversationUI.ShowCanvas(onComplete: null, delay: 0.1f);
 
             // Blank input requests a retry record step instead of a chat request, and nothing goes
@@ -197,7 +193,7 @@ namespace Mibeza
             data.llmConversationUI.UpdateRecordButtonText("dialog/llmConversationUI/record/buttonStart");
             // Spoken input passes an empty string; the transcript is read afterwards from the
             // metrics helper, so it must come after this await.
-            await reportManager.StopCollectingSample(recordedSpeech: "");
+            await reportManager.StopCollectingSample(transcript: "");
 
             LLMConversationSequence.userMessage = reportManager.reportMetricsHelper.GetUserSpokenTranscript();
 

@@ -1,12 +1,12 @@
-using Mibeza.Enums;
 using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static Mibeza.Analytics.ScoreCriteria;
+using static ScoreCriteria;
 
 namespace Mibeza
 {
+    using Status = ScoreCriteria.Status;
     /// <summary>
     /// Analysis panel showing the general LLM feedback text; it has no stat line unless the request
     /// fails.

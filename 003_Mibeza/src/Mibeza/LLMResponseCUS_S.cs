@@ -2,7 +2,6 @@ using System;
 using Newtonsoft.Json;
 using Proyecto26;
 using UnityEngine;
-using Mibeza.StreamingAssets;
 using Mibeza.Utility;
 using Mibeza.LLM;
 

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Proyecto26;
 using UnityEngine;
 using UnityEngine.Networking;
-using Mibeza.StreamingAssets;
 using Mibeza.Utility;
 using Mibeza.LLM;
 

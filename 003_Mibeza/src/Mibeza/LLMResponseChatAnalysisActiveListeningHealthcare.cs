@@ -1,4 +1,3 @@
-using Mibeza.StreamingAssets;
 using Mibeza.Utility;
 using Proyecto26;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Mibeza.StreamingAssets;
 using Mibeza.Utility;
 using Newtonsoft.Json;
 using Proyecto26;

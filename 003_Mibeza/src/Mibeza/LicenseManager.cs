@@ -1,4 +1,3 @@
-using Mibeza.DataSharing;
 using Mibeza.Utility;
 using I2.Loc;
 using Proyecto26;
@@ -115,11 +114,11 @@ namespace Mibeza
         void ShowTimeOutWarningAndReset()
         {
             SystemUIManager.PopupOptions options = new SystemUIManager.PopupOptions(
-                        headline: "", // Not localised until text is translated as well
-                        text: Localisation.GetText("dialog/resetOnTimeoutGuest/text"), // Content requesting translation
-                        okText: Localisation.GetText("OK"),
-                        cancelText: "",
-                        dismissText: ""
+                        title: "", // Not localised until text is translated as well
+                        message: Localisation.GetText("dialog/resetOnTimeoutGuest/text"), // Content requesting translation
+                        button1: Localisation.GetText("OK"),
+                        button2: "",
+                        button3: ""
                     );
 
             // Any button on this popup logs the user out. It has no cancel option.
@@ -182,11 +181,11 @@ namespace Mibeza
             {
                 timedOut = true;
                 SystemUIManager.PopupOptions options = new SystemUIManager.PopupOptions(
-                    headline: "", // Not localised until text is translated as well
-                    text: Localisation.GetText("dialog/resetOnInactivityGuest/text"), // Content requesting translation
-                    okText: Localisation.GetText("OK"),
-                    cancelText: "",
-                    dismissText: ""
+                    title: "", // Not localised until text is translated as well
+                    message: Localisation.GetText("dialog/resetOnInactivityGuest/text"), // Content requesting translation
+                    button1: Localisation.GetText("OK"),
+                    button2: "",
+                    button3: ""
                 );
 
                 SystemUIManager.Show(SystemUIManager.UIType.Standard, options, 0, (int buttonPressed) => LogoutAfterTimeout(), null, false);
@@ -198,11 +197,11 @@ namespace Mibeza
                 // Inactivity timeout. Popup window; close button and ok button restart. Resume button just closes.
                 timedOut = true;
                 SystemUIManager.PopupOptions options = new SystemUIManager.PopupOptions(
-                        headline: "", // Not localised until text is translated as well
-                        text: Localisation.GetText("dialog/resetOnInactivityOption/text"), // Content requesting translation
-                        okText: Localisation.GetText("dialog/resetOnInactivityOption/restartButton"),
-                        cancelText: Localisation.GetText("dialog/resetOnInactivityOption/resumeButton"),
-                        dismissText: ""
+                        title: "", // Not localised until text is translated as well
+                        message: Localisation.GetText("dialog/resetOnInactivityOption/text"), // Content requesting translation
+                        button1: Localisation.GetText("dialog/resetOnInactivityOption/restartButton"),
+                        button2: Localisation.GetText("dialog/resetOnInactivityOption/resumeButton"),
+                        button3: ""
                     );
 
                 SystemUIManager.Show(SystemUIManager.UIType.Standard, options, 0, (int buttonPressed) =>
@@ -325,11 +324,9 @@ namespace Mibeza
                     Debug.LogWarning("Failed retrieving region data: " + ex.Message + " => " + (ex as RequestException)?.Response);
                     Status = ErrorCodes.CodeNotAccepted;
 
-                	// Only the last Unset passes deferSave true. The three removals are meant to
-                	// go out as one save, so keep that flag on the final call.
-                	ConfigManager.Unset("RegionCode", ConfigManager.Layer.Persistent, /* deferSave= */ false);
-                    ConfigManager.Unset("Licensing/endpoint", ConfigManager.Layer.Persistent, /* deferSave= */ false);
-                    ConfigManager.Unset("Licensing/apikey", ConfigManager.Layer.Persistent, /* deferSave= */ true);
+                	ConfigManager.Unset("RegionCode", ConfigManager.Layer.Persistent);
+                    ConfigManager.Unset("Licensing/endpoint", ConfigManager.Layer.Persistent);
+                    ConfigManager.Unset("Licensing/apikey", ConfigManager.Layer.Persistent);
                 });
 
             // Wait until the contact with the server completes

@@ -124,7 +124,7 @@ namespace Mibeza
                 displayPinSpinner = false;
                 yield return codeEntryUI.HideCR();
                 
-                if (licenseManager.Status != LicenseManager.ErrorCodes.Success)
+                if (licenseManager.Status != LicenseManager.ErrorCodes.OK)
                 {
                     yield return ShowError(licenseManager.Status);
                 }
@@ -233,7 +233,7 @@ namespace Mibeza
 
             // These checks are not exclusive: after a UserInvalid or DeviceUnregistered dialog,
             // the reset-option error below is shown as well.
-            if (licenseManager.Status != LicenseManager.ErrorCodes.Success)
+            if (licenseManager.Status != LicenseManager.ErrorCodes.OK)
             {
                 if (licenseManager.Status == LicenseManager.ErrorCodes.UserInvalid)
                 {
@@ -315,7 +315,7 @@ namespace Mibeza
                 {
                     yield return RedeemAccessCode_CR();
 
-                    if (UserProfileManager.Instance.userProfile.userType == UserType.RegularUser && !AppSettings.DemoMode)
+                    if (UserProfileManager.Instance.userProfile.userType == UserProfile.UserType.Enrolled && !AppSettings.DemoMode)
                     {
                         yield return statusDialog.RunCR(
                             Localisation.GetText($"dialog/codeEntry/registerDeviceSuccess/header"),
@@ -379,7 +379,7 @@ namespace Mibeza
                 ConfigManager.Set("session/content", Singleton<IntentLaunchManager>.Instance.GetLaunchModule,
                         ConfigManager.Layer.Volatile);
 
-                if (licenseManager.Status == LicenseManager.ErrorCodes.Success)
+                if (licenseManager.Status == LicenseManager.ErrorCodes.OK)
                     break;
 
                 yield return statusDialog.RunCR(Localisation.GetText($"{LICENSE_LOGINSTOREKEY_ERROR_TEXT_ID}/header"),

@@ -90,7 +90,7 @@ namespace Mibeza
                 ReportingManager.Handler.SignIn(userNameField.text, passwordField.text, context, res =>
                 {
                     waitingForAPICall = false;
-                    if (res == IReporting.ResultCode.Success)
+                    if (res == IReporting.ResultCode.Ok)
                     {
                         // Done
                         loggedIn = true;

@@ -140,7 +140,7 @@ namespace Mibeza
             {
                 BSLogger.Log($"Error setting hard pause state: {e.Message}\n{e.StackTrace}");
                 Time.timeScale = 1;
-                Singleton<StepSequencer>.Instance.ShowUI();
+                Singleton<StepSequencer>.Instance.ShowUI(null);
                 return false;
             }
         }

@@ -21,7 +21,7 @@ namespace Mibeza
             nextPanel = PanelType.Checkpoints;
             // Read once at construction, so a mode change afterwards does not update the back
             // target.
-            previousPanel = (AppSettings.OperationMode == OperationMode.VR) ? PanelType.Series : PanelType.Categories;
+            previousPanel = (AppSettings.Features.VR) ? PanelType.Series : PanelType.Categories;
             this.panelType = panelType;
         }
 	}

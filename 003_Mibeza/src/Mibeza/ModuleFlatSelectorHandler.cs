@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using System;
 using Mibeza.Activities;
-using Mibeza.Assets;
 using Mibeza.Content;
 using UnityEngine;
 using UnityEngine.UI;
@@ -42,7 +41,7 @@ namespace Mibeza
             if (backButton)
             {
                 // Back to Splash is never offered; the button is hidden instead of wired.
-                if(data.previousPanel != PanelType.Splash)
+                if(data.previousPanel != PanelType.None)
                 {
                     backButton.onClick.AddListener(() =>
                     {

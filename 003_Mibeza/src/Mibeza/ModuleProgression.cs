@@ -112,12 +112,12 @@ namespace Mibeza
         /// Gets the progress of a module
         /// </summary>
         /// <returns>The percentage complete of the module</returns>
-        public float Get(string moduleID, string unitID) => GetProgressFor(moduleID, unitID)?.percentageComplete ?? 0f;
+        public float Get(string moduleID, string unitID = null) => GetProgressFor(moduleID, unitID)?.percentageComplete ?? 0f;
 
         /// <summary>
         /// Returns whether the given module has been started
         /// </summary>
-        public bool HasStarted(string moduleID, string unitID)
+        public bool HasStarted(string moduleID, string unitID = null)
         {
             ModuleProgress item = GetProgressFor(moduleID, unitID);
             return item == null ? false : item.percentageComplete > 0;
@@ -126,7 +126,7 @@ namespace Mibeza
         /// <summary>
         /// Returns whether the given module has been completed or not
         /// </summary>
-        public bool HasCompleted(string moduleID, string unitID)
+        public bool HasCompleted(string moduleID, string unitID = null)
         {
             ModuleProgress item = GetProgressFor(moduleID, unitID);
             return item == null ? false : item.Completed;

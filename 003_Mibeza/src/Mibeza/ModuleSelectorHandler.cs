@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using System;
 using Mibeza.Activities;
-using Mibeza.Assets;
 using Mibeza.Content;
 using UnityEngine;
 using UnityEngine.UI;

@@ -73,7 +73,7 @@ namespace Mibeza
         private bool skip;
         private bool outOfLivesPauseUIOpen;
         private Script script;
-        private Task task;
+        private CoroutineTask task;
         private ObservationRound currentObservationRound;
         private PopupUI observationUI;
         private bool forward;
@@ -507,7 +507,7 @@ namespace Mibeza
                 yield return screenFade.FadeOutCR(0.5f);
                 playerRig.SwitchToAvatarsPoV(userAvatar, PlayerRig.PoVMode.Embodied);
                 if(currentObservationRound.reframeAvatarsAfterReplay)
-                     cameraController?.FrameAvatarsUsingFOV(avatarManager.GetActiveAvatars());
+                     cameraController?.FrameAvatarsUsingFOV(avatarManager.GetActiveAvatars(), false);
                 Singleton<CameraDirector>.Instance.PlayCameraInstruction(script.startCameraInstruction);
                 ResetCharacters();
                 yield return screenFade.FadeInCR(0.5f);
@@ -557,7 +557,7 @@ namespace Mibeza
 
                 GameObject livesCounter = observationRoundUI.gameObject.Find("Lives Counter");
 
-                if (currentObservationRound.categorisedOptions.popupDisplayOptions == CategorisedUIOptions.PopupDisplayOptions.Icon)
+                if (currentObservationRound.categorisedOptions.popupDisplayOptions == ObservationRound.PopupDisplayOptions.Icon)
                 {
                     textLayout.SetActive(false);
 
@@ -647,7 +647,7 @@ namespace Mibeza
                 forward = false;
                 rewind = false;
 
-                task = new Task(Singleton<AnimationManager>.Instance.PlayPart(part, !script.ignoreCameraDirections, null));
+                task = new CoroutineTask(Singleton<AnimationManager>.Instance.PlayPart(part, !script.ignoreCameraDirections, null));
 
                 if (outOfLivesPauseUIOpen)
                 {
@@ -1100,7 +1100,7 @@ namespace Mibeza
                                 yield return screenFade.FadeOutCR(0.5f);
                                 playerRig.SwitchToAvatarsPoV(avatarManager.GetUserAvatar(), PlayerRig.PoVMode.Embodied);
                                 if (currentObservationRound.reframeAvatarsAfterReplay)
-                                     cameraController?.FrameAvatarsUsingFOV(avatarManager.GetActiveAvatars());
+                                     cameraController?.FrameAvatarsUsingFOV(avatarManager.GetActiveAvatars(), false);
                                 yield return screenFade.FadeInCR(0.5f);
                             }
                         }

@@ -4,6 +4,7 @@ using System.Linq;
 using Mibeza.LLM;
 using Mibeza.Utility;
 using UnityEngine;
+using Math = System.Math;
 
 namespace Mibeza
 {

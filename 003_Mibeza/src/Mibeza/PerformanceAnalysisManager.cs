@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mibeza.Utility;
-using Mibeza.Utility.NetworkManagement;
 using Mibeza.VR;
 using Microsoft.CognitiveServices.Speech;
 using Newtonsoft.Json;

@@ -5,6 +5,7 @@ using Mibeza.Animation;
 using Mibeza.Utility;
 using UnityEngine;
 using UnityEngine.UI;
+using Mibeza.Avatars;
 
 namespace Mibeza
 {

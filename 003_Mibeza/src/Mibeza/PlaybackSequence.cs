@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Mibeza.UI;
-using Mibeza.Actions;
 using Mibeza.VR;
 using Mibeza.Avatars;
 using Mibeza.Utility;

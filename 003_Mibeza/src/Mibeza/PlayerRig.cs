@@ -5,6 +5,7 @@ using Mibeza.Avatars;
 using Mibeza.VR;
 using Mibeza.Audio;
 using Mibeza.Utility;
+using Avatar = Mibeza.Avatars.Avatar;
 
 namespace Mibeza
 {

@@ -1,4 +1,3 @@
-using Mibeza.PostSession;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

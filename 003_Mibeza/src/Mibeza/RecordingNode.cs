@@ -60,7 +60,7 @@ namespace Mibeza
             recordingSequence.immediateStart = immediateStart;
             recordingSequence.autoStop = autoStop;
             recordingSequence.maxSilence = maxSilence;
-            recordingSequence.normalizeMode = normalizeMode;
+            recordingSequence.normalizeMode = (RecordingSequence.NormalizeMode)normalizeMode;
             recordingSequence.skipCountdown = skipCountdown;
             recordingSequence.disableUI = disableUI;
 

@@ -65,7 +65,7 @@ namespace Mibeza
             for (var i = 0; i < itemHolder.childCount; i++)
             {
                 var canvasGroup = itemHolder.GetChild(i).GetComponent<CanvasGroup>();
-                Sequence st = DOTween.Sequence();
+                DG.Tweening.Sequence st = DOTween.Sequence();
                 st.Append(canvasGroup.DOFade(1f, 0.3f));
 
                 if (lastDelay > 0f)
@@ -99,7 +99,7 @@ namespace Mibeza
             for (var i = itemHolder.childCount - 1; i >= 0; i--)
             {
                 var canvasGroup = itemHolder.GetChild(i).GetComponent<CanvasGroup>();
-                Sequence st = DOTween.Sequence();
+                DG.Tweening.Sequence st = DOTween.Sequence();
                 st.Append(canvasGroup.DOFade(0f, 0.3f));
 
                 if (lastDelay > 0f)

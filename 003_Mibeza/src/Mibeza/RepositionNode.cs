@@ -26,7 +26,7 @@ namespace Mibeza
             {
                 // If the avatar manager is missing the whole call is skipped, but a null avatar or
                 // seat from the lookups is not checked.
-                Singleton<AvatarManager>.Instance?.GetAvatar(reposition.avatar, streamPrefab: true).PlaceInSeat(Singleton<EnvironmentManager>.Instance.GetSeat(reposition.newSeat));
+                Singleton<AvatarManager>.Instance?.GetAvatar(reposition.avatar).PlaceInSeat(Singleton<EnvironmentManager>.Instance.GetSeat(reposition.newSeat));
             }
             OnExit();
         }

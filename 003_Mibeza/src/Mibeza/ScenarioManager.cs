@@ -544,7 +544,7 @@ namespace Mibeza
                 ReportingManager.Handler.StartSession(launchSettings.scenario.ID,
                     (r) =>
                     {
-                        if (r != IReporting.ResultCode.Success)
+                        if (r != IReporting.ResultCode.Ok)
                         {
                             Debug.LogError("ReportingManager StartSession failed");
                         }

@@ -289,7 +289,7 @@ namespace Mibeza
 		{
 			if (updatingUI) return;
 			// prevent the unassigned entry from setting emotion to neutral in the animation data
-			if (emotion == Emotions.Unassigned) return;
+			if (emotion == Emotions.NoChange) return;
             
 			if (CurrentDirection == null)
 				CurrentPart.animations.Add(new AvatarDirection(""));
@@ -300,7 +300,7 @@ namespace Mibeza
 		{
 			if (updatingUI) return;
 			// prevent the unassigned entry from setting stance to neutral in the animation data
-			if (stance == Stances.Unassigned) return;
+			if (stance == Stances.NoChange) return;
 			
 			if (CurrentDirection == null)
 				CurrentPart.animations.Add(new AvatarDirection(""));

@@ -259,8 +259,8 @@ namespace Mibeza
         }
 
         /// <summary>
-        /// Only complete checkpoints count. Cumulative entries add up and other entries raise the
-        /// total to at least their value. Example: cumulative 20 and 30, then one other at 40, give
+        /// Only complete checkpoints count. Relative entries add up and other entries raise the
+        /// total to at least their value. Example: relative 20 and 30, then one other at 40, give
         /// 50; in the reverse order, 40 plus 20 plus 30 gives 90.
         /// </summary>
         public float PercentageComplete()
@@ -276,7 +276,7 @@ namespace Mibeza
             {
                 if (checkpoint.complete)
                 {
-                    if (checkpoint.percentageType == PercentageType.Cumulative)
+                    if (checkpoint.percentageType == PercentageType.Relative)
                     {
                         percentage += checkpoint.modulePercentage;
                     }

@@ -26,7 +26,7 @@ namespace Mibeza
 
             // Only acceptances are reported, and only inside a session.
             if (Singleton<ScenarioManager>.Instance.currentSession != null && state)
-                ReportingManager.Handler?.PostEvent(ReportingEvents.Verbs.Accepted, agreementKey);
+                ReportingManager.Handler?.PostEvent(ReportingEvents.Verbs.Accepted, agreementKey, null);
             
             OnExit("exit");
         }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Mibeza.UI;
 using UnityEngine;
+using Mibeza.Utility;
 
 namespace Mibeza
 {

@@ -1,5 +1,4 @@
 using System.Collections;
-using Mibeza.Analytics;
 using Mibeza.UI;
 using Mibeza.Utility;
 using Sirenix.OdinInspector;

@@ -19,7 +19,7 @@ namespace Mibeza
             
             if (scenarioManager.currentSession != null)
             {
-                ReportingManager.Handler.CompleteSession(scenarioManager.currentSession.ID);
+                ReportingManager.Handler.CompleteSession(scenarioManager.currentSession.ID, null);
                 scenarioManager.LeaveCurrentSession(true);
             }
 

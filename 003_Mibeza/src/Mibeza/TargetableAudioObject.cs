@@ -1,6 +1,5 @@
 using DG.Tweening;
 using System;
-using Mibeza.Events;
 using UnityEngine;
 
 namespace Mibeza

@@ -1,5 +1,4 @@
 using Mibeza.Audio;
-using Mibeza.Events;
 using Mibeza.Utility;
 using System;
 using UnityEngine;

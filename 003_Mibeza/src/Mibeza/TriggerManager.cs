@@ -1,4 +1,3 @@
-using Mibeza.Data;
 using Mibeza.Utility;
 using JetBrains.Annotations;
 using System;

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using Mibeza.Data;
-using Mibeza.Database;
 using Mibeza.Utility;
 using System;
-using Mibeza.UserManagement;
 
 namespace Mibeza
 {

@@ -188,7 +188,7 @@ namespace Mibeza
 					languages = vp.language.Split(',').Select(l => l.Trim()).ToArray(),
 					providerId = vp.providerId,
 					emotions = vp.emotions.Split(',').Select(e => e.Trim()).ToArray(),
-					config = vp.providerId == TTSProvider.MicrosoftAzure
+					config = vp.providerId == TTSProvider.Azure
 						? CreateAzureConfig(vp.configKey, azureVoiceConfigs)
 						: null
 				})

@@ -121,7 +121,7 @@ namespace Mibeza
 
         private void DealWithShortcutRequest(ShortcutController.ControlEvent control)
         {
-            if (control == ShortcutController.ControlEvent.AdvanceSequence) skipUsed = true;
+            if (control == ShortcutController.ControlEvent.SkipNode) skipUsed = true;
         }
 
         /// <summary>

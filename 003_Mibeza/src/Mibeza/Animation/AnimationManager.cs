@@ -54,7 +54,7 @@ namespace Mibeza.Animation
 		/// <summary>
 		/// The token to allow interruption and resuming of a Task when playing a ScriptSection.
 		/// </summary>
-		private Task playTask;
+		private CoroutineTask playTask;
 		
 		readonly string PauseClipID = "PAUSE";
 
@@ -111,7 +111,7 @@ namespace Mibeza.Animation
 			
 			AudioClip audio = null;
 
-			if (part.audioType == SpeechPart.AudioTypes.Default)
+			if (part.audioType == SpeechPart.AudioTypes.Reference)
 			{
 				// If several entries share the language, the last one wins.
 				foreach (var sa in part.scriptAudio)
@@ -250,7 +250,7 @@ namespace Mibeza.Animation
 				{
 					playTask.Stop();
 				}
-				playTask = new Task(PlayPart(part, true, null, partStartTime, false));
+				playTask = new CoroutineTask(PlayPart(part, true, null, partStartTime, false));
 				// A start time applies only to the first part played. Later parts and replays
 				// start at 0.
 				partStartTime = 0f; 

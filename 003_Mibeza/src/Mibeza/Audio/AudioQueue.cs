@@ -94,11 +94,10 @@ namespace Mibeza.Audio
                     switch (current.State)
                     {
                         // A new head is started on the frame after it becomes current.
-                        case AudioInstance.Status.Init:
+                        case AudioInstance.Status.Waiting:
                             current.Play();
                             break;
                         case AudioInstance.Status.Stopped:
-                        case AudioInstance.Status.Finished:
                             queue.Dequeue();
 
                             // Assign new current

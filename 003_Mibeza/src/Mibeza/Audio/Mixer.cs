@@ -4,6 +4,7 @@ using Mibeza.Utility;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Audio;
+using Debug = UnityEngine.Debug;
 
 namespace Mibeza.Audio
 {

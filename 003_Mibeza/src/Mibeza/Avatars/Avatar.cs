@@ -564,7 +564,7 @@ namespace Mibeza.Avatars
             }
 
             // Once embodied, lips follow the microphone instead of the avatar's own voice.
-            lipSync.inputSource = state ? SpeechBlend.InputSource.MICROPHONE : SpeechBlend.InputSource.VOICESOURCE;
+            lipSync.inputSource = state ? SpeechBlend.InputSource.Microphone : SpeechBlend.InputSource.AudioSource;
         }
 
         private void SetExclusiveRenderState( bool state )
@@ -751,8 +751,8 @@ namespace Mibeza.Avatars
 
         public void SetBodyStance( Stances stance )
         {
-            // None is ignored, so the current stance is kept.
-            if( stance != Stances.None )
+            // NoChange is ignored, so the current stance is kept.
+            if( stance != Stances.NoChange )
             {
                 currentStance = stance;
             }

@@ -1,13 +1,11 @@
 using UnityEngine;
 using Mibeza.Avatars;
 using System;
-using Mibeza.AI;
 using System.Linq;
 
 using Debug = UnityEngine.Debug;
 using Sirenix.OdinInspector;
 using UnityEngine.Serialization;
-using Mibeza.Extensions;
 using Mibeza.Utility;
 using Mibeza.VR;
 
@@ -76,8 +74,8 @@ namespace Mibeza.Avatars
                     clonedUpdatedDirection.timeCode = d.timeCode;
                     clonedUpdatedDirection.subject = d.subject;
                     clonedUpdatedDirection.animation = d.animation;
-                    if (d.emotion != Emotions.None) clonedUpdatedDirection.emotion = d.emotion;
-                    if (d.stance != Stances.Default) clonedUpdatedDirection.stance = d.stance; 
+                    if (d.emotion != Emotions.NoChange) clonedUpdatedDirection.emotion = d.emotion;
+                    if (d.stance != Stances.NoChange) clonedUpdatedDirection.stance = d.stance; 
                     // A null lookAt also counts as set here and overwrites the carried value; only
                     // an empty string is skipped.
                     if (d.lookAt != "") clonedUpdatedDirection.lookAt = d.lookAt;
@@ -167,7 +165,7 @@ namespace Mibeza.Avatars
 		        // is never reached.
 		        if (direction.lookAt == Ahead)
 		        {
-			        subject.LookAt(null); //look straight ahead.
+			        subject.LookAt((Transform)null); //look straight ahead.
 		        }
 		        else
 		        {

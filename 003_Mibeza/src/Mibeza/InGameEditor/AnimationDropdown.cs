@@ -14,8 +14,8 @@ namespace Mibeza.InGameEditor
             get => currentStanceFilter;
             set
             {
-                // None is rejected, so the filter keeps its previous value.
-                if (value == Stances.None) return;
+                // NoChange is rejected, so the filter keeps its previous value.
+                if (value == Stances.NoChange) return;
                 currentStanceFilter = value;
                 // Repopulates only when a set is assigned; before Awake, dropdown is null and this
                 // would throw.

@@ -54,7 +54,7 @@ namespace Mibeza.InGameEditor
                 // include an empty entry and gaze targets.
                 if (linkedAnimationDropdown && editor)
                 {
-                    var avatar = avatarManager.GetAvatar(dropdown.options[dropdown.value].text, ignoreErrors : true);
+                    var avatar = avatarManager.GetAvatar(dropdown.options[dropdown.value].text, errorOnNotFound: false);
                     linkedAnimationDropdown.AnimationSet = avatar.animationSet;
                 }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Mibeza.Dialogue;
 using Mibeza.Utility;
 using UnityEngine;
 

@@ -8,6 +8,7 @@ using UnityEngine.UI;
 using CurvedUI;
 using Mibeza.Audio;
 using Mibeza.UI;
+using Mibeza.Utility;
 
 namespace Mibeza.UI {
 

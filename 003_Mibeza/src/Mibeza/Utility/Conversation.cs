@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Mibeza.Resources.Scriptables;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,5 +1,3 @@
-using Mibeza.DependencyInjection;
-using Mibeza.Resources.Scriptables;
 using UnityEngine;
 
 namespace Mibeza.Utility

@@ -2,6 +2,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.Audio;
 using System;
+using DG.Tweening;
 
 namespace Mibeza.Utility
 {

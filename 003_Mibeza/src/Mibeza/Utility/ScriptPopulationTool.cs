@@ -1,4 +1,3 @@
-using Mibeza.Slippin_Slidin.Scripts;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Serialization;

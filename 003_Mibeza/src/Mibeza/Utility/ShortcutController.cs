@@ -1,4 +1,3 @@
-using Mibeza.Content.Step;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

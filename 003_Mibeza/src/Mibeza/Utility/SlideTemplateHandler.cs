@@ -1,6 +1,3 @@
-using Mibeza.Slippin_Slidin.Core;
-using Mibeza.Slippin_Slidin.Scripts;
-using Mibeza.Slippin_Slidin.Scripts.Models;
 using Sirenix.OdinInspector;
 using UnityEngine;
 

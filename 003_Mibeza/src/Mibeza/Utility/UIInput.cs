@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Mibeza.Localisation;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -103,19 +102,19 @@ namespace Mibeza.Utility
 
             // Uses the localised phrase under speech_buttons/ when one exists, otherwise the
             // cleaned key itself.
-            string textPhrase = string.IsNullOrEmpty(Mibeza.Localisation.Localisation.GetText(
+            string textPhrase = string.IsNullOrEmpty(Mibeza.Localisation.GetText(
                 $"{SPEECH_BUTTON_TAB}{phraseKey}", true))
                 ? phraseKey
-                : Mibeza.Localisation.Localisation.GetText($"{SPEECH_BUTTON_TAB}{phraseKey}", true);
+                : Mibeza.Localisation.GetText($"{SPEECH_BUTTON_TAB}{phraseKey}", true);
 
 
             // A button with no phrase is spoken by its number, localised if an entry exists.
             if (string.IsNullOrEmpty(textPhrase))
             {
-                textPhrase = string.IsNullOrEmpty(Mibeza.Localisation.Localisation.GetText(
+                textPhrase = string.IsNullOrEmpty(Mibeza.Localisation.GetText(
                     $"{SPEECH_BUTTON_TAB}{emptyPhraseCount.ToString()}", true))
                     ? emptyPhraseCount.ToString()
-                    : Mibeza.Localisation.Localisation.GetText($"{SPEECH_BUTTON_TAB}{emptyPhraseCount.ToString()}",
+                    : Mibeza.Localisation.GetText($"{SPEECH_BUTTON_TAB}{emptyPhraseCount.ToString()}",
                         true);
                 emptyPhraseCount++;
             }
@@ -147,10 +146,10 @@ namespace Mibeza.Utility
 
             if (buttonInfo != null)
             {
-                string textPhrase = string.IsNullOrEmpty(Mibeza.Localisation.Localisation.GetText(
+                string textPhrase = string.IsNullOrEmpty(Mibeza.Localisation.GetText(
                     $"{SPEECH_BUTTON_TAB}{phraseKey}", true))
                     ? phraseKey
-                    : Mibeza.Localisation.Localisation.GetText($"{SPEECH_BUTTON_TAB}{phraseKey}", true);
+                    : Mibeza.Localisation.GetText($"{SPEECH_BUTTON_TAB}{phraseKey}", true);
 
                 buttonInfo.phraseKey = textPhrase;
 

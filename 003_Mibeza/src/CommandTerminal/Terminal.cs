@@ -1,0 +1,32 @@
+// Stand-in for CommandTerminal's Terminal: holds the shell and the open/closed state; registers the [RegisterCommand] methods on Awake.
+using UnityEngine;
+
+namespace CommandTerminal
+{
+    public class Terminal : MonoBehaviour
+    {
+        /// <summary>
+        /// Exists before any terminal does, so commands can be added at any time.
+        /// </summary>
+        public static CommandShell Shell { get; } = new CommandShell();
+
+        public bool initial_open;
+
+        public TerminalState State { get; private set; }
+
+        /// <summary>
+        /// The default state is the closed one.
+        /// </summary>
+        public bool IsClosed => State == default(TerminalState);
+
+        public void SetState(TerminalState new_state)
+        {
+            State = new_state;
+        }
+
+        private void Awake()
+        {
+            Shell.RegisterCommands();
+        }
+    }
+}

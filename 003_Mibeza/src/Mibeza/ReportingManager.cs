@@ -1,0 +1,16 @@
+namespace Mibeza
+{
+    /// <summary>
+    /// Holds the reporting back end that the app registers at start (e.g. FENRATRAReporting);
+    /// Handler is null until then, so callers use Handler?.
+    /// </summary>
+    public static class ReportingManager
+    {
+        public static IReporting Handler { get; private set; }
+
+        public static void RegisterHandler(IReporting handler)
+        {
+            Handler = handler;
+        }
+    }
+}

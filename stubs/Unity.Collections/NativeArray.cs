@@ -1,0 +1,76 @@
+// Stand-in for Unity.Collections' NativeArray (engine stand-in): a managed array behind the native-array surface.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Unity.Collections
+{
+    public enum Allocator
+    {
+        Invalid,
+        None,
+        Temp,
+        TempJob,
+        Persistent
+    }
+
+    public enum NativeArrayOptions
+    {
+        UninitializedMemory,
+        ClearMemory
+    }
+
+    public struct NativeArray<T> : IDisposable, IEnumerable<T> where T : struct
+    {
+        T[] m_Array;
+
+        public NativeArray(int length, Allocator allocator, NativeArrayOptions options = NativeArrayOptions.ClearMemory)
+        {
+            m_Array = new T[length];
+        }
+
+        public NativeArray(T[] array, Allocator allocator)
+        {
+            m_Array = (T[])array.Clone();
+        }
+
+        public int Length => m_Array?.Length ?? 0;
+        public bool IsCreated => m_Array != null;
+
+        public T this[int index]
+        {
+            get { return m_Array[index]; }
+            set { m_Array[index] = value; }
+        }
+
+        public void CopyFrom(T[] array)
+        {
+            Array.Copy(array, m_Array, Length);
+        }
+
+        public void CopyTo(T[] array)
+        {
+            Array.Copy(m_Array, array, Length);
+        }
+
+        public T[] ToArray()
+        {
+            return (T[])m_Array.Clone();
+        }
+
+        public void Dispose()
+        {
+            m_Array = null;
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            return ((IEnumerable<T>)m_Array).GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+}

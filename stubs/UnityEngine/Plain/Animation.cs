@@ -1,0 +1,134 @@
+// Stand-in for UnityEngine's Animator and animation assets (engine stand-in): parameters and the last played state are kept by name hash, nothing animates.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorCullingMode
+    {
+        AlwaysAnimate = 0,
+        CullUpdateTransforms = 1,
+        CullCompletely = 2
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
+        readonly Dictionary<int, int> layerStates = new Dictionary<int, int>();
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public AnimatorCullingMode cullingMode { get; set; }
+        public float speed { get; set; } = 1f;
+        public bool keepAnimatorStateOnDisable { get; set; }
+
+        // FNV-1a over the name's characters: a fixed id per name, the same in every run.
+        public static int StringToHash(string name)
+        {
+            unchecked
+            {
+                uint h = 2166136261;
+                foreach (char c in name) h = (h ^ c) * 16777619;
+                return (int)h;
+            }
+        }
+
+        T Get<T>(int id) => parameters.TryGetValue(id, out object v) && v is T t ? t : default;
+
+        public void SetFloat(string name, float value) => parameters[StringToHash(name)] = value;
+        public void SetFloat(int id, float value) => parameters[id] = value;
+        public float GetFloat(string name) => Get<float>(StringToHash(name));
+        public float GetFloat(int id) => Get<float>(id);
+        public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
+        public void SetBool(int id, bool value) => parameters[id] = value;
+        public bool GetBool(string name) => Get<bool>(StringToHash(name));
+        public bool GetBool(int id) => Get<bool>(id);
+        public void SetInteger(string name, int value) => parameters[StringToHash(name)] = value;
+        public void SetInteger(int id, int value) => parameters[id] = value;
+
+        // A trigger stays set until reset (no state machine consumes it).
+        public void SetTrigger(string name) => parameters[StringToHash(name)] = true;
+        public void SetTrigger(int id) => parameters[id] = true;
+        public void ResetTrigger(string name) => parameters[StringToHash(name)] = false;
+        public void ResetTrigger(int id) => parameters[id] = false;
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
+
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            layerStates[layer < 0 ? 0 : layer] = stateNameHash;
+        }
+
+        // No controller data: layers are unknown.
+        public int GetLayerIndex(string layerName) => -1;
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo(layerStates.TryGetValue(layerIndex, out int hash) ? hash : 0);
+        }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        readonly int hash;
+
+        internal AnimatorStateInfo(int hash)
+        {
+            this.hash = hash;
+        }
+
+
+        public bool IsName(string name) => hash != 0 && Animator.StringToHash(name) == hash;
+    }
+
+    public class Motion : Object
+    {
+    }
+
+    public class AnimationClip : Motion
+    {
+        public float length { get; set; }
+        public bool isLooping { get; set; }
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+        public virtual AnimationClip[] animationClips => new AnimationClip[0];
+    }
+
+    public class AnimatorOverrideController : RuntimeAnimatorController
+    {
+        readonly Dictionary<AnimationClip, AnimationClip> overrides = new Dictionary<AnimationClip, AnimationClip>();
+
+        public AnimatorOverrideController()
+        {
+        }
+
+        public AnimatorOverrideController(RuntimeAnimatorController controller)
+        {
+            runtimeAnimatorController = controller;
+        }
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
+        public override AnimationClip[] animationClips => runtimeAnimatorController != null ? runtimeAnimatorController.animationClips : new AnimationClip[0];
+
+        public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides)
+        {
+            foreach (KeyValuePair<AnimationClip, AnimationClip> pair in overrides)
+            {
+                if (pair.Key != null) this.overrides[pair.Key] = pair.Value;
+            }
+        }
+    }
+}
+
+// The program imports this namespace without using a type from it; this is one of its types, so the import resolves.
+namespace UnityEngine.Animations
+{
+    public enum Axis
+    {
+        None = 0,
+        X = 1,
+        Y = 2,
+        Z = 4
+    }
+}

@@ -1,0 +1,253 @@
+// Stand-in for UnityEngine.SceneManagement (engine stand-in): a record of loaded scenes and their events; no scene content is loaded.
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode
+    {
+        Single,
+        Additive
+    }
+
+    public struct Scene
+    {
+        internal int m_Handle;
+
+        internal Scene(int handle)
+        {
+            m_Handle = handle;
+        }
+
+        public string name => SceneManager.Find(m_Handle)?.name;
+        public int buildIndex => SceneManager.Find(m_Handle)?.buildIndex ?? -1;
+        public bool isLoaded => SceneManager.Find(m_Handle) != null;
+
+        public bool IsValid()
+        {
+            return SceneManager.Find(m_Handle) != null;
+        }
+
+        public GameObject[] GetRootGameObjects()
+        {
+            return SceneManager.Roots(m_Handle);
+        }
+
+        public static bool operator ==(Scene a, Scene b)
+        {
+            return a.m_Handle == b.m_Handle;
+        }
+
+        public static bool operator !=(Scene a, Scene b)
+        {
+            return a.m_Handle != b.m_Handle;
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is Scene s && s.m_Handle == m_Handle;
+        }
+
+        public override int GetHashCode()
+        {
+            return m_Handle;
+        }
+    }
+
+    public static class SceneManager
+    {
+        internal class Record
+        {
+            public int handle;
+            public string name;
+            public int buildIndex;
+        }
+
+        static readonly List<Record> s_Loaded = new List<Record> { new Record { handle = 1, name = "Main", buildIndex = 0 } };
+        static readonly Dictionary<GameObject, int> s_Moved = new Dictionary<GameObject, int>();
+        static int s_NextHandle = 2;
+        static int s_Active = 1;
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
+
+        public static int sceneCount => s_Loaded.Count;
+
+        internal static Record Find(int handle)
+        {
+            return s_Loaded.Find(r => r.handle == handle);
+        }
+
+        internal static GameObject[] Roots(int handle)
+        {
+            List<GameObject> roots = new List<GameObject>();
+            if (Find(handle) == null)
+            {
+                return roots.ToArray();
+            }
+            foreach (GameObject go in Object.FindObjectsOfType<GameObject>(true))
+            {
+                if (go.transform.parent == null && !go.m_DontDestroy && (s_Moved.TryGetValue(go, out int h) ? h : s_Active) == handle)
+                {
+                    roots.Add(go);
+                }
+            }
+            return roots.ToArray();
+        }
+
+        public static Scene GetActiveScene()
+        {
+            return new Scene(s_Active);
+        }
+
+        public static bool SetActiveScene(Scene scene)
+        {
+            if (!scene.IsValid())
+            {
+                return false;
+            }
+            Scene previous = GetActiveScene();
+            s_Active = scene.m_Handle;
+            if (previous != scene)
+            {
+                activeSceneChanged?.Invoke(previous, scene);
+            }
+            return true;
+        }
+
+        public static Scene GetSceneAt(int index)
+        {
+            return new Scene(s_Loaded[index].handle);
+        }
+
+        public static Scene GetSceneByName(string name)
+        {
+            Record r = s_Loaded.Find(x => x.name == name);
+            return new Scene(r?.handle ?? 0);
+        }
+
+        public static Scene GetSceneByBuildIndex(int buildIndex)
+        {
+            Record r = s_Loaded.Find(x => x.buildIndex == buildIndex);
+            return new Scene(r?.handle ?? 0);
+        }
+
+        public static void LoadScene(string sceneName)
+        {
+            LoadScene(sceneName, LoadSceneMode.Single);
+        }
+
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            Load(sceneName, sceneName == "Main" ? 0 : -1, mode);
+        }
+
+        public static void LoadScene(int sceneBuildIndex)
+        {
+            LoadScene(sceneBuildIndex, LoadSceneMode.Single);
+        }
+
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
+        {
+            Load(sceneBuildIndex == 0 ? "Main" : "Scene" + sceneBuildIndex, sceneBuildIndex, mode);
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName)
+        {
+            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            LoadScene(sceneName, mode);
+            return Done();
+        }
+
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
+        {
+            LoadScene(sceneBuildIndex, mode);
+            return Done();
+        }
+
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        {
+            Unload(Find(scene.m_Handle));
+            return Done();
+        }
+
+        public static AsyncOperation UnloadSceneAsync(string sceneName)
+        {
+            return UnloadSceneAsync(GetSceneByName(sceneName));
+        }
+
+        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)
+        {
+            return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
+        }
+
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            if (go != null && scene.IsValid())
+            {
+                s_Moved[go] = scene.m_Handle;
+            }
+        }
+
+        // Stand-in only: a scene loaded by Addressables.LoadSceneAsync is recorded the same way.
+        internal static Scene Load(string name, int buildIndex, LoadSceneMode mode)
+        {
+            if (mode == LoadSceneMode.Single)
+            {
+                foreach (Record old in s_Loaded.ToArray())
+                {
+                    Unload(old);
+                }
+            }
+            Record r = new Record { handle = s_NextHandle++, name = name, buildIndex = buildIndex };
+            s_Loaded.Add(r);
+            Scene scene = new Scene(r.handle);
+            if (mode == LoadSceneMode.Single)
+            {
+                SetActiveScene(scene);
+            }
+            sceneLoaded?.Invoke(scene, mode);
+            return scene;
+        }
+
+        static void Unload(Record r)
+        {
+            if (r == null)
+            {
+                return;
+            }
+            Scene scene = new Scene(r.handle);
+            s_Loaded.Remove(r);
+            foreach (KeyValuePair<GameObject, int> moved in new List<KeyValuePair<GameObject, int>>(s_Moved))
+            {
+                if (moved.Value == r.handle)
+                {
+                    s_Moved.Remove(moved.Key);
+                }
+            }
+            if (s_Active == r.handle && s_Loaded.Count > 0)
+            {
+                s_Active = s_Loaded[0].handle;
+            }
+            sceneUnloaded?.Invoke(scene);
+        }
+
+        static AsyncOperation Done()
+        {
+            return new DoneOperation();
+        }
+
+        sealed class DoneOperation : AsyncOperation
+        {
+            public DoneOperation()
+            {
+                SetDone();
+            }
+        }
+    }
+}

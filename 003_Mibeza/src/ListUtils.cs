@@ -20,6 +20,13 @@ public static class ListUtils
             list[n] = value;  
         }  
     }
+
+    public static string Shuffle(this string text)
+    {
+        char[] letters = text.ToCharArray();
+        letters.Shuffle();
+        return new string(letters);
+    }
     
     /// <summary>
     /// Every item, including the last, is followed by ", "; an empty list gives an empty string.

@@ -330,7 +330,7 @@ public class ScreenReaderManager : MonoBehaviour, ICommand
 
         PostSynthesizeRequest data = new PostSynthesizeRequest()
         {
-            audioConfig = new AudioConfig()
+            audioConfig = new PostSynthesizeRequest.AudioConfig()
             {
                 audioEncoding = AudioEncoding.LINEAR16,
                 pitch = 0.0,

@@ -17,6 +17,7 @@ using System;
 using Newtonsoft.Json;
 using System.Linq;
 using Avatar = Mibeza.Avatars.Avatar;
+using UserAvatar = Mibeza.Avatars.Avatar;
 
 
 namespace Mibeza

@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Unity.Services.Authentication;
 using Unity.Services.Core;
+using static Mibeza.VoiceBankHandler;
 
 namespace Mibeza
 {

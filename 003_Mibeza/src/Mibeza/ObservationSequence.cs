@@ -1106,7 +1106,7 @@ namespace Mibeza
                         }
 
                         skip = true;
-                        this.Back();
+                        nodeOwner?.OnBack();
                         ResetAvatarsToWaitingState();
                         Singleton<AnimationManager>.Instance.Interrupt();
                         MenuActions.SetSoftPauseState(false);

@@ -31,6 +31,7 @@ namespace UnityEngine
         double m_Offset;
         double m_AnchorTime;
         double m_EndTime = double.MaxValue;
+        double m_OneShotEnd;
         float m_Pitch = 1f;
 
         public AudioClip clip
@@ -70,7 +71,7 @@ namespace UnityEngine
             get
             {
                 Refresh();
-                return m_State == State.Playing;
+                return m_State == State.Playing || Now < m_OneShotEnd;
             }
         }
 
@@ -125,11 +126,9 @@ namespace UnityEngine
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
-            if (m_State != State.Playing && clip != null)
+            if (clip != null)
             {
-                m_Clip = clip;
-                m_Offset = 0;
-                Begin(Now);
+                m_OneShotEnd = Math.Max(m_OneShotEnd, Now + clip.length);
             }
         }
 
@@ -137,11 +136,13 @@ namespace UnityEngine
         {
             m_State = State.Stopped;
             m_Offset = 0;
+            m_OneShotEnd = 0;
         }
 
         public void Pause()
         {
-            if (isPlaying)
+            Refresh();
+            if (m_State == State.Playing)
             {
                 m_Offset = Math.Max(0, Position());
                 m_State = State.Paused;
@@ -224,7 +225,8 @@ namespace UnityEngine
             double t = Position();
             if (Now >= m_EndTime || m_Clip == null || (!loop && t >= length))
             {
-                Stop();
+                m_State = State.Stopped;
+                m_Offset = 0;
             }
             else if (loop && length > 0 && t >= length)
             {

@@ -33,10 +33,6 @@ namespace UnityEngine
             return default;
         }
 
-        public void Call(string methodName, params object[] args)
-        {
-        }
-
         public T GetStatic<T>(string fieldName)
         {
             return default;

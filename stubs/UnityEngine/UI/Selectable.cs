@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's selectables (engine stand-in): values and events are real (Button clicks, Toggle and slider values), nothing is drawn.
+// Stand-in for UnityEngine.UI's selectables (engine stand-in): values and events are real (Button clicks, Toggle values, selection), nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

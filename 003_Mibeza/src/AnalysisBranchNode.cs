@@ -16,7 +16,9 @@ public class AnalysisBranchNode : StepNode
 
     [Tooltip("if the grade (via scoreCriteria.CalculatedGrade) is equal to this - then true exit output ")]
     public ScoreCriteria.GradeType gradeType;
+    [Output]
     public Empty trueExit;
+    [Output]
     public Empty falseExit;
 
     /// <summary>

@@ -10,6 +10,7 @@ public class AnalysisControlNode : StepNode
     public AnalysisUIConfig analysisUIConfig;
 
     [Tooltip("Connect this port to 'Analysis Review' Node")]
+    [Output]
     public Empty voiceAlternativeInput;
 
     public override void OnEnter()

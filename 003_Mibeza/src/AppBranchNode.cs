@@ -9,7 +9,9 @@ using XNode;
 [Node.NodeTint("#2e1940")]
 public class AppBranchNode : StepNode
 {
+    [Output]
     public Empty trueExit;
+    [Output]
     public Empty falseExit;
 
     [SerializeField] private ConditionType condition;

@@ -16,6 +16,7 @@ public class AvatarBranch : StepNode
     AvatarManager avatarManager;
     ScenarioManager scenarioManager;
     UserProfileManager userProfileManager;
+    [Output]
     public Empty noAvatar;
 
     public void GetUserAvatars()

@@ -13,7 +13,9 @@ public class BranchOnLLMResponseStateNode : StepNode
     [SerializeField] LLMManager.PromptType promptType;
     public string llmRequestID;
     public string llmChatRequestID;
+    [Output]
     public Empty completedExit;
+    [Output]
     public Empty failedExit;
 
     public override void OnEnter()

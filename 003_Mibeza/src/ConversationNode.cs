@@ -13,6 +13,7 @@ public class ConversationNode : StepNode
 {
     const string SEQUENCE_NAME = "Conversation";
 
+    [Output]
     public Empty restart;
     public Conversation conversation;
     public List<GameObject> conversationAddonsPrefabs; // list of prefabs that will be instantiated as addons to the conversation box. The input is done automatically in the node graph

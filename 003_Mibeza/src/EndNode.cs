@@ -11,6 +11,7 @@ using Mibeza;
 [Node.NodeTint("#658DA6"), Node.CreateNodeMenu("Flow/End")]
 public class EndNode : Node
 {
+	[Input]
 	public Empty enter;
 
 	public BSNodeGraph nextGraph;

@@ -14,6 +14,7 @@ public class ForeachNode : StepNode
     bool firstRun = true;
     [SerializeField]
     int loopLength;
+    [Output]
     public int loopDone;
     int currentIndex;
     

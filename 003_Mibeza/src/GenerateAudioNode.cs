@@ -28,7 +28,9 @@ public class GenerateAudioNode : StepNode
     [SerializeField] private Mibeza.Voice.ElevenLabsTextToSpeechRequest requestData;
     [SerializeField] private string voiceID;
 
+    [Output]
     public Empty trueExit;
+    [Output]
     public Empty falseExit;
 
     public override void OnEnter()

@@ -48,6 +48,7 @@ public class GenericPopup : StepNode
     [Tooltip("Will default to exit node if false")]
     public bool hasButtons;
 
+    [Input]
     public Empty reentry;
 
     /// <summary>

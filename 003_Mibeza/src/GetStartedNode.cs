@@ -11,8 +11,11 @@ public class GetStartedNode : StepNode
     /// <summary>
     /// The three ports are exits the spawned sequence can choose between.
     /// </summary>
+    [Output]
     public Empty coach;
+    [Output]
     public Empty learner;
+    [Output]
     public Empty browse;
 
     public GameObject prefab;

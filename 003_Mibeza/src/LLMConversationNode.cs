@@ -30,6 +30,7 @@ public class LLMConversationNode : StepNode
     /// <summary>
     ///  Connect to this output to restart the node - you need to manually reset the states you want
     /// </summary>
+    [Output]
     public Empty restart;
 
     #endregion

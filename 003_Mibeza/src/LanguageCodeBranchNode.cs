@@ -10,8 +10,11 @@ using XNode;
 [CreateNodeMenu("Flow/Branch/Branch on Language Code"), NodeTint("#2e1940"), NodeWidth(320)]
 public class LanguageCodeBranchNode : StepNode
 {
+    [Output]
     [Space(20)] public Empty en;
+    [Output]
     public Empty enUS;
+    [Output]
     public Empty fr;
 
     public override void OnEnter()

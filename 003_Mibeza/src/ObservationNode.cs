@@ -17,6 +17,7 @@ public class ObservationNode : StepNode
     private GameObject[] addOnPrefabs;
 
     /* OPTION */
+    [Output]
     public Empty skipAnalysisOption;
 
     private const string SEQUENCE_NAME = "Observation";

@@ -16,7 +16,9 @@ namespace Mibeza
             UserHasSubmittedResponseToAgreement
         }
 
+        [Output]
         public Empty trueExit;
+        [Output]
         public Empty falseExit;
 
         [UnityEngine.Tooltip("Unique key that identifies this agreement")]

@@ -28,7 +28,9 @@ namespace Mibeza
         public CompletionType completionType;
         public string checkpointID;
 
+        [Output]
         public Empty trueExit;
+        [Output]
         public Empty falseExit;
 
         private const string trueExitPortName = "trueExit";

@@ -16,7 +16,9 @@ namespace Mibeza
             Boolean
         }
 
+        [Output]
         public Empty trueExit;
+        [Output]
         public Empty falseExit;
 
         [UnityEngine.Tooltip("Config Manager Key")]

@@ -9,7 +9,9 @@ namespace Mibeza
     [NodeWidth(320)]
     public class CustomisationIDBranchNode : StepNode
     {
+        [Output]
         public Empty trueExit;
+        [Output]
         public Empty falseExit;
 
         public enum ComparisonType

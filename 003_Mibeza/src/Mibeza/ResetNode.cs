@@ -11,6 +11,7 @@ namespace Mibeza
     public class ResetNode : StepNode
     {
         [SerializeField] private bool quitApp;
+        [Output]
         public Empty courseOverview;
         public override void OnEnter()
         {

@@ -10,7 +10,9 @@ namespace Mibeza
     [NodeWidth(320)]
     public class SceneIdInStateBranchNode : StepNode
     {
+        [Output]
         public Empty trueExit;
+        [Output]
         public Empty falseExit;
 
         [ReadOnly] [SerializeField] protected string key = "sceneID";

@@ -29,6 +29,7 @@ namespace Mibeza
         int nextIndex;
         string currentFilter;
 
+        [Input]
         public Empty reentry;
 
         /// <summary>

@@ -7,6 +7,7 @@ namespace Mibeza
     [Node.NodeTint("#658DA6")]
     public class StartNode : Node
     {
+        [Output]
         public Empty exit;
 
         /// <summary>

@@ -12,7 +12,9 @@ namespace Mibeza
     [NodeTint("#2e1940")]
     public class StateBranchNode : StepNode
     {
+        [Output]
         public Empty trueExit;
+        [Output]
         public Empty falseExit;
 
         public enum ComparisonType

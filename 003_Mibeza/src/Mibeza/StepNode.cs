@@ -11,8 +11,11 @@ namespace Mibeza
   [CreateNodeMenu(null)]
   public class StepNode : BSNode, IStepManager
   {
+    [Input]
     public Empty enter;
+    [Output]
     public Empty exit;
+    [Output]
     public Empty skip;
 
     protected Sequence sequence;

@@ -17,8 +17,10 @@ namespace Mibeza
 
         // Branch answer options
         [Tooltip("The left two answers")]
+        [Output]
         public Empty A;
         [Tooltip("The right two answers")]
+        [Output]
         public Empty B;
         private const string SEQUENCE_NAME = "Survey";
 

@@ -39,11 +39,59 @@ namespace UnityEngine
                         p.Readable = true;
                         p.Writable = true;
                         p.Ignored = false;
+                        p.ValueProvider = new NoNulls(p.ValueProvider, f.FieldType, type);
                         return p;
                     })
                     .GroupBy(p => p.PropertyName)
                     .Select(g => g.First())
                     .ToList();
+            }
+        }
+
+        // Unity writes no nulls: a null string is written as "", a null list or array as [], and a null
+        // [Serializable] class field as a new instance of it.
+        sealed class NoNulls : IValueProvider
+        {
+            readonly IValueProvider inner;
+            readonly Type fieldType;
+            readonly Type owner;
+
+            public NoNulls(IValueProvider inner, Type fieldType, Type owner)
+            {
+                this.inner = inner;
+                this.fieldType = fieldType;
+                this.owner = owner;
+            }
+
+            public void SetValue(object target, object value)
+            {
+                inner.SetValue(target, value);
+            }
+
+            public object GetValue(object target)
+            {
+                object value = inner.GetValue(target);
+                if (value != null)
+                {
+                    return value;
+                }
+                if (fieldType == typeof(string))
+                {
+                    return "";
+                }
+                if (fieldType.IsArray)
+                {
+                    return Array.CreateInstance(fieldType.GetElementType(), 0);
+                }
+                if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
+                {
+                    return Activator.CreateInstance(fieldType);
+                }
+                if (fieldType.IsClass && fieldType != owner && fieldType.IsSerializable && !fieldType.IsAbstract && fieldType.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    return Activator.CreateInstance(fieldType);
+                }
+                return null;
             }
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Reflection;
 using Mibeza;
@@ -7,13 +8,20 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class MendTests
+public class MendTests : IDisposable
 {
     public MendTests()
     {
         EngineLoop.Reset();
         UnityEngine.Debug.writer = System.IO.TextWriter.Null;
         ConfigManager.HardReset();
+    }
+
+    public void Dispose()
+    {
+        ConfigManager.HardReset();
+        SecurePlayerPrefs.DeleteAll();
+        SecurePlayerPrefs.Save();
     }
 
     [Fact]
@@ -86,7 +94,7 @@ public class MendTests
         var letters = host.AddComponent<LetterPressingSequence>();
         letters.font = font;
         letters.ballsHolder = holder;
-        Random.InitState(7);
+        UnityEngine.Random.InitState(7);
 
         var orders = Enumerable.Range(0, 3).Select(run =>
         {

@@ -475,10 +475,10 @@ namespace Mibeza
             RestClient.Post<AppLoginResponse>(request)
                 .Then(response =>
                 {
-                    OnAppLoginResponse(response, () => { completed = true; });
-
+                    // Set first, so a reply of an unknown type leaves CodeNotAccepted; the wait ends
+                    // when the login has been applied.
                     Status = ErrorCodes.OK;
-                    completed = true;
+                    OnAppLoginResponse(response, () => { completed = true; });
                 })
                 .Catch(ex =>
                 {

@@ -13,7 +13,7 @@ namespace Mibeza
     /// desktop it is also the journal device (the application UI's journal panel); in VR the
     /// PDAVR device is used instead.
     /// </summary>
-    public class PDAManager : MonoBehaviour, IPDA
+    public class PDAManager : PDADevice
     {
         public static List<JournalSection> journalSections = new List<JournalSection>();
 
@@ -21,13 +21,6 @@ namespace Mibeza
         /// Raised whenever the journal browser is opened.
         /// </summary>
         public static event Action OnJournalOpen;
-
-        [SerializeField] private GameObject unreadIndicator;
-        [SerializeField] private TextMeshProUGUI unreadCounter;
-        [SerializeField] private GameObject reminder;
-        [SerializeField] private AudioSource notificationSound;
-
-        public bool JournalAvailable { get; set; }
 
         /// <summary>
         /// The PDA in VR (even while it is not attached to a hand), otherwise this manager.
@@ -177,7 +170,7 @@ namespace Mibeza
 
         #region Desktop device
 
-        public void OpenPdaDevice()
+        public override void OpenPdaDevice()
         {
             var applicationUI = FindObjectOfType<ApplicationUI>();
             // Populating an open browser again would add its sections twice.
@@ -190,12 +183,39 @@ namespace Mibeza
             JournalOpened();
         }
 
-        public void ClosePdaDevice()
+        public override void ClosePdaDevice()
         {
             var applicationUI = FindObjectOfType<ApplicationUI>();
             if (applicationUI && ApplicationUI.journalOpen)
                 applicationUI.CloseJournalPanel();
         }
+
+        public override bool IsOpen()
+        {
+            return ApplicationUI.journalOpen;
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// What the desktop and VR journal devices share: the unread counter, the reminder and the
+    /// notification sound.
+    /// </summary>
+    public abstract class PDADevice : MonoBehaviour, IPDA
+    {
+        [SerializeField] private GameObject unreadIndicator;
+        [SerializeField] private TextMeshProUGUI unreadCounter;
+        [SerializeField] private GameObject reminder;
+        [SerializeField] private AudioSource notificationSound;
+
+        public bool JournalAvailable { get; set; }
+
+        public abstract void OpenPdaDevice();
+
+        public abstract void ClosePdaDevice();
+
+        public abstract bool IsOpen();
 
         public void NewJournalArticleNotification()
         {
@@ -205,7 +225,7 @@ namespace Mibeza
 
         public void UpdateTotalUnread()
         {
-            int totalUnread = TotalUnread();
+            int totalUnread = PDAManager.TotalUnread();
             if (unreadIndicator)
                 unreadIndicator.SetActive(totalUnread > 0);
             if (unreadCounter)
@@ -223,12 +243,5 @@ namespace Mibeza
             if (reminder)
                 reminder.SetActive(false);
         }
-
-        public bool IsOpen()
-        {
-            return ApplicationUI.journalOpen;
-        }
-
-        #endregion
     }
 }

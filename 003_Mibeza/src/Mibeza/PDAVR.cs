@@ -1,5 +1,4 @@
 using Mibeza.VR;
-using TMPro;
 using UnityEngine;
 
 namespace Mibeza
@@ -8,19 +7,13 @@ namespace Mibeza
     /// The journal device held in VR: AttachPDAToUser parents it to a hand, which grips it while
     /// the journal screen is open.
     /// </summary>
-    public class PDAVR : MonoBehaviour, IPDA
+    public class PDAVR : PDADevice
     {
         [HideInInspector] public VRHandSimple vrHand;
 
         [SerializeField] private GameObject journalScreen;
-        [SerializeField] private GameObject unreadIndicator;
-        [SerializeField] private TextMeshProUGUI unreadCounter;
-        [SerializeField] private GameObject reminder;
-        [SerializeField] private AudioSource notificationSound;
 
-        public bool JournalAvailable { get; set; }
-
-        public void OpenPdaDevice()
+        public override void OpenPdaDevice()
         {
             if (!JournalAvailable || IsOpen())
                 return;
@@ -33,7 +26,7 @@ namespace Mibeza
             PDAManager.JournalOpened();
         }
 
-        public void ClosePdaDevice()
+        public override void ClosePdaDevice()
         {
             if (journalScreen)
                 journalScreen.SetActive(false);
@@ -41,34 +34,7 @@ namespace Mibeza
                 vrHand.ChangeHoldingState(false);
         }
 
-        public void NewJournalArticleNotification()
-        {
-            if (notificationSound)
-                notificationSound.Play();
-        }
-
-        public void UpdateTotalUnread()
-        {
-            int totalUnread = PDAManager.TotalUnread();
-            if (unreadIndicator)
-                unreadIndicator.SetActive(totalUnread > 0);
-            if (unreadCounter)
-                unreadCounter.text = totalUnread.ToString();
-        }
-
-        public void ShowReminder()
-        {
-            if (reminder)
-                reminder.SetActive(true);
-        }
-
-        public void HideReminder()
-        {
-            if (reminder)
-                reminder.SetActive(false);
-        }
-
-        public bool IsOpen()
+        public override bool IsOpen()
         {
             return journalScreen && journalScreen.activeInHierarchy;
         }

@@ -2,7 +2,7 @@ namespace Mibeza
 {
     /// <summary>
     /// Holds the reporting back end that the app registers at start (e.g. FENRATRAReporting);
-    /// Handler is null until then, so callers use Handler?.
+    /// Handler is null until then.
     /// </summary>
     public static class ReportingManager
     {

@@ -1,25 +1,16 @@
 using System.Collections;
-using UnityEngine;
 
 namespace Mibeza.Utility
 {
     /// <summary>
-    /// Runs coroutines for code that is not a MonoBehaviour, on one object kept across
-    /// scene loads.
+    /// Runs coroutines for code that is not a MonoBehaviour, on the task manager's persistent
+    /// runner.
     /// </summary>
-    public class Runnable : MonoBehaviour
+    public static class Runnable
     {
-        private static Runnable runner;
-
-        public static Coroutine Run(IEnumerator routine)
+        public static CoroutineTask Run(IEnumerator routine)
         {
-            if (runner == null)
-            {
-                var go = new GameObject("Runnable");
-                DontDestroyOnLoad(go);
-                runner = go.AddComponent<Runnable>();
-            }
-            return runner.StartCoroutine(routine);
+            return new CoroutineTask(routine);
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using Mibeza;
 using UnityEngine;
@@ -9,7 +7,7 @@ using Xunit;
 
 public class ApiRequestTests : IDisposable
 {
-    private readonly HttpListener server = new HttpListener();
+    private readonly LocalServer server;
     private int status = 200;
     private string seenPath;
     private string seenApiKey;
@@ -19,42 +17,24 @@ public class ApiRequestTests : IDisposable
     {
         EngineLoop.Reset();
         UnityEngine.Debug.writer = System.IO.TextWriter.Null;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        server.Prefixes.Add($"http://127.0.0.1:{port}/");
-        server.Start();
-        new Thread(Serve) { IsBackground = true }.Start();
+        server = new LocalServer(Answer);
 
         ConfigManager.HardReset();
-        ConfigManager.Set("Licensing/endpoint", $"http://127.0.0.1:{port}");
+        ConfigManager.Set("Licensing/endpoint", server.Url);
         ConfigManager.Set("Licensing/apikey", "key-1");
         manager = new GameObject("profile").AddComponent<UserProfileManager>();
         manager.userProfile = new UserProfile { ID = "u1", userType = UserProfile.UserType.Enrolled };
         manager.userProfile.userSessionConfig.classLearnerId = "cl1";
     }
 
-    private void Serve()
+    private (int, string) Answer(HttpListenerRequest request)
     {
-        const string body = "{\"classLearnerId\":\"cl1\",\"className\":\"Year 9\",\"dataSharing\":{\"enableDataSharing\":true},"
-            + "\"moduleSelection\":[\"unitA(cp1,cp2)\",\"unitB\"]}";
-        try
-        {
-            while (true)
-            {
-                var context = server.GetContext();
-                seenPath = context.Request.Url.PathAndQuery;
-                seenApiKey = context.Request.Headers["apikey"];
-                context.Response.StatusCode = status;
-                var bytes = Encoding.UTF8.GetBytes(status == 200 ? body : "{\"error\":\"down\"}");
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            }
-        }
-        catch (Exception)
-        {
-        }
+        seenPath = request.Url.PathAndQuery;
+        seenApiKey = request.Headers["apikey"];
+        return (status, status == 200
+            ? "{\"classLearnerId\":\"cl1\",\"className\":\"Year 9\",\"dataSharing\":{\"enableDataSharing\":true},"
+                + "\"moduleSelection\":[\"unitA(cp1,cp2)\",\"unitB\"]}"
+            : "{\"error\":\"down\"}");
     }
 
     private LicenseManager.ErrorCodes? FetchSessionConfig()
@@ -71,7 +51,7 @@ public class ApiRequestTests : IDisposable
 
     public void Dispose()
     {
-        server.Close();
+        server.Dispose();
         ConfigManager.HardReset();
     }
 

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using Mibeza;
 using Mibeza.UI;
@@ -14,7 +11,7 @@ using Xunit;
 
 public class LicenceTests : IDisposable
 {
-    readonly HttpListener server = new HttpListener();
+    readonly LocalServer server;
     readonly List<string> logs = new List<string>();
     readonly BSNodeGraph graph;
     readonly GenericStepNode licence, next;
@@ -28,16 +25,14 @@ public class LicenceTests : IDisposable
         EngineLoop.Reset();
         UnityEngine.Debug.writer = System.IO.TextWriter.Null;
         Application.logMessageReceived += Log;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        server.Prefixes.Add($"http://127.0.0.1:{port}/");
-        server.Start();
-        new Thread(Serve) { IsBackground = true }.Start();
+        server = new LocalServer(request =>
+        {
+            requests++;
+            return (status, reply);
+        });
 
         ConfigManager.HardReset();
-        ConfigManager.Set("Licensing/endpoint", $"http://127.0.0.1:{port}");
+        ConfigManager.Set("Licensing/endpoint", server.Url);
         _ = AppSettings.Persistent;
         AppSettings.Reset();
         AppSettings.Persistent.deviceSessionToken = "device-1";
@@ -85,25 +80,6 @@ public class LicenceTests : IDisposable
         Field(typeof(PlayerRigManager), "<ActiveRig>k__BackingField").SetValue(manager, playerRig);
     }
 
-    void Serve()
-    {
-        try
-        {
-            while (true)
-            {
-                var context = server.GetContext();
-                requests++;
-                context.Response.StatusCode = status;
-                var bytes = Encoding.UTF8.GetBytes(reply);
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            }
-        }
-        catch (Exception)
-        {
-        }
-    }
-
     void Log(string message, string stack, LogType type) => logs.Add(message);
 
     bool Run(Func<bool> done) => EngineLoop.RunUntil(() =>
@@ -115,7 +91,7 @@ public class LicenceTests : IDisposable
     public void Dispose()
     {
         Application.logMessageReceived -= Log;
-        server.Close();
+        server.Dispose();
         ConfigManager.HardReset();
         AppSettings.Reset();
         SecurePlayerPrefs.Save();

@@ -16,8 +16,6 @@ namespace CircularBuffer
             }
             mItems = new T[capacity];
         }
-
-        public int Capacity => mItems.Length;
         public int Size { get; private set; }
 
         public void PushBack(T item)

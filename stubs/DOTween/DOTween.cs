@@ -88,30 +88,12 @@ namespace DG.Tweening
         InSine,
         OutSine,
         InOutSine,
-        InQuad,
         OutQuad,
-        InOutQuad,
-        InCubic,
-        OutCubic,
-        InOutCubic,
-        InQuart,
-        OutQuart,
         InOutQuart,
-        InQuint,
         OutQuint,
-        InOutQuint,
-        InExpo,
         OutExpo,
-        InOutExpo,
-        InCirc,
-        OutCirc,
-        InOutCirc,
         InBack,
-        OutBack,
-        InOutBack,
-        InBounce,
-        OutBounce,
-        InOutBounce
+        OutBounce
     }
 
     internal static class EaseCurve

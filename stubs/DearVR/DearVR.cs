@@ -23,11 +23,9 @@ namespace DearVR
         public RoomList RoomPreset { get; set; }
         public bool InternalReverb { get; set; } = true;
         public float GainLevel { get; set; }
-        public DearVRSerializedReverb[] ReverbSends { get; private set; } = new DearVRSerializedReverb[0];
 
         public void SetReverbSends(DearVRSerializedReverb[] sends)
         {
-            ReverbSends = sends;
         }
     }
 }

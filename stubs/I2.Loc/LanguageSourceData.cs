@@ -8,7 +8,6 @@ namespace I2.Loc
     [Serializable]
     public class LanguageData
     {
-        public string Name;
         public string Code;
     }
 
@@ -57,7 +56,7 @@ namespace I2.Loc
         /// </summary>
         public int AddLanguage(string name, string code)
         {
-            mLanguages.Add(new LanguageData { Name = name, Code = code });
+            mLanguages.Add(new LanguageData { Code = code });
             foreach (TermData term in mTerms)
             {
                 Array.Resize(ref term.Languages, mLanguages.Count);

@@ -53,11 +53,9 @@ namespace Microsoft.CognitiveServices.Speech
     // The local recognizer has only the US English model, whatever the language.
     public class SourceLanguageConfig
     {
-        internal string Language { get; private set; }
-
         public static SourceLanguageConfig FromLanguage(string language)
         {
-            return new SourceLanguageConfig { Language = language };
+            return new SourceLanguageConfig();
         }
     }
 }

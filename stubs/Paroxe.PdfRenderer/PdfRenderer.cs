@@ -42,12 +42,7 @@ namespace Paroxe.PdfRenderer
     {
         public PDFPage(PDFDocument document, int pageIndex)
         {
-            Document = document;
-            PageIndex = pageIndex;
         }
-
-        public PDFDocument Document { get; }
-        public int PageIndex { get; }
 
         public Vector2 GetPageSize(float scale)
         {

@@ -30,9 +30,7 @@ namespace Proyecto26
         }
 
         public UnityWebRequest Request { get; }
-        public long StatusCode => Request.responseCode;
         public string Text => Request.downloadHandler?.text;
-        public string Error => Request.error;
     }
 
     public class RequestException : System.Exception
@@ -40,15 +38,8 @@ namespace Proyecto26
         public RequestException(string message, bool isHttpError, bool isNetworkError, long statusCode, string response)
             : base(message)
         {
-            IsHttpError = isHttpError;
-            IsNetworkError = isNetworkError;
-            StatusCode = statusCode;
             Response = response;
         }
-
-        public bool IsHttpError { get; }
-        public bool IsNetworkError { get; }
-        public long StatusCode { get; }
         // The response body, if any.
         public string Response { get; }
     }

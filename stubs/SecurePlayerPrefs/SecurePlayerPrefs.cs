@@ -66,11 +66,6 @@ public static class SecurePlayerPrefs
         }
     }
 
-    public static bool HasKey(string key)
-    {
-        return PlayerPrefs.HasKey(Prefix + key);
-    }
-
     public static void DeleteKey(string key)
     {
         PlayerPrefs.DeleteKey(Prefix + key);

@@ -8,8 +8,7 @@ namespace SpeechBlendEngine
         public enum Accuracy
         {
             low,
-            balanced,
-            high
+            balanced
         }
 
         public class VisemeBlendshapeIndexes

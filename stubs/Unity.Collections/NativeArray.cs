@@ -8,8 +8,6 @@ namespace Unity.Collections
     public enum Allocator
     {
         Invalid,
-        None,
-        Temp,
         TempJob,
         Persistent
     }
@@ -35,22 +33,11 @@ namespace Unity.Collections
         }
 
         public int Length => m_Array?.Length ?? 0;
-        public bool IsCreated => m_Array != null;
 
         public T this[int index]
         {
             get { return m_Array[index]; }
             set { m_Array[index] = value; }
-        }
-
-        public void CopyFrom(T[] array)
-        {
-            Array.Copy(array, m_Array, Length);
-        }
-
-        public void CopyTo(T[] array)
-        {
-            Array.Copy(m_Array, array, Length);
         }
 
         public T[] ToArray()

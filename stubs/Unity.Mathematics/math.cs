@@ -7,10 +7,5 @@ namespace Unity.Mathematics
         {
             return dstStart + (x - srcStart) / (srcEnd - srcStart) * (dstEnd - dstStart);
         }
-
-        public static double remap(double srcStart, double srcEnd, double dstStart, double dstEnd, double x)
-        {
-            return dstStart + (x - srcStart) / (srcEnd - srcStart) * (dstEnd - dstStart);
-        }
     }
 }

@@ -4,20 +4,10 @@ using System.Threading.Tasks;
 
 namespace Unity.Services.Core
 {
-    public enum ServicesInitializationState
-    {
-        Uninitialized,
-        Initializing,
-        Initialized
-    }
-
     public static class UnityServices
     {
-        public static ServicesInitializationState State { get; private set; }
-
         public static Task InitializeAsync()
         {
-            State = ServicesInitializationState.Initialized;
             return Task.CompletedTask;
         }
     }
@@ -28,9 +18,7 @@ namespace Unity.Services.Authentication
     public interface IAuthenticationService
     {
         bool IsSignedIn { get; }
-        string PlayerId { get; }
         Task SignInAnonymouslyAsync();
-        void SignOut(bool clearCredentials = false);
     }
 
     public static class AuthenticationService
@@ -47,11 +35,6 @@ namespace Unity.Services.Authentication
                 PlayerId = PlayerId ?? Guid.NewGuid().ToString("N");
                 return Task.CompletedTask;
             }
-
-            public void SignOut(bool clearCredentials = false)
-            {
-                PlayerId = null;
-            }
         }
     }
 }
@@ -65,50 +48,14 @@ namespace Unity.Services.RemoteConfig
         Remote
     }
 
-    public enum ConfigRequestStatus
-    {
-        None,
-        Failed,
-        Success,
-        Pending
-    }
-
     public struct ConfigResponse
     {
         public ConfigOrigin requestOrigin;
-        public ConfigRequestStatus status;
     }
 
     public class RuntimeConfig
     {
-        public ConfigOrigin origin => ConfigOrigin.Default;
-
-        public bool HasKey(string key)
-        {
-            return false;
-        }
-
         public int GetInt(string key, int defaultValue = 0)
-        {
-            return defaultValue;
-        }
-
-        public long GetLong(string key, long defaultValue = 0)
-        {
-            return defaultValue;
-        }
-
-        public float GetFloat(string key, float defaultValue = 0f)
-        {
-            return defaultValue;
-        }
-
-        public bool GetBool(string key, bool defaultValue = false)
-        {
-            return defaultValue;
-        }
-
-        public string GetString(string key, string defaultValue = "")
         {
             return defaultValue;
         }
@@ -129,7 +76,7 @@ namespace Unity.Services.RemoteConfig
 
         public void FetchConfigs<TUser, TApp>(TUser userAttributes, TApp appAttributes)
         {
-            FetchCompleted?.Invoke(new ConfigResponse { requestOrigin = ConfigOrigin.Default, status = ConfigRequestStatus.Failed });
+            FetchCompleted?.Invoke(new ConfigResponse { requestOrigin = ConfigOrigin.Default });
         }
 
         public Task<RuntimeConfig> FetchConfigsAsync<TUser, TApp>(TUser userAttributes, TApp appAttributes)

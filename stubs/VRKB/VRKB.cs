@@ -8,7 +8,6 @@ namespace VRKB
     public class KeyboardBehaviour : MonoBehaviour
     {
         public string Text { get; set; } = "";
-        public TMP_InputField.CharacterValidation CharacterValidation { get; private set; }
 
         // Raised with the typed text.
         public UnityEvent<string> OnConfirm = new UnityEvent<string>();
@@ -18,7 +17,6 @@ namespace VRKB
 
         public void SetCharacterValidationType(TMP_InputField.CharacterValidation validation)
         {
-            CharacterValidation = validation;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for xNode's Node: a port for each [Input]/[Output] field plus dynamic ports, with values handed on through connections.
+// Stand-in for xNode's Node: a port for each [Input]/[Output] field plus dynamic output ports.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,8 +12,7 @@ namespace XNode
         public enum ShowBackingValue
         {
             Never,
-            Unconnected,
-            Always
+            Unconnected
         }
 
         public enum ConnectionType
@@ -24,11 +23,7 @@ namespace XNode
 
         public enum TypeConstraint
         {
-            None,
-            Inherited,
-            Strict,
-            InheritedInverse,
-            InheritedAny
+            None
         }
 
         public NodeGraph graph;
@@ -71,13 +66,8 @@ namespace XNode
                 return mPorts;
             }
         }
-
-        public IEnumerable<NodePort> Ports => PortList;
-        public IEnumerable<NodePort> Outputs => PortList.Where(x => x.IsOutput);
-        public IEnumerable<NodePort> Inputs => PortList.Where(x => x.IsInput);
         public IEnumerable<NodePort> DynamicPorts => PortList.Where(x => x.IsDynamic);
         public IEnumerable<NodePort> DynamicOutputs => PortList.Where(x => x.IsDynamic && x.IsOutput);
-        public IEnumerable<NodePort> DynamicInputs => PortList.Where(x => x.IsDynamic && x.IsInput);
 
         /// <summary>
         /// The graph that NodeGraph.AddNode is creating a node for, taken by the node's OnEnable.
@@ -124,11 +114,6 @@ namespace XNode
             return GetPort(fieldName) != null;
         }
 
-        public NodePort AddDynamicInput(Type type, ConnectionType connectionType = ConnectionType.Multiple, TypeConstraint typeConstraint = TypeConstraint.None, string fieldName = null)
-        {
-            return AddDynamicPort(type, NodePort.IO.Input, connectionType, typeConstraint, fieldName);
-        }
-
         public NodePort AddDynamicOutput(Type type, ConnectionType connectionType = ConnectionType.Multiple, TypeConstraint typeConstraint = TypeConstraint.None, string fieldName = null)
         {
             return AddDynamicPort(type, NodePort.IO.Output, connectionType, typeConstraint, fieldName);
@@ -157,11 +142,6 @@ namespace XNode
             return port;
         }
 
-        public void RemoveDynamicPort(string fieldName)
-        {
-            RemoveDynamicPort(GetPort(fieldName));
-        }
-
         public void RemoveDynamicPort(NodePort port)
         {
             if (port == null || !port.IsDynamic)
@@ -178,37 +158,6 @@ namespace XNode
             {
                 RemoveDynamicPort(port);
             }
-        }
-
-        public void ClearConnections()
-        {
-            foreach (NodePort port in PortList)
-            {
-                port.ClearConnections();
-            }
-        }
-
-        /// <summary>
-        /// The first connected output's value, or fallback when the port is missing or unconnected.
-        /// </summary>
-        public T GetInputValue<T>(string fieldName, T fallback = default)
-        {
-            NodePort port = GetPort(fieldName);
-            return port != null && port.IsConnected ? port.GetInputValue<T>() : fallback;
-        }
-
-        public T[] GetInputValues<T>(string fieldName, params T[] fallback)
-        {
-            NodePort port = GetPort(fieldName);
-            return port != null && port.IsConnected ? port.GetInputValues<T>() : fallback;
-        }
-
-        /// <summary>
-        /// The value of one of this node's output ports; null unless overridden.
-        /// </summary>
-        public virtual object GetValue(NodePort port)
-        {
-            return null;
         }
 
         /// <summary>
@@ -228,67 +177,50 @@ namespace XNode
         [AttributeUsage(AttributeTargets.Field)]
         public class InputAttribute : Attribute
         {
-            public ShowBackingValue backingValue;
             public ConnectionType connectionType;
             public TypeConstraint typeConstraint;
-            public bool dynamicPortList;
 
             public InputAttribute(ShowBackingValue backingValue = ShowBackingValue.Unconnected, ConnectionType connectionType = ConnectionType.Multiple, TypeConstraint typeConstraint = TypeConstraint.None, bool dynamicPortList = false)
             {
-                this.backingValue = backingValue;
                 this.connectionType = connectionType;
                 this.typeConstraint = typeConstraint;
-                this.dynamicPortList = dynamicPortList;
             }
         }
 
         [AttributeUsage(AttributeTargets.Field)]
         public class OutputAttribute : Attribute
         {
-            public ShowBackingValue backingValue;
             public ConnectionType connectionType;
             public TypeConstraint typeConstraint;
-            public bool dynamicPortList;
 
             public OutputAttribute(ShowBackingValue backingValue = ShowBackingValue.Never, ConnectionType connectionType = ConnectionType.Multiple, TypeConstraint typeConstraint = TypeConstraint.None, bool dynamicPortList = false)
             {
-                this.backingValue = backingValue;
                 this.connectionType = connectionType;
                 this.typeConstraint = typeConstraint;
-                this.dynamicPortList = dynamicPortList;
             }
         }
 
         [AttributeUsage(AttributeTargets.Class)]
         public class CreateNodeMenuAttribute : Attribute
         {
-            public string menuName;
-
             public CreateNodeMenuAttribute(string menuName)
             {
-                this.menuName = menuName;
             }
         }
 
         [AttributeUsage(AttributeTargets.Class)]
         public class NodeTintAttribute : Attribute
         {
-            public string hex;
-
             public NodeTintAttribute(string hex)
             {
-                this.hex = hex;
             }
         }
 
         [AttributeUsage(AttributeTargets.Class)]
         public class NodeWidthAttribute : Attribute
         {
-            public int width;
-
             public NodeWidthAttribute(int width)
             {
-                this.width = width;
             }
         }
     }

@@ -26,14 +26,5 @@ namespace XNode
             nodes.Add(node);
             return node;
         }
-
-        /// <summary>
-        /// Disconnects the node's ports and takes it out of the graph.
-        /// </summary>
-        public virtual void RemoveNode(Node node)
-        {
-            node.ClearConnections();
-            nodes.Remove(node);
-        }
     }
 }

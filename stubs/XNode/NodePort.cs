@@ -17,10 +17,8 @@ namespace XNode
         public NodePort(string fieldName, Type type, IO direction, Node.ConnectionType connectionType, Node.TypeConstraint typeConstraint, Node node, bool isDynamic)
         {
             this.fieldName = fieldName;
-            ValueType = type;
             this.direction = direction;
             this.connectionType = connectionType;
-            this.typeConstraint = typeConstraint;
             this.node = node;
             IsDynamic = isDynamic;
         }
@@ -29,29 +27,15 @@ namespace XNode
         public Node node { get; }
         public IO direction { get; }
         public Node.ConnectionType connectionType { get; }
-        public Node.TypeConstraint typeConstraint { get; }
-        public Type ValueType { get; }
         public bool IsDynamic { get; }
-        public bool IsStatic => !IsDynamic;
         public bool IsInput => direction == IO.Input;
         public bool IsOutput => direction == IO.Output;
         public bool IsConnected => mConnections.Count > 0;
-        public int ConnectionCount => mConnections.Count;
 
         /// <summary>
         /// The first connected port, or null.
         /// </summary>
         public NodePort Connection => mConnections.Count > 0 ? mConnections[0] : null;
-
-        public NodePort GetConnection(int i)
-        {
-            return mConnections[i];
-        }
-
-        public List<NodePort> GetConnections()
-        {
-            return new List<NodePort>(mConnections);
-        }
 
         public bool IsConnectedTo(NodePort port)
         {
@@ -105,37 +89,6 @@ namespace XNode
             {
                 Disconnect(mConnections[0]);
             }
-        }
-
-        /// <summary>
-        /// For an output port: its node's GetValue(this). Null for an input.
-        /// </summary>
-        public object GetOutputValue()
-        {
-            return IsOutput ? node.GetValue(this) : null;
-        }
-
-        /// <summary>
-        /// The output value of the first connected port, or null.
-        /// </summary>
-        public object GetInputValue()
-        {
-            return Connection?.GetOutputValue();
-        }
-
-        public object[] GetInputValues()
-        {
-            return mConnections.ConvertAll(x => x.GetOutputValue()).ToArray();
-        }
-
-        public T GetInputValue<T>()
-        {
-            return GetInputValue() is T value ? value : default;
-        }
-
-        public T[] GetInputValues<T>()
-        {
-            return mConnections.ConvertAll(x => x.GetOutputValue() is T value ? value : default).ToArray();
         }
     }
 }

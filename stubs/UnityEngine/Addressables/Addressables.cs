@@ -9,22 +9,8 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine.AddressableAssets
 {
-    public class InvalidKeyException : Exception
-    {
-        public InvalidKeyException(object key, Type type) : base("No Location found for Key=" + key + ", Type=" + type)
-        {
-            Key = key;
-            Type = type;
-        }
-
-        public object Key { get; }
-        public Type Type { get; }
-    }
-
     public static class Addressables
     {
-        public static IEnumerable<IResourceLocator> ResourceLocators => new IResourceLocator[0];
-
         static AsyncOperationHandle<T> Succeed<T>(T result)
         {
             return new AsyncOperationHandle<T>(new FinishedOperation { status = AsyncOperationStatus.Succeeded, result = result });
@@ -32,22 +18,12 @@ namespace UnityEngine.AddressableAssets
 
         static AsyncOperationHandle<T> Fail<T>(object key)
         {
-            return new AsyncOperationHandle<T>(new FinishedOperation { status = AsyncOperationStatus.Failed, exception = new InvalidKeyException(key is AssetReference r ? r.RuntimeKey : key, typeof(T)) });
+            return new AsyncOperationHandle<T>(new FinishedOperation { status = AsyncOperationStatus.Failed });
         }
 
         public static AsyncOperationHandle<IResourceLocator> InitializeAsync()
         {
             return Succeed<IResourceLocator>(null);
-        }
-
-        public static AsyncOperationHandle<IResourceLocator> LoadContentCatalogAsync(string catalogPath, string providerSuffix = null)
-        {
-            return Fail<IResourceLocator>(catalogPath);
-        }
-
-        public static AsyncOperationHandle<List<string>> CheckForCatalogUpdates(bool autoReleaseHandle = true)
-        {
-            return Succeed(new List<string>());
         }
 
         public static AsyncOperationHandle<List<IResourceLocator>> UpdateCatalogs(IEnumerable<string> catalogs = null, bool autoReleaseHandle = true)
@@ -58,16 +34,6 @@ namespace UnityEngine.AddressableAssets
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
             return Fail<TObject>(key);
-        }
-
-        public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(object key, Action<TObject> callback)
-        {
-            return Fail<IList<TObject>>(key);
-        }
-
-        public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null, bool instantiateInWorldSpace = false, bool trackHandle = true)
-        {
-            return Fail<GameObject>(key);
         }
 
         public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single, bool activateOnLoad = true, int priority = 100)
@@ -107,11 +73,6 @@ namespace UnityEngine.AddressableAssets
         {
             handle.Release();
         }
-
-        public static bool ReleaseInstance(GameObject instance)
-        {
-            return false;
-        }
     }
 
     [Serializable]
@@ -122,17 +83,7 @@ namespace UnityEngine.AddressableAssets
 
         AsyncOperationHandle m_Handle;
 
-        public AssetReference()
-        {
-        }
-
-        public AssetReference(string guid)
-        {
-            m_AssetGUID = guid;
-        }
-
         public string AssetGUID => m_AssetGUID;
-        public virtual object RuntimeKey => m_AssetGUID;
 
         public virtual bool RuntimeKeyIsValid()
         {
@@ -142,35 +93,6 @@ namespace UnityEngine.AddressableAssets
         public bool IsValid()
         {
             return m_Handle.IsValid();
-        }
-
-        public virtual AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
-        {
-            AsyncOperationHandle<TObject> handle = Addressables.LoadAssetAsync<TObject>(this);
-            m_Handle = handle;
-            return handle;
-        }
-
-        public virtual AsyncOperationHandle<GameObject> InstantiateAsync(Transform parent = null, bool instantiateInWorldSpace = false)
-        {
-            return Addressables.InstantiateAsync(this, parent, instantiateInWorldSpace);
-        }
-
-        public virtual AsyncOperationHandle<SceneInstance> LoadSceneAsync(LoadSceneMode loadMode = LoadSceneMode.Single, bool activateOnLoad = true, int priority = 100)
-        {
-            AsyncOperationHandle<SceneInstance> handle = Addressables.LoadSceneAsync(this, loadMode, activateOnLoad, priority);
-            m_Handle = handle;
-            return handle;
-        }
-
-        public virtual void ReleaseAsset()
-        {
-            m_Handle.Release();
-            m_Handle = default;
-        }
-
-        public virtual void ReleaseInstance(GameObject obj)
-        {
         }
 
         public override string ToString()

@@ -27,7 +27,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     {
         public AsyncOperationStatus status;
         public object result;
-        public Exception exception;
         public bool released;
     }
 
@@ -43,35 +42,16 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public AsyncOperationStatus Status => m_Op?.status ?? AsyncOperationStatus.None;
         public object Result => m_Op?.result;
         public bool IsDone => m_Op != null;
-        public float PercentComplete => IsDone ? 1f : 0f;
-        public Exception OperationException => m_Op?.exception;
-        public Task<object> Task => System.Threading.Tasks.Task.FromResult(Result);
         object IEnumerator.Current => Result;
-
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add { value?.Invoke(this); }
-            remove { }
-        }
 
         public bool IsValid()
         {
             return m_Op != null && !m_Op.released;
         }
 
-        public object WaitForCompletion()
-        {
-            return Result;
-        }
-
         public DownloadStatus GetDownloadStatus()
         {
             return new DownloadStatus { IsDone = IsDone };
-        }
-
-        public TaskAwaiter<object> GetAwaiter()
-        {
-            return Task.GetAwaiter();
         }
 
         public void Release()
@@ -105,39 +85,12 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result => m_Op?.result is TObject t ? t : default;
         public bool IsDone => m_Op != null;
         public float PercentComplete => IsDone ? 1f : 0f;
-        public Exception OperationException => m_Op?.exception;
         public Task<TObject> Task => System.Threading.Tasks.Task.FromResult(Result);
         object IEnumerator.Current => Result;
-
-        public event Action<AsyncOperationHandle<TObject>> Completed
-        {
-            add { value?.Invoke(this); }
-            remove { }
-        }
 
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle)
         {
             return new AsyncOperationHandle(handle.m_Op);
-        }
-
-        public bool IsValid()
-        {
-            return m_Op != null && !m_Op.released;
-        }
-
-        public TObject WaitForCompletion()
-        {
-            return Result;
-        }
-
-        public DownloadStatus GetDownloadStatus()
-        {
-            return new DownloadStatus { IsDone = IsDone };
-        }
-
-        public TaskAwaiter<TObject> GetAwaiter()
-        {
-            return Task.GetAwaiter();
         }
 
         public void Release()
@@ -168,7 +121,5 @@ namespace UnityEngine.AddressableAssets.ResourceLocators
 {
     public interface IResourceLocator
     {
-        string LocatorId { get; }
-        System.Collections.Generic.IEnumerable<object> Keys { get; }
     }
 }

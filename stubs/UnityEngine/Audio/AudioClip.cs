@@ -6,17 +6,7 @@ namespace UnityEngine
     public enum AudioType
     {
         UNKNOWN = 0,
-        MPEG = 13,
-        OGGVORBIS = 14,
         WAV = 20
-    }
-
-    public enum AudioDataLoadState
-    {
-        Unloaded,
-        Loading,
-        Loaded,
-        Failed
     }
 
     public sealed class AudioClip : Object
@@ -34,7 +24,6 @@ namespace UnityEngine
         public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length => frequency == 0 ? 0f : samples / (float)frequency;
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
@@ -78,16 +67,6 @@ namespace UnityEngine
             {
                 m_Data[(start + i) % m_Data.Length] = data[i];
             }
-            return true;
-        }
-
-        public bool LoadAudioData()
-        {
-            return true;
-        }
-
-        public bool UnloadAudioData()
-        {
             return true;
         }
 

@@ -23,7 +23,7 @@ namespace UnityEngine.Audio
         {
             if (m_Master == null)
             {
-                m_Master = new AudioMixerGroup { name = "Master", audioMixer = this };
+                m_Master = new AudioMixerGroup { name = "Master" };
             }
             return string.IsNullOrEmpty(subPath) || "Master".Contains(subPath) ? new[] { m_Master } : new AudioMixerGroup[0];
         }
@@ -36,15 +36,9 @@ namespace UnityEngine.Audio
 
     public class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer { get; internal set; }
     }
 
     public class AudioMixerSnapshot : Object
     {
-        public AudioMixer audioMixer { get; internal set; }
-
-        public void TransitionTo(float timeToReach)
-        {
-        }
     }
 }

@@ -7,9 +7,7 @@ namespace UnityEngine
     public enum AudioSourceCurveType
     {
         CustomRolloff,
-        SpatialBlend,
-        ReverbZoneMix,
-        Spread
+        SpatialBlend
     }
 
     public static class AudioSettings
@@ -46,7 +44,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public bool loop { get; set; }
         public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
         public bool spatialize { get; set; }
         public float spread { get; set; }
@@ -85,12 +82,6 @@ namespace UnityEngine
             set { Rebase(value); }
         }
 
-        public int timeSamples
-        {
-            get { return m_Clip == null ? 0 : (int)(time * m_Clip.frequency); }
-            set { time = m_Clip == null ? 0f : value / (float)m_Clip.frequency; }
-        }
-
         static double Now => Time.time;
 
         public void Play()
@@ -108,28 +99,9 @@ namespace UnityEngine
             Begin(Now + delay);
         }
 
-        public void PlayScheduled(double time)
-        {
-            m_Offset = 0;
-            Begin(Math.Max(Now, time));
-        }
-
         public void SetScheduledEndTime(double time)
         {
             m_EndTime = time;
-        }
-
-        public void PlayOneShot(AudioClip clip)
-        {
-            PlayOneShot(clip, 1f);
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (clip != null)
-            {
-                m_OneShotEnd = Math.Max(m_OneShotEnd, Now + clip.length);
-            }
         }
 
         public void Stop()

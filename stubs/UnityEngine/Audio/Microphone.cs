@@ -51,12 +51,6 @@ namespace UnityEngine
             return (int)(s_Written % s_Clip.samples);
         }
 
-        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq)
-        {
-            minFreq = 0;
-            maxFreq = 0;
-        }
-
         static void Pump()
         {
             if (!s_Recording)

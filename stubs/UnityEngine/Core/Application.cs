@@ -4,43 +4,21 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
-        WebGLPlayer = 17
-    }
-
     public enum SystemLanguage
     {
-        Chinese = 6,
-        Dutch = 9,
         English = 10,
         French = 14,
-        German = 15,
-        Italian = 21,
-        Japanese = 22,
-        Portuguese = 28,
-        Spanish = 34,
-        Unknown = 42
+        German = 15
     }
 
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork
     }
 
     public enum UserAuthorization
     {
-        WebCam = 1,
         Microphone = 2
     }
 
@@ -63,37 +41,23 @@ namespace UnityEngine
 
         public static string persistentDataPath => Folder(Environment.GetEnvironmentVariable("MIBEZA_DATA_PATH") is string p && p.Length > 0 ? p : Path.Combine(Path.GetTempPath(), "Mibeza", "PersistentData"));
 
-        public static string temporaryCachePath => Folder(Path.Combine(Path.GetTempPath(), "Mibeza", "Cache"));
-
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-
-        public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 
         public static bool isEditor => false;
 
         public static bool isPlaying => true;
 
-        public static bool isMobilePlatform => false;
-
         public static string version => "1.0.0";
 
         public static string productName => "Mibeza";
-
-        public static string companyName => "Mibeza";
-
-        public static string identifier => "com.mibeza.mibeza";
-
-        public static string unityVersion => "2022.3.0f1";
 
         public static SystemLanguage systemLanguage => SystemLanguage.English;
 
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static int targetFrameRate { get; set; } = -1;
-
-        public static bool runInBackground { get; set; } = true;
 
         public static bool HasUserAuthorization(UserAuthorization mode) => true;
 

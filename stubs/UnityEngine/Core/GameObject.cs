@@ -25,14 +25,6 @@ namespace UnityEngine
             m_Components.Add(m_Transform);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components)
-            {
-                AddComponent(t);
-            }
-        }
-
         public Transform transform => m_Transform;
 
         public GameObject gameObject => this;
@@ -82,12 +74,9 @@ namespace UnityEngine
             }
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                if (rc.m_Type0 != null && GetComponent(rc.m_Type0) == null)
                 {
-                    if (t != null && GetComponent(t) == null)
-                    {
-                        AddComponent(t);
-                    }
+                    AddComponent(rc.m_Type0);
                 }
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
@@ -146,18 +135,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return (T)(object)GetComponent(typeof(T));
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component is not null;
         }
 
         public Component[] GetComponents(Type type)
@@ -227,16 +204,6 @@ namespace UnityEngine
             return (T)(object)GetComponentInParent(typeof(T), includeInactive);
         }
 
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
-        {
-            return Ancestors(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            return Ancestors(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-        }
-
         // Lookups
 
         internal static IEnumerable<GameObject> All(bool includeInactive)
@@ -270,11 +237,6 @@ namespace UnityEngine
         public static GameObject FindGameObjectWithTag(string tag)
         {
             return FindWithTag(tag);
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return All(false).Where(g => g.tag == tag).ToArray();
         }
     }
 }

@@ -29,11 +29,6 @@ namespace UnityEngine
             set { m_Name = value; }
         }
 
-        public int GetInstanceID()
-        {
-            return m_Id;
-        }
-
         public override int GetHashCode()
         {
             return m_Id;
@@ -85,26 +80,6 @@ namespace UnityEngine
             return Cloner.Clone(original, null, false, null, null);
         }
 
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Cloner.Clone(original, parent, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Cloner.Clone(original, null, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Cloner.Clone(original, parent, true, position, rotation);
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)Cloner.Clone(original, null, false, null, null);
@@ -118,16 +93,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             return (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Cloner.Clone(original, null, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, true, position, rotation);
         }
 
         // Destroy
@@ -183,11 +148,6 @@ namespace UnityEngine
             return FindAll(type, false).FirstOrDefault();
         }
 
-        public static Object FindObjectOfType(Type type, bool includeInactive)
-        {
-            return FindAll(type, includeInactive).FirstOrDefault();
-        }
-
         public static T FindObjectOfType<T>() where T : Object
         {
             return (T)FindAll(typeof(T), false).FirstOrDefault();
@@ -198,16 +158,6 @@ namespace UnityEngine
             return (T)FindAll(typeof(T), includeInactive).FirstOrDefault();
         }
 
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return FindAll(type, false).ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
-        {
-            return FindAll(type, includeInactive).ToArray();
-        }
-
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             return FindAll(typeof(T), false).Cast<T>().ToArray();
@@ -216,11 +166,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
         {
             return FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
-        }
-
-        public static T FindAnyObjectByType<T>() where T : Object
-        {
-            return FindObjectOfType<T>();
         }
 
         internal Object CloneMemberwise()

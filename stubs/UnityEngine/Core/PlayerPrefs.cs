@@ -44,8 +44,6 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) => Set(key, new JValue(value));
 
-        public static void SetFloat(string key, float value) => Set(key, new JValue(value));
-
         public static void SetString(string key, string value) => Set(key, new JValue(value));
 
         public static int GetInt(string key, int defaultValue = 0) => Get(key, JTokenType.Integer, defaultValue);

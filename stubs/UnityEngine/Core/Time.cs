@@ -12,15 +12,11 @@ namespace UnityEngine
 
         public static float deltaTime => Step * timeScale;
 
-        public static float smoothDeltaTime => deltaTime;
-
         public static float unscaledTime => (float)s_Unscaled;
 
         public static float unscaledDeltaTime => Step;
 
         public static float realtimeSinceStartup => (float)s_Unscaled;
-
-        public static float timeSinceLevelLoad => (float)s_Time;
 
         public static float timeScale { get; set; } = 1f;
 

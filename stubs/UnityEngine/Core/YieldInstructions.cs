@@ -12,8 +12,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
-        internal IEnumerator m_Routine;
-        internal string m_Method;
         internal bool m_Invoke;
         internal bool m_Done;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
@@ -120,14 +118,9 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         bool m_Done;
-        float m_Progress;
         Action<AsyncOperation> m_Completed;
 
         public virtual bool isDone => m_Done;
-
-        public virtual float progress => m_Done ? 1f : m_Progress;
-
-        public bool allowSceneActivation { get; set; } = true;
 
         public event Action<AsyncOperation> completed
         {
@@ -146,12 +139,6 @@ namespace UnityEngine
             {
                 m_Completed -= value;
             }
-        }
-
-        // Stand-in only: progress while running.
-        protected internal void SetProgress(float value)
-        {
-            m_Progress = value;
         }
 
         // Stand-in only: marks the operation done and raises completed (call it on the frame loop, e.g. through EngineLoop.Post).

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.InputSystem's actions (engine stand-in): no devices; actions keep bindings and overrides, and raise their events when Press/Release (stand-in only) are called.
+// Stand-in for UnityEngine.InputSystem's actions (engine stand-in): no devices; actions keep their bindings' overrides, and raise their events when Press/Release (stand-in only) are called.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
@@ -7,10 +7,7 @@ namespace UnityEngine.InputSystem
 {
     public struct InputBinding
     {
-        public string path { get; set; }
         public string overridePath { get; set; }
-        public string action { get; set; }
-        public string effectivePath => string.IsNullOrEmpty(overridePath) ? path : overridePath;
     }
 
     public class InputAction
@@ -25,24 +22,12 @@ namespace UnityEngine.InputSystem
             this.name = name;
             if (binding != null)
             {
-                m_Bindings.Add(new InputBinding { path = binding, action = name });
+                m_Bindings.Add(new InputBinding());
             }
         }
 
         public struct CallbackContext
         {
-            internal InputAction m_Action;
-            internal int m_Phase;
-
-            public InputAction action => m_Action;
-            public bool started => m_Phase == 1;
-            public bool performed => m_Phase == 2;
-            public bool canceled => m_Phase == 3;
-
-            public T ReadValue<T>() where T : struct
-            {
-                return m_Action == null ? default : m_Action.ReadValue<T>();
-            }
         }
 
         public event Action<CallbackContext> started;
@@ -50,18 +35,14 @@ namespace UnityEngine.InputSystem
         public event Action<CallbackContext> canceled;
 
         public string name { get; }
-        public bool enabled { get; private set; }
-        public InputActionMap actionMap { get; internal set; }
         public IReadOnlyList<InputBinding> bindings => m_Bindings;
 
         public void Enable()
         {
-            enabled = true;
         }
 
         public void Disable()
         {
-            enabled = false;
         }
 
         public T ReadValue<T>() where T : struct
@@ -91,8 +72,8 @@ namespace UnityEngine.InputSystem
         {
             m_Value = value ?? 1f;
             m_PressedFrame = Time.frameCount;
-            started?.Invoke(new CallbackContext { m_Action = this, m_Phase = 1 });
-            performed?.Invoke(new CallbackContext { m_Action = this, m_Phase = 2 });
+            started?.Invoke(new CallbackContext());
+            performed?.Invoke(new CallbackContext());
         }
 
         // Stand-in only: as if the bound control were let go: the value goes back to default and canceled is raised.
@@ -100,7 +81,7 @@ namespace UnityEngine.InputSystem
         {
             m_Value = null;
             m_ReleasedFrame = Time.frameCount;
-            canceled?.Invoke(new CallbackContext { m_Action = this, m_Phase = 3 });
+            canceled?.Invoke(new CallbackContext());
         }
     }
 
@@ -114,12 +95,11 @@ namespace UnityEngine.InputSystem
         }
 
         public string name { get; }
-        public bool enabled { get; private set; }
         public IReadOnlyList<InputAction> actions => m_Actions;
 
         public InputAction AddAction(string name, string binding = null)
         {
-            InputAction action = new InputAction(name, binding) { actionMap = this };
+            InputAction action = new InputAction(name, binding);
             m_Actions.Add(action);
             return action;
         }
@@ -136,13 +116,11 @@ namespace UnityEngine.InputSystem
 
         public void Enable()
         {
-            enabled = true;
             m_Actions.ForEach(a => a.Enable());
         }
 
         public void Disable()
         {
-            enabled = false;
             m_Actions.ForEach(a => a.Disable());
         }
     }
@@ -150,8 +128,6 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : ScriptableObject
     {
         readonly List<InputActionMap> m_Maps = new List<InputActionMap>();
-
-        public IReadOnlyList<InputActionMap> actionMaps => m_Maps;
 
         public InputActionMap AddActionMap(string name)
         {
@@ -186,16 +162,6 @@ namespace UnityEngine.InputSystem
                 }
             }
             return throwIfNotFound ? throw new ArgumentException("No action '" + actionNameOrId + "'") : null;
-        }
-
-        public void Enable()
-        {
-            m_Maps.ForEach(m => m.Enable());
-        }
-
-        public void Disable()
-        {
-            m_Maps.ForEach(m => m.Disable());
         }
 
         public string SaveBindingOverridesAsJson()
@@ -247,16 +213,5 @@ namespace UnityEngine.InputSystem.EnhancedTouch
 {
     public static class EnhancedTouchSupport
     {
-        public static bool enabled { get; private set; }
-
-        public static void Enable()
-        {
-            enabled = true;
-        }
-
-        public static void Disable()
-        {
-            enabled = false;
-        }
     }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine.InputSystem.UI
     public enum UIPointerBehavior
     {
         SingleMouseOrPenButMultiTouchAndTrack,
-        SingleUnifiedPointer,
         AllPointersAsIs
     }
 
@@ -12,8 +11,7 @@ namespace UnityEngine.InputSystem.UI
     {
         public enum CursorLockBehavior
         {
-            OutsideScreen,
-            ScreenCenter
+            OutsideScreen
         }
 
         public InputActionAsset actionsAsset { get; set; }

@@ -6,12 +6,9 @@ namespace UnityEngine
 {
     public enum WrapMode
     {
-        Once = 1,
         Loop = 2,
         PingPong = 4,
-        Default = 0,
-        ClampForever = 8,
-        Clamp = 1
+        Default = 0
     }
 
     [Serializable]
@@ -63,10 +60,6 @@ namespace UnityEngine
             }
         }
 
-        public int length => keyList.Count;
-
-        public Keyframe this[int index] => keyList[index];
-
         public int AddKey(Keyframe key)
         {
             int i = 0;
@@ -77,12 +70,6 @@ namespace UnityEngine
         }
 
         public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float slope = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
 
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
@@ -194,9 +181,6 @@ namespace UnityEngine
         static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
 
         public int value;
-
-        public static implicit operator int(LayerMask mask) => mask.value;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { value = intVal };
 
         public static int NameToLayer(string layerName)
         {

@@ -4,17 +4,9 @@ namespace UnityEngine
     public static class Random
     {
         static System.Random generator = new System.Random();
-        static int currentSeed;
-
-        public static int seed
-        {
-            get => currentSeed;
-            set => InitState(value);
-        }
 
         public static void InitState(int seed)
         {
-            currentSeed = seed;
             generator = new System.Random(seed);
         }
 

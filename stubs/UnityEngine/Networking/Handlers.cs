@@ -8,8 +8,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler : IDisposable
     {
         byte[] m_Data;
-
-        public bool isDone { get; private set; }
         public string error { get; protected set; }
         public byte[] data => GetData();
         public string text => GetText();
@@ -29,7 +27,6 @@ namespace UnityEngine.Networking
         internal virtual string Receive(byte[] bytes)
         {
             m_Data = bytes;
-            isDone = true;
             return error;
         }
 
@@ -40,10 +37,6 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www)
-        {
-            return www.downloadHandler?.text;
-        }
     }
 
     public sealed class DownloadHandlerFile : DownloadHandler
@@ -54,8 +47,6 @@ namespace UnityEngine.Networking
         {
             m_Path = path;
         }
-
-        public bool removeFileOnAbort { get; set; }
 
         protected override byte[] GetData()
         {
@@ -86,9 +77,6 @@ namespace UnityEngine.Networking
         {
         }
 
-        public bool streamAudio { get; set; }
-        public bool compressed { get; set; }
-
         public AudioClip audioClip
         {
             get
@@ -117,7 +105,6 @@ namespace UnityEngine.Networking
     {
         public byte[] data { get; protected set; }
         public string contentType { get; set; }
-        public float progress => 1f;
 
         public virtual void Dispose()
         {
@@ -134,11 +121,6 @@ namespace UnityEngine.Networking
 
     public class CertificateHandler : IDisposable
     {
-        protected virtual bool ValidateCertificate(byte[] certificateData)
-        {
-            return false;
-        }
-
         public virtual void Dispose()
         {
         }

@@ -22,29 +22,14 @@ namespace UnityEngine.Networking
         }
 
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbHEAD = "HEAD";
-        public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbDELETE = "DELETE";
 
         static readonly HttpClient s_Client = new HttpClient() { Timeout = Timeout.InfiniteTimeSpan };
 
         readonly Dictionary<string, string> m_RequestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        Dictionary<string, string> m_ResponseHeaders;
         readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
         UnityWebRequestAsyncOperation m_Operation;
         volatile bool m_Done;
         bool m_Aborted;
-
-        public UnityWebRequest()
-        {
-            method = kHttpVerbGET;
-        }
-
-        public UnityWebRequest(string url) : this()
-        {
-            this.url = url;
-        }
 
         public UnityWebRequest(string url, string method)
         {
@@ -74,49 +59,10 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isDone => m_Done;
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
-        public float downloadProgress => m_Done ? 1f : (m_Operation == null ? -1f : 0f);
-        public float uploadProgress => m_Done ? 1f : (m_Operation == null ? -1f : 0f);
-        public ulong downloadedBytes { get; private set; }
 
         public static UnityWebRequest Get(string uri)
         {
             return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        }
-
-        public static UnityWebRequest Delete(string uri)
-        {
-            return new UnityWebRequest(uri, kHttpVerbDELETE);
-        }
-
-        public static UnityWebRequest Head(string uri)
-        {
-            return new UnityWebRequest(uri, kHttpVerbHEAD);
-        }
-
-        public static UnityWebRequest Put(string uri, byte[] bodyData)
-        {
-            return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-        }
-
-        public static UnityWebRequest Put(string uri, string bodyData)
-        {
-            return Put(uri, Encoding.UTF8.GetBytes(bodyData));
-        }
-
-        public static UnityWebRequest Post(string uri, string postData, string contentType)
-        {
-            UploadHandlerRaw upload = new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? ""));
-            upload.contentType = contentType;
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
-        }
-
-        public static UnityWebRequest Post(string uri, WWWForm formData)
-        {
-            UploadHandlerRaw upload = new UploadHandlerRaw(formData.data);
-            upload.contentType = formData.headers["Content-Type"];
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
         }
 
         public void SetRequestHeader(string name, string value)
@@ -127,16 +73,6 @@ namespace UnityEngine.Networking
         public string GetRequestHeader(string name)
         {
             return m_RequestHeaders.TryGetValue(name, out string value) ? value : null;
-        }
-
-        public string GetResponseHeader(string name)
-        {
-            return m_ResponseHeaders != null && m_ResponseHeaders.TryGetValue(name, out string value) ? value : null;
-        }
-
-        public Dictionary<string, string> GetResponseHeaders()
-        {
-            return m_ResponseHeaders;
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -193,7 +129,6 @@ namespace UnityEngine.Networking
                     if (File.Exists(target.LocalPath))
                     {
                         byte[] bytes = File.ReadAllBytes(target.LocalPath);
-                        downloadedBytes = (ulong)bytes.Length;
                         message = downloadHandler?.Receive(bytes);
                     }
                     else
@@ -213,18 +148,7 @@ namespace UnityEngine.Networking
                         using (HttpResponseMessage response = await s_Client.SendAsync(BuildMessage(target), linked.Token))
                         {
                             responseCode = (long)response.StatusCode;
-                            Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                            foreach (KeyValuePair<string, IEnumerable<string>> h in response.Headers)
-                            {
-                                headers[h.Key] = string.Join(", ", h.Value);
-                            }
-                            foreach (KeyValuePair<string, IEnumerable<string>> h in response.Content.Headers)
-                            {
-                                headers[h.Key] = string.Join(", ", h.Value);
-                            }
-                            m_ResponseHeaders = headers;
                             byte[] bytes = await response.Content.ReadAsByteArrayAsync(linked.Token);
-                            downloadedBytes = (ulong)bytes.Length;
                             message = downloadHandler?.Receive(bytes);
                             if (responseCode >= 400)
                             {
@@ -291,10 +215,7 @@ namespace UnityEngine.Networking
     {
         internal UnityWebRequestAsyncOperation(UnityWebRequest request)
         {
-            webRequest = request;
         }
-
-        public UnityWebRequest webRequest { get; }
 
         // Stand-in only: the request's task has ended; the operation completes on the next frame of the loop.
         internal void Finish()

@@ -12,16 +12,6 @@ namespace UnityEngine
         readonly string m_Boundary = "----" + Guid.NewGuid().ToString("N");
         bool m_Multipart;
 
-        public void AddField(string fieldName, string value)
-        {
-            m_Fields.Add((fieldName, Encoding.UTF8.GetBytes(value ?? ""), null, "text/plain; charset=\"utf-8\""));
-        }
-
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString());
-        }
-
         public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
         {
             m_Multipart = true;

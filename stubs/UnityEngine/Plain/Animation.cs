@@ -6,8 +6,7 @@ namespace UnityEngine
     public enum AnimatorCullingMode
     {
         AlwaysAnimate = 0,
-        CullUpdateTransforms = 1,
-        CullCompletely = 2
+        CullUpdateTransforms = 1
     }
 
     public class Animator : Behaviour
@@ -17,7 +16,6 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
-        public float speed { get; set; } = 1f;
         public bool keepAnimatorStateOnDisable { get; set; }
 
         // FNV-1a over the name's characters: a fixed id per name, the same in every run.
@@ -34,15 +32,10 @@ namespace UnityEngine
         T Get<T>(int id) => parameters.TryGetValue(id, out object v) && v is T t ? t : default;
 
         public void SetFloat(string name, float value) => parameters[StringToHash(name)] = value;
-        public void SetFloat(int id, float value) => parameters[id] = value;
-        public float GetFloat(string name) => Get<float>(StringToHash(name));
-        public float GetFloat(int id) => Get<float>(id);
         public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
         public void SetBool(int id, bool value) => parameters[id] = value;
         public bool GetBool(string name) => Get<bool>(StringToHash(name));
-        public bool GetBool(int id) => Get<bool>(id);
         public void SetInteger(string name, int value) => parameters[StringToHash(name)] = value;
-        public void SetInteger(int id, int value) => parameters[id] = value;
 
         // A trigger stays set until reset (no state machine consumes it).
         public void SetTrigger(string name) => parameters[StringToHash(name)] = true;
@@ -74,7 +67,6 @@ namespace UnityEngine
         {
             this.hash = hash;
         }
-
 
         public bool IsName(string name) => hash != 0 && Animator.StringToHash(name) == hash;
     }
@@ -126,9 +118,6 @@ namespace UnityEngine.Animations
 {
     public enum Axis
     {
-        None = 0,
-        X = 1,
-        Y = 2,
-        Z = 4
+        None = 0
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Input, Screen, SystemInfo, Resources, Caching, Gizmos, GUILayout and TextAsset (engine stand-in): no input arrives, the screen is 1920x1080, no resources are found, nothing is drawn.
+// Stand-in for UnityEngine's Input, Screen, SystemInfo, Resources, Caching, Gizmos and TextAsset (engine stand-in): no input arrives, the screen is 1920x1080, no resources are found, nothing is drawn.
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -15,26 +15,16 @@ namespace UnityEngine
 
     public enum TouchPhase
     {
-        Began = 0,
-        Moved = 1,
-        Stationary = 2,
-        Ended = 3,
-        Canceled = 4
+        Began = 0
     }
 
     public enum EventType
     {
-        MouseDown = 0,
-        MouseUp = 1,
-        KeyDown = 4,
-        KeyUp = 5,
-        Repaint = 7,
-        Layout = 8
+        MouseDown = 0
     }
 
     public struct Touch
     {
-        public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
     }
@@ -123,13 +113,7 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public TextAsset(string text)
-        {
-            this.text = text;
-        }
-
         public string text { get; }
-        public byte[] bytes => Encoding.UTF8.GetBytes(text);
     }
 
     public static class Gizmos
@@ -151,10 +135,5 @@ namespace UnityEngine
         public static void DrawIcon(Vector3 center, string name, bool allowScaling = true)
         {
         }
-    }
-
-    public static class GUILayout
-    {
-        public static bool Button(string text) => false;
     }
 }

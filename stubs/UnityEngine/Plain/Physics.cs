@@ -13,10 +13,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; set; }
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public class Collider : Component
@@ -51,12 +47,6 @@ namespace UnityEngine
         public float drag { get; set; }
         public Vector3 velocity { get; set; }
 
-        public Vector3 position
-        {
-            get => transform.position;
-            set => transform.position = value;
-        }
-
         public Quaternion rotation
         {
             get => transform.rotation;
@@ -87,7 +77,6 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
         public Collider collider { get; set; }
         public Vector3 relativeVelocity { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
         public GameObject gameObject => collider != null ? collider.gameObject : null;
     }
 }

@@ -18,10 +18,5 @@ namespace UnityEngine.CrashReportHandler
                 s_Metadata[key] = value;
             }
         }
-
-        public static string GetUserMetadata(string key)
-        {
-            return s_Metadata.TryGetValue(key, out string value) ? value : null;
-        }
     }
 }

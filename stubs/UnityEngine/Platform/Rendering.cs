@@ -13,7 +13,6 @@ namespace UnityEngine.Rendering
             get { return defaultRenderPipeline; }
             set { defaultRenderPipeline = value; }
         }
-        public static RenderPipelineAsset currentRenderPipeline => defaultRenderPipeline;
     }
 }
 
@@ -28,9 +27,5 @@ namespace UnityEngine.Windows
 {
     public static class Crypto
     {
-        public static byte[] ComputeMD5Hash(byte[] buffer)
-        {
-            return System.Security.Cryptography.MD5.HashData(buffer);
-        }
     }
 }

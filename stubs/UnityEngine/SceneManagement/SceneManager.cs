@@ -20,7 +20,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public string name => SceneManager.Find(m_Handle)?.name;
-        public int buildIndex => SceneManager.Find(m_Handle)?.buildIndex ?? -1;
         public bool isLoaded => SceneManager.Find(m_Handle) != null;
 
         public bool IsValid()
@@ -60,10 +59,9 @@ namespace UnityEngine.SceneManagement
         {
             public int handle;
             public string name;
-            public int buildIndex;
         }
 
-        static readonly List<Record> s_Loaded = new List<Record> { new Record { handle = 1, name = "Main", buildIndex = 0 } };
+        static readonly List<Record> s_Loaded = new List<Record> { new Record { handle = 1, name = "Main" } };
         static readonly Dictionary<GameObject, int> s_Moved = new Dictionary<GameObject, int>();
         static int s_NextHandle = 2;
         static int s_Active = 1;
@@ -71,8 +69,6 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
-
-        public static int sceneCount => s_Loaded.Count;
 
         internal static Record Find(int handle)
         {
@@ -116,20 +112,9 @@ namespace UnityEngine.SceneManagement
             return true;
         }
 
-        public static Scene GetSceneAt(int index)
-        {
-            return new Scene(s_Loaded[index].handle);
-        }
-
         public static Scene GetSceneByName(string name)
         {
             Record r = s_Loaded.Find(x => x.name == name);
-            return new Scene(r?.handle ?? 0);
-        }
-
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            Record r = s_Loaded.Find(x => x.buildIndex == buildIndex);
             return new Scene(r?.handle ?? 0);
         }
 
@@ -153,37 +138,10 @@ namespace UnityEngine.SceneManagement
             Load(sceneBuildIndex == 0 ? "Main" : "Scene" + sceneBuildIndex, sceneBuildIndex, mode);
         }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            LoadScene(sceneName, mode);
-            return Done();
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            LoadScene(sceneBuildIndex, mode);
-            return Done();
-        }
-
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             Unload(Find(scene.m_Handle));
             return Done();
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            return UnloadSceneAsync(GetSceneByName(sceneName));
-        }
-
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)
-        {
-            return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
         }
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
@@ -204,7 +162,7 @@ namespace UnityEngine.SceneManagement
                     Unload(old);
                 }
             }
-            Record r = new Record { handle = s_NextHandle++, name = name, buildIndex = buildIndex };
+            Record r = new Record { handle = s_NextHandle++, name = name };
             s_Loaded.Add(r);
             Scene scene = new Scene(r.handle);
             if (mode == LoadSceneMode.Single)

@@ -82,7 +82,6 @@ namespace UnityEngine.EventSystems
 
     public interface IPointerEnterHandler : IEventSystemHandler
     {
-        void OnPointerEnter(PointerEventData eventData);
     }
 
     public interface IPointerExitHandler : IEventSystemHandler
@@ -163,11 +162,6 @@ namespace UnityEngine.EventSystems
                     e.callback?.Invoke(eventData);
                 }
             }
-        }
-
-        public virtual void OnPointerEnter(PointerEventData eventData)
-        {
-            Raise(EventTriggerType.PointerEnter, eventData);
         }
 
         public virtual void OnPointerExit(PointerEventData eventData)

@@ -27,7 +27,6 @@ namespace UnityEngine.UI
         {
             None,
             ColorTint,
-            SpriteSwap,
             Animation
         }
 

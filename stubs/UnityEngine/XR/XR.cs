@@ -9,39 +9,24 @@ namespace UnityEngine.XR
     {
         None = 0,
         HeadMounted = 1,
-        Camera = 2,
-        HeldInHand = 4,
-        HandTracking = 8,
-        EyeTracking = 16,
-        TrackedDevice = 32,
-        Controller = 64,
-        TrackingReference = 128,
         Left = 256,
-        Right = 512,
-        Simulated6DOF = 1024
+        Right = 512
     }
 
     public struct InputFeatureUsage<T>
     {
         public InputFeatureUsage(string usageName)
         {
-            name = usageName;
         }
-
-        public string name { get; set; }
     }
 
     public struct HapticCapabilities
     {
-        public uint numChannels { get; set; }
         public bool supportsImpulse { get; set; }
-        public bool supportsBuffer { get; set; }
     }
 
     public struct InputDevice : IEquatable<InputDevice>
     {
-        public bool isValid => false;
-
         public bool TryGetFeatureValue(InputFeatureUsage<bool> usage, out bool value)
         {
             value = false;
@@ -126,8 +111,6 @@ namespace UnityEngine.XR
 
     public static class XRSettings
     {
-        public static bool enabled { get; set; }
-        public static bool isDeviceActive => false;
         public static int eyeTextureHeight => 0;
     }
 }

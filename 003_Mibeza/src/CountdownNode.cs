@@ -12,6 +12,7 @@ using Object = UnityEngine.Object;
 [Node.NodeTint("#436953"), Node.CreateNodeMenu("Flow/Countdown")]
 public class CountdownNode : StepNode
 {
+    [Output]
     public int isNotZero;
     [NonSerialized]
     bool firstRun = true;

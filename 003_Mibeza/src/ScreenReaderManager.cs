@@ -9,6 +9,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Mibeza.Voice;
+using static Mibeza.Voice.PostSynthesizeRequest;
 using Mibeza;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -330,7 +331,7 @@ public class ScreenReaderManager : MonoBehaviour, ICommand
 
         PostSynthesizeRequest data = new PostSynthesizeRequest()
         {
-            audioConfig = new PostSynthesizeRequest.AudioConfig()
+            audioConfig = new AudioConfig()
             {
                 audioEncoding = AudioEncoding.LINEAR16,
                 pitch = 0.0,

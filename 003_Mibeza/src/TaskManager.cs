@@ -12,15 +12,12 @@ public class TaskManager : MonoBehaviour
     /// </summary>
     public class TaskState
     {
-        public delegate void FinishedHandler(bool manual);
-        public event FinishedHandler Finished;
+        public event CoroutineTask.FinishedHandler Finished;
 
-        public bool Running => running;
-        public bool Paused => paused;
+        public bool Running { get; private set; }
+        public bool Paused { get; private set; }
 
         private readonly IEnumerator coroutine;
-        private bool running;
-        private bool paused;
         private bool stopped;
 
         public TaskState(IEnumerator c)
@@ -30,24 +27,24 @@ public class TaskManager : MonoBehaviour
 
         public void Start()
         {
-            running = true;
+            Running = true;
             singleton.StartCoroutine(CallWrapper());
         }
 
         public void Stop()
         {
             stopped = true;
-            running = false;
+            Running = false;
         }
 
         public void Pause()
         {
-            paused = true;
+            Paused = true;
         }
 
         public void Unpause()
         {
-            paused = false;
+            Paused = false;
         }
 
         /// <summary>
@@ -55,9 +52,9 @@ public class TaskManager : MonoBehaviour
         /// </summary>
         private IEnumerator CallWrapper()
         {
-            while (running)
+            while (Running)
             {
-                if (paused)
+                if (Paused)
                 {
                     yield return null;
                 }
@@ -67,7 +64,7 @@ public class TaskManager : MonoBehaviour
                 }
                 else
                 {
-                    running = false;
+                    Running = false;
                 }
             }
             Finished?.Invoke(stopped);

@@ -16,46 +16,32 @@ namespace CommandTerminal
         /// <summary>
         /// The error of the last command run, or null.
         /// </summary>
-        public string LastErrorMessage { get; private set; }
+        private string lastErrorMessage;
 
-        public bool IsError => LastErrorMessage != null;
-
-        public void AddCommand(string name, CommandInfo info)
-        {
-            Commands[name] = info;
-        }
+        public bool IsError => lastErrorMessage != null;
 
         /// <summary>
         /// A negative maxArgCount allows any number of arguments.
         /// </summary>
-        public void AddCommand(string name, Action<CommandArg[]> proc, int minArgCount = 0, int maxArgCount = -1, string help = "")
+        public void AddCommand(string name, Action<CommandArg[]> proc, int minArgCount, int maxArgCount, string help)
         {
-            AddCommand(name, new CommandInfo { proc = proc, min_arg_count = minArgCount, max_arg_count = maxArgCount, help = help });
+            Commands[name] = new CommandInfo { proc = proc, min_arg_count = minArgCount, max_arg_count = maxArgCount, help = help };
         }
 
         /// <summary>
-        /// Adds every static method marked [RegisterCommand] in this assembly and in the loaded
-        /// assemblies that reference it, under the attribute's Name or else the method's name.
+        /// Adds every static method of the program marked [RegisterCommand], under its name.
         /// </summary>
         public void RegisterCommands()
         {
-            Assembly own = typeof(CommandShell).Assembly;
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (Type type in typeof(CommandShell).Assembly.GetTypes())
             {
-                if (assembly != own && !assembly.GetReferencedAssemblies().Any(x => x.FullName == own.FullName))
+                foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    continue;
-                }
-                foreach (Type type in assembly.GetTypes())
-                {
-                    foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    RegisterCommandAttribute attribute = method.GetCustomAttribute<RegisterCommandAttribute>();
+                    if (attribute != null)
                     {
-                        RegisterCommandAttribute attribute = method.GetCustomAttribute<RegisterCommandAttribute>();
-                        if (attribute != null)
-                        {
-                            Action<CommandArg[]> proc = (Action<CommandArg[]>)Delegate.CreateDelegate(typeof(Action<CommandArg[]>), method);
-                            AddCommand(attribute.Name ?? method.Name, proc, attribute.MinArgCount, attribute.MaxArgCount, attribute.Help);
-                        }
+                        Action<CommandArg[]> proc = (Action<CommandArg[]>)Delegate.CreateDelegate(typeof(Action<CommandArg[]>), method);
+                        AddCommand(method.Name, proc, attribute.MinArgCount, attribute.MaxArgCount, attribute.Help);
                     }
                 }
             }
@@ -67,29 +53,25 @@ namespace CommandTerminal
         /// </summary>
         public void RunCommand(string line)
         {
+            lastErrorMessage = null;
             string[] words = (line ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0)
             {
-                LastErrorMessage = null;
                 return;
             }
-            RunCommand(words[0], words.Skip(1).Select(x => new CommandArg { String = x }).ToArray());
-        }
-
-        public void RunCommand(string commandName, CommandArg[] arguments)
-        {
-            LastErrorMessage = null;
-            if (!Commands.TryGetValue(commandName, out CommandInfo command))
+            string name = words[0];
+            CommandArg[] arguments = words.Skip(1).Select(x => new CommandArg { String = x }).ToArray();
+            if (!Commands.TryGetValue(name, out CommandInfo command))
             {
-                IssueErrorMessage("Command " + commandName + " could not be found");
+                IssueErrorMessage("Command " + name + " could not be found");
             }
             else if (arguments.Length < command.min_arg_count)
             {
-                IssueErrorMessage(commandName + " requires at least " + command.min_arg_count + " arguments");
+                IssueErrorMessage(name + " requires at least " + command.min_arg_count + " arguments");
             }
             else if (command.max_arg_count >= 0 && arguments.Length > command.max_arg_count)
             {
-                IssueErrorMessage(commandName + " takes at most " + command.max_arg_count + " arguments");
+                IssueErrorMessage(name + " takes at most " + command.max_arg_count + " arguments");
             }
             else
             {
@@ -99,7 +81,7 @@ namespace CommandTerminal
 
         public void IssueErrorMessage(string message)
         {
-            LastErrorMessage = message;
+            lastErrorMessage = message;
         }
     }
 }

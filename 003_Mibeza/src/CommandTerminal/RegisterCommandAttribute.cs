@@ -4,13 +4,12 @@ using System;
 namespace CommandTerminal
 {
     /// <summary>
-    /// Name defaults to the method's name; a negative MaxArgCount (the default) allows any number
-    /// of arguments.
+    /// The command is named after the method; a negative MaxArgCount (the default) allows any
+    /// number of arguments.
     /// </summary>
     [AttributeUsage(AttributeTargets.Method)]
     public class RegisterCommandAttribute : Attribute
     {
-        public string Name { get; set; }
         public string Help { get; set; } = "";
         public int MinArgCount { get; set; }
         public int MaxArgCount { get; set; } = -1;

@@ -14,10 +14,7 @@ namespace CommandTerminal
 
         public TerminalState State { get; private set; }
 
-        /// <summary>
-        /// The default state is the closed one.
-        /// </summary>
-        public bool IsClosed => State == default(TerminalState);
+        public bool IsClosed => State == TerminalState.Close;
 
         public void SetState(TerminalState new_state)
         {

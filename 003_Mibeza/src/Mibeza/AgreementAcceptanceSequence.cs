@@ -22,8 +22,8 @@ namespace Mibeza
         [SerializeField] private DialogUI dialogUI;
 
         private Source source;
-        private string agreementKey = AgreementKeys.EULA;
-        private bool mandatory = true;
+        private string agreementKey;
+        private bool mandatory;
         private string localeKey;
 
         public void SetOptions(Source source, string agreementKey, bool mandatory, string localeKey)

@@ -6,7 +6,7 @@ namespace Mibeza
     /// <summary>
     /// Magnitude spectrum of the last width samples given to Transform (Hann windowed). Spectrum
     /// holds width / 2 bins, bin k at k * sampleRate / width Hz, scaled so a full-scale sine
-    /// reads about 1 in its bin.
+    /// reads about 1 in its bin. width must be a power of two.
     /// </summary>
     public class BurstFft : IDft
     {
@@ -39,10 +39,7 @@ namespace Mibeza
                 imaginary[i] = 0;
             }
 
-            if ((width & (width - 1)) == 0)
-                RadixTwo();
-            else
-                Direct();
+            RadixTwo();
 
             // A Hann window halves the amplitude, hence 4 / width rather than 2 / width.
             for (int k = 0; k < width / 2; k++)
@@ -81,23 +78,6 @@ namespace Mibeza
                         imaginary[a] += ti;
                     }
                 }
-            }
-        }
-
-        private void Direct()
-        {
-            var samples = (float[])real.Clone();
-            for (int k = 0; k < width; k++)
-            {
-                float re = 0, im = 0;
-                for (int n = 0; n < width; n++)
-                {
-                    float angle = -2 * Mathf.PI * k * n / width;
-                    re += samples[n] * Mathf.Cos(angle);
-                    im += samples[n] * Mathf.Sin(angle);
-                }
-                real[k] = re;
-                imaginary[k] = im;
             }
         }
     }

@@ -385,7 +385,7 @@ namespace Mibeza {
             MouseY = 2
         }
 
-        public void FrameAvatarsUsingFOV(Avatar[] avatars, bool animateTransition, float margin = 0.5f) {
+        public void FrameAvatarsUsingFOV(Avatar[] avatars, bool animateTransition = false, float margin = 0.5f) {
             if (avatars.Length == 0) {
                 Debug.LogWarning("Tried to frame no avatars - ignoring");
                 return;

@@ -333,7 +333,7 @@ namespace Mibeza
 
                 if(i < reviewResponses.Count)
                 {
-                    TextUtils.SetLocalisedText(item, "Text", conversation.ID + "/" + reviewResponses[i].dialogID + "/feedbackTitle" + reviewResponses[i].responseIndex.ToString());
+                    item.SetLocalisedText("Text", conversation.ID + "/" + reviewResponses[i].dialogID + "/feedbackTitle" + reviewResponses[i].responseIndex.ToString());
                     // A tick marks a wrong answer the user avoided, a cross one the user chose.
                     item.Find("Tick").SetActive(!reviewResponses[i].userSelected);
                     item.Find("Cross").SetActive(reviewResponses[i].userSelected);

@@ -12,19 +12,7 @@ namespace Mibeza
         public bool enableMirror = true;
         public float planeAdjust;
 
-        [SerializeField] private TextureSizeType textureSize = TextureSizeType.Full;
-        [SerializeField] private int manualSize = 1024;
-
-        public TextureSizeType TextureSize
-        {
-            get => textureSize;
-            set => textureSize = value;
-        }
-
-        public int ManualSize
-        {
-            get => manualSize;
-            set => manualSize = value;
-        }
+        public TextureSizeType TextureSize { get; set; } = TextureSizeType.Full;
+        public int ManualSize { get; set; }
     }
 }

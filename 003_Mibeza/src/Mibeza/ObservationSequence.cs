@@ -507,7 +507,7 @@ namespace Mibeza
                 yield return screenFade.FadeOutCR(0.5f);
                 playerRig.SwitchToAvatarsPoV(userAvatar, PlayerRig.PoVMode.Embodied);
                 if(currentObservationRound.reframeAvatarsAfterReplay)
-                     cameraController?.FrameAvatarsUsingFOV(avatarManager.GetActiveAvatars(), false);
+                     cameraController?.FrameAvatarsUsingFOV(avatarManager.GetActiveAvatars());
                 Singleton<CameraDirector>.Instance.PlayCameraInstruction(script.startCameraInstruction);
                 ResetCharacters();
                 yield return screenFade.FadeInCR(0.5f);
@@ -1100,13 +1100,13 @@ namespace Mibeza
                                 yield return screenFade.FadeOutCR(0.5f);
                                 playerRig.SwitchToAvatarsPoV(avatarManager.GetUserAvatar(), PlayerRig.PoVMode.Embodied);
                                 if (currentObservationRound.reframeAvatarsAfterReplay)
-                                     cameraController?.FrameAvatarsUsingFOV(avatarManager.GetActiveAvatars(), false);
+                                     cameraController?.FrameAvatarsUsingFOV(avatarManager.GetActiveAvatars());
                                 yield return screenFade.FadeInCR(0.5f);
                             }
                         }
 
                         skip = true;
-                        nodeOwner?.OnBack();
+                        this.Back();
                         ResetAvatarsToWaitingState();
                         Singleton<AnimationManager>.Instance.Interrupt();
                         MenuActions.SetSoftPauseState(false);

@@ -149,10 +149,9 @@ namespace Mibeza
         /// </summary>
         public void OpenJournalBrowser()
         {
-            if (!IsJournalAvailable())
-                return;
-
-            currentPdaDevice.OpenPdaDevice();
+            var device = currentPdaDevice;
+            if (device != null && device.JournalAvailable)
+                device.OpenPdaDevice();
         }
 
         /// <summary>

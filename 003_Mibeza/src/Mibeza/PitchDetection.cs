@@ -77,13 +77,9 @@ namespace Mibeza
                 return;
             }
 
-            var recorded = new float[clip.samples];
-            clip.GetData(recorded, 0);
+            // The microphone clip loops, so reading past its end wraps round to its start.
             var samples = new float[count];
-            for (int i = 0; i < count; i++)
-            {
-                samples[i] = recorded[(readPosition + i) % clip.samples];
-            }
+            clip.GetData(samples, readPosition);
             readPosition = position;
 
             float db = 0;

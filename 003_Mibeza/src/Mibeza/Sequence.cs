@@ -102,6 +102,14 @@ namespace Mibeza
                 Leave(true);
         }
 
+        /// <summary>
+        /// Leaves the step back through its input, to the step before it.
+        /// </summary>
+        protected void Back()
+        {
+            nodeOwner?.OnBack();
+        }
+
         private void Leave(bool skip)
         {
             leaving = true;

@@ -89,7 +89,7 @@ namespace Mibeza
             if (!playerRigManager.IsShowingDefaultHands())
             {
                 userAvatar.SetBodyForFirstPersonPoV(true);
-                playerRigManager.ShowDefaultHands(true);
+                playerRigManager.ShowDefaultHands();
             }
             
             // Read before the popups so the "none" choice can fall back to the original seat.
@@ -147,12 +147,12 @@ namespace Mibeza
                 if (seat.standingSeat)
                 {
                     pr.ActiveRig.Transport(seat.transform.position + eyeHeightAboveGround, seat.transform.rotation, ReferencePoint.Ground, true, true);
-                    pr.ShowDefaultHands(true);
+                    pr.ShowDefaultHands();
                 }
                 else
                 {
                     pr.ActiveRig.Transport(seat.transform.position + eyeHeightAboveGround, seat.transform.rotation, ReferencePoint.Ground, true, true);
-                    pr.ShowDefaultHands(true);
+                    pr.ShowDefaultHands();
                 }
             }
         }

@@ -110,7 +110,7 @@ namespace Mibeza.VR
         /// Outside VR a request to show the hands is ignored and no embodiment event is raised, but
         /// hiding still goes through. Both hands need a FollowTransform.
         /// </summary>
-        public void ShowDefaultHands(bool state)
+        public void ShowDefaultHands(bool state = true)
         {
             if ((!AppSettings.Features.VR) && state)
             {

@@ -1,6 +1,7 @@
 // Stand-in for TELVOZO's ExpressionParser: evaluates number expressions with the constants and functions handed in.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TELVOZO.LogicExpressionParser;
 
 namespace TELVOZO.ExpressionParser
@@ -27,9 +28,9 @@ namespace TELVOZO.ExpressionParser
         {
             Dictionary<string, Variable> unknown = new Dictionary<string, Variable>();
             LogicExpression expression = mParser.Parse(aExpression, unknown);
-            foreach (string name in unknown.Keys)
+            if (unknown.Count > 0)
             {
-                throw new FormatException("Unknown name '" + name + "' in \"" + aExpression + "\"");
+                throw new FormatException("Unknown name '" + unknown.Keys.First() + "' in \"" + aExpression + "\"");
             }
             return expression.GetNumber();
         }

@@ -51,11 +51,6 @@ namespace TELVOZO.LogicExpressionParser
         {
             mValue = aValue ? 1 : 0;
         }
-
-        public void Set(double aValue)
-        {
-            mValue = aValue;
-        }
     }
 
     /// <summary>
@@ -64,7 +59,7 @@ namespace TELVOZO.LogicExpressionParser
     /// </summary>
     public class LogicExpression : ValueProvider
     {
-        public readonly Dictionary<string, Variable> variables;
+        private readonly Dictionary<string, Variable> variables;
 
         public LogicExpression(Func<double> aRoot, Dictionary<string, Variable> aVariables) : base(aRoot)
         {
@@ -95,8 +90,6 @@ namespace TELVOZO.LogicExpressionParser
     {
         public readonly Dictionary<string, ExpressionDelegate> functions = new Dictionary<string, ExpressionDelegate>();
         public readonly Dictionary<string, Func<double>> constants = new Dictionary<string, Func<double>>();
-        /// <summary>Asked first for every name, in order.</summary>
-        public readonly List<ICommandParser> commandParsers = new List<ICommandParser>();
 
         private string mText;
         private int mPos;
@@ -325,13 +318,6 @@ namespace TELVOZO.LogicExpressionParser
             if (constants.TryGetValue(name, out Func<double> constant))
             {
                 return new ValueProvider(constant);
-            }
-            foreach (ICommandParser commandParser in commandParsers)
-            {
-                if (commandParser.Parse(this, name, out ValueProvider result))
-                {
-                    return result;
-                }
             }
             return mExpression[name];
         }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AddressableAssets (engine stand-in): no content here, so every operation finishes at once; loads fail, download sizes are 0.
+// Stand-in for UnityEngine.AddressableAssets (engine stand-in): serves what the host registers (stand-in only: Register, RegisterScene), each load a fresh copy; every operation finishes at once, loads of other keys fail, download sizes are 0.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,6 +11,26 @@ namespace UnityEngine.AddressableAssets
 {
     public static class Addressables
     {
+        static readonly Dictionary<string, Func<Object>> s_Assets = new Dictionary<string, Func<Object>>();
+        static readonly Dictionary<string, Action> s_Scenes = new Dictionary<string, Action>();
+
+        // Stand-in only: the content behind a key (an AssetReference's GUID or an address); each load calls it again.
+        public static void Register(string key, Func<Object> load)
+        {
+            s_Assets[key] = load;
+        }
+
+        // Stand-in only: the loader that builds a scene's objects when the scene at this key loads.
+        public static void RegisterScene(string key, Action build)
+        {
+            s_Scenes[key] = build;
+        }
+
+        static string KeyOf(object key)
+        {
+            return key is AssetReference reference ? reference.AssetGUID : key as string;
+        }
+
         static AsyncOperationHandle<T> Succeed<T>(T result)
         {
             return new AsyncOperationHandle<T>(new FinishedOperation { status = AsyncOperationStatus.Succeeded, result = result });
@@ -33,11 +53,21 @@ namespace UnityEngine.AddressableAssets
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
+            string found = KeyOf(key);
+            if (found != null && s_Assets.TryGetValue(found, out Func<Object> load) && load() is TObject asset)
+            {
+                return Succeed(asset);
+            }
             return Fail<TObject>(key);
         }
 
         public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single, bool activateOnLoad = true, int priority = 100)
         {
+            string found = KeyOf(key);
+            if (found != null && s_Scenes.TryGetValue(found, out Action build))
+            {
+                return Succeed(new SceneInstance { Scene = SceneManager.Load(found, -1, loadMode, build) });
+            }
             return Fail<SceneInstance>(key);
         }
 
@@ -82,6 +112,15 @@ namespace UnityEngine.AddressableAssets
         string m_AssetGUID = "";
 
         AsyncOperationHandle m_Handle;
+
+        public AssetReference()
+        {
+        }
+
+        public AssetReference(string guid)
+        {
+            m_AssetGUID = guid;
+        }
 
         public string AssetGUID => m_AssetGUID;
 

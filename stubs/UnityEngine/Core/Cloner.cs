@@ -203,8 +203,13 @@ namespace UnityEngine
                     return map.TryGetValue(o, out object clone) ? clone : o;
                 case string _:
                     return value;
-                case UnityEventBase _:
-                    return Activator.CreateInstance(value.GetType(), true);
+                case UnityEventBase e:
+                    UnityEventBase events = (UnityEventBase)Activator.CreateInstance(value.GetType(), true);
+                    foreach (UnityEventBase.PersistentCall call in e.m_PersistentCalls)
+                    {
+                        events.m_PersistentCalls.Add(new UnityEventBase.PersistentCall { target = (Object)CopyValue(call.target, map, depth), method = call.method, arguments = call.arguments });
+                    }
+                    return events;
                 case Array a:
                     Array arr = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
                     for (int i = 0; i < a.Length; i++)

@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.Events (engine stand-in): runtime listeners called in the order added; no persistent (editor-set) listeners.
+// Stand-in for UnityEngine.Events (engine stand-in): persistent (editor-set) listeners, kept with the object and pointed at the clone's objects by Instantiate, then runtime listeners, each called in the order added.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -35,6 +36,32 @@ namespace UnityEngine.Events
             }
         }
 
+        // A listener set in the editor: a method of an Object, with a fixed argument or the event's own.
+        internal sealed class PersistentCall
+        {
+            public Object target;
+            public MethodInfo method;
+            public object[] arguments;
+        }
+
+        internal readonly List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        internal void AddPersistent(Delegate call, object[] arguments)
+        {
+            m_PersistentCalls.Add(new PersistentCall { target = (Object)call.Target, method = call.Method, arguments = arguments });
+        }
+
+        protected void InvokePersistent(params object[] eventArguments)
+        {
+            foreach (PersistentCall call in m_PersistentCalls.ToArray())
+            {
+                if (call.target)
+                {
+                    call.method.Invoke(call.target, call.arguments ?? eventArguments);
+                }
+            }
+        }
+
         internal Delegate[] Listeners()
         {
             return m_Listeners.ToArray();
@@ -55,6 +82,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistent();
             foreach (Delegate d in Listeners())
             {
                 ((UnityAction)d)();
@@ -71,6 +99,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistent(arg0);
             foreach (Delegate d in Listeners())
             {
                 ((UnityAction<T0>)d)(arg0);
@@ -82,5 +111,34 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2> call) => AddDelegate(call);
+    }
+}
+
+namespace UnityEditor.Events
+{
+    using UnityEngine.Events;
+
+    // Stand-in for the editor's UnityEventTools: how a prefab's builder wires a listener that the prefab file holds.
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call)
+        {
+            unityEvent.AddPersistent(call, null);
+        }
+
+        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call)
+        {
+            unityEvent.AddPersistent(call, null);
+        }
+
+        public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
+        {
+            unityEvent.AddPersistent(call, new object[] { argument });
+        }
+
+        public static void AddStringPersistentListener(UnityEventBase unityEvent, UnityAction<string> call, string argument)
+        {
+            unityEvent.AddPersistent(call, new object[] { argument });
+        }
     }
 }

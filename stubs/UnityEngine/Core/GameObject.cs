@@ -147,15 +147,16 @@ namespace UnityEngine
             return m_Components.Where(c => c is T && !c.m_Destroyed).Cast<T>().ToArray();
         }
 
+        // As in the engine, the object the search starts from is always searched; inactive children only with includeInactive.
         internal IEnumerable<GameObject> Descendants(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy)
-            {
-                yield break;
-            }
             yield return this;
             foreach (Transform child in m_Transform.m_Children.ToArray())
             {
+                if (!includeInactive && !child.m_GameObject.activeInHierarchy)
+                {
+                    continue;
+                }
                 foreach (GameObject g in child.m_GameObject.Descendants(includeInactive))
                 {
                     yield return g;

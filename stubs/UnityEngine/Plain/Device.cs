@@ -88,11 +88,18 @@ namespace UnityEngine
         }
     }
 
-    // No assets are packed with the program: every load finds nothing.
+    // The assets the host registers under their paths (stand-in only: Register); a load of any other path finds nothing.
     public static class Resources
     {
-        public static Object Load(string path) => null;
-        public static T Load<T>(string path) where T : Object => null;
+        static readonly System.Collections.Generic.Dictionary<string, Object> s_Assets = new System.Collections.Generic.Dictionary<string, Object>();
+
+        public static void Register(string path, Object asset)
+        {
+            s_Assets[path] = asset;
+        }
+
+        public static Object Load(string path) => s_Assets.TryGetValue(path, out Object asset) ? asset : null;
+        public static T Load<T>(string path) where T : Object => Load(path) as T;
 
         public static AsyncOperation UnloadUnusedAssets() => new DoneOperation();
 
@@ -113,6 +120,11 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
+        public TextAsset(string text)
+        {
+            this.text = text;
+        }
+
         public string text { get; }
     }
 

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.SceneManagement (engine stand-in): a record of loaded scenes and their events; no scene content is loaded.
+// Stand-in for UnityEngine.SceneManagement (engine stand-in): a record of loaded scenes and their events; a build scene's content comes from the loader the host registers for it.
+using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
 
@@ -63,8 +64,15 @@ namespace UnityEngine.SceneManagement
 
         static readonly List<Record> s_Loaded = new List<Record> { new Record { handle = 1, name = "Main" } };
         static readonly Dictionary<GameObject, int> s_Moved = new Dictionary<GameObject, int>();
+        static readonly Dictionary<int, Action> s_BuildScenes = new Dictionary<int, Action>();
         static int s_NextHandle = 2;
         static int s_Active = 1;
+
+        // Stand-in only: the host's loader that builds the objects of a build scene, run when the scene loads.
+        public static void RegisterBuildScene(int buildIndex, Action load)
+        {
+            s_BuildScenes[buildIndex] = load;
+        }
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
@@ -104,6 +112,11 @@ namespace UnityEngine.SceneManagement
                 return false;
             }
             Scene previous = GetActiveScene();
+            // Objects made so far stay in the scene that was active when they were made.
+            foreach (GameObject go in Roots(s_Active))
+            {
+                s_Moved[go] = s_Active;
+            }
             s_Active = scene.m_Handle;
             if (previous != scene)
             {
@@ -133,9 +146,10 @@ namespace UnityEngine.SceneManagement
             LoadScene(sceneBuildIndex, LoadSceneMode.Single);
         }
 
+        // As in the engine, the load happens at the start of the next frame: the scene's objects (but those marked DontDestroyOnLoad) are destroyed, then the registered loader builds the new ones.
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
         {
-            Load(sceneBuildIndex == 0 ? "Main" : "Scene" + sceneBuildIndex, sceneBuildIndex, mode);
+            EngineLoop.Post(() => Load(sceneBuildIndex == 0 ? "Main" : "Scene" + sceneBuildIndex, sceneBuildIndex, mode));
         }
 
         public static AsyncOperation UnloadSceneAsync(Scene scene)
@@ -153,7 +167,7 @@ namespace UnityEngine.SceneManagement
         }
 
         // Stand-in only: a scene loaded by Addressables.LoadSceneAsync is recorded the same way.
-        internal static Scene Load(string name, int buildIndex, LoadSceneMode mode)
+        internal static Scene Load(string name, int buildIndex, LoadSceneMode mode, Action build = null)
         {
             if (mode == LoadSceneMode.Single)
             {
@@ -165,9 +179,19 @@ namespace UnityEngine.SceneManagement
             Record r = new Record { handle = s_NextHandle++, name = name };
             s_Loaded.Add(r);
             Scene scene = new Scene(r.handle);
-            if (mode == LoadSceneMode.Single)
+            Scene previous = GetActiveScene();
+            SetActiveScene(scene);
+            if (build != null || s_BuildScenes.TryGetValue(buildIndex, out build))
             {
-                SetActiveScene(scene);
+                build();
+            }
+            if (mode != LoadSceneMode.Single)
+            {
+                foreach (GameObject go in Roots(r.handle))
+                {
+                    s_Moved[go] = r.handle;
+                }
+                SetActiveScene(previous);
             }
             sceneLoaded?.Invoke(scene, mode);
             return scene;
@@ -180,6 +204,10 @@ namespace UnityEngine.SceneManagement
                 return;
             }
             Scene scene = new Scene(r.handle);
+            foreach (GameObject go in Roots(r.handle))
+            {
+                Object.DestroyImmediate(go);
+            }
             s_Loaded.Remove(r);
             foreach (KeyValuePair<GameObject, int> moved in new List<KeyValuePair<GameObject, int>>(s_Moved))
             {

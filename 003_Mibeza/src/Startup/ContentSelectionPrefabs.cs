@@ -55,6 +55,11 @@ namespace Mibeza.Startup
             Views.Set(pagination, "pageTurning", true);
             Views.Set(pagination, "previousButton", Views.Button(pagination.transform, "Previous", "<"));
             Views.Set(pagination, "nextButton", Views.Button(pagination.transform, "Next", ">"));
+            Views.Set(pagination, "delimiterHolder", pagination.transform);
+            Views.Set(pagination, "delimiterParentPrefab", Views.Prefab("Delimiters"));
+            var delimiter = Views.Prefab("Delimiter");
+            delimiter.AddComponent<Image>();
+            Views.Set(pagination, "delimiterPrefab", delimiter);
             return pagination;
         }
 

@@ -22,13 +22,38 @@ namespace Mibeza.Startup
         {
             var manifest = ScriptableObject.CreateInstance<ScenarioManifest>();
             manifest.ID = "demo";
-            manifest.units = new[]
+            var units = new List<UnitInfo>
             {
                 Unit("onboarding", new string[0], () => Onboarding(sequences), onboarding: true),
                 Unit("demo-welcome", Demos, () => Welcome(sequences)),
-                Unit("demo-practice", Demos, () => Welcome(sequences)),
             };
+            AddAccountUnits(units, sequences);
+            AddContentUnits(units, sequences);
+            AddStepUnits(units, sequences);
+            AddAnalysisUnits(units, sequences);
+            AddSpeechUnits(units, sequences);
+            AddToolUnits(units, sequences);
+            manifest.units = units.ToArray();
             return manifest;
+        }
+
+        // Each area of the program adds the demo units (and their sequence prefabs) that its jobs
+        // need, in its own file under Content/.
+        static partial void AddAccountUnits(List<UnitInfo> units, SequenceBank sequences);
+        static partial void AddContentUnits(List<UnitInfo> units, SequenceBank sequences);
+        static partial void AddStepUnits(List<UnitInfo> units, SequenceBank sequences);
+        static partial void AddAnalysisUnits(List<UnitInfo> units, SequenceBank sequences);
+        static partial void AddSpeechUnits(List<UnitInfo> units, SequenceBank sequences);
+        static partial void AddToolUnits(List<UnitInfo> units, SequenceBank sequences);
+
+        /// <summary>
+        /// Adds a sequence prefab to the bank under its id, once.
+        /// </summary>
+        static void Bank(SequenceBank sequences, string id, Func<GameObject> build)
+        {
+            if (sequences.sequences.Exists(x => x.id == id))
+                return;
+            sequences.sequences.Add(new SequenceBank.Sequences { id = id, prefab = build() });
         }
 
         /// <summary>
@@ -41,7 +66,7 @@ namespace Mibeza.Startup
             return bank;
         }
 
-        static UnitInfo Unit(string id, string[] series, Func<Scenario> build, bool onboarding = false, int duration = 5)
+        public static UnitInfo Unit(string id, string[] series, Func<Scenario> build, bool onboarding = false, int duration = 5)
         {
             string guid = Guid(id);
             Addressables.Register(guid, () =>
@@ -49,6 +74,7 @@ namespace Mibeza.Startup
                 var scenario = build();
                 scenario.ID = id;
                 scenario.name = id;
+                scenario.graph.name = id;
                 return scenario;
             });
             return new UnitInfo
@@ -107,17 +133,13 @@ namespace Mibeza.Startup
             LaunchGraph.Link(from, port, to);
         }
 
-        static Scenario Onboarding(SequenceBank sequences)
-        {
-            var scenario = NewScenario(out var graph);
-            Link(Node<StartNode>(graph, "Start"), "exit", End(graph, true));
-            return scenario;
-        }
-
         static Scenario Welcome(SequenceBank sequences)
         {
             var scenario = NewScenario(out var graph);
-            Link(Node<StartNode>(graph, "Start"), "exit", End(graph));
+            var step = Node<GenericStepNode>(graph, "Step");
+            step.prefab = LaunchPrefabs.Sequence<Sequence>("Step");
+            Link(Node<StartNode>(graph, "Start"), "exit", step);
+            Link(step, "exit", End(graph));
             return scenario;
         }
     }

@@ -20,7 +20,7 @@ namespace Mibeza.Startup
     /// The assets they reference are registered where the code loads them (Resources,
     /// Addressables).
     /// </summary>
-    public static class MainScene
+    public static partial class MainScene
     {
         public const string Backend = "http://localhost:5080";
 
@@ -64,9 +64,25 @@ namespace Mibeza.Startup
                 systemUI.uiOptions.Add(new SystemUIManager.UIOptions { popupType = type, dialogUI = Views.Dialog(systemUI.transform, type + "Dialog") });
             var commonUI = Views.Add<CommonUIManager>(canvas, "CommonUI");
             Views.Set(commonUI, "holder", commonUI.transform);
+            ApplicationUIPrefab.Build(canvas);
+
+            AddAccount(root, canvas);
+            AddContent(root, canvas);
+            AddSteps(root, canvas);
+            AddAnalysis(root, canvas);
+            AddSpeech(root, canvas);
+            AddTools(root, canvas);
 
             root.gameObject.SetActive(true);
         }
+
+        // Each area of the program adds the scene objects that its jobs reach, in its own file.
+        static partial void AddAccount(Transform root, Transform canvas);
+        static partial void AddContent(Transform root, Transform canvas);
+        static partial void AddSteps(Transform root, Transform canvas);
+        static partial void AddAnalysis(Transform root, Transform canvas);
+        static partial void AddSpeech(Transform root, Transform canvas);
+        static partial void AddTools(Transform root, Transform canvas);
 
         /// <summary>
         /// The app's language source: Localisation/en.csv, one "term,text" a line; the text is

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Microphone (engine stand-in): one device whose recording fills at the frame loop's pace from the WAV named by MIBEZA_MICROPHONE_WAV, silence without it.
+// Stand-in for UnityEngine's Microphone (engine stand-in): one device whose recording fills at the frame loop's pace from the WAV given to Play or named by MIBEZA_MICROPHONE_WAV, silence without it.
 using System;
 
 namespace UnityEngine
@@ -13,6 +13,8 @@ namespace UnityEngine
         static bool s_Recording;
         static double s_StartTime;
         static long s_Written;
+        static long s_Offset;
+        static string s_Pending;
 
         public static string[] devices => new[] { DeviceName };
 
@@ -21,12 +23,27 @@ namespace UnityEngine
             End(deviceName);
             s_Clip = AudioClip.Create("Microphone", Math.Max(1, lengthSec * frequency), 1, frequency, false);
             s_Clip.beforeRead = Pump;
-            s_Source = Load(Environment.GetEnvironmentVariable("MIBEZA_MICROPHONE_WAV"), frequency);
+            s_Source = Load(s_Pending ?? Environment.GetEnvironmentVariable("MIBEZA_MICROPHONE_WAV"), frequency);
+            s_Pending = null;
+            s_Offset = 0;
             s_Loop = loop;
             s_StartTime = Time.time;
             s_Written = 0;
             s_Recording = true;
             return s_Clip;
+        }
+
+        // Stand-in only: the WAV is spoken from the frame loop's current time, into the running recording, else from the start of the next one.
+        public static void Play(string wavPath)
+        {
+            Pump();
+            if (!s_Recording)
+            {
+                s_Pending = wavPath;
+                return;
+            }
+            s_Source = Load(wavPath, s_Clip.frequency);
+            s_Offset = s_Written;
         }
 
         public static void End(string deviceName)
@@ -70,7 +87,8 @@ namespace UnityEngine
                 float[] chunk = new float[total - from];
                 for (long i = from; i < total; i++)
                 {
-                    chunk[i - from] = i < s_Source.Length ? s_Source[i] : 0f;
+                    long at = i - s_Offset;
+                    chunk[i - from] = at >= 0 && at < s_Source.Length ? s_Source[at] : 0f;
                 }
                 s_Clip.SetData(chunk, (int)(from % length));
             }

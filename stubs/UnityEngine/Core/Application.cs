@@ -28,6 +28,8 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
 
+        public static event Action quitting;
+
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             logMessageReceived?.Invoke(condition, stackTrace, type);
@@ -72,7 +74,7 @@ namespace UnityEngine
         {
         }
 
-        // Does not end the process: sends OnApplicationQuit to live behaviours.
+        // Does not end the process: sends OnApplicationQuit to live behaviours, then raises quitting (the host may end then).
         public static void Quit(int exitCode = 0)
         {
             foreach (Object o in Object.s_Live.ToArray())
@@ -82,6 +84,7 @@ namespace UnityEngine
                     Lifecycle.Message(mb, "OnApplicationQuit");
                 }
             }
+            quitting?.Invoke();
         }
     }
 }

@@ -31,10 +31,22 @@ namespace Mibeza.Example
         public static string Text()
         {
             StringBuilder text = new StringBuilder(Step()).Append('\n');
+            Item previous = null;
             foreach (Item item in Items().Where(i => i.Line != null))
             {
-                string indent = new string(' ', 2 * item.Depth);
-                text.Append(indent).Append(item.Line.Replace("\n", "\n" + indent)).Append('\n');
+                // A keyboard's keys (one-character buttons) share a line.
+                bool key = item.Line.Length == 3 && item.Line[0] == '[';
+                if (key && previous != null && previous.Depth == item.Depth && previous.Line.Length == 3 && previous.Line[0] == '[')
+                {
+                    text.Length--;
+                    text.Append(' ').Append(item.Line).Append('\n');
+                }
+                else
+                {
+                    string indent = new string(' ', 2 * item.Depth);
+                    text.Append(indent).Append(item.Line.Replace("\n", "\n" + indent)).Append('\n');
+                }
+                previous = item;
             }
             return text.ToString();
         }
@@ -79,7 +91,8 @@ namespace Mibeza.Example
             }
         }
 
-        static void Walk(GameObject go, int depth, List<Item> items)
+        // A button's own label is not printed again; the rest of its children (a card's texts and buttons) are.
+        static void Walk(GameObject go, int depth, List<Item> items, TMP_Text label = null)
         {
             CanvasGroup group = go.GetComponent<CanvasGroup>();
             Canvas canvas = go.GetComponent<Canvas>();
@@ -94,24 +107,25 @@ namespace Mibeza.Example
             Selectable selectable = go.GetComponent<Selectable>();
             if (selectable != null && selectable.isActiveAndEnabled)
             {
-                string label = Label(selectable);
+                label = LabelText(selectable);
+                string labelText = label != null ? Plain(label.text) : selectable.name;
                 string line = selectable switch
                 {
-                    Toggle toggle => (toggle.isOn ? "[x] " : "[ ] ") + label,
-                    Button => "[" + label + "]",
+                    Toggle toggle => (toggle.isOn ? "[x] " : "[ ] ") + labelText,
+                    Button => "[" + labelText + "]",
                     TMP_InputField field => "<field " + go.name + ": " + field.text + ">",
                     TMP_Dropdown list => "<list " + go.name + ": " + (list.options.Count > 0 ? list.options[list.value].text : "") + ">",
                     _ => null
                 };
-                items.Add(new Item(depth, line != null && !selectable.IsInteractable() ? line + "(off)" : line, selectable, label));
-                if (line != null)
+                items.Add(new Item(depth, line != null && !selectable.IsInteractable() ? line + "(off)" : line, selectable, labelText));
+                if (line != null && !(selectable is Button))
                 {
                     return;
                 }
             }
             foreach (TMP_Text text in go.GetComponents<TMP_Text>())
             {
-                if (text.enabled && Plain(text.text).Length > 0)
+                if (text.enabled && text != label && Plain(text.text).Length > 0)
                 {
                     items.Add(new Item(depth, Plain(text.text), null, null));
                 }
@@ -121,21 +135,21 @@ namespace Mibeza.Example
                 GameObject child = go.transform.GetChild(i).gameObject;
                 if (child.activeSelf)
                 {
-                    Walk(child, depth, items);
+                    Walk(child, depth, items, label);
                 }
             }
         }
 
-        static string Label(Selectable selectable)
+        static TMP_Text LabelText(Selectable selectable)
         {
             foreach (TMP_Text text in selectable.GetComponentsInChildren<TMP_Text>())
             {
                 if (text.isActiveAndEnabled && Plain(text.text).Length > 0)
                 {
-                    return Plain(text.text);
+                    return text;
                 }
             }
-            return selectable.name;
+            return null;
         }
 
         static string Plain(string text)

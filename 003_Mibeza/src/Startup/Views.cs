@@ -10,7 +10,7 @@ namespace Mibeza.Startup
 {
     /// <summary>
     /// The small pieces that the scene and its prefabs are made of, in their plainest form: every
-    /// view object has a RectTransform, a button carries its label text and a BSButton, a
+    /// view object has a RectTransform, a button has a text child for its label and a BSButton, a
     /// dialog has the Title, Description and Button1..3 children that DialogUI looks up.
     /// </summary>
     public static class Views
@@ -81,8 +81,9 @@ namespace Mibeza.Startup
         static Button Button(Transform parent, string name, string label)
         {
             var go = Object(name, parent);
-            go.AddComponent<TextMeshProUGUI>().text = label;
+            go.AddComponent<Image>();
             var button = go.AddComponent<Button>();
+            Text(go.transform, "Text", label);
             go.AddComponent<BSButton>();
             return button;
         }

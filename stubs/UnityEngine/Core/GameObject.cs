@@ -147,13 +147,13 @@ namespace UnityEngine
             return m_Components.Where(c => c is T && !c.m_Destroyed).Cast<T>().ToArray();
         }
 
-        // As in the engine, the object the search starts from is always searched; inactive children only with includeInactive.
+        // As in the engine, the object the search starts from is always searched; below it, children that are set inactive only with includeInactive.
         internal IEnumerable<GameObject> Descendants(bool includeInactive)
         {
             yield return this;
             foreach (Transform child in m_Transform.m_Children.ToArray())
             {
-                if (!includeInactive && !child.m_GameObject.activeInHierarchy)
+                if (!includeInactive && !child.m_GameObject.m_ActiveSelf)
                 {
                     continue;
                 }

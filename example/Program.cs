@@ -1,28 +1,13 @@
-// The example: plays the Unity player's part for Mibeza (build scene 0, the frame loop at real time) and hands a person's input to the program, a line of standard input at a time.
+// The example: plays the Unity player's part for Mibeza and hands a person's input to the program, one line of standard input at a time.
 using System;
-using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
-using CommandTerminal;
-using Mibeza.Startup;
-using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.UI;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 namespace Mibeza.Example
 {
     public static class Program
     {
-        static readonly Stopwatch s_Clock = Stopwatch.StartNew();
-        static bool s_Quitting;
-        static TMP_InputField s_TypedInto;
-
         public static void Main(string[] args)
         {
             UnityEngine.Debug.writer = args.Contains("--log") ? Console.Out : TextWriter.Null;
@@ -30,12 +15,9 @@ namespace Mibeza.Example
             {
                 Directory.Delete(Application.persistentDataPath, true);
             }
-            Application.quitting += () => s_Quitting = true;
-            SceneManager.RegisterBuildScene(0, MainScene.Load);
-            SceneManager.LoadScene(0);
-            Settle(0f, 30f);
+            Host.Start();
             string line;
-            while (!s_Quitting && (line = Console.ReadLine()) != null)
+            while (!Host.Quit && (line = Console.ReadLine()) != null)
             {
                 line = line.Trim();
                 if (line.Length > 0 && !line.StartsWith("#"))
@@ -44,227 +26,14 @@ namespace Mibeza.Example
                     {
                         Console.WriteLine("> " + line);
                     }
-                    Run(line);
+                    Host.Run(line);
                 }
             }
-            if (!s_Quitting)
+            if (!Host.Quit)
             {
-                Post(() => Application.Quit());
+                Host.Post(() => Application.Quit());
             }
             Environment.Exit(0);
-        }
-
-        // Hands one line to the program; when it acted on the program, runs frames until the program waits again and prints the screen.
-        static void Run(string line)
-        {
-            int space = line.IndexOf(' ');
-            string verb = space < 0 ? line : line.Substring(0, space);
-            string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
-            if (verb != "type")
-            {
-                s_TypedInto = null;
-            }
-            float least = 0f;
-            bool acted = verb switch
-            {
-                "click" => rest.Length == 0 ? Press(Actions()?.FindAction("UI/click"), "the input actions have no UI/click") : Click(rest, s => true),
-                "type" => Type(rest),
-                "key" => Press(Key(rest), "no key or action '" + rest + "'"),
-                "say" => Say(rest, out least),
-                "wait" => Wait(rest),
-                "screen" => Print(),
-                "quit" => Post(() => Application.Quit()),
-                _ => Post(() => Command(line))
-            };
-            if (acted || s_Quitting)
-            {
-                Settle(least, 10f);
-            }
-        }
-
-        static void Command(string line)
-        {
-            Terminal.Shell.RunCommand(line);
-            if (Terminal.Shell.IsError)
-            {
-                Console.WriteLine("terminal: the command '" + line + "' failed (unknown, or wrong arguments)");
-            }
-        }
-
-        static bool Wait(string seconds)
-        {
-            if (!float.TryParse(seconds, NumberStyles.Float, CultureInfo.InvariantCulture, out float time))
-            {
-                Console.WriteLine("wait takes a number of seconds");
-                return false;
-            }
-            float end = Time.unscaledTime + time;
-            while (!s_Quitting && Time.unscaledTime < end)
-            {
-                Frame();
-            }
-            return Print();
-        }
-
-        // A frame of the engine, taking at least its time step of wall-clock time.
-        static void Frame()
-        {
-            TimeSpan begun = s_Clock.Elapsed;
-            EngineLoop.Frame();
-            TimeSpan left = TimeSpan.FromSeconds(Time.unscaledDeltaTime) - (s_Clock.Elapsed - begun);
-            if (left > TimeSpan.Zero)
-            {
-                Thread.Sleep(left);
-            }
-        }
-
-        // Runs the action inside the next frame, as the engine runs input handling; true unless the application quit.
-        static bool Post(System.Action action)
-        {
-            EngineLoop.Post(action);
-            Frame();
-            return !s_Quitting;
-        }
-
-        // Runs frames until the screen has not changed for a second (after at least `least` seconds), or `most` seconds pass; then prints it.
-        static void Settle(float least, float most)
-        {
-            float start = Time.unscaledTime;
-            float changed = start;
-            string seen = ScreenText.Text();
-            for (int n = 1; !s_Quitting && Time.unscaledTime - start < most; n++)
-            {
-                Frame();
-                if (n % 6 == 0)
-                {
-                    string now = ScreenText.Text();
-                    if (now != seen)
-                    {
-                        seen = now;
-                        changed = Time.unscaledTime;
-                    }
-                    if (Time.unscaledTime - start >= least && Time.unscaledTime - changed >= 1f)
-                    {
-                        break;
-                    }
-                }
-            }
-            Print();
-        }
-
-        // Prints the screen; false, as a look runs nothing more.
-        static bool Print()
-        {
-            Console.Write(s_Quitting ? "== the application quit ==\n" : "== " + Time.unscaledTime.ToString("0.0", CultureInfo.InvariantCulture) + " s ==\n" + ScreenText.Text());
-            return false;
-        }
-
-        // A pointer click as the event system makes it: the press selects a selectable, the click goes to its click handlers (a Button's onClick, a Toggle's flip).
-        static bool Click(string label, Func<Selectable, bool> kind)
-        {
-            Selectable target = ScreenText.Find(label, kind, out string problem);
-            if (target == null)
-            {
-                Console.WriteLine(problem);
-                return false;
-            }
-            return Post(() =>
-            {
-                if (target.navigation.mode != Navigation.Mode.None)
-                {
-                    target.Select();
-                }
-                ExecuteEvents.Execute<IPointerClickHandler>(target.gameObject, new PointerEventData(EventSystem.current), (h, d) => h.OnPointerClick((PointerEventData)d));
-            });
-        }
-
-        // Into the selected or only visible input field (focusing a field selects its text, so the first key replaces it); with none, on the on-screen keyboard's keys.
-        static bool Type(string text)
-        {
-            TMP_InputField[] fields = ScreenText.Items().Select(i => i.Target as TMP_InputField).Where(f => f != null && f.IsInteractable()).ToArray();
-            GameObject selected = EventSystem.current == null ? null : EventSystem.current.currentSelectedGameObject;
-            TMP_InputField field = fields.FirstOrDefault(f => f.gameObject == selected) ?? (fields.Length == 1 ? fields[0] : null);
-            if (fields.Length > 1 && field == null)
-            {
-                Console.WriteLine("several input fields: click one first");
-                return false;
-            }
-            int typed = 0;
-            if (field == null)
-            {
-                while (typed < text.Length && Click(text[typed] == ' ' ? "space" : text[typed].ToString(), s => s is Button))
-                {
-                    typed++;
-                }
-                return typed > 0;
-            }
-            string start = field == s_TypedInto ? null : "";
-            s_TypedInto = field;
-            Post(() => field.Select());
-            foreach (char c in text)
-            {
-                string before = typed++ == 0 ? start : null;
-                Post(() => field.text = (before ?? field.text) + c);
-            }
-            return true;
-        }
-
-        static InputActionAsset Actions()
-        {
-            InputSystemUIInputModule module = UnityEngine.Object.FindObjectOfType<InputSystemUIInputModule>();
-            return module == null ? null : module.actionsAsset;
-        }
-
-        // A keyboard control action (next, cancel, submit, pause, readtext), any action of the asset ("map/action" or a name), or the control action bound to the named key (tab, escape, enter...).
-        static InputAction Key(string name)
-        {
-            InputActionAsset asset = Actions();
-            if (asset == null || name.Length == 0)
-            {
-                return null;
-            }
-            InputActionMap controls = asset.FindActionMap("keyboardControls");
-            return controls?.FindAction(name) ?? asset.FindAction(name)
-                ?? controls?.actions.FirstOrDefault(a => a.bindings.Any(b => string.Equals(b.overridePath, "<Keyboard>/" + name, StringComparison.OrdinalIgnoreCase)));
-        }
-
-        // Pressed on one frame, let go on the next.
-        static bool Press(InputAction action, string problem)
-        {
-            if (action == null)
-            {
-                Console.WriteLine(problem);
-                return false;
-            }
-            Post(() => action.Press());
-            return Post(() => action.Release());
-        }
-
-        // espeak-ng renders the words, which the microphone plays from now; `least` is how long they take to say.
-        static bool Say(string words, out float least)
-        {
-            string wav = Path.Combine(Path.GetTempPath(), "mibeza-example-say.wav");
-            least = 0f;
-            try
-            {
-                using (Process espeak = Process.Start(new ProcessStartInfo("espeak-ng") { ArgumentList = { "-w", wav, words } }))
-                {
-                    espeak.WaitForExit();
-                    if (espeak.ExitCode != 0)
-                    {
-                        return false;
-                    }
-                }
-            }
-            catch (System.ComponentModel.Win32Exception)
-            {
-                Console.WriteLine("say needs espeak-ng (Debian package espeak-ng)");
-                return false;
-            }
-            Microphone.Play(wav);
-            byte[] bytes = File.ReadAllBytes(wav);
-            least = bytes.Length <= 44 ? 0f : (bytes.Length - 44) / (float)BitConverter.ToInt32(bytes, 28);
-            return true;
         }
     }
 }

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 
 namespace Mibeza.Example
 {
-    static class ScreenText
+    public static class ScreenText
     {
         public sealed record Item(int Depth, string Line, Selectable Target, string Label);
 

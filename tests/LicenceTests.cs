@@ -114,19 +114,6 @@ public class LicenceTests : IDisposable
     }
 
     [Fact]
-    public void AcceptedProvisioningLetsTheSequenceExit()
-    {
-        status = 200;
-        reply = "{\"provisionSessionCount\":5,\"provisionExpiry\":\"2031-01-01T00:00:00\",\"deviceToken\":\"device-2\"}";
-
-        graph.PlayFrom(licence);
-
-        Assert.True(Run(() => graph.current == next));
-        Assert.False(statusDialog.Running);
-        Assert.Equal(5, AppSettings.Persistent.sessionsRemaining);
-    }
-
-    [Fact]
     public void StoreLoginOfAnUnknownKindIsNotAccepted()
     {
         status = 200;

@@ -104,9 +104,8 @@ namespace Mibeza.Startup
             }
             LocalizationManager.Sources.Clear();
             LocalizationManager.Sources.Add(source);
-            // The language the app starts in until ApplicationLauncher sets the user's.
-            if (string.IsNullOrEmpty(LocalizationManager.CurrentLanguageCode))
-                LocalizationManager.CurrentLanguageCode = "en";
+            // The language the scene's own texts are built in; ApplicationLauncher then sets the user's.
+            LocalizationManager.CurrentLanguageCode = "en";
         }
 
         /// <summary>

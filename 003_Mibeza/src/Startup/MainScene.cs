@@ -57,6 +57,8 @@ namespace Mibeza.Startup
             Views.Add<ScreenFade>(root, "ScreenFade");
             Views.Set(Views.Add<EnvironmentManager>(root, "EnvironmentManager"), "holdingEnvironment", Views.Object("HoldingEnvironment", root));
             Views.Add<AudioController>(root, "AudioController").mixer = new Mixer();
+            Views.Add<BSMicrophone>(root, "Microphone");
+            Views.Set(Views.Add<AzureSpeechRecognitionManager>(root, "SpeechRecognition"), "voiceModels", new[] { new LanguageModelMap { languageCode = "en", azureLanguageCode = "en-US" } });
 
             var canvas = Views.Object("Canvas", root).transform;
             var systemUI = Views.Add<SystemUIManager>(canvas, "SystemUI");

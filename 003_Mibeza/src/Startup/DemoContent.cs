@@ -56,16 +56,6 @@ namespace Mibeza.Startup
             sequences.sequences.Add(new SequenceBank.Sequences { id = id, prefab = build() });
         }
 
-        /// <summary>
-        /// The avatars that can be chosen and cast; each is a placeholder registered as its
-        /// addressable.
-        /// </summary>
-        public static AvatarBank Avatars()
-        {
-            var bank = ScriptableObject.CreateInstance<AvatarBank>();
-            return bank;
-        }
-
         public static UnitInfo Unit(string id, string[] series, Func<Scenario> build, bool onboarding = false, int duration = 5)
         {
             string guid = Guid(id);

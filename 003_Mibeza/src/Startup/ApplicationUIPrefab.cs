@@ -12,6 +12,7 @@ namespace Mibeza.Startup
     {
         public static void Build(Transform canvas)
         {
+            CollapsibleMenu(canvas);
             var go = Views.Object("ApplicationUI", canvas);
             var ui = go.AddComponent<ApplicationUI>();
             var panels = go.transform;
@@ -38,8 +39,6 @@ namespace Mibeza.Startup
             ui.vrMenuUI = Views.Dialog<PauseMenuUI>(panels, "VRMenu");
             foreach (Transform panel in panels)
                 panel.gameObject.SetActive(false);
-
-            CollapsibleMenu(canvas);
         }
 
         /// <summary>

@@ -60,13 +60,14 @@ namespace Mibeza.Startup
             Views.Add<BSMicrophone>(root, "Microphone");
             Views.Set(Views.Add<AzureSpeechRecognitionManager>(root, "SpeechRecognition"), "voiceModels", new[] { new LanguageModelMap { languageCode = "en", azureLanguageCode = "en-US" } });
 
+            // Later children are drawn over earlier ones: the menus, then the common and system dialogs.
             var canvas = Views.Object("Canvas", root).transform;
+            ApplicationUIPrefab.Build(canvas);
+            var commonUI = Views.Add<CommonUIManager>(canvas, "CommonUI");
+            Views.Set(commonUI, "holder", commonUI.transform);
             var systemUI = Views.Add<SystemUIManager>(canvas, "SystemUI");
             foreach (SystemUIManager.UIType type in System.Enum.GetValues(typeof(SystemUIManager.UIType)))
                 systemUI.uiOptions.Add(new SystemUIManager.UIOptions { popupType = type, dialogUI = Views.Dialog(systemUI.transform, type + "Dialog") });
-            var commonUI = Views.Add<CommonUIManager>(canvas, "CommonUI");
-            Views.Set(commonUI, "holder", commonUI.transform);
-            ApplicationUIPrefab.Build(canvas);
 
             AddAccount(root, canvas);
             AddContent(root, canvas);

@@ -14,11 +14,11 @@ public class TerminalCommandTests
         new GameObject("terminal").AddComponent<Terminal>();
         EngineLoop.Frame();
 
-        Terminal.Shell.RunCommand("CommandSetConfig voice calm");
+        Terminal.Shell.RunCommand("SetConfig voice calm");
         Assert.False(Terminal.Shell.IsError);
         Assert.Equal("calm", ConfigManager.Get("voice"));
 
-        foreach (var line in new[] { "CommandSetConfig voice", "CommandSetConfig voice loud now" })
+        foreach (var line in new[] { "SetConfig voice", "SetConfig voice loud now" })
         {
             Terminal.Shell.RunCommand(line);
             Assert.True(Terminal.Shell.IsError, line);

@@ -82,8 +82,6 @@ public class InputSystem
     {
         if (enable)
         {
-            // Each enable binds the handlers again, so calling this with true more than once adds
-            // the handlers again and a single key press runs its command more than once.
             InitKeyboardInputSystem();
             GetInputSystemUIInputModule().actionsAsset
                 .FindActionMap(KeyboardControls.keyboardControlsActionMapName).Enable();    
@@ -161,11 +159,20 @@ public class InputSystem
             keyboardControls.SetDefaultBindings();
         }
         
-        InitAction(keyboardControls.GetKeyboardBindingByActionName(KeyboardControls.KeyboardActions.Next)).performed += OnNext;
-        InitAction(keyboardControls.GetKeyboardBindingByActionName(KeyboardControls.KeyboardActions.Cancel)).performed += OnCancel;
-        InitAction(keyboardControls.GetKeyboardBindingByActionName(KeyboardControls.KeyboardActions.Submit)).performed += OnSubmit;
-        InitAction(keyboardControls.GetKeyboardBindingByActionName(KeyboardControls.KeyboardActions.Pause)).performed += OnPause;
-        InitAction(keyboardControls.GetKeyboardBindingByActionName(KeyboardControls.KeyboardActions.ReadText)).performed += OnReadText;
+        Bind(InitAction(keyboardControls.GetKeyboardBindingByActionName(KeyboardControls.KeyboardActions.Next)), OnNext);
+        Bind(InitAction(keyboardControls.GetKeyboardBindingByActionName(KeyboardControls.KeyboardActions.Cancel)), OnCancel);
+        Bind(InitAction(keyboardControls.GetKeyboardBindingByActionName(KeyboardControls.KeyboardActions.Submit)), OnSubmit);
+        Bind(InitAction(keyboardControls.GetKeyboardBindingByActionName(KeyboardControls.KeyboardActions.Pause)), OnPause);
+        Bind(InitAction(keyboardControls.GetKeyboardBindingByActionName(KeyboardControls.KeyboardActions.ReadText)), OnReadText);
+    }
+
+    /// <summary>
+    /// Each enable binds again: the handler is taken off first, so a key press runs its command once.
+    /// </summary>
+    private static void Bind(InputAction action, Action<InputAction.CallbackContext> handler)
+    {
+        action.performed -= handler;
+        action.performed += handler;
     }
 
     private static InputAction InitAction(KeyboardBinding keyboardBinding)

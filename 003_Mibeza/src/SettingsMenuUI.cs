@@ -163,10 +163,11 @@ public class SettingsMenuUI : DialogUI
         {
             ApplySettings();
 
-            // Starts the restart before hiding; onComplete still runs once the dialog has hidden.
+            // Starts the restart before hiding, on ApplicationUI, which stays active when this
+            // dialog hides; onComplete still runs once the dialog has hidden.
             if (restartRequired)
             {
-                StartCoroutine(RestartAppCR());
+                applicationUI.StartCoroutine(RestartAppCR());
             }
 
             Hide(() =>
@@ -179,7 +180,7 @@ public class SettingsMenuUI : DialogUI
             });
         });
 
-        privacyInfoUI.GetComponentInChildren<Button>().onClick.AddListener(() =>
+        privacyInfoUI.GetComponentInChildren<Button>(true).onClick.AddListener(() =>
         {
             privacyInfoUI.Hide(() =>
             {

@@ -14,13 +14,19 @@ namespace I2.Loc
 
         /// <summary>
         /// The first non-empty translation in the current language, searching the sources in order;
-        /// null when no source has one.
+        /// when none has one, the term in a source's first language (the fallback to the main
+        /// language, for a language the sources lack); null when no source has the term.
         /// </summary>
         public static string GetTranslation(string Term)
         {
+            return Find(Term, source => source.GetLanguageIndexFromCode(CurrentLanguageCode)) ?? Find(Term, source => 0);
+        }
+
+        static string Find(string Term, System.Func<LanguageSourceData, int> language)
+        {
             foreach (LanguageSourceData source in Sources)
             {
-                int index = source.GetLanguageIndexFromCode(CurrentLanguageCode);
+                int index = language(source);
                 TermData term = source.GetTermData(Term);
                 if (index >= 0 && term != null && index < term.Languages.Length && !string.IsNullOrEmpty(term.Languages[index]))
                 {

@@ -29,7 +29,8 @@ namespace CommandTerminal
         }
 
         /// <summary>
-        /// Adds every static method of the program marked [RegisterCommand], under its name.
+        /// Adds every static method of the program marked [RegisterCommand], under its name less
+        /// the word "Command" (CommandSetConfig is the command SetConfig).
         /// </summary>
         public void RegisterCommands()
         {
@@ -41,9 +42,20 @@ namespace CommandTerminal
                     if (attribute != null)
                     {
                         Action<CommandArg[]> proc = (Action<CommandArg[]>)Delegate.CreateDelegate(typeof(Action<CommandArg[]>), method);
-                        AddCommand(method.Name, proc, attribute.MinArgCount, attribute.MaxArgCount, attribute.Help);
+                        AddCommand(method.Name.Replace("Command", ""), proc, attribute.MinArgCount, attribute.MaxArgCount, attribute.Help);
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// The shell's own command: logs each command's name and help text.
+        /// </summary>
+        public void Help(CommandArg[] args)
+        {
+            foreach (KeyValuePair<string, CommandInfo> command in Commands.OrderBy(x => x.Key, StringComparer.OrdinalIgnoreCase))
+            {
+                UnityEngine.Debug.Log(command.Key + ": " + command.Value.help);
             }
         }
 

@@ -4,7 +4,7 @@ using System;
 namespace CommandTerminal
 {
     /// <summary>
-    /// The command is named after the method; a negative MaxArgCount (the default) allows any
+    /// The command is named after the method, less the word "Command"; a negative MaxArgCount (the default) allows any
     /// number of arguments.
     /// </summary>
     [AttributeUsage(AttributeTargets.Method)]

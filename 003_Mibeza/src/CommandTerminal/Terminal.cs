@@ -1,4 +1,4 @@
-// Stand-in for CommandTerminal's Terminal: holds the shell and the open/closed state; registers the [RegisterCommand] methods on Awake.
+// Stand-in for CommandTerminal's Terminal: holds the shell and the open/closed state; registers help and the [RegisterCommand] methods on Awake.
 using UnityEngine;
 
 namespace CommandTerminal
@@ -23,6 +23,7 @@ namespace CommandTerminal
 
         private void Awake()
         {
+            Shell.AddCommand("help", Shell.Help, 0, 0, "List the commands");
             Shell.RegisterCommands();
         }
     }

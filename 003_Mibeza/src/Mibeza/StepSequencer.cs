@@ -98,7 +98,7 @@ namespace Mibeza
             var graph = graphStack.Peek();
             graphStack.Pop();
             
-            PushStackAndPlay(graph);
+            PushStackAndPlay(graph, graph.current);
         }
 
         public void HideUI(CommandArg[] args)

@@ -140,5 +140,15 @@ namespace UnityEditor.Events
         {
             unityEvent.AddPersistent(call, new object[] { argument });
         }
+
+        public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument)
+        {
+            unityEvent.AddPersistent(call, new object[] { argument });
+        }
+
+        public static void AddObjectPersistentListener<T>(UnityEventBase unityEvent, UnityAction<T> call, T argument) where T : UnityEngine.Object
+        {
+            unityEvent.AddPersistent(call, new object[] { argument });
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking's UnityWebRequest (engine stand-in): real HTTP through HttpClient, file:// read from disk.
+// Stand-in for UnityEngine.Networking's UnityWebRequest (engine stand-in): real HTTP through HttpClient (MIBEZA_HOSTS sends named hosts to other addresses), file:// read from disk.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -139,6 +139,7 @@ namespace UnityEngine.Networking
                 }
                 else
                 {
+                    target = Redirect(target);
                     using (CancellationTokenSource linked = CancellationTokenSource.CreateLinkedTokenSource(m_Cancel.Token))
                     {
                         if (timeout > 0)
@@ -184,6 +185,24 @@ namespace UnityEngine.Networking
             result = outcome;
             m_Done = true;
             m_Operation.Finish();
+        }
+
+        /// <summary>
+        /// MIBEZA_HOSTS, "host=address;host=address", sends a request for a named host to the
+        /// address instead (its scheme, host and port), with the same path and query: how a run
+        /// points the outside servers that the code names at replacements on this machine.
+        /// </summary>
+        static Uri Redirect(Uri target)
+        {
+            foreach (string entry in (Environment.GetEnvironmentVariable("MIBEZA_HOSTS") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] pair = entry.Split('=', 2);
+                if (pair.Length == 2 && string.Equals(pair[0].Trim(), target.Host, StringComparison.OrdinalIgnoreCase))
+                {
+                    return new Uri(new Uri(pair[1].Trim()), target.PathAndQuery);
+                }
+            }
+            return target;
         }
 
         HttpRequestMessage BuildMessage(Uri target)

@@ -125,10 +125,12 @@ namespace UnityEngine
         }
     }
 
+    // Nothing is rendered, so a screenshot is a blank image of the screen's size.
     public static class ScreenCapture
     {
         public static void CaptureScreenshot(string filename)
         {
+            System.IO.File.WriteAllBytes(filename, new Texture2D(Screen.width, Screen.height).EncodeToPNG());
         }
     }
 

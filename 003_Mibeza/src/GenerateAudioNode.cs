@@ -59,6 +59,9 @@ public class GenerateAudioNode : StepNode
             case TTSService.Azure:
                 //Generate the audio data, convert it and create an Audio Clip
                 var rawdata = await Singleton<TextToSpeechManager>.Instance.GetTTSData(transcript, azureSpeechSetup);
+                // No audio when the synthesis failed: no clip, so the node takes falseExit.
+                if (rawdata == null)
+                    break;
 
                 // These offsets follow the standard WAV header layout: channel count at byte 22
                 // (16-bit) and sample rate at byte 24 (32-bit). The returned data must therefore

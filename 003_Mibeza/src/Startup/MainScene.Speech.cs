@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.IO;
+using Mibeza.Voice;
+using UnityEngine;
+
+namespace Mibeza.Startup
+{
+    /// <summary>
+    /// The scene objects of speech and the LLM: voice commands, text to speech and its voice bank.
+    /// </summary>
+    public static partial class MainScene
+    {
+        static partial void AddSpeech(Transform root, Transform canvas)
+        {
+            Views.Add<SpeechButtonController>(root, "SpeechButtonController");
+
+            var voices = ScriptableObject.CreateInstance<TTSEmotionalVoiceConfig>();
+            voices.ttsEmotionalVoiceConfig = new List<TTSEmotionalVoiceConfigEntry>
+            {
+                new TTSEmotionalVoiceConfigEntry { llmEmotion = LLMEmotion.chat, volume = 100f, rate = 1f, minIntensity = 0.1f, maxIntensity = 2f },
+                new TTSEmotionalVoiceConfigEntry { llmEmotion = LLMEmotion.angry, volume = 100f, rate = 1.1f, minIntensity = 0.5f, maxIntensity = 2f },
+            };
+            // The engine enabled the asset before its list was set; enabling it again builds the look-up.
+            voices.OnEnable();
+            var tts = Views.Add<TextToSpeechManager>(root, "TextToSpeech");
+            Views.Set(tts, "ttsEmotionalVoiceConfig", voices);
+            Views.Set(tts, "azureTextToSpeech", tts.gameObject.AddComponent<AzureTextToSpeech>());
+
+            Resources.Register("VoiceBank", new TextAsset(Embedded("Mibeza.Startup.VoiceBank.json")));
+        }
+
+        static string Embedded(string name)
+        {
+            using (var reader = new StreamReader(typeof(MainScene).Assembly.GetManifestResourceStream(name)))
+                return reader.ReadToEnd();
+        }
+    }
+}

@@ -6,7 +6,8 @@ namespace Mibeza
     /// <summary>
     /// Base of every step's staged content. A StepNode instantiates it and sets nodeOwner; on Start
     /// it either leaves at once through the skip route (ShouldSkip) or runs TimelineCR then
-    /// PostTimelineCR as one coroutine and leaves through the owner's "exit" port. The timeline may
+    /// PostTimelineCR as one coroutine, from the next frame (after a subclass's Start has set its
+    /// fields), and leaves through the owner's "exit" port. The timeline may
     /// instead leave by calling nodeOwner.OnExit with a port of its own; the step is then not left
     /// again.
     /// </summary>
@@ -32,6 +33,9 @@ namespace Mibeza
 
         private IEnumerator RunCR()
         {
+            // Started inside Start: the timeline waits for the frame after it, so that what a
+            // subclass sets after base.Start() is there when the timeline runs.
+            yield return null;
             // Nested (not a second coroutine), so stopping the run on a skip also stops the timeline.
             yield return TimelineCR();
             yield return PostTimelineCR();
@@ -123,7 +127,8 @@ namespace Mibeza
 
         /// <summary>
         /// False once this sequence is destroyed or its step node is no longer the graph's current
-        /// node (it left through another port).
+        /// node (it left through another port), or its graph is no longer the sequencer's current
+        /// graph (it left into an EndNode, which keeps the graph's current node).
         /// </summary>
         private bool StillOwned()
         {
@@ -131,7 +136,19 @@ namespace Mibeza
                 return false;
             StepNode node = nodeOwner as StepNode;
             BSNodeGraph graph = node != null ? node.graph as BSNodeGraph : null;
-            return graph == null || graph.current == node;
+            if (graph == null)
+                return true;
+            if (graph.current != node)
+                return false;
+            try
+            {
+                return BSNode.Sequencer == null || BSNode.Sequencer.currentGraph == graph;
+            }
+            catch (System.InvalidOperationException)
+            {
+                // A graph played on its own, outside the sequencer's stack.
+                return true;
+            }
         }
     }
 }

@@ -1,0 +1,60 @@
+using Mibeza.Animation;
+using Mibeza.Audio;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace Mibeza.Startup
+{
+    /// <summary>
+    /// The scene objects that a module's steps reach: the animation manager that plays script
+    /// sections, the camera director, gaze tracking and the captions surface.
+    /// </summary>
+    public static partial class MainScene
+    {
+        static partial void AddSteps(Transform root, Transform canvas)
+        {
+            if (!root.GetComponentInChildren<AnimationManager>(true))
+                Views.Add<AnimationManager>(root, "AnimationManager");
+            if (!root.GetComponentInChildren<GazeTracking>(true))
+                Views.Add<GazeTracking>(root, "GazeTracking");
+            Views.Add<CameraDirector>(root, "CameraDirector");
+            MixerGroups(root.GetComponentInChildren<AudioController>(true).mixer);
+            Captions(canvas);
+        }
+
+        /// <summary>
+        /// The audio mixer asset with its groups, each named as its exposed volume parameter
+        /// (staging fades the environment group by name).
+        /// </summary>
+        static void MixerGroups(Mixer mixer)
+        {
+            if (mixer.audioMixer != null)
+                return;
+            mixer.audioMixer = new AudioMixer();
+            mixer.Master = new AudioMixerGroup { name = "Master" };
+            mixer.environmentGroup = new AudioMixerGroup { name = "Environmental" };
+            mixer.ambienceGroup = new AudioMixerGroup { name = "Ambience" };
+            mixer.largeReverbGroup = new AudioMixerGroup { name = "Large_Reverb" };
+            mixer.smallReverbGroup = new AudioMixerGroup { name = "Small_Reverb" };
+            mixer.uiGroup = new AudioMixerGroup { name = "UI" };
+            mixer.voicesGroup = new AudioMixerGroup { name = "Voices" };
+        }
+
+        /// <summary>
+        /// The ScriptTarget "CaptionsUI": a background that is shown while a caption is up, with
+        /// its text; and the captions font size setting that it listens to.
+        /// </summary>
+        static void Captions(Transform canvas)
+        {
+            var captions = Views.Add<CaptionsTarget>(canvas, "CaptionsUI");
+            var background = Views.Add<Image>(captions.transform, "Background", false);
+            Views.Set(captions, "captionBackground", background);
+            Views.Set(captions, "textField", Views.Text(background.transform, "Text"));
+            Views.Set(captions, "defaultFontSize", 36f);
+            var fontSize = Views.Add<CaptionsFontSizeController>(canvas, "CaptionsFontSize", false);
+            fontSize.OnCaptionsFontSizeMultiplierChanged = new UnityEvent<int>();
+        }
+    }
+}

@@ -305,14 +305,10 @@ namespace Mibeza
 
             do
             {
-                // The flag is cleared before the check below, so that check sees only
-                // registration; the loop itself repeats because the flag is set again later in the
-                // pass.
-                restartLicensingSequence = false; //reset flag to not re-trigger code redemption infinetly
-                
                 // Ask for a code else move along as demo
                 if (licenseManager.DeviceRequiresRegistration || restartLicensingSequence)
                 {
+                    restartLicensingSequence = false; //reset flag to not re-trigger code redemption infinetly
                     yield return RedeemAccessCode_CR();
 
                     if (UserProfileManager.Instance.userProfile.userType == UserProfile.UserType.Enrolled && !AppSettings.DemoMode)

@@ -41,7 +41,7 @@ namespace Mibeza.Startup
         public static GameObject InternetCheck()
         {
             var prefab = Sequence<InternetCheckSequence>("InternetCheck");
-            var dialog = Views.Dialog(prefab.transform, "Offline");
+            var dialog = Views.Dialog(prefab.transform, "Offline", 2);
             Views.Texts(dialog.transform, "dialog/noInternet/header", "dialog/noInternet/text", "RETRY", "CONTINUE");
             prefab.GetComponent<InternetCheckSequence>().dialogUI = dialog;
             return prefab;
@@ -60,10 +60,18 @@ namespace Mibeza.Startup
             var licence = prefab.GetComponent<LicenseSequence>();
             licence.codeEntryUI = Keyboard(prefab.transform, "CodeEntry", "dialog/codeEntry/header");
             Views.Set(licence, "statusDialog", Views.Dialog(prefab.transform, "Status"));
-            var spinner = Views.Panel(prefab.transform, "Spinner", false);
-            Views.Text(spinner.transform, "Text", Localisation.GetText("dialog/codeEntry/checking"));
-            Views.Set(licence, "spinner", spinner);
+            Views.Set(licence, "spinner", Spinner(prefab.transform));
             return prefab;
+        }
+
+        /// <summary>
+        /// The spinner shown while a code is checked.
+        /// </summary>
+        public static CanvasGroup Spinner(Transform parent)
+        {
+            var spinner = Views.Panel(parent, "Spinner", false);
+            Views.Text(spinner.transform, "Text", Localisation.GetText("dialog/codeEntry/checking"));
+            return spinner;
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Application (engine stand-in): a desktop player; persistentDataPath is a folder on disk (MIBEZA_DATA_PATH, else under the temp folder).
+// Stand-in for UnityEngine's Application (engine stand-in): a desktop player; persistentDataPath is a folder on disk (MIBEZA_DATA_PATH, else under the temp folder); MIBEZA_OFFLINE=1 reports no network.
 using System;
 using System.IO;
 
@@ -57,7 +57,7 @@ namespace UnityEngine
 
         public static SystemLanguage systemLanguage => SystemLanguage.English;
 
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+        public static NetworkReachability internetReachability => Environment.GetEnvironmentVariable("MIBEZA_OFFLINE") == "1" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static int targetFrameRate { get; set; } = -1;
 

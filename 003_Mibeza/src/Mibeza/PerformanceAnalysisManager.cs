@@ -136,6 +136,10 @@ namespace Mibeza
             if (currentAnalysisUIConfig == null)
                 return;
 
+            // A new session is graded on its own: results of the last one are cleared.
+            foreach (var scoreCriteria in currentAnalysisUIConfig.scoreCriterias)
+                scoreCriteria.completionStatus = ScoreCriteria.Status.Waiting;
+
             // When voice alternative input is on, no sensors start. The session is still marked as
             // in progress, so Stop still posts measurements, though most of them will be empty.
             if (!ConfigManager.GetBool("voiceAlternativeInput"))

@@ -86,17 +86,20 @@ namespace Mibeza
             // Is the current paradigm microphone + speech?
             if (audioSource)
                 audioSource.GetOutputData(sampleBuffer, 0);
-            else if (Singleton<BSMicrophone>.Instance.IsRecording()
-                     && Singleton<BSMicrophone>.Instance.RecordingClip == null
-                     && ConfigManager.GetBool("speechControl"))
+            else if (Singleton<BSMicrophone>.Instance.IsRecording())
             {
-                //this is needed to restart mic when it stops working due to windows wifi issue
-                Singleton<BSMicrophone>.Instance.Restart();
-                FindObjectOfType<SpeechButtonController>().ActivateSpeechController();
+                if (Singleton<BSMicrophone>.Instance.RecordingClip == null
+                    && ConfigManager.GetBool("speechControl"))
+                {
+                    //this is needed to restart mic when it stops working due to windows wifi issue
+                    Singleton<BSMicrophone>.Instance.Restart();
+                    FindObjectOfType<SpeechButtonController>().ActivateSpeechController();
+                }
                 // Reads the last MaxSampleSize samples before the mic's current position, clamped
                 // at 0, into a buffer that may be shorter.
-                Singleton<BSMicrophone>.Instance.RecordingClip.GetData(sampleBuffer,
-                    Mathf.Max(0, Singleton<BSMicrophone>.Instance.GetPosition() - MaxSampleSize));
+                if (Singleton<BSMicrophone>.Instance.RecordingClip != null)
+                    Singleton<BSMicrophone>.Instance.RecordingClip.GetData(sampleBuffer,
+                        Mathf.Max(0, Singleton<BSMicrophone>.Instance.GetPosition() - MaxSampleSize));
             }
 
             return sampleBuffer;

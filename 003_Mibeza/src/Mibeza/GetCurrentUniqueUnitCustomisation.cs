@@ -20,9 +20,6 @@ namespace Mibeza
 
         protected override System.Collections.IEnumerator TimelineCR()
         {
-            // This local hides the serialised customisationID field, so that field is never
-            // written here.
-            string customisationID = ContentTracker.selectedCustomisationID;
             string locale = LocalizationManager.CurrentLanguageCode;
 
             yield return loadingUI.ShowCR();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AddressableAssets (engine stand-in): serves what the host registers (stand-in only: Register, RegisterScene), each load a fresh copy; every operation finishes at once, loads of other keys fail, download sizes are 0.
+// Stand-in for UnityEngine.AddressableAssets (engine stand-in): serves what the host registers (stand-in only: Register, RegisterScene, RegisterDownload), each load a fresh copy; loads of other keys fail. A key registered with a download size is not on the device until downloaded: its download takes DownloadFrames frames and is then kept in the cache folder under persistentDataPath; every other operation finishes at once.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,6 +13,10 @@ namespace UnityEngine.AddressableAssets
     {
         static readonly Dictionary<string, Func<Object>> s_Assets = new Dictionary<string, Func<Object>>();
         static readonly Dictionary<string, Action> s_Scenes = new Dictionary<string, Action>();
+        static readonly Dictionary<string, long> s_Sizes = new Dictionary<string, long>();
+
+        // Stand-in only: how many frames a download takes.
+        public const int DownloadFrames = 90;
 
         // Stand-in only: the content behind a key (an AssetReference's GUID or an address); each load calls it again.
         public static void Register(string key, Func<Object> load)
@@ -26,9 +30,45 @@ namespace UnityEngine.AddressableAssets
             s_Scenes[key] = build;
         }
 
+        // Stand-in only: the content behind this key is not on the device until downloaded, and its download is this many bytes.
+        public static void RegisterDownload(string key, long bytes)
+        {
+            s_Sizes[key] = bytes;
+        }
+
         static string KeyOf(object key)
         {
             return key is AssetReference reference ? reference.AssetGUID : key as string;
+        }
+
+        // The keys of a key, an AssetReference or a list of them.
+        static IEnumerable<string> KeysOf(object key)
+        {
+            if (key is IEnumerable list && !(key is string))
+            {
+                foreach (object item in list)
+                {
+                    foreach (string k in KeysOf(item))
+                    {
+                        yield return k;
+                    }
+                }
+            }
+            else if (KeyOf(key) is string found)
+            {
+                yield return found;
+            }
+        }
+
+        static string CachePath(string key)
+        {
+            return System.IO.Path.Combine(Application.persistentDataPath, "AddressablesCache", key);
+        }
+
+        // Bytes still to download for the key: its registered size unless its download is in the cache.
+        static long SizeOf(string key)
+        {
+            return s_Sizes.TryGetValue(key, out long bytes) && !System.IO.File.Exists(CachePath(key)) ? bytes : 0L;
         }
 
         static AsyncOperationHandle<T> Succeed<T>(T result)
@@ -73,16 +113,50 @@ namespace UnityEngine.AddressableAssets
 
         public static AsyncOperationHandle<long> GetDownloadSizeAsync(object key)
         {
-            return Succeed(0L);
+            long bytes = 0L;
+            foreach (string k in KeysOf(key))
+            {
+                bytes += SizeOf(k);
+            }
+            return Succeed(bytes);
         }
 
+        // Runs over DownloadFrames frames when something is to download, then puts the keys in the cache.
         public static AsyncOperationHandle DownloadDependenciesAsync(object key, bool autoReleaseHandle = false)
         {
-            return Succeed<object>(null);
+            var keys = new List<string>();
+            long bytes = 0L;
+            foreach (string k in KeysOf(key))
+            {
+                keys.Add(k);
+                bytes += SizeOf(k);
+            }
+            if (bytes == 0L)
+            {
+                return Succeed<object>(null);
+            }
+            return new AsyncOperationHandle(new FinishedOperation
+            {
+                status = AsyncOperationStatus.Succeeded,
+                bytes = bytes,
+                doneFrame = Time.frameCount + DownloadFrames,
+                onDone = () =>
+                {
+                    foreach (string k in keys)
+                    {
+                        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(CachePath(k)));
+                        System.IO.File.WriteAllText(CachePath(k), bytes.ToString());
+                    }
+                }
+            });
         }
 
         public static AsyncOperationHandle<bool> ClearDependencyCacheAsync(object key, bool autoReleaseHandle = true)
         {
+            foreach (string k in KeysOf(key))
+            {
+                System.IO.File.Delete(CachePath(k));
+            }
             return Succeed(true);
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.ResourceManagement's operation handles (engine stand-in): handles of operations that are already finished; yieldable and awaitable.
+// Stand-in for UnityEngine.ResourceManagement's operation handles (engine stand-in): handles of operations that are finished, or that finish on a given frame (a download, with its bytes); yieldable and awaitable.
 using System;
 using System.Collections;
 using System.Runtime.CompilerServices;
@@ -28,6 +28,27 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public AsyncOperationStatus status;
         public object result;
         public bool released;
+        // A download: its bytes, and the frame on which it finishes (then onDone runs once).
+        public long bytes;
+        public int doneFrame;
+        public Action onDone;
+
+        public bool Done
+        {
+            get
+            {
+                if (Time.frameCount < doneFrame)
+                {
+                    return false;
+                }
+                Action done = onDone;
+                onDone = null;
+                done?.Invoke();
+                return true;
+            }
+        }
+
+        public float Progress => doneFrame == 0 ? 1f : Mathf.Clamp01(1f - (doneFrame - Time.frameCount) / (float)UnityEngine.AddressableAssets.Addressables.DownloadFrames);
     }
 
     public struct AsyncOperationHandle : IEnumerator
@@ -39,9 +60,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             m_Op = op;
         }
 
-        public AsyncOperationStatus Status => m_Op?.status ?? AsyncOperationStatus.None;
+        public AsyncOperationStatus Status => m_Op != null && m_Op.Done ? m_Op.status : AsyncOperationStatus.None;
         public object Result => m_Op?.result;
-        public bool IsDone => m_Op != null;
+        public bool IsDone => m_Op != null && m_Op.Done;
         object IEnumerator.Current => Result;
 
         public bool IsValid()
@@ -51,7 +72,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public DownloadStatus GetDownloadStatus()
         {
-            return new DownloadStatus { IsDone = IsDone };
+            long total = m_Op?.bytes ?? 0L;
+            return new DownloadStatus { TotalBytes = total, DownloadedBytes = (long)(total * (m_Op?.Progress ?? 0f)), IsDone = IsDone };
         }
 
         public void Release()

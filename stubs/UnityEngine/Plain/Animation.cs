@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator and animation assets (engine stand-in): parameters and the last played state are kept by name hash, nothing animates.
+// Stand-in for UnityEngine's Animator and animation assets (engine stand-in): parameters and the last played state are kept by name hash, nothing animates; a trigger plays the animation events that the host gives it (stand-in only: AddEvent).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,6 +13,7 @@ namespace UnityEngine
     {
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
         readonly Dictionary<int, int> layerStates = new Dictionary<int, int>();
+        List<(int trigger, float seconds, string function)> events = new List<(int, float, string)>();
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
@@ -37,9 +38,45 @@ namespace UnityEngine
         public bool GetBool(string name) => Get<bool>(StringToHash(name));
         public void SetInteger(string name, int value) => parameters[StringToHash(name)] = value;
 
-        // A trigger stays set until reset (no state machine consumes it).
-        public void SetTrigger(string name) => parameters[StringToHash(name)] = true;
-        public void SetTrigger(int id) => parameters[id] = true;
+        // Stand-in only: an animation event of the clip that a trigger plays: that many seconds (of unscaled time) after the trigger, the function of that name runs on the components of this GameObject.
+        public void AddEvent(string trigger, float seconds, string function)
+        {
+            events.Add((StringToHash(trigger), seconds, function));
+        }
+
+        // A trigger stays set until reset (no state machine consumes it); it plays its animation events.
+        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
+
+        public void SetTrigger(int id)
+        {
+            parameters[id] = true;
+            foreach (var e in events)
+            {
+                if (e.trigger == id)
+                {
+                    Schedule(Time.unscaledTime + e.seconds, e.function);
+                }
+            }
+        }
+
+        void Schedule(float at, string function)
+        {
+            EngineLoop.Post(() =>
+            {
+                if (this == null || Time.unscaledTime < at)
+                {
+                    if (this != null)
+                    {
+                        Schedule(at, function);
+                    }
+                    return;
+                }
+                foreach (MonoBehaviour behaviour in GetComponents<MonoBehaviour>())
+                {
+                    behaviour.GetType().GetMethod(function, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null)?.Invoke(behaviour, null);
+                }
+            });
+        }
         public void ResetTrigger(string name) => parameters[StringToHash(name)] = false;
         public void ResetTrigger(int id) => parameters[id] = false;
 

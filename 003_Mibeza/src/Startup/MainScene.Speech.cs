@@ -6,14 +6,13 @@ using UnityEngine;
 namespace Mibeza.Startup
 {
     /// <summary>
-    /// The scene objects of speech and the LLM: voice commands, text to speech and its voice bank.
+    /// The scene objects of speech and the LLM: text to speech and its voice bank (the speech
+    /// button controller of voice commands is with the tools' accessibility objects).
     /// </summary>
     public static partial class MainScene
     {
         static partial void AddSpeech(Transform root, Transform canvas)
         {
-            Views.Add<SpeechButtonController>(root, "SpeechButtonController");
-
             var voices = ScriptableObject.CreateInstance<TTSEmotionalVoiceConfig>();
             voices.ttsEmotionalVoiceConfig = new List<TTSEmotionalVoiceConfigEntry>
             {

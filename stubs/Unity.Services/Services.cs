@@ -1,4 +1,4 @@
-// Stand-in for Unity Gaming Services (Core, Authentication, Remote Config) (service stand-in): initialising and anonymous sign-in complete locally; Remote Config fetches nothing, so defaults are returned.
+// Stand-in for Unity Gaming Services (Core, Authentication, Remote Config) (service stand-in): initialising and anonymous sign-in complete locally; Remote Config holds the values that MIBEZA_REMOTE_CONFIG sets ("key=value;key=value"), the defaults otherwise.
 using System;
 using System.Threading.Tasks;
 
@@ -57,12 +57,26 @@ namespace Unity.Services.RemoteConfig
     {
         public int GetInt(string key, int defaultValue = 0)
         {
-            return defaultValue;
+            return int.TryParse(Value(key), out int value) ? value : defaultValue;
         }
 
         public string GetJson(string key, string defaultValue = "{}")
         {
-            return defaultValue;
+            return Value(key) ?? defaultValue;
+        }
+
+        // The value that MIBEZA_REMOTE_CONFIG gives the key, or null.
+        static string Value(string key)
+        {
+            foreach (string entry in (Environment.GetEnvironmentVariable("MIBEZA_REMOTE_CONFIG") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] pair = entry.Split('=', 2);
+                if (pair.Length == 2 && pair[0].Trim() == key)
+                {
+                    return pair[1].Trim();
+                }
+            }
+            return null;
         }
     }
 

@@ -14,7 +14,8 @@ namespace Mibeza.Startup
 {
     /// <summary>
     /// Scene 0's tools: keyboard navigation, the screen reader and its bank, speech control, the
-    /// magnifier, developer mode with its overlays, and the feedback tool.
+    /// magnifier, developer mode with its overlays, the feedback tool and the in-game animation
+    /// editor.
     /// </summary>
     public static partial class MainScene
     {
@@ -32,6 +33,7 @@ namespace Mibeza.Startup
             AddMagnifier(canvas);
             AddDebugMode(root, canvas);
             AddFeedbackTool(canvas);
+            AddAnimationEditor(canvas);
         }
 
         /// <summary>
@@ -137,6 +139,86 @@ namespace Mibeza.Startup
             tool.sendStatus = Views.Text(panel.transform, "Status");
             tool.closeFeedbackPanelButton = Views.Button(panel.transform, "Close", Localisation.GetText("CLOSE"));
             tool.feedbackPanel = panel.gameObject;
+        }
+
+        /// <summary>
+        /// The in-game animation editor, built inactive: the part's information, its timeline
+        /// (the directions' dropdowns, the line with its head and event icons, time and index),
+        /// attract-attention, play and step buttons, add and delete an event, exit. The debug
+        /// panel's button opens it over the running experience, and Exit shows that button again;
+        /// the progression bar that it steps with is "ScreenSpaceUI".
+        /// </summary>
+        static void AddAnimationEditor(Transform canvas)
+        {
+            if (!canvas.GetComponentInChildren<ProgressionControls>(true))
+                ProgressionBar(canvas);
+            var holder = Views.Object("AnimationEditor", canvas, false);
+            var editor = Views.Add<ScriptAnimEditor>(holder.transform, "Editor");
+            editor.ui = holder.AddComponent<Canvas>();
+            Views.Text(holder.transform, "PartInfoText");
+            Views.Text(holder.transform, "AnimInfoText");
+            var timeline = Views.Object("Timeline", holder.transform).transform;
+            editor.timelineUI = timeline;
+            editor.subjectDropdown = Dropdown<Mibeza.InGameEditor.AvatarDropdown>(timeline, "Subject");
+            editor.lookatDropdown = Dropdown<Mibeza.InGameEditor.AvatarDropdown>(timeline, "LookAt");
+            editor.lookatDropdown.GetComponent<Mibeza.InGameEditor.AvatarDropdown>().useValidAvatarTargets = true;
+            editor.animationDropdown = Dropdown<Mibeza.InGameEditor.AnimationDropdown>(timeline, "Animation");
+            editor.stanceDropdown = Dropdown<Mibeza.InGameEditor.StanceDropdown>(timeline, "Stance");
+            editor.emotionDropdown = Dropdown<Mibeza.InGameEditor.EmotionDropdown>(timeline, "Emotion");
+            Views.Button(timeline, "Line", "", editor.TimelineClicked);
+            Views.Button(timeline, "Head", "|", editor.OnHeadSelected);
+            Views.Object("Events", timeline);
+            Views.Text(timeline, "Timecode");
+            Views.Text(timeline, "Index");
+            var icon = Views.Prefab("AnimationEvent");
+            icon.AddComponent<Image>();
+            icon.AddComponent<Button>();
+            Views.Text(icon.transform, "Text");
+            Views.Set(editor, "eventIconPrefab", icon);
+            var attract = Views.Object("AttractAvatars", holder.transform);
+            editor.attractAvatarsToggle = attract.AddComponent<Toggle>();
+            Views.Text(attract.transform, "Label", Localisation.GetText("animationEditor/attract"));
+            editor.pauseText = Views.Button(holder.transform, "PlayState", "", editor.Press_PlayStateButton).GetComponentInChildren<TMP_Text>(true);
+            Views.Button(holder.transform, "Previous", Localisation.GetText("animationEditor/previous"), editor.Press_PreviousButton);
+            Views.Button(holder.transform, "Next", Localisation.GetText("animationEditor/next"), editor.Press_NextButton);
+            Views.Button(holder.transform, "PlayPart", Localisation.GetText("animationEditor/playPart"), editor.PlayPart);
+            Views.Button(holder.transform, "AddEvent", Localisation.GetText("animationEditor/addEvent"), editor.AddAnimationEvent);
+            Views.Button(holder.transform, "DeleteEvent", Localisation.GetText("animationEditor/deleteEvent"), editor.DeleteAnimationEvent);
+            Views.Button(holder.transform, "Exit", Localisation.GetText("animationEditor/exit"), editor.Exit);
+
+            var debug = canvas.GetComponentInChildren<DebugMenuUI>(true);
+            var open = Views.Button(debug.transform, "AnimationEditor", Localisation.GetText("animationEditor/open"));
+            UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(open.onClick, holder.SetActive, true);
+            UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(open.onClick, open.gameObject.SetActive, false);
+            editor.setupObject = open.gameObject;
+        }
+
+        static TMP_Dropdown Dropdown<T>(Transform parent, string name) where T : Component
+        {
+            var dropdown = Views.Add<TMP_Dropdown>(parent, name);
+            dropdown.gameObject.AddComponent<T>();
+            return dropdown;
+        }
+
+        /// <summary>
+        /// The progression bar (rewind, pause, fast forward) of the on-screen UI, "ScreenSpaceUI".
+        /// Its animator slides the bar in; without the animation the bar stays out of view. The
+        /// pause button's first child is its icon.
+        /// </summary>
+        static void ProgressionBar(Transform canvas)
+        {
+            var bar = Views.Add<ProgressionControls>(canvas, "ScreenSpaceUI");
+            var onscreen = Views.Object("OnScreen", bar.transform);
+            onscreen.AddComponent<Animator>();
+            Views.Set(bar, "onscreenUI", onscreen);
+            Views.Set(bar, "VRUI", Views.Object("VR", bar.transform, false));
+            var buttons = Views.Object("Bar", onscreen.transform, false).transform;
+            Views.Set(bar, "rewindButton", Views.Button(buttons, "Rewind", Localisation.GetText("debug/rewind")));
+            var pause = Views.Object("Pause", buttons);
+            Views.Add<Image>(pause.transform, "Icon");
+            pause.AddComponent<Image>();
+            Views.Set(bar, "pauseButton", pause.AddComponent<Button>());
+            Views.Set(bar, "fastForwardButton", Views.Button(buttons, "FastForward", Localisation.GetText("debug/fastForward")));
         }
     }
 }

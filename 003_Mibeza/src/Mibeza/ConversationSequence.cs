@@ -237,7 +237,8 @@ namespace Mibeza
                 PositionHelper.BetweenAndBelow(optionsDialog.transform.parent, activeRig.eyeTarget, talkingtoAvatar.transform);
             }
 
-            string responseLocalisedText = Localisation.GetText(responseLocalisedStringID);
+            // As on the option buttons, only the text before the first '|' is shown.
+            string responseLocalisedText = Localisation.GetText(responseLocalisedStringID).Split('|')[0];
 
             TextUtils.SetText(replayUI.gameObject, "Response", responseLocalisedText);
 

@@ -39,7 +39,10 @@ namespace Mibeza
             // Nested (not a second coroutine), so stopping the run on a skip also stops the timeline.
             yield return TimelineCR();
             yield return PostTimelineCR();
-            // A timeline that left through its own port is not left a second time.
+            // A timeline that left through its own port is not left a second time: its step
+            // destroyed this sequence, which stops this coroutine at the end of the frame (also
+            // when that port led back into the same step, or into an EndNode).
+            yield return null;
             if (StillOwned())
                 Leave(false);
         }
@@ -127,8 +130,7 @@ namespace Mibeza
 
         /// <summary>
         /// False once this sequence is destroyed or its step node is no longer the graph's current
-        /// node (it left through another port), or its graph is no longer the sequencer's current
-        /// graph (it left into an EndNode, which keeps the graph's current node).
+        /// node (it left through another port).
         /// </summary>
         private bool StillOwned()
         {
@@ -136,19 +138,7 @@ namespace Mibeza
                 return false;
             StepNode node = nodeOwner as StepNode;
             BSNodeGraph graph = node != null ? node.graph as BSNodeGraph : null;
-            if (graph == null)
-                return true;
-            if (graph.current != node)
-                return false;
-            try
-            {
-                return BSNode.Sequencer == null || BSNode.Sequencer.currentGraph == graph;
-            }
-            catch (System.InvalidOperationException)
-            {
-                // A graph played on its own, outside the sequencer's stack.
-                return true;
-            }
+            return graph == null || graph.current == node;
         }
     }
 }

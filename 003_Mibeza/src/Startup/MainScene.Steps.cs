@@ -20,7 +20,10 @@ namespace Mibeza.Startup
             if (!root.GetComponentInChildren<GazeTracking>(true))
                 Views.Add<GazeTracking>(root, "GazeTracking");
             Views.Add<CameraDirector>(root, "CameraDirector");
-            MixerGroups(root.GetComponentInChildren<AudioController>(true).mixer);
+            var audio = root.GetComponentInChildren<AudioController>(true);
+            MixerGroups(audio.mixer);
+            if (audio.generalAudioBank == null)
+                audio.generalAudioBank = UISoundsBank();
             Captions(canvas);
         }
 
@@ -40,6 +43,23 @@ namespace Mibeza.Startup
             mixer.smallReverbGroup = new AudioMixerGroup { name = "Small_Reverb" };
             mixer.uiGroup = new AudioMixerGroup { name = "UI" };
             mixer.voicesGroup = new AudioMixerGroup { name = "Voices" };
+        }
+
+        /// <summary>
+        /// The general audio bank: each of the UI sounds (UISounds) a short blank clip.
+        /// </summary>
+        static AudioBank UISoundsBank()
+        {
+            var bank = ScriptableObject.CreateInstance<AudioBank>();
+            var sounds = new System.Collections.Generic.List<Sound>();
+            foreach (var field in typeof(UISounds).GetFields())
+            {
+                string name = (string)field.GetValue(null);
+                if (!sounds.Exists(x => x.name == name))
+                    sounds.Add(new Sound { name = name, clip = AudioClip.Create(name, 3200, 1, 16000, false) });
+            }
+            bank.sounds = sounds.ToArray();
+            return bank;
         }
 
         /// <summary>

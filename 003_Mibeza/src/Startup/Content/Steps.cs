@@ -26,7 +26,9 @@ namespace Mibeza.Startup
             Bank(sequences, "Staging", StepPrefabs.Staging);
             Bank(sequences, "Watch", StepPrefabs.Watch);
             Bank(sequences, "GenericCaptions", StepPrefabs.GenericCaptions);
+            Bank(sequences, "Conversation", StepPrefabs.Conversation);
             units.Add(Unit("demo-scene", Demos, SceneDemo));
+            units.Add(Unit("demo-conversation", Demos, ConversationDemo));
         }
 
         static void BuildDemoRoom()

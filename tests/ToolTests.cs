@@ -54,7 +54,7 @@ public class ToolTests
     /// <summary>
     /// The outside servers' replacement, with the hosts that the code names pointed at it.
     /// </summary>
-    static OutsideHost Outside(string folder)
+    static Backend.BackendHost Outside(string folder)
     {
         var host = OutsideServer.Start(0, OutsideServer.DefaultBankFolder, folder);
         Environment.SetEnvironmentVariable("MIBEZA_HOSTS", string.Join(";", new[] { "downloads.example", "texttospeech.googleapis.com", "api.app.shortcut.com" }.Select(h => h + "=" + host.Url)));
@@ -165,9 +165,11 @@ public class ToolTests
         Assert.Contains("This interview asks for answers in the STAR structure", Until(app, "STAR answers"));
         Assert.Contains(app.Log, l => l.Contains("FENRATRAReporting: ProcessQueue"));
 
-        string events = File.ReadAllText(Path.Combine(Application.persistentDataPath, "backend", "events.jsonl"));
-        Assert.Contains("demo-state/attempts", events);
-        Assert.Contains("demo-state/readiness", events);
+        string events = Path.Combine(Application.persistentDataPath, "backend", "events.jsonl");
+        for (int i = 0; i < 10 && !File.ReadAllText(events).Contains("demo-state/readiness"); i++)
+            app.Do("wait 1");
+        Assert.Contains("demo-state/attempts", File.ReadAllText(events));
+        Assert.Contains("demo-state/readiness", File.ReadAllText(events));
     }
 
     [Fact]

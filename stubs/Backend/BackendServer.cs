@@ -71,6 +71,15 @@ namespace Backend
         {
             var store = new Store(dataFolder, runtimeFolder ?? Path.Combine(dataFolder, "runtime"));
             var llm = new Llm(store);
+            return Listen(port, context => Serve(context, store, llm));
+        }
+
+        /// <summary>
+        /// Listens on localhost at the port (0 picks a free one on 127.0.0.1) and answers each
+        /// request with serve; the outside servers' replacement listens through it too.
+        /// </summary>
+        public static BackendHost Listen(int port, RequestDelegate serve)
+        {
             WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
             builder.WebHost.ConfigureKestrel(kestrel =>
@@ -85,7 +94,7 @@ namespace Backend
                 }
             });
             WebApplication app = builder.Build();
-            app.Run(context => Serve(context, store, llm));
+            app.Run(serve);
             app.StartAsync().GetAwaiter().GetResult();
             return new BackendHost(app);
         }

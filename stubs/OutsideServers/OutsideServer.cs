@@ -1,14 +1,9 @@
 // Stands in for the outside servers that the program names in its code: the screen-reader downloads host, Google's text-to-speech and the Shortcut issue tracker; the server and its routes.
 using System;
 using System.IO;
-using System.Linq;
-using System.Net;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
+using Backend;
 using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 
 namespace OutsideServers
@@ -52,26 +47,10 @@ namespace OutsideServers
         /// Listens on localhost at the port (0 picks a free one on 127.0.0.1). The banks' texts are
         /// read from bankFolder; the tracker keeps what it receives in trackerFolder.
         /// </summary>
-        public static OutsideHost Start(int port, string bankFolder, string trackerFolder)
+        public static BackendHost Start(int port, string bankFolder, string trackerFolder)
         {
             var tracker = new Tracker(trackerFolder);
-            WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
-            builder.Logging.ClearProviders();
-            builder.WebHost.ConfigureKestrel(kestrel =>
-            {
-                if (port == 0)
-                {
-                    kestrel.Listen(IPAddress.Loopback, 0);
-                }
-                else
-                {
-                    kestrel.ListenLocalhost(port);
-                }
-            });
-            WebApplication app = builder.Build();
-            app.Run(context => Serve(context, bankFolder, tracker));
-            app.StartAsync().GetAwaiter().GetResult();
-            return new OutsideHost(app);
+            return BackendServer.Listen(port, context => Serve(context, bankFolder, tracker));
         }
 
         private static async Task Serve(HttpContext context, string bankFolder, Tracker tracker)
@@ -143,39 +122,6 @@ namespace OutsideServers
         private static byte[] Error(string message)
         {
             return System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { error = new { code = 400, message } }));
-        }
-    }
-
-    /// <summary>
-    /// A started server; disposing it stops it.
-    /// </summary>
-    public sealed class OutsideHost : IDisposable
-    {
-        private readonly WebApplication app;
-
-        internal OutsideHost(WebApplication app)
-        {
-            this.app = app;
-            Url = app.Urls.First();
-        }
-
-        /// <summary>
-        /// The address it listens on, e.g. http://localhost:5081, without a trailing slash.
-        /// </summary>
-        public string Url { get; }
-
-        /// <summary>
-        /// Blocks until Ctrl+C or SIGTERM stops the server.
-        /// </summary>
-        public void WaitForShutdown()
-        {
-            app.WaitForShutdownAsync().GetAwaiter().GetResult();
-        }
-
-        public void Dispose()
-        {
-            app.StopAsync().GetAwaiter().GetResult();
-            app.DisposeAsync().AsTask().GetAwaiter().GetResult();
         }
     }
 }

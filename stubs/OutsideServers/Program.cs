@@ -30,7 +30,7 @@ namespace OutsideServers
                 }
             }
             string tracker = OutsideServer.DefaultTrackerFolder;
-            using (OutsideHost host = OutsideServer.Start(port, banks, tracker))
+            using (Backend.BackendHost host = OutsideServer.Start(port, banks, tracker))
             {
                 Console.WriteLine($"Outside servers stand-in (screen-reader downloads, text-to-speech, issue tracker) on {host.Url}, banks in {banks}, tracker data in {tracker}.");
                 host.WaitForShutdown();

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using Mibeza;
+using Mibeza.Content;
+using Mibeza.Utility;
 using Xunit;
 
 /// <summary>
@@ -9,14 +12,21 @@ using Xunit;
 public class StepTests
 {
     /// <summary>
-    /// From the logo to Demo mode, then the unit's card and its Start.
+    /// From the logo to Demo mode, as a user who has been through the onboarding and chosen
+    /// their avatar, then the unit's card and its Start.
     /// </summary>
     static string Start(App app, string title)
     {
-        Mibeza.ConfigManager.Set("skipOnboarding", "true");
-        string screen = app.Do("click", "click Yes", "click Cancel");
+        ContentTracker.ResetSelections();
+        ConfigManager.Set("skipOnboarding", "true");
+        app.Do("click", "click Yes", "click Cancel");
+        UserProfileManager.Instance.userProfile.SetAvatar("Alex");
+        string screen = Until(app, "[Start]");
         for (int page = 0; page < 20 && !screen.Contains("[" + title + "]"); page++)
-            screen = app.Do("click >");
+        {
+            app.Do("click >");
+            screen = app.Do("wait 1");
+        }
         Assert.Contains("[" + title + "]", screen);
         return app.Do("click Start");
     }
@@ -30,7 +40,7 @@ public class StepTests
         string screen = app.Screen;
         for (int i = 0; i < seconds && !screen.Contains(text); i++)
             screen = app.Do("wait 1");
-        Assert.Contains(text, screen);
+        Assert.True(screen.Contains(text), "'" + text + "' is not on the screen:\n" + screen);
         app.Do("wait 1");
         return screen;
     }
@@ -99,5 +109,65 @@ public class StepTests
         Assert.Contains("greet", conversed);
         Assert.Contains("budget", conversed);
         Assert.DoesNotContain(app.Log.GetRange(begun, app.Log.Count - begun), line => line.Contains("Exception"));
+    }
+
+    static ObservationRound Round(int index)
+    {
+        return UnityEngine.Object.FindObjectOfType<ObservationSequence>().observationData.rounds[index];
+    }
+
+    [Fact]
+    public void ObservationFlagsAMomentByClickAndByCategoryWithItsLivesAndReplaysItFromTheResults()
+    {
+        using var app = new App();
+        Start(app, "An observation");
+        int begun = app.Log.Count;
+
+        Until(app, "Click to start.");
+        app.Do("click");
+        Assert.Contains("Lives\n  2", Until(app, "[Flag]"));
+        Until(app, "Sorry, can I just say one thing first?");
+        Assert.Contains("Lives\n  1", app.Do("click"));
+        Assert.True(Round(0).observations[0].detected);
+
+        string results = Until(app, "Your observations");
+        Assert.Contains("[Retry]", results);
+        app.Do("click Sam interrupts Alex");
+        Until(app, "Sorry, can I just say one thing first?");
+        Until(app, "Sam cuts in before Alex has begun.");
+        app.Do("click Continue");
+        Until(app, "Your observations");
+        app.Do("click Continue");
+
+        Assert.Contains("Lives\n  2", Until(app, "[Poor]"));
+        Until(app, "Sorry, can I just say one thing first?");
+        Assert.Contains("Lives\n  1", app.Do("click Poor"));
+        Assert.True(Round(1).observations[0].UserCorrectlyObserved());
+        Assert.False(Round(1).observations[1].detected);
+        Assert.Contains("Poor moments", Until(app, "Your observations"));
+        app.Do("click Continue");
+        Until(app, "step: ContentSelection");
+        Assert.DoesNotContain(app.Log.GetRange(begun, app.Log.Count - begun), line => line.Contains("Exception"));
+    }
+
+    [Fact]
+    public void ObservationOutOfLivesStopsFlaggingAndCanStartTheRoundAgain()
+    {
+        using var app = new App();
+        Start(app, "An observation");
+
+        Until(app, "Click to start.");
+        app.Do("click");
+        Until(app, "Let us look at this month's figures.");
+        Assert.Contains("Lives\n  1", app.Do("click Flag"));
+        Until(app, "Sorry, can I just say one thing first?");
+        string outOfLives = app.Do("click Flag");
+        Assert.Contains("Out of lives", outOfLives);
+        Assert.Contains("[Keep watching]", outOfLives);
+        Assert.DoesNotContain("[Flag]", outOfLives);
+
+        app.Do("click Start again");
+        Assert.Contains("Click to start.", Until(app, "[Instructions]"));
+        Assert.Equal("Observation", Singleton<StepSequencer>.Instance.CurrentStep.name);
     }
 }

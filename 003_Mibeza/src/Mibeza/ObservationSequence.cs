@@ -1052,6 +1052,12 @@ namespace Mibeza
                 }
 
                 userAlive = false;
+                // The out-of-lives dialog pauses the round: start again, or watch on without flags.
+                if (observationUI && observationUI.Visible)
+                {
+                    outOfLivesPauseUIOpen = true;
+                    StartCoroutine(HandleOutOfLivesUI());
+                }
             }
         }
 

@@ -27,8 +27,10 @@ namespace Mibeza.Startup
             Bank(sequences, "Watch", StepPrefabs.Watch);
             Bank(sequences, "GenericCaptions", StepPrefabs.GenericCaptions);
             Bank(sequences, "Conversation", StepPrefabs.Conversation);
+            Bank(sequences, "Observation", StepPrefabs.Observation);
             units.Add(Unit("demo-scene", Demos, SceneDemo));
             units.Add(Unit("demo-conversation", Demos, ConversationDemo));
+            units.Add(Unit("demo-observation", Demos, ObservationDemo));
         }
 
         static void BuildDemoRoom()
@@ -49,9 +51,7 @@ namespace Mibeza.Startup
         /// </summary>
         static Scenario SceneDemo()
         {
-            var scenario = NewScenario(out var graph);
-            CastAlexAndSam(scenario);
-            var stage = Stage(graph, "Staging");
+            var scenario = Meeting(out var graph, out var stage);
             var camera = Node<CameraDirectionNode>(graph, "Camera");
             camera.cameraInstruction = new CameraInstruction(0, "sam-on-alex", new CameraTransition(CameraTransitionType.None));
             camera.waitForSeconds = 1f;
@@ -75,7 +75,6 @@ namespace Mibeza.Startup
             popup.hasButtons = true;
             var end = End(graph);
 
-            Link(Node<StartNode>(graph, "Start"), "exit", stage);
             Link(stage, "exit", camera);
             Link(camera, "exit", captions);
             Link(captions, "exit", watch);
@@ -83,6 +82,18 @@ namespace Mibeza.Startup
             Buttons(popup);
             Link(popup, "buttons 0", watch);
             Link(popup, "buttons 1", end);
+            return scenario;
+        }
+
+        /// <summary>
+        /// A scenario in the demo room with Alex and Sam: its graph starts with their staging.
+        /// </summary>
+        static Scenario Meeting(out BSNodeGraph graph, out StagingNode stage)
+        {
+            var scenario = NewScenario(out graph);
+            CastAlexAndSam(scenario);
+            stage = Stage(graph, "Staging");
+            Link(Node<StartNode>(graph, "Start"), "exit", stage);
             return scenario;
         }
 

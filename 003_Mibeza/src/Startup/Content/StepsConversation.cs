@@ -13,15 +13,12 @@ namespace Mibeza.Startup
         /// </summary>
         static Scenario ConversationDemo()
         {
-            var scenario = NewScenario(out var graph);
-            CastAlexAndSam(scenario);
-            var stage = Stage(graph, "Staging");
+            var scenario = Meeting(out var graph, out var stage);
             var node = Node<ConversationNode>(graph, "Conversation");
             node.conversationAddonsPrefabs = new List<GameObject>();
             node.conversation = MeetingConversation();
             var end = End(graph);
 
-            Link(Node<StartNode>(graph, "Start"), "exit", stage);
             Link(stage, "exit", node);
             Link(node, "exit", end);
             Link(node, "restart", stage);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Mibeza.UI;
 using Mibeza.Utility;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -68,6 +69,124 @@ namespace Mibeza.Startup
         }
 
         /// <summary>
+        /// The observation: instructions, the countdown (its animation calls ChangeNumber each
+        /// second), the flag notices, the on-screen flag button and the category buttons (left
+        /// Positive, right Negative) each with the lives counter, the out-of-lives dialog (start
+        /// again, keep watching), the replay panel, the popup after a replay and the results (Retry,
+        /// Continue, and the table whose rows replay their moment).
+        /// </summary>
+        public static GameObject Observation()
+        {
+            var prefab = Views.Prefab("Observation");
+            var observation = prefab.AddComponent<ObservationSequence>();
+            observation.instructionsNoVRUI = Views.Dialog(prefab.transform, "Instructions", 1);
+            observation.instructionsVRUI = observation.instructionsNoVRUI;
+            observation.briefDialog = Views.Dialog(prefab.transform, "Brief", 2);
+            observation.notificationUI = Annotation(prefab.transform, "Notification");
+            observation.alreadyIdentified = Annotation(prefab.transform, "AlreadyIdentified");
+
+            var countdown = Views.Add<CountdownUI>(prefab.transform, "Countdown");
+            Views.Set(countdown, "countTextElement", Views.Text(countdown.transform, "Count"));
+            var animator = countdown.gameObject.AddComponent<Animator>();
+            for (int second = 1; second <= 3; second++)
+                animator.AddEvent("Start", second, "ChangeNumber");
+            Views.Set(countdown, "animator", animator);
+            Views.Set(observation, "countdownUI", countdown);
+
+            var flag = Views.Panel(prefab.transform, "FlagButton").gameObject.AddComponent<PopupUI>();
+            Views.Text(flag.transform, "singleCategoryText");
+            UnityEventTools.AddBoolPersistentListener(Views.Button(flag.transform, "Flag", Localisation.GetText("steps/flag")).onClick, observation.Press_NeutralButton, false);
+            LivesCounter(flag.transform);
+            observation.onScreenButtonUI = flag;
+            observation.onScreenButtonUIVR = flag;
+
+            var categories = Views.Panel(prefab.transform, "CategorySelection").gameObject.AddComponent<PopupUI>();
+            foreach (string layout in new[] { "ButtonsLayoutIcon", "ButtonsLayoutText" })
+            {
+                var buttons = Views.Object(layout, categories.transform).transform;
+                var left = Views.Button(buttons, "LeftButton", "");
+                UnityEventTools.AddBoolPersistentListener(left.onClick, observation.Press_PositiveButton, false);
+                var right = Views.Button(buttons, "RightButton", "");
+                UnityEventTools.AddBoolPersistentListener(right.onClick, observation.Press_NegativeButton, false);
+                Views.Add<Image>(left.transform, "Icon");
+                Views.Add<Image>(right.transform, "Icon");
+            }
+            LivesCounter(categories.transform);
+            observation.categorySelectionUI = categories;
+            observation.categorySelectionUIVR = categories;
+
+            observation.outOfLivesUI = Views.Dialog(prefab.transform, "OutOfLives", 2);
+            Views.Texts(observation.outOfLivesUI.transform, "steps/outOfLives/header", "steps/outOfLives/text", "steps/outOfLives/again", "steps/outOfLives/watch");
+
+            var replay = Views.Panel(prefab.transform, "Replay").gameObject.AddComponent<PopupUI>();
+            Views.Text(replay.transform, "Rewind", Localisation.GetText("steps/rewind")).gameObject.AddComponent<SimpleRotater>();
+            observation.replayUI = replay;
+            observation.annotationUI = Views.Dialog(prefab.transform, "Annotation", 1);
+            Label(observation.annotationUI.transform, "Button1", "CONTINUE");
+
+            observation.reviewUI = Views.Dialog(prefab.transform, "Review", 2);
+            Label(observation.reviewUI.transform, "Button1", "steps/retry");
+            Label(observation.reviewUI.transform, "Button2", "CONTINUE");
+            Results(observation.reviewUI.transform);
+            Views.Set(observation, "correctIcon", new Sprite());
+            Views.Set(observation, "incorrectIcon", new Sprite());
+            return prefab;
+        }
+
+        static void Label(Transform dialog, string button, string term)
+        {
+            dialog.Find(button).GetComponentInChildren<TextMeshProUGUI>(true).text = Localisation.GetText(term);
+        }
+
+        /// <summary>
+        /// A notice whose "Close" animation ends with it hidden.
+        /// </summary>
+        static AnnotationUI Annotation(Transform parent, string name)
+        {
+            var annotation = Views.Add<AnnotationUI>(parent, name);
+            Views.Text(annotation.transform, "Text");
+            annotation.gameObject.AddComponent<Animator>().AddEvent("Close", 0.3f, nameof(HiddenByClip.Hide));
+            annotation.gameObject.AddComponent<HiddenByClip>();
+            return annotation;
+        }
+
+        static void LivesCounter(Transform parent)
+        {
+            var counter = Views.Object("Lives Counter", parent);
+            counter.AddComponent<Animator>();
+            Views.Text(counter.transform, "Lives Label", Localisation.GetText("steps/lives"));
+            Views.Text(counter.transform, "Lives Text");
+        }
+
+        /// <summary>
+        /// The results table ("Content"): its title and text, a grid, and two titled columns; each
+        /// row a button with its title.
+        /// </summary>
+        static void Results(Transform review)
+        {
+            var table = Views.Add<TableUI>(review, "Content");
+            Views.Set(table, "titleText", Views.Text(table.transform, "Title"));
+            Views.Set(table, "descriptionText", Views.Text(table.transform, "Description"));
+            var row = Views.Prefab("Row");
+            row.AddComponent<Image>();
+            row.AddComponent<Button>();
+            row.AddComponent<BSButton>();
+            var item = row.AddComponent<TableItem>();
+            item.title = Views.Text(row.transform, "Title");
+            item.image = Views.Add<Image>(row.transform, "Icon");
+            Views.Set(table, "gridParent", Views.Object("Grid", table.transform, false).transform);
+            Views.Set(table, "gridItem", item);
+            Views.Set(table, "maxGridItems", 6);
+            var columns = Views.Object("Columns", table.transform, false).transform;
+            Views.Set(table, "columnsParent", columns);
+            Views.Set(table, "leftTitle", Views.Text(columns, "LeftTitle"));
+            Views.Set(table, "rightTitle", Views.Text(columns, "RightTitle"));
+            Views.Set(table, "columns", new[] { Views.Object("Left", columns).transform, Views.Object("Right", columns).transform });
+            Views.Set(table, "columnItem", item);
+            Views.Set(table, "maxColumnItems", 6);
+        }
+
+        /// <summary>
         /// A GenericPopup's prefab: a dialog whose title and text the GPTextHandler fills from
         /// "&lt;id&gt;/title" and "&lt;id&gt;/text", and whose buttons the GPButtonSpawner makes, one for each
         /// of the node's buttons, labelled "&lt;id&gt;/&lt;button&gt;".
@@ -104,6 +223,18 @@ namespace Mibeza.Startup
             Views.Text(prefab.transform, "Text");
             prefab.AddComponent<BSButton>();
             return prefab;
+        }
+    }
+
+    /// <summary>
+    /// Stands for the last key of an animation clip that leaves its object hidden: the clip's
+    /// animation event calls Hide.
+    /// </summary>
+    public class HiddenByClip : MonoBehaviour
+    {
+        public void Hide()
+        {
+            gameObject.SetActive(false);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Paroxe's PDF Renderer: holds the document bytes and counts its pages; renders blank textures.
+// Stand-in for Paroxe's PDF Renderer: holds the document bytes, counts its pages and reads their size (the first /MediaBox, else US Letter); renders blank textures.
 using System;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -13,7 +13,7 @@ namespace Paroxe.PdfRenderer
 
     public class PDFDocument : IDisposable
     {
-        private readonly byte[] content;
+        internal readonly byte[] content;
 
         public PDFDocument(byte[] content)
         {
@@ -40,13 +40,23 @@ namespace Paroxe.PdfRenderer
 
     public class PDFPage : IDisposable
     {
+        readonly PDFDocument document;
+
         public PDFPage(PDFDocument document, int pageIndex)
         {
+            this.document = document;
         }
 
+        // In points (1/72 inch), times the scale.
         public Vector2 GetPageSize(float scale)
         {
-            return Vector2.zero;
+            Match box = Regex.Match(Encoding.Latin1.GetString(document.content), @"/MediaBox\s*\[\s*([-\d.]+)\s+([-\d.]+)\s+([-\d.]+)\s+([-\d.]+)\s*\]");
+            if (!box.Success)
+            {
+                return new Vector2(612f * scale, 792f * scale);
+            }
+            float Number(int i) => float.Parse(box.Groups[i].Value, System.Globalization.CultureInfo.InvariantCulture);
+            return new Vector2((Number(3) - Number(1)) * scale, (Number(4) - Number(2)) * scale);
         }
 
         public void Dispose()

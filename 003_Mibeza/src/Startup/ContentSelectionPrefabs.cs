@@ -79,11 +79,17 @@ namespace Mibeza.Startup
             Views.Set(handler, "backButton", Views.Button(prefab.transform, "Back", Localisation.GetText("BACK")));
         }
 
-        public static Pagination Pagination(Transform parent, Transform pageHolder)
+        /// <summary>
+        /// Pages turned one at a time, or (columns > 0) that many columns in view, scrolled one
+        /// column at a time.
+        /// </summary>
+        public static Pagination Pagination(Transform parent, Transform pageHolder, int columns = 0)
         {
             var pagination = Views.Add<Pagination>(parent, "Pagination");
             Views.Set(pagination, "pageHolder", pageHolder);
-            Views.Set(pagination, "pageTurning", true);
+            Views.Set(pagination, "pageTurning", columns == 0);
+            Views.Set(pagination, "useColumnScrolling", columns > 0);
+            pagination.maxGroupSizePerPage = columns;
             Views.Set(pagination, "previousButton", Views.Button(pagination.transform, "Previous", "<", pagination.Press_PreviousButton));
             Views.Set(pagination, "nextButton", Views.Button(pagination.transform, "Next", ">", pagination.Press_NextButton));
             Views.Set(pagination, "delimiterHolder", pagination.transform);
@@ -365,7 +371,7 @@ namespace Mibeza.Startup
             var highlight = Views.Add<Image>(go.transform, "Highlight");
             highlight.gameObject.AddComponent<CanvasGroup>();
             Views.Set(ui, "highlightRectTransform", highlight.GetComponent<RectTransform>());
-            Views.Set(ui, "pagination", Pagination(go.transform, columns));
+            Views.Set(ui, "pagination", Pagination(go.transform, columns, 3));
             Views.Set(ui, "backButton", Views.Button(go.transform, "Back", Localisation.GetText("BACK")));
             Views.Set(ui, "selectButton", Views.Button(go.transform, "Select", Localisation.GetText("SELECT")));
             var loading = Views.Object("Loading", go.transform, false);

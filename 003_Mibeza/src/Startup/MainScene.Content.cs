@@ -8,9 +8,10 @@ namespace Mibeza.Startup
     public static partial class MainScene
     {
         /// <summary>
-        /// Content and modules: the pause button and its controller, the error handler with its
-        /// bank (every code that the program raises, and E900 for an unknown one), the slides
-        /// manager, and the animation manager that skipping and leaving interrupt.
+        /// Content and modules: the pause button and its controller, the user's documents (none
+        /// until fetched), the slides manager with the screen it puts a deck on, the error handler
+        /// with its bank (every code that the program raises, and E900 for an unknown one), and
+        /// the animation manager that skipping and leaving interrupt.
         /// </summary>
         static partial void AddContent(Transform root, Transform canvas)
         {
@@ -20,6 +21,12 @@ namespace Mibeza.Startup
             Views.Set(pause, "pauseButton", button);
             Views.Set(pause, "pauseSprite", new Sprite());
             Views.Set(pause, "playSprite", new Sprite());
+
+            root.GetComponentInChildren<DocumentManager>(true).userDocumentsOnServer = new UserDocument[0];
+            var slides = Views.Add<SlidesManager>(root, "SlidesManager");
+            var screen = Views.Prefab("SlideScreen").AddComponent<Canvas>();
+            Views.Add<RawImage>(screen.transform, "targetRawImage");
+            Views.Set(slides, "canvasTemplate", screen);
 
             if (!root.GetComponentInChildren<ErrorHandlingManager>(true))
                 Views.Add<ErrorHandlingManager>(root, "ErrorHandlingManager").errorBank = Errors();

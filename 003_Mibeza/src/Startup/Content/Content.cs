@@ -116,12 +116,29 @@ namespace Mibeza.Startup
         {
             var scenario = NewScenario(out var graph);
             scenario.displayAssets = ScriptableObject.CreateInstance<DisplayAssets>();
+            scenario.displayAssets.slideDocuments = new[] { SlideDeck("pitch"), SlideDeck("report") };
             var choose = Node<SlidesSelectionNode>(graph, "ChooseSlides");
-            var present = Popup(graph, "Present", "demo-slides/present");
+            Views.Set(choose, "localisationID", "demo-slides/slides");
+            var present = Popup(graph, "Present", "demo-slides/ready");
             Link(Node<StartNode>(graph, "Start"), "exit", choose);
             Link(choose, "exit", present);
             Link(present, "exit", End(graph));
             return scenario;
+        }
+
+        /// <summary>
+        /// A deck of the unit's own, in English: a one-page PDF (16:9).
+        /// </summary>
+        static SlideDocument SlideDeck(string id)
+        {
+            var pdf = ScriptableObject.CreateInstance<Paroxe.PdfRenderer.PDFAsset>();
+            pdf.m_FileContent = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n1 0 obj << /Type /Page >> endobj\n%%EOF\n");
+            return new SlideDocument
+            {
+                id = id,
+                hasSpeakerNotes = false,
+                pdfDocuments = new[] { new SlideDocumentPerLanguage { languageCode = "en", pdfAsset = pdf } },
+            };
         }
 
         static Scenario AvatarUnit()
@@ -198,7 +215,7 @@ namespace Mibeza.Startup
 
         /// <summary>
         /// The customisations of the unit as cards, each with its title, description, author and a
-        /// button to choose it, on pages; a refresh button fetches them again.
+        /// button to choose it, one a page; a refresh button fetches them again.
         /// </summary>
         static GameObject CustomisationsSelection()
         {
@@ -208,16 +225,18 @@ namespace Mibeza.Startup
             var dialog = Views.Dialog(prefab.transform, "Selection", 0);
             Views.Set(sequence, "selectionDialogUI", dialog);
             var ui = Views.Add<CustomisationsSelectionUI>(dialog.transform, "Customisations");
+            Views.Set(sequence, "selectionUI", ui);
             Views.Set(ui, "refreshButton", Views.Button(ui.transform, "Refresh", Localisation.GetText("REFRESH")));
             var holder = Views.Object("Pages", ui.transform).transform;
             Views.Set(ui, "holder", holder);
-            Views.Set(ui, "maxPerPage", 2);
+            Views.Set(ui, "maxPerPage", 1);
             Views.Set(ui, "pagination", ContentSelectionPrefabs.Pagination(ui.transform, holder));
             var page = Views.Prefab("Page");
             page.AddComponent<CanvasGroup>();
             Views.Set(ui, "pagePrefab", page);
             var element = Views.Prefab("Customisation");
-            element.AddComponent<UnityEngine.UI.Toggle>();
+            // A card is chosen by its button; its toggle takes no clicks.
+            element.AddComponent<UnityEngine.UI.Toggle>().enabled = false;
             var item = element.AddComponent<CustomisationElementUI>();
             Views.Set(item, "title", Views.Text(element.transform, "Title"));
             Views.Set(item, "description", Views.Text(element.transform, "Description"));
@@ -241,7 +260,61 @@ namespace Mibeza.Startup
         static GameObject SlidesSelection()
         {
             var prefab = LaunchPrefabs.Sequence<SlidesSelectionSequence>("PresentationSlidesSelection");
+            Views.Set(prefab.GetComponent<SlidesSelectionSequence>(), "slidesSelectionUIPrefab", DocumentBrowser());
             return prefab;
+        }
+
+        /// <summary>
+        /// The document browser: the decks to choose from (the user's documents and the unit's
+        /// own), no slides, and the upload instructions; then the chosen deck's preview to confirm
+        /// or pick another.
+        /// </summary>
+        static GameObject DocumentBrowser()
+        {
+            var prefab = Views.Prefab("DocumentBrowser");
+            var browser = prefab.AddComponent<DocumentBrowserUI>();
+            var list = Views.Dialog(prefab.transform, "Browser", 0);
+            Views.Set(browser, "browserPanelDialogUI", list);
+            var decks = Views.Object("Decks", list.transform);
+            decks.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+            Views.Set(browser, "slidesHolder", decks.transform);
+            Views.Set(browser, "internalSlideButtonPrefab", Deck("Deck"));
+            Views.Set(browser, "userSlideButtonPrefab", Deck("UserDeck"));
+            var scrolling = Views.Add<ScrollingWindow>(list.transform, "Scrolling");
+            Views.Set(scrolling, "contentHolder", decks.GetComponent<RectTransform>());
+            Views.Set(scrolling, "previousButton", Views.Button(scrolling.transform, "Previous", "<"));
+            Views.Set(scrolling, "nextButton", Views.Button(scrolling.transform, "Next", ">"));
+            Views.Set(browser, "scrollingWindow", scrolling);
+            Views.Set(browser, "spinner", Views.Object("Spinner", list.transform, false));
+            Views.Set(browser, "noSlidesButton", Views.Button(list.transform, "NoSlides_Button", ""));
+            Views.Set(browser, "openUploadPanelButton", Views.Button(list.transform, "AddPresentationButton", ""));
+
+            var upload = Views.Dialog(prefab.transform, "Upload", 0);
+            Views.Set(browser, "uploadPanelDialogUI", upload);
+            Views.Set(browser, "learnMorePanelButton", Views.Button(upload.transform, "LearnMore", Localisation.GetText("slides/learnMore")));
+            Views.Set(browser, "closeUploadPanelButton", Views.Button(upload.transform, "Close", Localisation.GetText("BACK")));
+
+            var preview = Views.Dialog(prefab.transform, "Preview", 0);
+            Views.Set(browser, "previewPanelDialogUI", preview);
+            var target = Views.Add<SlidePreviewTarget>(preview.transform, "Slide");
+            target.content = target.gameObject;
+            target.targetRawImage = Views.Add<UnityEngine.UI.RawImage>(target.transform, "targetRawImage").gameObject;
+            Views.Set(browser, "slidePreviewTarget", target);
+            Views.Set(browser, "confirmUserSlidesSelectionButton", Views.Button(preview.transform, "Confirm", Localisation.GetText("CONTINUE")));
+            Views.Set(browser, "pickAnotherButton", Views.Button(preview.transform, "PickAnother", Localisation.GetText("slides/pickAnother")));
+
+            Views.Set(browser, "loadingUI", Loading(prefab.transform));
+            return prefab;
+        }
+
+        static GameObject Deck(string name)
+        {
+            var deck = Views.Prefab(name);
+            var slide = deck.AddComponent<SlideUI>();
+            slide.button = Views.Button(deck.transform, "Button", "");
+            slide.slideTitle = Views.Text(slide.button.transform, "Title");
+            slide.slideDescription = Views.Text(deck.transform, "Description");
+            return deck;
         }
 
         static GameObject AvatarChoice()

@@ -212,6 +212,10 @@ public class ToolTests
         app.Do("click Terminal", "click Unlock all units");
         Assert.False(UnityEngine.Object.FindObjectOfType<Terminal>().IsClosed);
         Assert.True(ConfigManager.GetBool("unlockUnits"));
+
+        // Closed by opening another panel, then opened again: one click still flips its overlay once.
+        app.Do("click Settings", "click Cancel", "click MenuButton", "click Debug");
+        Assert.Contains("[Skip]", app.Do("click Shortcut overlay"));
         Assert.DoesNotContain("[Unlock all units]", app.Do("click Close", "wait 1"));
     }
 

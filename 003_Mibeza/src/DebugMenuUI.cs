@@ -48,8 +48,8 @@ public class DebugMenuUI : DialogUI
     private DebugModeController debugModeController;
 
     /// <summary>
-    /// Shows all logs on every open and adds listeners again; RemoveListeners on close keeps them
-    /// from stacking.
+    /// Shows all logs on every open and adds listeners again, after removing those of the last
+    /// open: ApplicationUI closes the panel with Hide alone, which leaves them.
     /// </summary>
     public override void OnEnable()
     {
@@ -58,6 +58,7 @@ public class DebugMenuUI : DialogUI
         // Appends, so logs from earlier opens stay in the panel below or above the new copy.
         logger.AddText(DebugLogFormatter.FormatLogs(BSLogger.GetAllLogs()));
         logger.gameObject.SetActive(true);
+        RemoveListeners();
         InitToggles();
         SetupEventListeners();
     }

@@ -1,5 +1,6 @@
 using System;
 using Mibeza;
+using Mibeza.Content;
 using Mibeza.Utility;
 using TMPro;
 using Xunit;
@@ -30,6 +31,42 @@ public class AccountTests
         {
             Environment.SetEnvironmentVariable("MIBEZA_OFFLINE", null);
         }
+    }
+
+    [Fact]
+    public void FirstModuleRunsTheOnboardingThenTheModuleAndResetInductionBringsItBack()
+    {
+        using var app = new App(1f);
+        ContentTracker.ResetSelections();
+        app.Do("click", "click Yes", "click Cancel");
+
+        string check = app.Do("click Start");
+        Assert.Contains("step: CheckVoiceTutorial", check);
+        Assert.Contains("Check your microphone", check);
+        string voice = app.Do("say my name is kim", "wait 5");
+        Assert.Contains("step: VoiceTutorial", voice);
+        Assert.Contains("Try your voice", voice);
+        app.Do("say yes i am ready", "wait 5");
+        Assert.True(UserProfileManager.Instance.userProfile.completedOnboarding);
+        Assert.Contains(app.Log, line => line.Contains("Running scenario demo-welcome"));
+
+        app.Do("ResetInduction");
+        Assert.False(UserProfileManager.Instance.userProfile.completedOnboarding);
+        Assert.Contains("step: CheckVoiceTutorial", app.Do("click Start"));
+    }
+
+    [Fact]
+    public void SilentMicrophoneCheckFailsThenGoesOnWithContinue()
+    {
+        using var app = new App();
+        ContentTracker.ResetSelections();
+        app.Do("click", "click Yes", "click Cancel", "click Start");
+
+        Assert.Contains("I can't hear you yet.", app.Do("wait 12"));
+        string failed = app.Do("wait 33");
+        Assert.Contains("step: CheckVoiceTutorial", failed);
+        Assert.Contains("[Continue]", failed);
+        Assert.Contains("step: VoiceTutorial", app.Do("click Continue"));
     }
 
     [Fact]
@@ -133,6 +170,7 @@ public class AccountTests
         using var app = new App();
         app.Do("click", "click Yes", "click Cancel");
 
+        app.Do("click Menu");
         Assert.Contains("[Cancel]", app.Do("click Sign in"));
         string refused = app.Do("type E123", "click Validate");
         Assert.Contains("Licence refused", refused);
@@ -149,7 +187,7 @@ public class AccountTests
         AppSettings.ClearLocalOperationMode();
         ConfigManager.Set("allowGuests", "true");
 
-        app.Do("click Sign in");
+        app.Do("click Menu", "click Sign in");
         string refused = app.Do("click Continue as guest");
         Assert.Contains("Licence refused", refused);
         Assert.Contains("[OK]", refused);

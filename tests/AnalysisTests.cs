@@ -20,6 +20,7 @@ public class AnalysisTests
     /// </summary>
     static string StartUnit(App app, string card)
     {
+        ApplicationLauncher.Instance.skipOnboarding = true;
         app.Do("click", "click Yes", "click Cancel");
         for (int i = 0; i < 30 && !app.Screen.Contains("[" + card + "]"); i++)
             app.Do("click >");

@@ -20,6 +20,8 @@ public class ContentTests
     {
         var app = new App();
         ContentTracker.ResetSelections();
+        // The onboarding unit is passed over; each launch marks it done (see Start).
+        ApplicationLauncher.Instance.skipOnboarding = true;
         // An error popup of an earlier test may have left the program hard paused.
         AppSettings.HardPaused = false;
         app.Do("click", "click Yes", "click Cancel", "wait 1");
@@ -59,6 +61,7 @@ public class ContentTests
         app.Do("click " + button);
         for (int i = 0; i < 30 && (app.Screen.Contains("LaunchModule") || app.Screen.Contains("graph: onboarding") || app.Screen.Contains("step: ContentSelection\n")); i++)
             app.Do("wait 1");
+        UserProfileManager.Instance.userProfile.completedOnboarding = true;
         return app.Do("wait 1");
     }
 

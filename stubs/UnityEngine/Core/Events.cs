@@ -131,6 +131,11 @@ namespace UnityEditor.Events
             unityEvent.AddPersistent(call, null);
         }
 
+        public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call)
+        {
+            unityEvent.AddPersistent(call, new object[0]);
+        }
+
         public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
         {
             unityEvent.AddPersistent(call, new object[] { argument });

@@ -170,4 +170,73 @@ public class StepTests
         Assert.Contains("Click to start.", Until(app, "[Instructions]"));
         Assert.Equal("Observation", Singleton<StepSequencer>.Instance.CurrentStep.name);
     }
+
+    /// <summary>
+    /// Rates each question of the survey on screen with the given scores.
+    /// </summary>
+    static void Rate(App app, params int[] scores)
+    {
+        foreach (int score in scores)
+        {
+            Until(app, "[Continue](off)");
+            app.Do("click " + score, "click Continue");
+        }
+    }
+
+    [Fact]
+    public void SurveyRatingsAreKeptThenTheReviewListsTheLowestFirstJumpsToItsPracticeAndTheFeedbackIsSent()
+    {
+        using var app = new App();
+        Start(app, "Rate and review your skills");
+
+        Assert.Contains("How clearly do you speak in meetings?", Until(app, "[1] [2] [3] [4] [5]"));
+        Rate(app, 4, 2);
+        string surveys = ScenarioManager.Instance.currentSession.GetState("SURVEYS");
+        Assert.Contains("\"questionID\":\"clarity\",\"rating\":4", surveys);
+        Assert.Contains("\"questionID\":\"listening\",\"rating\":2", surveys);
+
+        Assert.Contains("Strongly disagree", Until(app, "[1] [2] [3] [4]\n"));
+        Rate(app, 1);
+        Until(app, "A tip before you start");
+        app.Do("click Continue");
+
+        Until(app, "Review your skills");
+        app.Do("click Continue");
+        Rate(app, 5, 1);
+        string review = Until(app, "[Finish]");
+        Assert.Contains("3.0", review);
+        Assert.True(review.IndexOf("[Listening]") < review.IndexOf("[Speaking clearly]"), review);
+        app.Do("click Listening");
+        Until(app, "Practise listening");
+        app.Do("click Done");
+        Assert.Contains("How well do you listen before you answer now?", Until(app, "[1] [2] [3] [4] [5]"));
+        Rate(app, 3);
+        Until(app, "[Finish]");
+        app.Do("click Finish");
+
+        Assert.Contains("[Submit](off)", Until(app, "What did you think of this unit?"));
+        app.Do("click It was useful", "click I would like more examples", "click Submit");
+        Until(app, "step: ContentSelection");
+        string[] events = Events();
+        Assert.Equal(6, Array.FindAll(events, e => e.Contains("\"verb\":\"rated\"")).Length);
+        string feedback = Array.Find(events, e => e.Contains("\"verb\":\"feedbacked\""));
+        Assert.Contains("useful", feedback);
+        Assert.Contains("moreExamples", feedback);
+        Assert.DoesNotContain("tooLong", feedback);
+    }
+
+    [Fact]
+    public void LikertAnswerOnTheRightGoesStraightToTheReview()
+    {
+        using var app = new App();
+        Start(app, "Rate and review your skills");
+
+        Until(app, "[1] [2] [3] [4] [5]");
+        Rate(app, 3, 3);
+        Until(app, "[1] [2] [3] [4]\n");
+        Rate(app, 3);
+        string next = Until(app, "step: Review");
+        Assert.Contains("Review your skills", next);
+        Assert.DoesNotContain(app.Log, line => line.Contains("entered node Tip"));
+    }
 }

@@ -28,9 +28,13 @@ namespace Mibeza.Startup
             Bank(sequences, "GenericCaptions", StepPrefabs.GenericCaptions);
             Bank(sequences, "Conversation", StepPrefabs.Conversation);
             Bank(sequences, "Observation", StepPrefabs.Observation);
+            Bank(sequences, "Survey", StepPrefabs.Survey);
+            Bank(sequences, "Feedback", StepPrefabs.Feedback);
+            Bank(sequences, "Review", StepPrefabs.Review);
             units.Add(Unit("demo-scene", Demos, SceneDemo));
             units.Add(Unit("demo-conversation", Demos, ConversationDemo));
             units.Add(Unit("demo-observation", Demos, ObservationDemo));
+            units.Add(Unit("demo-survey", Demos, SurveyDemo));
         }
 
         static void BuildDemoRoom()

@@ -186,6 +186,109 @@ namespace Mibeza.Startup
             Views.Set(table, "maxColumnItems", 6);
         }
 
+        public static GameObject Survey()
+        {
+            var prefab = LaunchPrefabs.Sequence<SurveySequence>("Survey");
+            prefab.GetComponent<SurveySequence>().surveyUI = SurveyUI(Views.Object("SurveyUI", prefab.transform));
+            return prefab;
+        }
+
+        /// <summary>
+        /// The Likert survey UI that a SurveyNode names as its override (the name marks the mode):
+        /// a survey UI whose handler records each rating for the branch.
+        /// </summary>
+        public static GameObject LikertSurveyUI()
+        {
+            var prefab = Views.Prefab("SurveyUI_Likert");
+            var handler = SurveyUI(prefab).gameObject.AddComponent<LikertSurveyHandler>();
+            Views.Set(handler, "pressedSprite", new Sprite());
+            Views.Set(handler, "notPressedSprite", new Sprite());
+            return prefab;
+        }
+
+        /// <summary>
+        /// A survey's dialog: its title, instructions, and the "Content" (with its Animator) that
+        /// holds the question, the range's ends, the "Options" that the score buttons are made in
+        /// and the response; Continue confirms the rating, Skip shows for a skippable survey.
+        /// </summary>
+        static SurveyUI SurveyUI(GameObject go)
+        {
+            go.AddComponent<CanvasGroup>();
+            var ui = go.AddComponent<SurveyUI>();
+            Views.Text(ui.transform, "Title");
+            Views.Text(ui.transform, "Instructions");
+            var content = Views.Object("Content", ui.transform);
+            Views.Text(content.transform, "QuestionText");
+            Views.Text(content.transform, "RangeLow");
+            Views.Object("Options", content.transform);
+            Views.Text(content.transform, "RangeHigh");
+            var response = content.AddComponent<ShownByAnimator>();
+            response.animator = content.AddComponent<Animator>();
+            response.parameter = "Response";
+            response.target = Views.Text(content.transform, "Response").gameObject;
+            var score = ButtonPrefab("Score");
+            score.AddComponent<Animator>();
+            Views.Set(ui, "scoreButtonPrefab", score);
+            var next = Views.Button(ui.transform, "Continue", Localisation.GetText("CONTINUE"), ui.UserSelectConfirmation);
+            next.interactable = false;
+            Views.Set(ui, "continueButton", next);
+            Views.Set(ui, "skipButton", Views.Button(ui.transform, "Skip", Localisation.GetText("SKIP")));
+            return ui;
+        }
+
+        /// <summary>
+        /// The feedback dialog: header, question, the options (a toggle each, made from the
+        /// option prefab) and Submit.
+        /// </summary>
+        public static GameObject Feedback()
+        {
+            var prefab = LaunchPrefabs.Sequence<FeedbackSequence>("Feedback");
+            var feedback = prefab.GetComponent<FeedbackSequence>();
+            feedback.dialogUI = Views.Dialog(prefab.transform, "Dialog", 0);
+            feedback.headerText = Views.Text(feedback.dialogUI.transform, "Header");
+            feedback.questionText = Views.Text(feedback.dialogUI.transform, "Question");
+            feedback.optionsHolder = Views.Object("Options", feedback.dialogUI.transform).transform;
+            var option = Views.Prefab("Option");
+            option.AddComponent<Toggle>();
+            option.AddComponent<Animator>();
+            Views.Text(option.transform, "Label");
+            feedback.optionButtonPrefab = option;
+            Views.Set(feedback, "submitButton", Views.Button(feedback.dialogUI.transform, "Submit", Localisation.GetText("steps/submit")));
+            return prefab;
+        }
+
+        /// <summary>
+        /// The review: its intro popup, the self-assessment survey, and the review dialog with the
+        /// average and grade, a checklist row a question (its title and rating; a click answers
+        /// ButtonClicked(1 + row)) and Finish (ButtonClicked(0)).
+        /// </summary>
+        public static GameObject Review()
+        {
+            var prefab = LaunchPrefabs.Sequence<ReviewSequence>("Review");
+            var review = prefab.GetComponent<ReviewSequence>();
+            Views.Set(review, "popupUI", Views.Dialog(prefab.transform, "Intro", 1));
+            Views.Set(review, "surveyUI", SurveyUI(Views.Object("SurveyUI", prefab.transform)));
+            var dialog = Views.Dialog(prefab.transform, "ReviewUI", 1);
+            Label(dialog.transform, "Button1", "steps/review/finish");
+            Views.Text(dialog.transform, "AverageLabel", Localisation.GetText("steps/review/average"));
+            Views.Text(dialog.transform, "Average");
+            Views.Text(dialog.transform, "Grade");
+            var checklist = Views.Add<ChecklistUI>(dialog.transform, "Checklist").transform;
+            for (int i = 0; i < 4; i++)
+            {
+                var row = Views.Panel(checklist, "Item" + (i + 1));
+                row.gameObject.AddComponent<Image>();
+                var button = row.gameObject.AddComponent<Button>();
+                row.gameObject.AddComponent<BSButton>();
+                UnityEventTools.AddIntPersistentListener(button.onClick, dialog.ButtonClicked, i + 1);
+                Views.Text(row.transform, "Title");
+                Views.Add<Image>(Views.Object("Rating", row.transform).transform, "Stars");
+            }
+            Views.Set(review, "reviewUI", dialog);
+            Views.Set(review, "starIcons", new[] { new Sprite(), new Sprite(), new Sprite(), new Sprite(), new Sprite() });
+            return prefab;
+        }
+
         /// <summary>
         /// A GenericPopup's prefab: a dialog whose title and text the GPTextHandler fills from
         /// "&lt;id&gt;/title" and "&lt;id&gt;/text", and whose buttons the GPButtonSpawner makes, one for each
@@ -235,6 +338,21 @@ namespace Mibeza.Startup
         public void Hide()
         {
             gameObject.SetActive(false);
+        }
+    }
+
+    /// <summary>
+    /// Stands for an Animator state that shows a part of its view while a bool parameter is set.
+    /// </summary>
+    public class ShownByAnimator : MonoBehaviour
+    {
+        public Animator animator;
+        public string parameter;
+        public GameObject target;
+
+        void Update()
+        {
+            target.SetActive(animator.GetBool(parameter));
         }
     }
 }

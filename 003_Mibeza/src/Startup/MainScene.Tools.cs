@@ -1,9 +1,7 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CommandTerminal;
 using Mibeza.Audio;
-using Mibeza.Utility;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;

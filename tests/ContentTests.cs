@@ -172,6 +172,20 @@ public class ContentTests
     }
 
     [Fact]
+    public void CheckpointMenuInTheUnitJumpsBackIntoTheWarmUp()
+    {
+        using var app = Demo(Stages);
+        Start(app);
+        app.Do("click Continue", "click Continue");
+        Until(app, "step: Talk");
+        string menu = app.Do("click Checkpoints");
+        Assert.Contains("[Warm-up]", menu);
+        Assert.Contains("[Your talk]", menu);
+        Assert.Contains("Take three slow breaths", app.Do("click Warm-up"));
+        Assert.Contains("graph: demo-stages/warmup", app.Screen);
+    }
+
+    [Fact]
     public void SecondLaunchPlaysTheUnitFromItsEntry()
     {
         using var app = Demo(Stages);

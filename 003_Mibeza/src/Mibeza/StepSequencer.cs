@@ -42,7 +42,7 @@ namespace Mibeza
             // With no start node the graph plays from its own entry; otherwise it starts at the
             // given node.
             if (!startNode)
-                graph.Play();
+                graph.Play(false);
             else
                 graph.PlayFrom(startNode);
 

@@ -18,7 +18,8 @@ namespace Mibeza.Startup
         static PopupUI Checkpoints(Transform panels, out CheckpointSelectionUI selection)
         {
             var popup = Panel<DialogUI>(panels, "Checkpoints");
-            selection = ContentSelectionPrefabs.CheckpointMenu(Views.Object("CheckpointSelection", popup.transform, false));
+            // Shown with its popup, which opens once the menu is populated.
+            selection = ContentSelectionPrefabs.CheckpointMenu(Views.Object("CheckpointSelection", popup.transform));
             return popup;
         }
 

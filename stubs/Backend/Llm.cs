@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -15,6 +16,9 @@ namespace Backend
     internal sealed class Llm
     {
         private const int MaxTurns = 8;
+
+        // A model takes a while to answer; the callers show their waiting views meanwhile.
+        private static readonly TimeSpan ThinkingTime = TimeSpan.FromSeconds(1.5);
 
         private static readonly (string Emotion, string[] Words)[] EmotionRules =
         {
@@ -55,6 +59,7 @@ namespace Backend
 
         public Reply Action(JObject body)
         {
+            Thread.Sleep(ThinkingTime);
             JObject parameters = body["parameters"] as JObject ?? new JObject();
             string text = string.Join(" ", parameters.Properties().Select(p => p.Value.Type == JTokenType.String ? (string)p.Value : p.Value.ToString(Formatting.None)));
             string[] words = Words(text);
@@ -86,7 +91,12 @@ namespace Backend
             data["interviewQuestion"] = $"Tell me about a time your work on {Topic(words)} made a difference.";
             data["questionCategories"] = data["keywords"] = new JArray(words.Where(w => w.Length > 4).Distinct().Take(5));
             data["purpose_statements"] = new JArray(sentences);
-            data["good_example"] = sentences.OrderByDescending(s => s.Length).FirstOrDefault() ?? "";
+            // The evaluation of an answer speaks to the answer itself, not to the question sent with it.
+            string answer = (string)parameters["transcript"] ?? (string)parameters["candidate_answer"] ?? text;
+            string[] answered = Words(answer);
+            data["feedback_for_candidate"] = answered.Length == 0 ? "Nothing was said, so there is nothing to give feedback on."
+                : $"You answered in {answered.Length} words: \"{Excerpt(answer, 80)}\" " + (answered.Length < 25 ? "Say more: the situation, what you did and how it turned out." : "Good detail; end with what the result was.");
+            data["good_example"] = answered.Length == 0 ? "" : $"When {Topic(answered)} came up, I worked out what was needed, did it step by step, and in the end it worked.";
             data["candidate_answer_language"] = (string)body["lang"] ?? "en";
             string first = sentences.FirstOrDefault() ?? "", last = sentences.LastOrDefault() ?? "";
             string middle = string.Join(" ", sentences.Skip(1).Take(Math.Max(0, sentences.Length - 2)));
@@ -115,6 +125,7 @@ namespace Backend
         /// </summary>
         public Reply Chat(string chatId, JObject body)
         {
+            Thread.Sleep(ThinkingTime);
             Talk talk = chatId == null ? Open((string)body["customisation"]) : Find(chatId);
             if (talk == null)
             {
@@ -130,6 +141,7 @@ namespace Backend
         /// </summary>
         public Reply StartConversation(JObject body)
         {
+            Thread.Sleep(ThinkingTime);
             Talk talk = Open((string)body["customisation"]);
             string opening = (string)body["message"];
             string content = Line(string.IsNullOrWhiteSpace(opening) ? Greeting(talk) : opening, opening ?? "");
@@ -142,6 +154,7 @@ namespace Backend
         /// </summary>
         public Reply Converse(string id, JObject body)
         {
+            Thread.Sleep(ThinkingTime);
             Talk talk = Find(id);
             if (talk == null)
             {

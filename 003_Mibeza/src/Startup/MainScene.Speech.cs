@@ -6,8 +6,9 @@ using UnityEngine;
 namespace Mibeza.Startup
 {
     /// <summary>
-    /// The scene objects of speech and the LLM: text to speech and its voice bank (the speech
-    /// button controller of voice commands is with the tools' accessibility objects).
+    /// The scene objects of speech and the LLM: text to speech and its voice bank, the holder of
+    /// step controllers (the speech button controller of voice commands is with the tools'
+    /// accessibility objects).
     /// </summary>
     public static partial class MainScene
     {
@@ -26,6 +27,9 @@ namespace Mibeza.Startup
             Views.Set(tts, "azureTextToSpeech", tts.gameObject.AddComponent<AzureTextToSpeech>());
 
             Resources.Register("VoiceBank", new TextAsset(Embedded("Mibeza.Startup.VoiceBank.json")));
+
+            // Where ControllerSpawnerNode puts a controller such as the chat's.
+            Views.Object("Controllers", canvas);
         }
 
         static string Embedded(string name)

@@ -75,6 +75,17 @@ public class StepTests
         return File.Exists(file) ? File.ReadAllLines(file) : new string[0];
     }
 
+    /// <summary>
+    /// Once the unit has ended (back in content selection), the event of that verb that it posted.
+    /// </summary>
+    static string Posted(App app, string verb)
+    {
+        Until(app, "step: ContentSelection");
+        string posted = Array.Find(Events(), e => e.Contains("\"verb\":\"" + verb + "\""));
+        Assert.NotNull(posted);
+        return posted;
+    }
+
     [Fact]
     public void ConversationAsksAgainAfterAWrongAnswerBranchesOnTheAnswerAndEndsWithItsReview()
     {
@@ -103,9 +114,7 @@ public class StepTests
         Assert.Contains("You jumped straight into the numbers\n    \u2717", review);
         Assert.DoesNotContain("You said the budget was not your problem", review);
         app.Do("click Continue");
-        Until(app, "step: ContentSelection");
-        string conversed = Array.Find(Events(), e => e.Contains("\"verb\":\"conversed\""));
-        Assert.NotNull(conversed);
+        string conversed = Posted(app, "conversed");
         Assert.Contains("greet", conversed);
         Assert.Contains("budget", conversed);
         Assert.DoesNotContain(app.Log.GetRange(begun, app.Log.Count - begun), line => line.Contains("Exception"));
@@ -216,10 +225,8 @@ public class StepTests
 
         Assert.Contains("[Submit](off)", Until(app, "What did you think of this unit?"));
         app.Do("click It was useful", "click I would like more examples", "click Submit");
-        Until(app, "step: ContentSelection");
-        string[] events = Events();
-        Assert.Equal(6, Array.FindAll(events, e => e.Contains("\"verb\":\"rated\"")).Length);
-        string feedback = Array.Find(events, e => e.Contains("\"verb\":\"feedbacked\""));
+        string feedback = Posted(app, "feedbacked");
+        Assert.Equal(6, Array.FindAll(Events(), e => e.Contains("\"verb\":\"rated\"")).Length);
         Assert.Contains("useful", feedback);
         Assert.Contains("moreExamples", feedback);
         Assert.DoesNotContain("tooLong", feedback);
@@ -238,5 +245,43 @@ public class StepTests
         string next = Until(app, "step: Review");
         Assert.Contains("Review your skills", next);
         Assert.DoesNotContain(app.Log, line => line.Contains("entered node Tip"));
+    }
+
+    /// <summary>
+    /// Answers the quiz's two questions with the options labelled so, from its start.
+    /// </summary>
+    static string Answer(App app, string first, string second)
+    {
+        Until(app, "[Start the quiz]");
+        app.Do("click Start the quiz");
+        Until(app, "1 / 2");
+        app.Do("click " + first, "click Submit");
+        Until(app, "2 / 2");
+        app.Do("click " + second, "click Submit");
+        return Until(app, "Your score");
+    }
+
+    [Fact]
+    public void QuizFetchedForTheChosenCustomisationIsRepeatedUntilPassedThenPostsItsResult()
+    {
+        using var app = new App();
+        Start(app, "A quiz");
+
+        Assert.Contains("Interview answers", Until(app, "[Choose]"));
+        app.Do("click Choose");
+        Assert.Contains("Two questions on answering interview questions.", Until(app, "[Start the quiz]"));
+        Assert.Equal("demo-quiz-interviews", ContentTracker.selectedCustomisationID);
+
+        string failed = Answer(app, "Reason", "One or two minutes");
+        Assert.Contains("50%", failed);
+        Assert.Contains("[Try again]", failed);
+        app.Do("click Try again");
+        string passed = Answer(app, "Result", "One or two minutes");
+        Assert.Contains("100%", passed);
+        Assert.Contains("You passed the quiz.", passed);
+        app.Do("click Finish");
+        string posted = Posted(app, "posted");
+        Assert.Contains("demo-quiz-interviews", posted);
+        Assert.Contains("q1a", posted);
     }
 }

@@ -215,7 +215,7 @@ public class FENRATRAReporting : IReporting
         {
             time = DateTimeOffset.Now.ToUnixTimeMilliseconds(),
             verb = TextUtils.CamelCase(verbs.ToString()),
-            subject = String.Copy(context),
+            subject = context,
             customisation = customisation,
             meta = meta,
             classLearner = UserProfileManager.Instance.userProfile.userSessionConfig.classLearnerId,

@@ -31,10 +31,12 @@ namespace Mibeza.Startup
             Bank(sequences, "Survey", StepPrefabs.Survey);
             Bank(sequences, "Feedback", StepPrefabs.Feedback);
             Bank(sequences, "Review", StepPrefabs.Review);
+            Bank(sequences, "Evaluation", StepPrefabs.Evaluation);
             units.Add(Unit("demo-scene", Demos, SceneDemo));
             units.Add(Unit("demo-conversation", Demos, ConversationDemo));
             units.Add(Unit("demo-observation", Demos, ObservationDemo));
             units.Add(Unit("demo-survey", Demos, SurveyDemo));
+            units.Add(Unit("demo-quiz", Demos, QuizDemo));
         }
 
         static void BuildDemoRoom()

@@ -290,6 +290,81 @@ namespace Mibeza.Startup
         }
 
         /// <summary>
+        /// The evaluation: the spinner while the questions are fetched, and the quiz's activities
+        /// (introduction, a multiple-choice question, completion with its score), each made under
+        /// "Activities".
+        /// </summary>
+        public static GameObject Evaluation()
+        {
+            var prefab = LaunchPrefabs.Sequence<EvaluationSequence>("Evaluation");
+            var evaluation = prefab.GetComponent<EvaluationSequence>();
+            Views.Set(evaluation, "mainDialogUI", Views.Dialog(prefab.transform, "Dialog", 0));
+            Views.Set(evaluation, "UIparent", Views.Object("Activities", prefab.transform).transform);
+            Views.Set(evaluation, "waitSpinner", Views.Text(prefab.transform, "Spinner", Localisation.GetText("LOADING")).gameObject);
+            evaluation.transform.Find("Spinner").gameObject.SetActive(false);
+            evaluation.quizPrefabs.Add(new EvaluationSequence.QuizPrefabData { type = EvaluationSequence.QuizTypes.Introduction, prefab = QuizIntroduction() });
+            evaluation.quizPrefabs.Add(new EvaluationSequence.QuizPrefabData { type = EvaluationSequence.QuizTypes.MCQ, prefab = QuizQuestion() });
+            evaluation.quizPrefabs.Add(new EvaluationSequence.QuizPrefabData { type = EvaluationSequence.QuizTypes.Completion, prefab = QuizCompletion() });
+            return prefab;
+        }
+
+        /// <summary>
+        /// An activity's prefab: its handler, and the dialog (of type T) that it shows.
+        /// </summary>
+        static T Activity<T>(string name, out GameObject prefab) where T : EvaluationDialog
+        {
+            prefab = Views.Prefab(name);
+            var dialog = Views.Dialog<T>(prefab.transform, "Dialog", 0);
+            Views.Set(prefab.AddComponent<EvaluationHandler>(), "questionnaireDialogUI", dialog);
+            return dialog;
+        }
+
+        static GameObject QuizIntroduction()
+        {
+            var dialog = Activity<QuizIntroductionDialogUI>("QuizIntroduction", out var prefab);
+            var content = Views.Panel(dialog.transform, "Content");
+            Views.Set(dialog, "contentCanvas", content);
+            Views.Set(dialog, "titleText", Views.Text(content.transform, "QuizTitle"));
+            Views.Set(dialog, "descriptionText", Views.Text(content.transform, "QuizDescription"));
+            Views.Set(dialog, "button", Views.Button(content.transform, "Start", Localisation.GetText("steps/quiz/start")));
+            return prefab;
+        }
+
+        /// <summary>
+        /// A question: its title, counter and options (each an MCQOption button), the feedback
+        /// after Submit, and the Submit/Continue button.
+        /// </summary>
+        static GameObject QuizQuestion()
+        {
+            var dialog = Activity<QuizMCQDialogUI>("QuizMCQ", out var prefab);
+            Views.Set(dialog, "questionCounter", Views.Text(dialog.transform, "Counter"));
+            Views.Set(dialog, "titleText", Views.Text(dialog.transform, "Question"));
+            Views.Set(dialog, "descriptionText", Views.Text(dialog.transform, "QuestionDescription"));
+            Views.Set(dialog, "optionsList", Views.Object("Options", dialog.transform));
+            var option = ButtonPrefab("Option");
+            var mcq = option.AddComponent<MCQOption>();
+            Views.Set(mcq, "optionsText", option.transform.Find("Text").GetComponent<TextMeshProUGUI>());
+            Views.Set(mcq, "tick", Views.Add<Image>(option.transform, "Tick"));
+            Views.Set(mcq, "animator", option.AddComponent<Animator>());
+            Views.Set(dialog, "MCQoptionPrefab", option);
+            Views.Set(dialog, "submissionFeedbackText", Views.Text(dialog.transform, "Feedback"));
+            var button = Views.Button(dialog.transform, "Submit", "");
+            Views.Set(dialog, "button", button);
+            Views.Set(dialog, "buttonLabelText", button.GetComponentInChildren<TextMeshProUGUI>());
+            return prefab;
+        }
+
+        static GameObject QuizCompletion()
+        {
+            var dialog = Activity<QuizCompletionDialogUI>("QuizCompletion", out var prefab);
+            Views.Text(dialog.transform, "ScoreLabel", Localisation.GetText("steps/quiz/score"));
+            Views.Set(dialog, "finalScoreText", Views.Text(dialog.transform, "Score"));
+            Views.Set(dialog, "finalMessageText", Views.Text(dialog.transform, "Message"));
+            Views.Set(dialog, "button", Views.Button(dialog.transform, "Next", ""));
+            return prefab;
+        }
+
+        /// <summary>
         /// A GenericPopup's prefab: a dialog whose title and text the GPTextHandler fills from
         /// "&lt;id&gt;/title" and "&lt;id&gt;/text", and whose buttons the GPButtonSpawner makes, one for each
         /// of the node's buttons, labelled "&lt;id&gt;/&lt;button&gt;".

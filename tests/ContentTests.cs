@@ -199,7 +199,7 @@ public class ContentTests
     }
 
     [Fact]
-    public void SlidesAreChosenFromTheUnitsDecksAndTheUsersDocuments()
+    public void SlidesAreChosenFromTheUnitsDecksAndTheUsersDocumentsAndShownWhileRecording()
     {
         using var app = Demo("Present with slides");
         Start(app);
@@ -207,8 +207,13 @@ public class ContentTests
         Assert.Contains("[Product pitch]", browser);
         Assert.Contains("[No slides]", browser);
         Assert.Contains("Present with these slides?", app.Do("click Product pitch"));
-        Assert.Contains("Your slides: pitch", app.Do("click Continue"));
+        app.Do("click Continue");
+        Until(app, "[Start recording]");
+        Assert.Equal("pitch", ScenarioManager.Instance.currentSession.GetState("userSlidesSelection"));
+        app.Do("click Start recording", "wait 2");
         Assert.Equal(1, Mibeza.SlidesManager.Instance.SlideCount);
+        app.Do("click Stop recording");
+        Until(app, "Your slides: pitch");
     }
 
     [Fact]

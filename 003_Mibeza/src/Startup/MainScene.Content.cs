@@ -9,7 +9,8 @@ namespace Mibeza.Startup
     {
         /// <summary>
         /// Content and modules: the pause button and its controller, the user's documents (none
-        /// until fetched), the slides manager with the screen it puts a deck on, the error handler
+        /// until fetched), the slides manager with the screen it puts a deck on and the recorder of
+        /// the slides shown during a recording, the error handler
         /// with its bank (every code that the program raises, and E900 for an unknown one), and
         /// the animation manager that skipping and leaving interrupt.
         /// </summary>
@@ -27,6 +28,7 @@ namespace Mibeza.Startup
             var screen = Views.Prefab("SlideScreen").AddComponent<Canvas>();
             Views.Add<RawImage>(screen.transform, "targetRawImage");
             Views.Set(slides, "canvasTemplate", screen);
+            Views.Add<PlayerSlidesRecorder>(root, "SlidesRecorder");
 
             if (!root.GetComponentInChildren<ErrorHandlingManager>(true))
                 Views.Add<ErrorHandlingManager>(root, "ErrorHandlingManager").errorBank = Errors();

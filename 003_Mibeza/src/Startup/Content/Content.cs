@@ -110,7 +110,8 @@ namespace Mibeza.Startup
         }
 
         /// <summary>
-        /// The user picks a slide deck (the unit's own or one of their documents) for a talk.
+        /// Seated before Alex and Sam, the user picks a slide deck (the unit's own or one of their
+        /// documents) and gives the talk with it on the screens.
         /// </summary>
         static Scenario Slides()
         {
@@ -119,10 +120,14 @@ namespace Mibeza.Startup
             scenario.displayAssets.slideDocuments = new[] { SlideDeck("pitch"), SlideDeck("report") };
             var choose = Node<SlidesSelectionNode>(graph, "ChooseSlides");
             Views.Set(choose, "localisationID", "demo-slides/slides");
-            var present = Popup(graph, "Present", "demo-slides/ready");
-            Link(Node<StartNode>(graph, "Start"), "exit", choose);
-            Link(choose, "exit", present);
-            Link(present, "exit", End(graph));
+            var present = AnalysedRecording(graph, "Present", AnswerData("demo-slides/talk"), null);
+            Views.Set(present.recording, "useSlides", true);
+            var done = Popup(graph, "Presented", "demo-slides/ready");
+            CastAlexAndSam(scenario);
+            Seated(graph, choose, false);
+            Link(choose, "exit", present.start);
+            Link(present.stop, "exit", done);
+            Link(done, "exit", End(graph));
             return scenario;
         }
 

@@ -111,6 +111,20 @@ namespace Mibeza.Startup
         }
 
         /// <summary>
+        /// A listing panel's title and description, and its cards on pages that its pagination
+        /// turns, set in the fields of the UI's own names.
+        /// </summary>
+        static void Listing(GameObject prefab, Component ui, string title, string description, string holder, string page)
+        {
+            Views.Set(ui, title, Views.Text(prefab.transform, "Title"));
+            Views.Set(ui, description, Views.Text(prefab.transform, "Description"));
+            var cards = Views.Object("Cards", prefab.transform).transform;
+            Views.Set(ui, holder, cards);
+            Views.Set(ui, "pagination", Pagination(prefab.transform, cards));
+            Views.Set(ui, page, Page("Page"));
+        }
+
+        /// <summary>
         /// A clickable card with the texts that its item component fills in.
         /// </summary>
         static GameObject Card<T>(string name, out T item) where T : Component
@@ -184,12 +198,7 @@ namespace Mibeza.Startup
         {
             var prefab = PanelPrefab<SeriesSelectorHandler>("Series");
             var ui = prefab.AddComponent<SeriesSelectionUI>();
-            Views.Set(ui, "title", Views.Text(prefab.transform, "Title"));
-            Views.Set(ui, "description", Views.Text(prefab.transform, "Description"));
-            var holder = Views.Object("Series", prefab.transform).transform;
-            Views.Set(ui, "container", holder);
-            Views.Set(ui, "pagination", Pagination(prefab.transform, holder));
-            Views.Set(ui, "seriesPagePrefab", Page("SeriesPage"));
+            Listing(prefab, ui, "title", "description", "container", "seriesPagePrefab");
             var card = Card<SeriesItem>("SeriesCard", out var item);
             Views.Set(item, "title", Views.Text(card.transform, "Title"));
             Views.Set(item, "description", Views.Text(card.transform, "Description"));
@@ -206,12 +215,7 @@ namespace Mibeza.Startup
         {
             var prefab = PanelPrefab<THandler>(name);
             var ui = prefab.AddComponent<ModuleSelectionUI>();
-            Views.Set(ui, "titleText", Views.Text(prefab.transform, "Title"));
-            Views.Set(ui, "description", Views.Text(prefab.transform, "Description"));
-            var holder = Views.Object("Cards", prefab.transform).transform;
-            Views.Set(ui, "moduleCardHolder", holder);
-            Views.Set(ui, "pagination", Pagination(prefab.transform, holder));
-            Views.Set(ui, "modulePagePrefab", Page("ModulePage"));
+            Listing(prefab, ui, "titleText", "description", "moduleCardHolder", "modulePagePrefab");
             Views.Set(ui, "moduleCardPrefab", UnitCard());
             Back(prefab, prefab.GetComponent<THandler>());
             return prefab;
@@ -272,12 +276,7 @@ namespace Mibeza.Startup
         {
             var prefab = PanelPrefab<CourseUnitSelectorHandler>("Units");
             var ui = prefab.AddComponent<CourseUnitSelectionUI>();
-            Views.Set(ui, "titleText", Views.Text(prefab.transform, "Title"));
-            Views.Set(ui, "descriptionText", Views.Text(prefab.transform, "Description"));
-            var holder = Views.Object("Units", prefab.transform).transform;
-            Views.Set(ui, "container", holder);
-            Views.Set(ui, "pagination", Pagination(prefab.transform, holder));
-            Views.Set(ui, "unitPagePrefab", Page("UnitPage"));
+            Listing(prefab, ui, "titleText", "descriptionText", "container", "unitPagePrefab");
             var card = Card<CourseUnitItem>("UnitCard", out var item);
             Views.Set(item, "orderLabel", Views.Text(card.transform, "Order"));
             Views.Set(item, "title", Views.Text(card.transform, "Title"));

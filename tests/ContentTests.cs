@@ -85,6 +85,22 @@ public class ContentTests
     }
 
     [Fact]
+    public void ContentOfTheUsersLicenceIsListedBySeries()
+    {
+        using var app = Demo();
+        // What a granted licence leaves: the units the user may play.
+        UserProfileManager.Instance.userProfile.userSessionConfig.SetAvailableContent("demo-stages,demo-avatar");
+        string categories = app.Do("click Back");
+        Assert.Contains("2 units", categories);
+        string series = app.Do("click Series");
+        Assert.Contains("[Demo modules]", series);
+        Assert.Contains(" modules", series);
+        Assert.Contains("Demo modules", app.Do("click Demo modules"));
+        Page(app, Stages);
+        Assert.Contains("[Demo modules]", app.Do("click Back"));
+    }
+
+    [Fact]
     public void UnitNotOnTheDeviceIsDownloadedThenPlayed()
     {
         using var app = Demo("Extra practice pack");

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Mibeza;
 using Mibeza.Startup;
@@ -21,11 +22,22 @@ public class AnalysisTests
     static string StartUnit(App app, string card)
     {
         ApplicationLauncher.Instance.skipOnboarding = true;
-        app.Do("click", "click Yes", "click Cancel");
+        app.Do("click", "click Yes", "click Cancel", "wait 2");
         for (int i = 0; i < 30 && !app.Screen.Contains("[" + card + "]"); i++)
             app.Do("click >");
         Assert.Contains("[" + card + "]", app.Screen);
-        return app.Do("click Start", "wait 8");
+        return Settle(app, "click Start");
+    }
+
+    /// <summary>
+    /// Does the line, then waits while the unit loads and its staging loads the room and the cast.
+    /// </summary>
+    static string Settle(App app, string line)
+    {
+        app.Do(line);
+        for (int i = 0; i < 30 && (!app.Screen.Contains("graph: demo-") || app.Screen.Contains("step: Staging")); i++)
+            app.Do("wait 1");
+        return app.Screen;
     }
 
     static string Answer(App app, string words)
@@ -40,6 +52,27 @@ public class AnalysisTests
     static ScoreCriteria Criterion(string id)
     {
         return Singleton<PerformanceAnalysisManager>.Instance.currentAnalysisUIConfig.GetScoreCriteriaByID(id);
+    }
+
+    [Fact]
+    public void TwoTakesArePlayedBackAndCompared()
+    {
+        using var app = new App(1f);
+        Assert.Contains("step: ChooseAvatar", StartUnit(app, "Record and play back"));
+        Assert.Contains("Introduce yourself in one sentence.", Settle(app, "click Select"));
+        var takes = ((RecordingNode)Singleton<StepSequencer>.Instance.currentGraph.nodes.Find(n => n.name == "FirstTake")).recordingData.recordingTakeData;
+
+        Assert.Contains("step: SecondTake", Answer(app, "thank you all for coming"));
+        string playback = Answer(app, "well i think so");
+        Assert.Equal(new[] { "first", "second" }, takes.recordings.Select(t => t.id));
+        Assert.All(takes.recordings, t => Assert.True(t.audioRecording.samples > 0 && t.analysisData.HasTranscript));
+
+        Assert.Contains("step: Playback", playback);
+        Assert.Contains("Your recording is playing back.", playback);
+        string compared = app.Do("click Skip", "wait 4");
+        string louder = takes.recordings.OrderByDescending(t => t.voiceRecording.GetAverageVolume()).First().id;
+        Assert.Equal(louder, Singleton<ScenarioManager>.Instance.currentSession.GetState("takeIDHighestVolume"));
+        Assert.Contains("Your " + louder + " take was the louder one.", compared);
     }
 
     [Fact]
@@ -99,6 +132,72 @@ public class AnalysisTests
 
         Assert.Contains("step: Review", Answer(app, LongAnswer));
         Assert.True(Criterion("words").resultValue >= 5);
+    }
+
+    [Fact]
+    public void TypedAnswerReplacesSpeechWhereVoiceInputIsOff()
+    {
+        using var app = new App();
+        app.Do("SetConfig voiceAlternativeInput true");
+        Assert.Contains("[Start typing]", StartUnit(app, "Speech analysis"));
+        Assert.Contains("<field Answer: >", app.Do("click Start typing"));
+
+        string review = app.Do("type " + LongAnswer, "click Submit", "wait 3");
+        Assert.Contains("step: Review", review);
+        Assert.Contains("8 words", review);
+        Assert.Contains("[Pitch](off)", review);
+        var answer = (RecordingNode)Singleton<StepSequencer>.Instance.currentGraph.nodes.Find(n => n.name == "Answer");
+        Assert.Equal(LongAnswer, answer.recordingData.recordingTakeData.recordings.Single().analysisData.transcript);
+    }
+
+    [Fact]
+    public void GazeWaitTimesOutAndEyeContactTakesTheDesktopBranch()
+    {
+        using var app = new App(1f);
+        StartUnit(app, "Eye contact");
+        Assert.Contains("step: LookAtAlex", app.Do("wait 2"));
+        // Alex and Sam sit in their seats, each with an eyes target.
+        Assert.Equal(2, BSGazeTarget.gazeTargets.Count(t => t.id == "eyes" && t.transform.position.z > 1f));
+
+        // Nobody looks at the door: the wait ends on its time-out.
+        string graded = app.Do("wait 12", "wait 5");
+        Assert.Contains("step: NotMeasured", graded);
+        Assert.Contains("Eye contact is measured in VR only", graded);
+        Assert.False(Criterion("eyes").Completed);
+        Assert.Contains("step: ContentSelection", app.Do("click Continue", "wait 2"));
+
+        // With head movement off in the accessibility settings, eye contact is passed over.
+        app.Do("SetConfig mobility/headMovement false");
+        StartUnit(app, "Eye contact");
+        Assert.Contains("step: Good", app.Do("wait 19"));
+    }
+
+    [Fact]
+    public void ConversationReportIsBuiltFromItsMetricsShownAndSubmitted()
+    {
+        using var app = new App(1f);
+        StartUnit(app, "Conversation practice");
+        app.Do("click Select", "wait 3");
+        Settle(app, "click Choose");
+        for (int i = 0; i < 20 && !app.Screen.Contains("[Speak]\n"); i++)
+            app.Do("wait 1");
+        app.Do("click Speak", "wait 1", "say thank you all for coming", "wait 1", "click Stop", "wait 8");
+
+        string report = app.Do("click Leave the conversation", "wait 10");
+        Assert.Contains("step: Report", report);
+        var submitted = Singleton<ReportManager>.Instance.report;
+        Assert.Contains("Report: ", report);
+        Assert.Contains("[Speaking pace]", report);
+        Assert.Contains("[Filler words]", report);
+        var pace = submitted.sections[0].assessments.First(a => a.title == "Speaking pace");
+        Assert.Contains(pace.gradeText, report);
+
+        string panel = app.Do("click Speaking pace", "wait 1");
+        Assert.Contains(pace.feedback, panel);
+        Assert.Contains("[Filler words]", app.Do("click Back", "wait 1"));
+
+        app.Do("click Continue", "wait 3");
+        Assert.Matches("\"submitted\": *true", File.ReadAllText(Directory.GetFiles(Environment.GetEnvironmentVariable("MIBEZA_DATA_PATH"), submitted.id + "*", SearchOption.AllDirectories).Single()));
     }
 
     /// <summary>

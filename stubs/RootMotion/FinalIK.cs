@@ -76,6 +76,7 @@ namespace RootMotion.FinalIK
 
     public class VRIK : IK
     {
+        [System.Serializable]
         public class References
         {
             public Transform root;

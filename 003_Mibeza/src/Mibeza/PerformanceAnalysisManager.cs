@@ -133,6 +133,10 @@ namespace Mibeza
             // it to average the eye contact count per segment.
             analysisData.analysisSessionCount++;
 
+            // A new VoiceMetadata is made for each session, so pitch and volume samples never
+            // carry over from an earlier session (and typed answers measure none).
+            voiceMetadata = new VoiceMetadata();
+
             if (currentAnalysisUIConfig == null)
                 return;
 
@@ -151,9 +155,6 @@ namespace Mibeza
 
                 if (currentAnalysisUIConfig.useProsody || currentAnalysisUIConfig.useSpeechRecognition)
                 {
-                    // A new VoiceMetadata is made for each session, so pitch and volume samples
-                    // never carry over from an earlier session.
-                    voiceMetadata = new VoiceMetadata();
                     pitchDetection.onPitchDetected += OnPitchDetected;
                     pitchDetection.StartTracking();
                     volumeDetector.enabled = true;

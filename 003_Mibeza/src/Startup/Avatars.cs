@@ -46,7 +46,10 @@ namespace Mibeza.Startup
         static GameObject AvatarPrefab(string id, Gender gender)
         {
             var prefab = EngineLoop.NewPrefab(id);
-            var root = Bone("root", prefab.transform, 0f);
+            // The model (skeleton and body) that Animancer animates, at the avatar's origin.
+            var model = Bone("Model", prefab.transform, 0f);
+            model.gameObject.AddComponent<AnimancerComponent>();
+            var root = Bone("root", model, 0f);
             var pelvis = Bone("pelvis", root, 0.9f);
             var head = Bone("head", pelvis, 0.7f);
             var eyes = Bone("eyes", head, 0.1f);
@@ -57,7 +60,7 @@ namespace Mibeza.Startup
             var rightArm = Bone("upperarm_r", pelvis, 0.5f);
             Bone("left_hand_pivot", Bone("hand_l", leftArm, -0.5f), 0f);
             Bone("right_hand_pivot", Bone("hand_r", rightArm, -0.5f), 0f);
-            var body = Bone("Body", prefab.transform, 0f);
+            var body = Bone("Body", model, 0f);
             var mesh = body.gameObject.AddComponent<SkinnedMeshRenderer>();
             mesh.sharedMesh = new Mesh();
 
@@ -72,7 +75,6 @@ namespace Mibeza.Startup
             eyesAndHead.headBone = head;
             eyesAndHead.eyeForward = eyes;
             eyesAndHead.eyeBones = new[] { leftEye, rightEye };
-            prefab.AddComponent<AnimancerComponent>();
             var voice = prefab.AddComponent<AudioSource>();
             var face = prefab.AddComponent<Face>();
             face.blinkingEnabled = false;
@@ -85,6 +87,8 @@ namespace Mibeza.Startup
             prefab.AddComponent<PlayerIKRecorder>();
             var avatar = prefab.AddComponent<Avatar>();
             avatar.gender = gender;
+            // The placeholder's bones are Y-up, so its root needs no turn.
+            avatar.rootRot = Quaternion.identity;
             avatar.embodyExclusiveRenderers = new Renderer[0];
             return prefab;
         }

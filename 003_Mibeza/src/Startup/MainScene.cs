@@ -149,6 +149,11 @@ namespace Mibeza.Startup
             var camera = new GameObject("Camera");
             camera.transform.SetParent(eye.transform, false);
             camera.AddComponent<Camera>();
+            // The body-swap effect in front of the camera (PelnetropingCameraFX, its blank material).
+            var swap = new GameObject("PelnetroFX");
+            swap.transform.SetParent(camera.transform, false);
+            swap.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Pelnetro"));
+            swap.AddComponent<PelnetropingCameraFX>();
             rig.eyeTarget = eye.transform;
             rig.leftHandTarget = new GameObject("LeftHandTarget").transform;
             rig.leftHandTarget.SetParent(prefab.transform, false);

@@ -10,20 +10,20 @@ namespace Mibeza.Startup
     /// </summary>
     public static partial class DemoContent
     {
-        public const string AnalysisConfigID = "demo-analysis";
-
         static partial void AddAnalysisUnits(List<UnitInfo> units, SequenceBank sequences)
         {
             Bank(sequences, "Recording", AnalysisPrefabs.Recording);
             Bank(sequences, "Playback", AnalysisPrefabs.Playback);
             Bank(sequences, "WaitForGaze", AnalysisPrefabs.WaitForGaze);
             Bank(sequences, "AnalysisReview", AnalysisPrefabs.AnalysisReview);
+            Bank(sequences, "DynamicAnalytics", AnalysisPrefabs.DynamicAnalytics);
             units.Add(Unit("demo-recording", Demos, RecordingDemo));
             units.Add(Unit("demo-analysis", Demos, AnalysisDemo));
+            units.Add(Unit("demo-gaze", Demos, GazeDemo));
         }
 
         /// <summary>
-        /// Two takes of one answer, the first played back, then the louder one chosen.
+        /// Two takes of one answer, the first played back, then the louder one named.
         /// </summary>
         static Scenario RecordingDemo()
         {
@@ -43,11 +43,22 @@ namespace Mibeza.Startup
             Views.Set(compare.prefab.GetComponent<CompareRecordingTakesSequence>(), "recordingData", data);
             Views.Set(compare.prefab.GetComponent<CompareRecordingTakesSequence>(), "recordingTakesIDs", new[] { "first", "second" });
 
+            var louder = Node<StateBranchNode>(graph, "Louder");
+            Views.Set(louder, "key", "takeIDHighestVolume");
+            Views.Set(louder, "value", "first");
+            var firstLouder = Exercise(graph, "FirstLouder", "demo-recording/firstLouder");
+            var secondLouder = Exercise(graph, "SecondLouder", "demo-recording/secondLouder");
+            var end = End(graph);
+
             Seated(graph, first.start, true);
             Link(first.stop, "exit", second.start);
             Link(second.stop, "exit", playback);
             Link(playback, "exit", compare);
-            Link(compare, "exit", End(graph));
+            Link(compare, "exit", louder);
+            Link(louder, "trueExit", firstLouder);
+            Link(louder, "falseExit", secondLouder);
+            Link(firstLouder, "buttons 0", end);
+            Link(secondLouder, "buttons 0", end);
             return scenario;
         }
 
@@ -59,7 +70,7 @@ namespace Mibeza.Startup
         {
             var scenario = NewScenario(out var graph, new SerializableKeyValuePair("thanks", "0"), new SerializableKeyValuePair("welcome", "0"));
             CastAlexAndSam(scenario);
-            var config = AnalysisConfig(AnalysisConfigID, true);
+            var config = AnalysisConfig("demo-analysis", true);
             var answer = AnalysedRecording(graph, "Answer", AnswerData("demo-analysis/answer"), null, config);
             var retry = AnalysedRecording(graph, "Retry", AnswerData("demo-analysis/retry"), null, config);
             var phrases = PhrasesAddOn("demo-analysis/sets/");
@@ -79,6 +90,58 @@ namespace Mibeza.Startup
             review.analysisUIConfig = config;
             Link(grade, "trueExit", review);
             Link(review, "exit", End(graph));
+            return scenario;
+        }
+
+        /// <summary>
+        /// Waits for the user's gaze during an analysis that tracks the body: on Alex's eyes, which
+        /// the view is turned to, then on a door that is nowhere, until the wait times out. The
+        /// eye contact criterion then takes the branch that a desktop run gives it: never measured
+        /// there, it needs attention while head movement is on, and is passed over when it is off.
+        /// </summary>
+        static Scenario GazeDemo()
+        {
+            var scenario = NewScenario(out var graph);
+            CastAlexAndSam(scenario);
+            var config = AnalysisConfig("demo-gaze", false);
+            config.useSpeechRecognition = false;
+            config.useProsody = false;
+            config.userBodyTracking = true;
+            config.scoreCriterias = new[] { Criterion("eyes", ScoreCriteriaType.EyeContactTime, "", new[] { 0.5f }, ScoreCriteria.GradeType.PayAttention, ScoreCriteria.GradeType.Optimal) };
+            config.analysisPanels = new[] { new AnalysisPanel { id = "eyes", pageID = "main", type = AnalysisPanelType.EyeContact, usingScoreCriterias = new[] { "eyes" } } };
+            var start = Node<AnalysisControlNode>(graph, "StartAnalysis");
+            start.nodeAction = AnalysisActionType.Start;
+            start.analysisUIConfig = config;
+            var camera = Node<CameraDirectionNode>(graph, "FaceAlex");
+            camera.cameraInstruction = new CameraInstruction(0, "sam-on-alex", new CameraTransition(CameraTransitionType.None));
+            camera.waitForSeconds = 1f;
+            var eyes = Node<WaitForGazeNode>(graph, "LookAtAlex");
+            eyes.gazeTargetID = "eyes";
+            eyes.exitAfter = 10f;
+            var door = Node<WaitForGazeNode>(graph, "LookAtDoor");
+            door.gazeTargetID = "door";
+            door.playReminderAfter = 1f;
+            door.exitAfter = 3f;
+            var stop = Node<AnalysisControlNode>(graph, "StopAnalysis");
+            stop.nodeAction = AnalysisActionType.Stop;
+            var branch = Node<AnalysisBranchNode>(graph, "EyeContact");
+            branch.analysisUIConfig = config;
+            branch.scoreCriteriaID = "eyes";
+            branch.gradeType = ScoreCriteria.GradeType.Optimal;
+            var good = Exercise(graph, "Good", "demo-gaze/good");
+            var notMeasured = Exercise(graph, "NotMeasured", "demo-gaze/notMeasured");
+            var end = End(graph);
+
+            Seated(graph, start, false);
+            Link(start, "exit", camera);
+            Link(camera, "exit", eyes);
+            Link(eyes, "exit", door);
+            Link(door, "exit", stop);
+            Link(stop, "exit", branch);
+            Link(branch, "trueExit", good);
+            Link(branch, "falseExit", notMeasured);
+            Link(good, "buttons 0", end);
+            Link(notMeasured, "buttons 0", end);
             return scenario;
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Mibeza.UI;
 using TMPro;
 using UnityEngine;
@@ -97,7 +98,8 @@ namespace Mibeza.Startup
         }
 
         /// <summary>
-        /// The Playback sequence: the optional skip popup and the no-voice popup.
+        /// The Playback sequence: the popup shown while the take plays, with its skip button, and
+        /// the no-voice popup.
         /// </summary>
         public static GameObject Playback()
         {
@@ -106,6 +108,11 @@ namespace Mibeza.Startup
             var noVoice = Views.Dialog(prefab.transform, "NoVoiceRecorded", 2);
             Views.Texts(noVoice.transform, "dialog/noVoiceRecorded/title", "dialog/noVoiceRecorded/text", "BACK", "CONTINUE");
             playback.noVoiceRecordedPopup = noVoice;
+            var playing = Views.Object("Playing", prefab.transform);
+            playing.AddComponent<CanvasGroup>();
+            Views.Set(playback, "skipPopup", playing.AddComponent<PopupUI>());
+            Views.Text(playing.transform, "Text", Localisation.GetText("dialog/playback/playing"));
+            Views.Button(playing.transform, "Skip", Localisation.GetText("SKIP"), playback.RequestSkip);
             return prefab;
         }
 
@@ -174,6 +181,135 @@ namespace Mibeza.Startup
             Views.Set(panel, statisticField, Views.Text(prefab.transform, "Statistic"));
             Views.Set(panel, "descriptionText", Views.Text(prefab.transform, "Description"));
             Views.Set(panel, "backButton", Views.Button(prefab.transform, "Back", ""));
+            return prefab;
+        }
+
+        /// <summary>
+        /// The DynamicAnalytics sequence: the report dialog with its loading, main (title, pages of
+        /// assessment buttons, exit), error and assessment panels.
+        /// </summary>
+        public static GameObject DynamicAnalytics()
+        {
+            var prefab = LaunchPrefabs.Sequence<DynamicAnalyticsSequence>("DynamicAnalytics");
+            var sequence = prefab.GetComponent<DynamicAnalyticsSequence>();
+            var dialog = Views.Dialog(prefab.transform, "Report", 0);
+            Views.Set(sequence, "dialogUI", dialog);
+            var loading = Views.Panel(dialog.transform, "Loading", false);
+            Views.Text(loading.transform, "Text", Localisation.GetText("LOADING"));
+            Views.Set(sequence, "loadingPanel", loading);
+
+            var main = Views.Panel(dialog.transform, "Main", false);
+            Views.Set(sequence, "mainPanel", main);
+            Views.Set(sequence, "popupTitle", Views.Text(main.transform, "Title"));
+            var pages = Views.Object("Pages", main.transform).transform;
+            Views.Set(sequence, "buttonsHolder", pages);
+            Views.Set(sequence, "pagination", ContentSelectionPrefabs.Pagination(main.transform, pages));
+            Views.Set(sequence, "exitButton", Views.Button(main.transform, "Exit", Localisation.GetText("CONTINUE")));
+            var page = Views.Prefab("AssessmentPage");
+            page.AddComponent<CanvasGroup>();
+            Views.Set(sequence, "buttonsPagePrefab", page);
+            Views.Set(sequence, "buttonPrefab", AssessmentButton());
+
+            var error = Views.Panel(dialog.transform, "Error", false);
+            Views.Text(error.transform, "Title", Localisation.GetText("analytics/error/header"));
+            Views.Text(error.transform, "Text", Localisation.GetText("analytics/error/text"));
+            Views.Set(sequence, "errorPanel", error);
+            Views.Set(sequence, "errorButton", Views.Button(error.transform, "Close", Localisation.GetText("CONTINUE")));
+
+            var analysis = Views.Panel(dialog.transform, "Assessment", false);
+            Views.Set(sequence, "analysisPanel", analysis);
+            Views.Set(sequence, "analysisPanelHolder", Views.Object("Holder", analysis.transform).transform);
+            Views.Set(sequence, "closeAnalysisButton", Views.Button(analysis.transform, "Close", Localisation.GetText("BACK")));
+            Views.Set(sequence, "analysisPanelPrefab", AssessmentPanel());
+            return prefab;
+        }
+
+        static DynamicAnalysisButtonUIConfig[] GradeConfigs()
+        {
+            return new[]
+            {
+                new DynamicAnalysisButtonUIConfig { grade = Grade.Poor, chipColour = Color.red, chipFillLength = new Vector2(20, 6) },
+                new DynamicAnalysisButtonUIConfig { grade = Grade.Good, chipColour = new Color(1f, 0.8f, 0f), chipFillLength = new Vector2(40, 6) },
+                new DynamicAnalysisButtonUIConfig { grade = Grade.Excellent, chipColour = Color.green, chipFillLength = new Vector2(60, 6) },
+            };
+        }
+
+        /// <summary>
+        /// An assessment's button: its title, the grade or status text, the grade chip, the lock
+        /// and busy marks.
+        /// </summary>
+        static GameObject AssessmentButton()
+        {
+            var prefab = Views.Prefab("AssessmentButton");
+            prefab.AddComponent<Image>();
+            var button = prefab.AddComponent<DynamicAnalysisButton>();
+            Views.Set(button, "button", prefab.AddComponent<Button>());
+            Views.Set(button, "title", Views.Text(prefab.transform, "Text"));
+            Views.Set(button, "infoText", Views.Text(prefab.transform, "Info"));
+            var chip = Views.Add<Image>(prefab.transform, "Chip");
+            Views.Set(button, "gradeChipParent", chip);
+            Views.Set(button, "gradeChipFill", Views.Add<Image>(chip.transform, "Fill"));
+            Views.Set(button, "lockIcon", Views.Add<Image>(prefab.transform, "Lock"));
+            Views.Set(button, "busyOverlay", Views.Object("Busy", prefab.transform, false));
+            Views.Set(button, "gradeConfigs", GradeConfigs());
+            return prefab;
+        }
+
+        /// <summary>
+        /// An assessment's panel: title, feedback, grade, one page of text, and the transcript
+        /// panel that its extra button opens.
+        /// </summary>
+        static GameObject AssessmentPanel()
+        {
+            var prefab = Views.Prefab("AssessmentPanel");
+            var panel = prefab.AddComponent<DynamicAnalysisPanel>();
+            var main = Views.Panel(prefab.transform, "Main");
+            Views.Set(panel, "mainPanelCanvasGroup", main);
+            Views.Set(panel, "title", Views.Text(main.transform, "Title"));
+            Views.Set(panel, "gradeText", Views.Text(main.transform, "Grade"));
+            Views.Set(panel, "icon", Views.Add<Image>(main.transform, "Icon"));
+            var chip = Views.Add<Image>(main.transform, "Chip");
+            Views.Set(panel, "gradeChipParent", chip);
+            Views.Set(panel, "gradeChipFill", Views.Add<Image>(chip.transform, "Fill"));
+            Views.Set(panel, "gradeConfigs", GradeConfigs());
+            var pages = Views.Object("Pages", main.transform);
+            var page = Views.Object("Page", pages.transform);
+            page.AddComponent<CanvasGroup>();
+            var primary = Views.Text(page.transform, "Feedback");
+            Views.Set(panel, "primaryText", primary);
+            Views.Set(panel, "pages", new List<DynamicAnalysisPanel.PageWithColumns> { new DynamicAnalysisPanel.PageWithColumns { pageObject = page, textColumns = new List<TextMeshProUGUI> { primary } } });
+            Views.Set(panel, "pagination", ContentSelectionPrefabs.Pagination(main.transform, pages.transform));
+            Views.Set(panel, "unusedPagesHolder", Views.Object("Unused", prefab.transform).transform);
+            Views.Set(panel, "extraPanelButton", Views.Button(main.transform, "Transcript", ""));
+            var extra = Views.Panel(prefab.transform, "Extra");
+            Views.Set(panel, "extraPanelCanvasGroup", extra);
+            Views.Set(panel, "extraPanelHolder", extra.transform);
+            Views.Set(panel, "transcriptPanel", TranscriptPanel());
+            return prefab;
+        }
+
+        /// <summary>
+        /// The report's transcript: a message per part (speaker and text), in pages.
+        /// </summary>
+        static GameObject TranscriptPanel()
+        {
+            var prefab = Views.Prefab("TranscriptPanel");
+            var panel = prefab.AddComponent<ReportTranscriptPanelUI>();
+            var holder = Views.Object("Messages", prefab.transform);
+            holder.AddComponent<CanvasGroup>();
+            Views.Set(panel, "holder", holder.transform);
+            Views.Set(panel, "pagination", ContentSelectionPrefabs.Pagination(prefab.transform, holder.transform));
+            Views.Set(panel, "backButton", Views.Button(prefab.transform, "Back", Localisation.GetText("BACK")));
+            var page = Views.Prefab("TranscriptPage");
+            page.AddComponent<CanvasGroup>();
+            page.AddComponent<VerticalLayoutGroup>();
+            Views.Set(panel, "pagePrefab", page);
+            var message = Views.Prefab("Message");
+            var chat = message.AddComponent<ChatMessageUI>();
+            Views.Set(chat, "speakerName", Views.Text(message.transform, "Speaker"));
+            Views.Set(chat, "message", Views.Text(message.transform, "Text"));
+            Views.Set(panel, "userMessagePrefab", message);
+            Views.Set(panel, "speakerMessagePrefab", message);
             return prefab;
         }
 

@@ -176,12 +176,7 @@ public class AnalysisTests
     public void ConversationReportIsBuiltFromItsMetricsShownAndSubmitted()
     {
         using var app = new App(1f);
-        StartUnit(app, "Conversation practice");
-        app.Do("click Select", "wait 3");
-        Settle(app, "click Choose");
-        for (int i = 0; i < 20 && !app.Screen.Contains("[Speak]\n"); i++)
-            app.Do("wait 1");
-        app.Do("click Speak", "wait 1", "say thank you all for coming", "wait 1", "click Stop", "wait 8");
+        Converse(app);
 
         string report = app.Do("click Leave the conversation", "wait 10");
         Assert.Contains("step: Report", report);
@@ -198,6 +193,34 @@ public class AnalysisTests
 
         app.Do("click Continue", "wait 3");
         Assert.Matches("\"submitted\": *true", File.ReadAllText(Directory.GetFiles(Environment.GetEnvironmentVariable("MIBEZA_DATA_PATH"), submitted.id + "*", SearchOption.AllDirectories).Single()));
+    }
+
+    [Fact]
+    public void RefusedSubmissionShowsTheErrorAndLeaves()
+    {
+        using var app = new App(1f);
+        Converse(app);
+        app.Do("click Leave the conversation");
+        ConfigManager.Set("LMS/endpoint", "http://127.0.0.1:9");
+
+        string refused = app.Do("wait 10");
+        Assert.Contains("step: Report", refused);
+        Assert.Contains("Your report could not be made.", refused);
+        Assert.Contains("Failed to post submission", string.Join("\n", app.Log));
+        Assert.Contains("step: ContentSelection", app.Do("click Continue", "wait 3"));
+    }
+
+    /// <summary>
+    /// The spoken conversation with the avatar of the first scenario, one turn said.
+    /// </summary>
+    static void Converse(App app)
+    {
+        StartUnit(app, "Conversation practice");
+        app.Do("click Select", "wait 3");
+        Settle(app, "click Choose");
+        for (int i = 0; i < 20 && !app.Screen.Contains("[Speak]\n"); i++)
+            app.Do("wait 1");
+        app.Do("click Speak", "wait 1", "say thank you all for coming", "wait 1", "click Stop", "wait 8");
     }
 
     /// <summary>

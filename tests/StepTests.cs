@@ -284,4 +284,37 @@ public class StepTests
         Assert.Contains("demo-quiz-interviews", posted);
         Assert.Contains("q1a", posted);
     }
+
+    [Fact]
+    public void JournalCollectsTriggeredAndGeneratedArticlesOpensFromTheMenuAndSavesWhatWasRead()
+    {
+        using var app = new App();
+        Start(app, "Your journal");
+
+        Assert.Contains("[Journal]\n2\nunread", Until(app, "Two tips are in your journal"));
+        app.Do("click Journal");
+        string journal = Until(app, "Share the agenda");
+        Assert.Contains("[Meeting tips]\n  1\n  unread", journal);
+        Assert.Contains("[Journal]\n1\nunread", journal);
+        app.Do("click >");
+        Until(app, "Keep to time");
+        app.Do("click Close");
+        var tips = ScenarioManager.Instance.currentSession.receivedJournalSections[0];
+        Assert.Equal("demo-journal/tips", tips.sectionLocalisatonId);
+        Assert.All(tips.articles, article => Assert.True(article.read));
+        Assert.DoesNotContain("unread", app.Do("wait 1"));
+
+        app.Do("click Continue");
+        Assert.Contains("[Journal]\n1\nunread", Until(app, "Your notes are in the journal"));
+        app.Do("click Journal");
+        Until(app, "[Your notes]");
+        app.Do("click Your notes");
+        Until(app, "Notes on the quarterly plan");
+        app.Do("click Close");
+        var sections = ScenarioManager.Instance.currentSession.receivedJournalSections;
+        Assert.Equal(2, sections.Count);
+        Assert.True(sections[1].articles[0].read);
+        app.Do("click Finish");
+        Until(app, "step: ContentSelection");
+    }
 }

@@ -176,7 +176,9 @@ namespace Mibeza
             if (!applicationUI || ApplicationUI.journalOpen)
                 return;
 
-            applicationUI.journalBrowserUI.Populate();
+            // The browser opens on the first section, at its oldest unread article.
+            if (applicationUI.journalBrowserUI.Populate())
+                applicationUI.journalBrowserUI.SetCurrentSection(0);
             applicationUI.OpenPanel(ApplicationUI.PanelType.Journal);
             HideReminder();
             JournalOpened();

@@ -1,6 +1,7 @@
 using Mibeza.Animation;
 using Mibeza.Audio;
 using UnityEngine;
+using UnityEditor.Events;
 using UnityEngine.Audio;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -25,6 +26,26 @@ namespace Mibeza.Startup
             if (audio.generalAudioBank == null)
                 audio.generalAudioBank = UISoundsBank();
             Captions(canvas);
+            Journal(root, canvas);
+        }
+
+        /// <summary>
+        /// The desktop journal device: the menu's journal button opens it, and carries the count
+        /// of unread articles; a reminder and the sound of a new article.
+        /// </summary>
+        static void Journal(Transform root, Transform canvas)
+        {
+            var pda = Views.Add<PDAManager>(root, "PDAManager");
+            var button = canvas.Find("Menu/journal");
+            UnityEventTools.AddPersistentListener(button.GetComponent<Button>().onClick, pda.OpenJournalBrowser);
+            var unread = Views.Object("Unread", button, false);
+            Views.Set(pda, "unreadIndicator", unread);
+            Views.Set(pda, "unreadCounter", Views.Text(unread.transform, "Count"));
+            Views.Text(unread.transform, "Label", Localisation.GetText("journal/unread"));
+            var reminder = Views.Text(canvas, "JournalReminder", Localisation.GetText("journal/reminder")).gameObject;
+            reminder.SetActive(false);
+            Views.Set(pda, "reminder", reminder);
+            Views.Set(pda, "notificationSound", pda.gameObject.AddComponent<AudioSource>());
         }
 
         /// <summary>

@@ -37,6 +37,7 @@ namespace Mibeza.Startup
             units.Add(Unit("demo-observation", Demos, ObservationDemo));
             units.Add(Unit("demo-survey", Demos, SurveyDemo));
             units.Add(Unit("demo-quiz", Demos, QuizDemo));
+            units.Add(Unit("demo-journal", Demos, JournalDemo));
         }
 
         static void BuildDemoRoom()

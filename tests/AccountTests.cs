@@ -46,7 +46,10 @@ public class AccountTests
         string voice = app.Do("say my name is kim", "wait 5");
         Assert.Contains("step: VoiceTutorial", voice);
         Assert.Contains("Try your voice", voice);
-        app.Do("say yes i am ready", "wait 5");
+        Assert.Contains("step: OpenJournalTutorial", app.Do("say yes i am ready", "wait 5"));
+        app.Do("click Menu");
+        Assert.Contains("No articles yet.", app.Do("click Journal"));
+        app.Do("click Close", "wait 2");
         Assert.True(UserProfileManager.Instance.userProfile.completedOnboarding);
         Assert.Contains(app.Log, line => line.Contains("Running scenario demo-welcome"));
 

@@ -6,7 +6,7 @@ namespace Mibeza.Startup
     /// <summary>
     /// The onboarding unit that ScenarioManager runs before the first module while onboarding is
     /// not complete: in VR the calibration, then the controller tutorial (which skips itself on
-    /// desktop), the microphone check and the voice tutorial. The check comes
+    /// desktop), the microphone check, the voice tutorial and the journal tutorial. The check comes
     /// before the voice tutorial: it starts listening as it appears, and the voice tutorial's
     /// detector stops listening as it goes.
     /// </summary>
@@ -19,15 +19,20 @@ namespace Mibeza.Startup
                 Section("checkVoice/reminder1", Part("reminder1", "", 3f, "I can't hear you yet. Say something, for example your name.")),
                 Section("checkVoice/reminder2", Part("reminder2", "", 3f, "Still nothing. Check that your microphone is on, then speak.")),
                 Section("checkVoice/success", Part("success", "", 2f, "Great, I can hear you.")),
-                Section("checkVoice/fail", Part("fail", "", 3f, "I still can't hear you. Check your microphone, then press Continue.")));
+                Section("checkVoice/fail", Part("fail", "", 3f, "I still can't hear you. Check your microphone, then press Continue.")),
+                Section("journal/open", Part("open", "", 3f, "Your journal keeps notes from each module. Open the menu and press Journal.")),
+                Section("journal/reminder", Part("reminder", "", 2f, "Open the menu, then press Journal.")),
+                Section("journal/inside", Part("inside", "", 3f, "Notes appear here as you go. Close the journal to carry on.")));
 
             var scenario = NewScenario(out var graph);
+            scenario.journalAvailable = true;
             var isVR = Node<AppBranchNode>(graph, "IsVR");
             Views.Set(isVR, "condition", AppBranchNode.ConditionType.IsVR);
             var calibration = Step(graph, "Calibration", Calibration());
             var controller = Node<ControllerTutorialNode>(graph, "ControllerTutorial");
             var checkVoice = Step(graph, "CheckVoiceTutorial", CheckVoiceTutorial(script));
             var voice = Step(graph, "VoiceTutorial", VoiceTutorial());
+            var journal = Step(graph, "OpenJournalTutorial", OpenJournalTutorial(script));
 
             Link(Node<StartNode>(graph, "Start"), "exit", isVR);
             Link(isVR, "trueExit", calibration);
@@ -35,7 +40,8 @@ namespace Mibeza.Startup
             Link(calibration, "exit", controller);
             Link(controller, "exit", checkVoice);
             Link(checkVoice, "exit", voice);
-            Link(voice, "exit", End(graph, true));
+            Link(voice, "exit", journal);
+            Link(journal, "exit", End(graph, true));
             return scenario;
         }
 
@@ -106,6 +112,17 @@ namespace Mibeza.Startup
             Views.Set(check, "reminder2ScriptSection", "checkVoice/reminder2");
             Views.Set(check, "successScriptSection", "checkVoice/success");
             Views.Set(check, "failScriptSection", "checkVoice/fail");
+            return prefab;
+        }
+
+        static GameObject OpenJournalTutorial(Script script)
+        {
+            var prefab = LaunchPrefabs.Sequence<OpenJournalTutorialSequence>("OpenJournalTutorial");
+            var tutorial = prefab.GetComponent<OpenJournalTutorialSequence>();
+            Views.Set(tutorial, "script", script);
+            Views.Set(tutorial, "step1ScriptSection", "journal/open");
+            Views.Set(tutorial, "step1ReminderScriptSection", "journal/reminder");
+            Views.Set(tutorial, "step2ScriptSection", "journal/inside");
             return prefab;
         }
     }

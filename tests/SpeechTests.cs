@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Mibeza;
 using Mibeza.Content;
 using Mibeza.Utility;
@@ -27,13 +28,18 @@ public class SpeechTests
     }
 
     /// <summary>
-    /// From content selection to the given card, then its Start.
+    /// From content selection to the given card (paging forward, then back), then its Start.
     /// </summary>
     static string StartUnit(App app, string card)
     {
-        for (int i = 0; i < 30 && !app.Screen.Contains("[" + card + "]"); i++)
-            app.Do("click >");
-        Assert.Contains("[" + card + "]", app.Screen);
+        string screen = app.Do("wait 1");
+        foreach (string page in new[] { "click >", "click <" })
+        {
+            for (int i = 0; i < 30 && !screen.Contains("[" + card + "]") && !screen.Contains("nothing to click"); i++)
+                screen = app.Do(page);
+            screen = app.Do("screen");
+        }
+        Assert.Contains("[" + card + "]", screen);
         return app.Do("click Start", "wait 3");
     }
 
@@ -47,6 +53,18 @@ public class SpeechTests
         if (words != null)
             app.Do("say " + words);
         return app.Do("wait 1", "click Stop recording", "wait 3");
+    }
+
+    /// <summary>
+    /// Waits, a second at a time, until the screen shows the text.
+    /// </summary>
+    static string Until(App app, string text, int seconds = 20)
+    {
+        string screen = app.Screen;
+        for (int i = 0; i < seconds && !screen.Contains(text); i++)
+            screen = app.Do("wait 1");
+        Assert.Contains(text, screen);
+        return screen;
     }
 
     static string State(string key)
@@ -91,7 +109,7 @@ public class SpeechTests
     }
 
     [Fact]
-    public void CoachFeedbackIsAwaitedSavedShownAndRated()
+    public void CoachFeedbackIsAwaitedSavedShownAndRatedButNotReusedForASilentAnswer()
     {
         using var app = Demo(new App(1f));
         Assert.Contains("Choose your avatar", StartUnit(app, "Feedback from the coach"));
@@ -112,6 +130,15 @@ public class SpeechTests
         string ratings = File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("MIBEZA_DATA_PATH"), "backend", "llm-feedback.jsonl"));
         Assert.Contains("\"feedbackForPart\":\"feedback\",\"userFeedback\":\"ThumbsUp\"", ratings);
         Assert.Contains("\"feedbackForPart\":\"model_answer\",\"userFeedback\":\"ThumbsDown\"", ratings);
+
+        // Nothing said the second time: the requests are refused, and the first reply is not shown again.
+        app.Do("click Continue");
+        Until(app, "step: ContentSelection");
+        StartUnit(app, "Feedback from the coach");
+        app.Do("click Select");
+        Until(app, "[Start recording]");
+        Say(app, null);
+        Assert.Contains("The coach could not read your answer just now.", Until(app, "step: NoFeedback"));
     }
 
     [Fact]
@@ -131,5 +158,99 @@ public class SpeechTests
         Assert.Equal(Mibeza.LLM.LLMResponseStatus.Failed, reply.status);
         Assert.Equal("MODEL_BUSY", reply.error.code);
         Assert.True(string.IsNullOrEmpty(State("STAR_situation")));
+    }
+
+    /// <summary>
+    /// The part of the script that a step of the current unit plays.
+    /// </summary>
+    static SpeechPart Part(string watch, string part)
+    {
+        var node = (WatchNode)ScenarioManager.Instance.CurrentScenario.graph.nodes.First(n => n.name == watch);
+        return node.script.GetSectionUsingID(node.section).GetByID(part);
+    }
+
+    [Fact]
+    public void ChatOpensThenRepliesUnderItsIdAndAlexSaysEachReply()
+    {
+        using var app = Demo(new App(1f));
+        Assert.Contains("Choose your avatar", StartUnit(app, "Chat with Alex"));
+        app.Do("click Select");
+        string turn = Until(app, "Say something to Alex.");
+        Assert.Contains("[Speak]", turn);
+        Assert.Contains("[Finish]", turn);
+
+        Say(app, "yes please");
+        string reply = State("chat_reply");
+        string chat = State("chatId");
+        Assert.StartsWith("You said:", reply);
+        Assert.False(string.IsNullOrEmpty(chat), "the opening reply gave no chat id");
+        Until(app, reply);
+        var spoken = Part("AlexSays", "alex");
+        Assert.Equal(reply, spoken.captions[0].part);
+        Assert.True(spoken.scriptAudio[0].clip.length > 1f, "Alex's reply has no voice");
+
+        Until(app, "Your turn: press Speak");
+        app.Do("click Speak", "wait 4", "say sorry", "wait 1", "click Stop", "wait 3");
+        Until(app, "sorry");
+        Assert.Equal(chat, State("chatId"));
+        Assert.Contains("sorry", State("chat_reply"));
+
+        Until(app, "Your turn: press Speak");
+        app.Do("click Finish");
+        Until(app, "step: ContentSelection");
+    }
+
+    [Fact]
+    public void TypedConversationWithTheScenarioAvatarIsSpokenEndedByTheServerAndReported()
+    {
+        using var app = Demo(new App(1f));
+        app.Do("click Accessibility", "click Voice alternative input", "click Apply");
+        StartUnit(app, "Conversation practice");
+        app.Do("click Select");
+        Assert.Contains("Job interview", Until(app, "[Choose]"));
+        app.Do("click Choose");
+
+        // The scenario's avatar greets the user, then says the scenario's opening line.
+        Until(app, CustomisationsStorage.GetCurrentCustomisationValue<string>("chatInitialMessage"), 30);
+        Until(app, "Your turn: press Type", 30);
+        var avatar = CustomisationsStorage.GetCurrentCustomisationValue<CharacterInfo[]>("avatars")[0];
+        Assert.True(TTSService.VoiceSupported(avatar.voiceID), "the voice bank lacks " + avatar.voiceID);
+        var transcript = ReportManager.Instance.reportTranscript;
+        Assert.Contains(transcript.parts, part => part.speakerId == avatar.avatarID && part.text == Localisation.GetText("demo/llm/conversation/intro/" + avatar.avatarName));
+
+        app.Do("click Type", "type I enjoy solving hard problems", "click Submit");
+        Until(app, "You said: \"I enjoy solving hard problems\"");
+        Until(app, "Your turn: press Type");
+        app.Do("click Type", "type Thank you, goodbye", "click Submit");
+        Until(app, Localisation.GetText("demo/llm/conversation/end/" + avatar.avatarName), 30);
+        Until(app, "step: Report");
+
+        Assert.True(LLMConversationSequence.LLMTerminatedChat);
+        Assert.Contains(transcript.parts, part => part.text == "I enjoy solving hard problems");
+        Assert.Contains(transcript.parts, part => part.speakerId == avatar.avatarID && part.text.StartsWith("You said: \"Thank you, goodbye\""));
+        Assert.Equal(2, app.Log.Count(line => line.Contains("Stopped collecting sample")));
+    }
+
+    [Fact]
+    public void SaidLineIsSpokenInTwoVoicesOrAMessageWhenSynthesisFails()
+    {
+        using var app = Demo(new App(1f));
+        StartUnit(app, "Hear it spoken");
+        Until(app, "Say a short sentence for Alex and Sam to repeat.");
+        Say(app, "yes please");
+        Until(app, "step: ContentSelection");
+        Assert.Contains(app.Log, line => line.Contains("User entered node Echo"));
+        string said = State("demo/tts/said");
+        foreach (string part in new[] { "alex", "sam" })
+        {
+            Assert.Equal(said, Part("Echo", part).captions[0].part);
+            Assert.True(Part("Echo", part).scriptAudio[0].clip.length > 0.3f, part + " has no voice");
+        }
+
+        ConfigManager.Set("TTS_Azure/apikey", "");
+        StartUnit(app, "Hear it spoken");
+        Until(app, "Say a short sentence for Alex and Sam to repeat.");
+        Say(app, "yes please");
+        Assert.Contains("The voices could not be made just now.", Until(app, "step: NoVoice"));
     }
 }

@@ -54,8 +54,8 @@ namespace Mibeza.LLM
 
         /// <summary>
         /// Resolves the request from the current scenario's data, runs the consent, connectivity
-        /// and parameter checks, and posts it. Any failed check marks the response Failed and
-        /// returns before anything is sent or stored.
+        /// and parameter checks, and posts it. The request is stored first, so a failed check
+        /// marks this send's response Failed instead of leaving an earlier send's reply in place.
         /// </summary>
         public void SendActionRequest(string requestID)
         {
@@ -65,6 +65,7 @@ namespace Mibeza.LLM
             llmRequestsData = currentScenario.llmRequestsData;
 
             LLMRequest llmRequest = llmRequestsData.GetRequest(requestID);
+            AddLLMRequest(llmRequest);
 
             if (!llmRequestsData.canUseLLM)
             {
@@ -124,10 +125,6 @@ namespace Mibeza.LLM
 
                     EventsManager.Broadcast(new LLMPostResponseReceiveEvent() { requestSuccessful = false });
                 });
-
-            //storing the request for potential retrieval later
-            AddLLMRequest(llmRequest);
-
         }
 
         public void SendFeedbackRequest(string feedbackRequestID, LLMFeedbackScore feedbackScore)

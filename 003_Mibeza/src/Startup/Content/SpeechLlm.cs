@@ -72,7 +72,8 @@ namespace Mibeza.Startup
         /// <summary>
         /// A chat with Alex: each turn the user speaks (or types, with voice alternative input),
         /// the first turn opens the chat and the next ones reply in it; Alex says each reply. The
-        /// chat controller's Finish button ends the chat after the turn.
+        /// chat controller's Finish button ends the chat: at once on the user's turn, else after
+        /// Alex's reply.
         /// </summary>
         static Scenario LlmChat()
         {

@@ -132,6 +132,8 @@ public class StepTests
         Start(app, "An observation");
         int begun = app.Log.Count;
 
+        Until(app, "Choose your avatar");
+        app.Do("click Select");
         Until(app, "Click to start.");
         app.Do("click");
         Assert.Contains("Lives\n  2", Until(app, "[Flag]"));
@@ -165,6 +167,8 @@ public class StepTests
         using var app = new App();
         Start(app, "An observation");
 
+        Until(app, "Choose your avatar");
+        app.Do("click Select");
         Until(app, "Click to start.");
         app.Do("click");
         Until(app, "Let us look at this month's figures.");

@@ -6,13 +6,18 @@ namespace Mibeza.Startup
     public static partial class DemoContent
     {
         /// <summary>
-        /// Watch Alex and Sam's meeting twice: first flag the two moments that change who speaks
+        /// Seated as the avatar chosen first (a replay is watched from the user's seat), watch Alex
+        /// and Sam's meeting twice: first flag the two moments that change who speaks
         /// (a click, or the Flag button), then judge them with Good and Poor; two lives a round.
         /// Each round ends on its results, whose rows replay their moment.
         /// </summary>
         static Scenario ObservationDemo()
         {
-            var scenario = Meeting(out var graph, out var stage);
+            var scenario = NewScenario(out var graph);
+            CastAlexAndSam(scenario);
+            var choose = Node<AvatarSelectionNode>(graph, "ChooseAvatar");
+            Views.Set(choose, "backButtonEnabled", false);
+            var stage = Stage(graph, "Staging");
             var node = Node<ObservationNode>(graph, "Observation");
             Views.Set(node, "addOnPrefabs", new GameObject[0]);
             node.observation = ScriptableObject.CreateInstance<ObservationData>();
@@ -31,6 +36,8 @@ namespace Mibeza.Startup
                 Round(true, 2, Observed("interrupt", Observation.CategoryEnum.Negative), Observed("invite", Observation.CategoryEnum.Positive)),
             };
 
+            Link(Node<StartNode>(graph, "Start"), "exit", choose);
+            Link(choose, "exit", stage);
             Link(stage, "exit", node);
             Link(node, "exit", End(graph));
             return scenario;

@@ -13,13 +13,16 @@ public class StepTests
 {
     /// <summary>
     /// From the logo to Demo mode, as a user who has been through the onboarding and chosen
-    /// their avatar, then the unit's card and its Start.
+    /// their avatar (with the settings lines, if any, typed before the code entry is cancelled),
+    /// then the unit's card and its Start.
     /// </summary>
-    static string Start(App app, string title)
+    static string Start(App app, string title, params string[] settings)
     {
         ContentTracker.ResetSelections();
         ConfigManager.Set("skipOnboarding", "true");
-        app.Do("click", "click Yes", "click Cancel");
+        app.Do("click", "click Yes");
+        app.Do(settings);
+        app.Do("click Cancel");
         UserProfileManager.Instance.userProfile.SetAvatar("Alex");
         string screen = Until(app, "[Start]");
         for (int page = 0; page < 20 && !screen.Contains("[" + title + "]"); page++)
@@ -84,6 +87,21 @@ public class StepTests
         string posted = Array.Find(Events(), e => e.Contains("\"verb\":\"" + verb + "\""));
         Assert.NotNull(posted);
         return posted;
+    }
+
+    [Fact]
+    public void SceneWithCaptionsTurnedOffInTheSettingsShowsNoCaption()
+    {
+        using var app = new App();
+        Start(app, "A scripted scene", "click Accessibility", "click Captions", "click Apply");
+        Assert.False(AppSettings.CaptionsEnabled);
+
+        string watched = "";
+        for (int i = 0; i < 20 && !app.Screen.Contains("How did they open the meeting?"); i++)
+            watched += app.Do("wait 1");
+        Assert.Contains("step: Watch", watched);
+        Assert.DoesNotContain("Hello, I am Alex.", watched);
+        Assert.DoesNotContain("You join Alex and Sam", watched);
     }
 
     [Fact]

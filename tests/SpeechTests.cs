@@ -201,7 +201,7 @@ public class SpeechTests
     }
 
     [Fact]
-    public void TypedConversationWithTheScenarioAvatarIsSpokenEndedByTheServerAndReported()
+    public void TypedConversationWithTheScenarioAvatarIsSpokenSurvivesAFailedReplyEndsByTheServerAndIsReported()
     {
         using var app = Demo(new App(1f));
         app.Do("click Accessibility", "click Voice alternative input", "click Apply");
@@ -221,6 +221,14 @@ public class SpeechTests
         app.Do("click Type", "type I enjoy solving hard problems", "click Submit");
         Until(app, "You said: \"I enjoy solving hard problems\"");
         Until(app, "Your turn: press Type");
+
+        // A reply that gets no answer at all: the error, then the user's turn again.
+        ConfigManager.Set("LMS/endpoint", "http://localhost:9");
+        app.Do("click Type", "type Are you there", "click Submit");
+        Until(app, "The answer could not be fetched. Please say it again.");
+        ConfigManager.Set("LMS/endpoint", app.Backend.Url);
+        app.Do("click OK");
+        Until(app, "Your turn: press Type");
         app.Do("click Type", "type Thank you, goodbye", "click Submit");
         Until(app, Localisation.GetText("demo/llm/conversation/end/" + avatar.avatarName), 30);
         Until(app, "step: Report");
@@ -228,7 +236,7 @@ public class SpeechTests
         Assert.True(LLMConversationSequence.LLMTerminatedChat);
         Assert.Contains(transcript.parts, part => part.text == "I enjoy solving hard problems");
         Assert.Contains(transcript.parts, part => part.speakerId == avatar.avatarID && part.text.StartsWith("You said: \"Thank you, goodbye\""));
-        Assert.Equal(2, app.Log.Count(line => line.Contains("Stopped collecting sample")));
+        Assert.Equal(3, app.Log.Count(line => line.Contains("Stopped collecting sample")));
     }
 
     [Fact]

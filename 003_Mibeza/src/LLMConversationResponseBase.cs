@@ -16,13 +16,14 @@ public class LLMConversationResponseBase
     
     public void ReceiveError(Exception ex)
     {
-        // If ex is not a RequestException, errorString is null. The response body is otherwise
-        // parsed for its error field before status becomes Failed.
+        // If ex is not a RequestException, or the request got no answer, errorString is null and
+        // there is no error to read. The response body is otherwise parsed for its error field
+        // before status becomes Failed.
         Proyecto26.RequestException exception = ex as Proyecto26.RequestException;
         string errorString = exception?.Response;
 
-        LLMResponseData llmres = JsonUtility.FromJson<LLMResponseData>(errorString);
-        error = llmres.error;
+        LLMResponseData llmres = string.IsNullOrEmpty(errorString) ? null : JsonUtility.FromJson<LLMResponseData>(errorString);
+        error = llmres?.error;
         status = LLMResponseStatus.Failed;
 
         Debug.Log("LLM LLMResponse failed. " + errorString);

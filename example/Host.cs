@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using CommandTerminal;
 using Mibeza.Startup;
@@ -54,7 +55,7 @@ namespace Mibeza.Example
             float least = 0f;
             bool acted = verb switch
             {
-                "click" => rest.Length == 0 ? Press(Actions()?.FindAction("UI/click"), "the input actions have no UI/click") : Click(rest, s => true),
+                "click" => rest.Length == 0 ? Press(Actions()?.FindAction("UI/click"), "the input actions have no UI/click") : Clicks(rest),
                 "type" => Type(rest),
                 "key" => Press(Key(rest), "no key or action '" + rest + "'"),
                 "say" => Say(rest, out least),
@@ -144,6 +145,22 @@ namespace Mibeza.Example
         {
             Out.Write(s_Quitting ? "== the application quit ==\n" : "== " + Time.unscaledTime.ToString("0.0", CultureInfo.InvariantCulture) + " s ==\n" + ScreenText.Text());
             return false;
+        }
+
+        // `label xN` clicks it N times, a frame apart, as quick clicks.
+        static bool Clicks(string rest)
+        {
+            Match repeat = Regex.Match(rest, @"^(.+) x(\d+)$");
+            if (!repeat.Success)
+            {
+                return Click(rest, s => true);
+            }
+            bool acted = false;
+            for (int n = int.Parse(repeat.Groups[2].Value); n > 0; n--)
+            {
+                acted |= Click(repeat.Groups[1].Value, s => true);
+            }
+            return acted;
         }
 
         // A pointer click as the event system makes it: the press selects a selectable, the click goes to its click handlers (a Button's onClick, a Toggle's flip).

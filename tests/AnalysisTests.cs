@@ -42,7 +42,7 @@ public class AnalysisTests
 
     static string Answer(App app, string words)
     {
-        Assert.Contains("[Start recording]", app.Screen);
+        app.Until("[Start recording]");
         app.Do("click Start recording", "wait 4");
         if (words != null)
             app.Do("say " + words);
@@ -139,7 +139,8 @@ public class AnalysisTests
     {
         using var app = new App();
         app.Do("SetConfig voiceAlternativeInput true");
-        Assert.Contains("[Start typing]", StartUnit(app, "Speech analysis"));
+        StartUnit(app, "Speech analysis");
+        app.Until("[Start typing]");
         Assert.Contains("<field Answer: >", app.Do("click Start typing"));
 
         string review = app.Do("type " + LongAnswer, "click Submit", "wait 3");
@@ -151,16 +152,18 @@ public class AnalysisTests
     }
 
     [Fact]
-    public void GazeWaitTimesOutAndEyeContactTakesTheDesktopBranch()
+    public void GazeOnAlexEndsItsWaitTheDoorsTimesOutAndEyeContactTakesTheDesktopBranch()
     {
         using var app = new App(1f);
         StartUnit(app, "Eye contact");
-        Assert.Contains("step: LookAtAlex", app.Do("wait 2"));
-        // Alex and Sam sit in their seats, each with an eyes target.
+        // Alex and Sam sit in their seats, each with an eyes target; the view turned to Alex rests
+        // on Alex's eyes, which ends the first wait long before its time-out.
+        app.Until("step: LookAtDoor", 5);
         Assert.Equal(2, BSGazeTarget.gazeTargets.Count(t => t.id == "eyes" && t.transform.position.z > 1f));
+        Assert.True(GazeTracking.SumGazeTimeForTargets("eyes") > 0);
 
         // Nobody looks at the door: the wait ends on its time-out.
-        string graded = app.Do("wait 12", "wait 5");
+        string graded = app.Do("wait 5");
         Assert.Contains("step: NotMeasured", graded);
         Assert.Contains("Eye contact is measured in VR only", graded);
         Assert.False(Criterion("eyes").Completed);

@@ -58,6 +58,17 @@ public sealed class App : IDisposable
         return Screen;
     }
 
+    /// <summary>
+    /// Waits a second at a time, up to `seconds`, until the screen shows the text; fails without it.
+    /// </summary>
+    public string Until(string text, int seconds = 20)
+    {
+        for (int i = 0; i < seconds && !Screen.Contains(text); i++)
+            Do("wait 1");
+        Xunit.Assert.True(Screen.Contains(text), "'" + text + "' is not on the screen:\n" + Screen);
+        return Screen;
+    }
+
     public void Dispose()
     {
         Application.logMessageReceived -= OnLog;

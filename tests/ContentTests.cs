@@ -32,7 +32,7 @@ public class ContentTests
 
     static string Page(App app, string card)
     {
-        Until(app, "[Start]");
+        app.Until("[Start]");
         for (int i = 0; i < 20 && !app.Screen.Contains("[" + card + "]"); i++)
             app.Do("click >");
         Assert.Contains("[" + card + "]", app.Screen);
@@ -44,14 +44,6 @@ public class ContentTests
     /// <summary>
     /// Waits (a second at a time) until the screen shows the text.
     /// </summary>
-    static string Until(App app, string text)
-    {
-        for (int i = 0; i < 20 && !app.Screen.Contains(text); i++)
-            app.Do("wait 1");
-        Assert.Contains(text, app.Screen);
-        return app.Screen;
-    }
-
     /// <summary>
     /// Starts the card's unit: its graph (after the onboarding unit on a first launch) follows
     /// half a second of real time after the launch.
@@ -148,12 +140,12 @@ public class ContentTests
     {
         using var app = Demo("Choose your scenario");
         Start(app);
-        string choice = Until(app, "Choose a scenario");
+        string choice = app.Until("Choose a scenario");
         Assert.Contains("Catching up in a café", choice);
         Assert.Contains("A meeting at work", app.Do("click >"));
 
         app.Do("click Choose");
-        Until(app, "You meet your manager Alex at the meeting room.");
+        app.Until("You meet your manager Alex at the meeting room.");
         Assert.Equal("the meeting room", ScenarioManager.Instance.currentSession.GetState("place"));
     }
 
@@ -163,7 +155,7 @@ public class ContentTests
         using var app = Demo("Choose your scenario");
         ConfigManager.Set("LMS/endpoint", "http://localhost:1");
         Start(app);
-        string failed = Until(app, "Scenarios not available");
+        string failed = app.Until("Scenarios not available");
         Assert.Contains("[OK]", failed);
     }
 
@@ -193,7 +185,7 @@ public class ContentTests
         using var app = Demo(Stages);
         Start(app);
         app.Do("click Continue", "click Continue");
-        Until(app, "step: Talk");
+        app.Until("step: Talk");
         string menu = app.Do("click Checkpoints");
         Assert.Contains("[Warm-up]", menu);
         Assert.Contains("[Your talk]", menu);
@@ -219,17 +211,17 @@ public class ContentTests
     {
         using var app = Demo("Present with slides");
         Start(app);
-        string browser = Until(app, "[sample-slides]");
+        string browser = app.Until("[sample-slides]");
         Assert.Contains("[Product pitch]", browser);
         Assert.Contains("[No slides]", browser);
         Assert.Contains("Present with these slides?", app.Do("click Product pitch"));
         app.Do("click Continue");
-        Until(app, "[Start recording]");
+        app.Until("[Start recording]");
         Assert.Equal("pitch", ScenarioManager.Instance.currentSession.GetState("userSlidesSelection"));
         app.Do("click Start recording", "wait 2");
         Assert.Equal(1, Mibeza.SlidesManager.Instance.SlideCount);
         app.Do("click Stop recording");
-        Until(app, "Your slides: pitch");
+        app.Until("Your slides: pitch");
     }
 
     [Fact]

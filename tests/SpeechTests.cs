@@ -58,15 +58,6 @@ public class SpeechTests
     /// <summary>
     /// Waits, a second at a time, until the screen shows the text.
     /// </summary>
-    static string Until(App app, string text, int seconds = 20)
-    {
-        string screen = app.Screen;
-        for (int i = 0; i < seconds && !screen.Contains(text); i++)
-            screen = app.Do("wait 1");
-        Assert.Contains(text, screen);
-        return screen;
-    }
-
     static string State(string key)
     {
         return Singleton<ScenarioManager>.Instance.currentSession.GetState(key);
@@ -133,12 +124,12 @@ public class SpeechTests
 
         // Nothing said the second time: the requests are refused, and the first reply is not shown again.
         app.Do("click Continue");
-        Until(app, "step: ContentSelection");
+        app.Until("step: ContentSelection");
         StartUnit(app, "Feedback from the coach");
         app.Do("click Select");
-        Until(app, "[Start recording]");
+        app.Until("[Start recording]");
         Say(app, null);
-        Assert.Contains("The coach could not read your answer just now.", Until(app, "step: NoFeedback"));
+        Assert.Contains("The coach could not read your answer just now.", app.Until("step: NoFeedback"));
     }
 
     [Fact]
@@ -175,7 +166,7 @@ public class SpeechTests
         using var app = Demo(new App(1f));
         Assert.Contains("Choose your avatar", StartUnit(app, "Chat with Alex"));
         app.Do("click Select");
-        string turn = Until(app, "Say something to Alex.");
+        string turn = app.Until("Say something to Alex.");
         Assert.Contains("[Speak]", turn);
         Assert.Contains("[Finish]", turn);
 
@@ -184,20 +175,20 @@ public class SpeechTests
         string chat = State("chatId");
         Assert.StartsWith("You said:", reply);
         Assert.False(string.IsNullOrEmpty(chat), "the opening reply gave no chat id");
-        Until(app, reply);
+        app.Until(reply);
         var spoken = Part("AlexSays", "alex");
         Assert.Equal(reply, spoken.captions[0].part);
         Assert.True(spoken.scriptAudio[0].clip.length > 1f, "Alex's reply has no voice");
 
-        Until(app, "Your turn: press Speak");
+        app.Until("Your turn: press Speak");
         app.Do("click Speak", "wait 4", "say sorry", "wait 1", "click Stop", "wait 3");
-        Until(app, "sorry");
+        app.Until("sorry");
         Assert.Equal(chat, State("chatId"));
         Assert.Contains("sorry", State("chat_reply"));
 
-        Until(app, "Your turn: press Speak");
+        app.Until("Your turn: press Speak");
         app.Do("click Finish");
-        Until(app, "step: ContentSelection");
+        app.Until("step: ContentSelection");
     }
 
     [Fact]
@@ -207,31 +198,31 @@ public class SpeechTests
         app.Do("click Accessibility", "click Voice alternative input", "click Apply");
         StartUnit(app, "Conversation practice");
         app.Do("click Select");
-        Assert.Contains("Job interview", Until(app, "[Choose]"));
+        Assert.Contains("Job interview", app.Until("[Choose]"));
         app.Do("click Choose");
 
         // The scenario's avatar greets the user, then says the scenario's opening line.
-        Until(app, CustomisationsStorage.GetCurrentCustomisationValue<string>("chatInitialMessage"), 30);
-        Until(app, "Your turn: press Type", 30);
+        app.Until(CustomisationsStorage.GetCurrentCustomisationValue<string>("chatInitialMessage"), 30);
+        app.Until("Your turn: press Type", 30);
         var avatar = CustomisationsStorage.GetCurrentCustomisationValue<CharacterInfo[]>("avatars")[0];
         Assert.True(TTSService.VoiceSupported(avatar.voiceID), "the voice bank lacks " + avatar.voiceID);
         var transcript = ReportManager.Instance.reportTranscript;
         Assert.Contains(transcript.parts, part => part.speakerId == avatar.avatarID && part.text == Localisation.GetText("demo/llm/conversation/intro/" + avatar.avatarName));
 
         app.Do("click Type", "type I enjoy solving hard problems", "click Submit");
-        Until(app, "You said: \"I enjoy solving hard problems\"");
-        Until(app, "Your turn: press Type");
+        app.Until("You said: \"I enjoy solving hard problems\"");
+        app.Until("Your turn: press Type");
 
         // A reply that gets no answer at all: the error, then the user's turn again.
         ConfigManager.Set("LMS/endpoint", "http://localhost:9");
         app.Do("click Type", "type Are you there", "click Submit");
-        Until(app, "The answer could not be fetched. Please say it again.");
+        app.Until("The answer could not be fetched. Please say it again.");
         ConfigManager.Set("LMS/endpoint", app.Backend.Url);
         app.Do("click OK");
-        Until(app, "Your turn: press Type");
+        app.Until("Your turn: press Type");
         app.Do("click Type", "type Thank you, goodbye", "click Submit");
-        Until(app, Localisation.GetText("demo/llm/conversation/end/" + avatar.avatarName), 30);
-        Until(app, "step: Report");
+        app.Until(Localisation.GetText("demo/llm/conversation/end/" + avatar.avatarName), 30);
+        app.Until("step: Report");
 
         Assert.True(LLMConversationSequence.LLMTerminatedChat);
         Assert.Contains(transcript.parts, part => part.text == "I enjoy solving hard problems");
@@ -244,9 +235,9 @@ public class SpeechTests
     {
         using var app = Demo(new App(1f));
         StartUnit(app, "Hear it spoken");
-        Until(app, "Say a short sentence for Alex and Sam to repeat.");
+        app.Until("Say a short sentence for Alex and Sam to repeat.");
         Say(app, "yes please");
-        Until(app, "step: ContentSelection");
+        app.Until("step: ContentSelection");
         Assert.Contains(app.Log, line => line.Contains("User entered node Echo"));
         string said = State("demo/tts/said");
         foreach (string part in new[] { "alex", "sam" })
@@ -257,8 +248,8 @@ public class SpeechTests
 
         ConfigManager.Set("TTS_Azure/apikey", "");
         StartUnit(app, "Hear it spoken");
-        Until(app, "Say a short sentence for Alex and Sam to repeat.");
+        app.Until("Say a short sentence for Alex and Sam to repeat.");
         Say(app, "yes please");
-        Assert.Contains("The voices could not be made just now.", Until(app, "step: NoVoice"));
+        Assert.Contains("The voices could not be made just now.", app.Until("step: NoVoice"));
     }
 }

@@ -40,10 +40,7 @@ public class StepTests
     /// </summary>
     static string Until(App app, string text, int seconds = 20)
     {
-        string screen = app.Screen;
-        for (int i = 0; i < seconds && !screen.Contains(text); i++)
-            screen = app.Do("wait 1");
-        Assert.True(screen.Contains(text), "'" + text + "' is not on the screen:\n" + screen);
+        string screen = app.Until(text, seconds);
         app.Do("wait 1");
         return screen;
     }

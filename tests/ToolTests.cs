@@ -4,10 +4,8 @@ using System.Linq;
 using CommandTerminal;
 using Mibeza;
 using Mibeza.Content;
-using Mibeza.Example;
 using OutsideServers;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -41,14 +39,6 @@ public class ToolTests
             app.Do("click >");
         Assert.Contains("[" + card + "]", app.Screen);
         return app.Do("click Start", "wait 2");
-    }
-
-    static string Until(App app, string text, int seconds = 20)
-    {
-        for (int i = 0; i < seconds && !app.Screen.Contains(text); i++)
-            app.Do("wait 1");
-        Assert.Contains(text, app.Screen);
-        return app.Screen;
     }
 
     /// <summary>
@@ -159,10 +149,10 @@ public class ToolTests
     {
         using var app = Demo(new App());
         StartUnit(app, "Branching on state");
-        Assert.Contains("Attempts left", Until(app, "[Continue]"));
+        Assert.Contains("Attempts left", app.Until("[Continue]"));
         Assert.Contains("You are confident and not nervous", app.Do("click Continue", "wait 1"));
         app.Do("click Continue");
-        Assert.Contains("This interview asks for answers in the STAR structure", Until(app, "STAR answers"));
+        Assert.Contains("This interview asks for answers in the STAR structure", app.Until("STAR answers"));
         Assert.Contains(app.Log, l => l.Contains("FENRATRAReporting: ProcessQueue"));
 
         string events = Path.Combine(Application.persistentDataPath, "backend", "events.jsonl");
@@ -196,13 +186,7 @@ public class ToolTests
     public void SixQuickClicksOnTheSettingsTitleOpenTheDebugMenuAndItsOverlays()
     {
         using var app = Demo(new App());
-        app.Do("click Settings");
-        var title = GameObject.Find("Settings title");
-        Host.Post(() =>
-        {
-            for (int i = 0; i < 6; i++)
-                ExecuteEvents.Execute<IPointerClickHandler>(title, new PointerEventData(EventSystem.current), (h, d) => h.OnPointerClick((PointerEventData)d));
-        });
+        app.Do("click Settings", "click Settings title x6");
         Assert.True(ConfigManager.GetBool("developerMode"));
 
         string debug = app.Do("click Cancel", "click MenuButton", "click Debug");

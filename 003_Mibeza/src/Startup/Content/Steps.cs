@@ -47,7 +47,12 @@ namespace Mibeza.Startup
             {
                 var go = new GameObject(seat);
                 go.transform.SetParent(room, false);
-                go.AddComponent<AvatarSeat>().seatingArea = new AvatarSeat.SeatingArea { SeatArea = "", SeatID = seat };
+                var avatarSeat = go.AddComponent<AvatarSeat>();
+                avatarSeat.seatingArea = new AvatarSeat.SeatingArea { SeatArea = "", SeatID = seat };
+                // The placeholder avatars don't bend to sit: their pelvis stays 0.9 up, so the seat
+                // is where a seated pelvis would be (its height and seatPelvisAdjust), and their
+                // eye height when sitting is where their eyes are.
+                avatarSeat.seatHeight = 0.8f;
             }
             room.Find("Seat1").localPosition = new Vector3(-0.8f, 0f, 2f);
             room.Find("Seat2").localPosition = new Vector3(0.8f, 0f, 2f);

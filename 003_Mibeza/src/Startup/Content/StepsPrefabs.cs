@@ -186,6 +186,9 @@ namespace Mibeza.Startup
             Views.Set(table, "maxColumnItems", 6);
         }
 
+        /// <summary>
+        /// The survey with its survey UI (a SurveyNode may name another UI to use instead).
+        /// </summary>
         public static GameObject Survey()
         {
             var prefab = LaunchPrefabs.Sequence<SurveySequence>("Survey");

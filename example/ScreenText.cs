@@ -108,7 +108,7 @@ namespace Mibeza.Example
             if (selectable != null && selectable.isActiveAndEnabled)
             {
                 label = LabelText(selectable);
-                string labelText = label != null ? Plain(label.text) : selectable.name;
+                string labelText = label != null ? Plain(label.text) : Picture(selectable) ?? selectable.name;
                 string line = selectable switch
                 {
                     Toggle toggle => (toggle.isOn ? "[x] " : "[ ] ") + labelText,
@@ -150,6 +150,12 @@ namespace Mibeza.Example
                 }
             }
             return null;
+        }
+
+        // A button with no text is labelled by its picture's name, where the picture has one.
+        static string Picture(Selectable selectable)
+        {
+            return selectable.GetComponentsInChildren<Image>().Select(i => i.sprite).FirstOrDefault(s => s != null && !string.IsNullOrEmpty(s.name))?.name;
         }
 
         static string Plain(string text)

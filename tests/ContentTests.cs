@@ -127,8 +127,9 @@ public class ContentTests
         Page(app, Stages);
         string avatars = app.Do("click Start");
         Assert.Contains("Choose your avatar", avatars);
-        Assert.Equal(2, avatars.Split("[Avatar(Clone)]").Length - 1);
-        app.Do("click Avatar(Clone)");
+        Assert.Contains("[Alex]", avatars);
+        Assert.Contains("[Sam]", avatars);
+        app.Do("click Sam");
         Start(app, "Select");
         Assert.Equal("Sam", UserProfileManager.Instance.userProfile.currentAvatar);
         Assert.NotNull(AvatarManager.Instance.GetUserAvatar());

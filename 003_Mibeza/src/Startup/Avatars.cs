@@ -29,9 +29,10 @@ namespace Mibeza.Startup
                 ID = id,
                 documentID = id,
                 avatarAddressableReference = new AssetReference(guid),
-                avatarSelectionImage = new Sprite(),
-                closeupImage = new Sprite(),
-                closeupImageSmile = new Sprite(),
+                // Blank pictures, named for the avatar they stand for.
+                avatarSelectionImage = new Sprite { name = id },
+                closeupImage = new Sprite { name = id },
+                closeupImageSmile = new Sprite { name = id },
                 gender = gender,
                 canBeUser = true,
                 partOfBuild = true,

@@ -127,6 +127,7 @@ public class StepTests
 
         string review = Until(app, "Your answers");
         Assert.Contains("You jumped straight into the numbers\n    \u2717", review);
+        Assert.Contains("You started with the budget rather than Sam's report\n    \u2717", review);
         Assert.DoesNotContain("You said the budget was not your problem", review);
         app.Do("click Continue");
         string conversed = Posted(app, "conversed");

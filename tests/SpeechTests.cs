@@ -48,7 +48,7 @@ public class SpeechTests
     /// </summary>
     static string Say(App app, string words)
     {
-        Assert.Contains("[Start recording]", app.Screen);
+        app.Until("[Start recording]");
         app.Do("click Start recording", "wait 4");
         if (words != null)
             app.Do("say " + words);

@@ -49,9 +49,12 @@ public class AccountTests
         Assert.Contains("step: OpenJournalTutorial", app.Do("say yes i am ready", "wait 5"));
         app.Do("click Menu");
         Assert.Contains("No articles yet.", app.Do("click Journal"));
-        app.Do("click Close", "wait 2");
+        app.Do("click Close");
+        // Then the chosen module: the welcome.
+        Assert.Contains("Welcome to Mibeza", app.Until("step: Welcome"));
         Assert.True(UserProfileManager.Instance.userProfile.completedOnboarding);
-        Assert.Contains(app.Log, line => line.Contains("Running scenario demo-welcome"));
+        app.Do("click Continue");
+        app.Until("[Start]");
 
         app.Do("ResetInduction");
         Assert.False(UserProfileManager.Instance.userProfile.completedOnboarding);

@@ -42,9 +42,6 @@ public class ContentTests
     static string Stages = "A talk in two parts";
 
     /// <summary>
-    /// Waits (a second at a time) until the screen shows the text.
-    /// </summary>
-    /// <summary>
     /// Starts the card's unit: its graph (after the onboarding unit on a first launch) follows
     /// half a second of real time after the launch.
     /// </summary>
@@ -124,6 +121,7 @@ public class ContentTests
         Start(app);
         Assert.True(UserProfileManager.Instance.userProfile.HasCompletedOnboarding());
 
+        app.Do("click Continue");
         Page(app, Stages);
         string avatars = app.Do("click Start");
         Assert.Contains("Choose your avatar", avatars);

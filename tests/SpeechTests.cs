@@ -55,9 +55,6 @@ public class SpeechTests
         return app.Do("wait 1", "click Stop recording", "wait 3");
     }
 
-    /// <summary>
-    /// Waits, a second at a time, until the screen shows the text.
-    /// </summary>
     static string State(string key)
     {
         return Singleton<ScenarioManager>.Instance.currentSession.GetState(key);

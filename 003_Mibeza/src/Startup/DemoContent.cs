@@ -126,8 +126,7 @@ namespace Mibeza.Startup
         static Scenario Welcome(SequenceBank sequences)
         {
             var scenario = NewScenario(out var graph);
-            var step = Node<GenericStepNode>(graph, "Step");
-            step.prefab = LaunchPrefabs.Sequence<Sequence>("Step");
+            var step = Popup(graph, "Welcome", "demo-welcome/welcome");
             Link(Node<StartNode>(graph, "Start"), "exit", step);
             Link(step, "exit", End(graph));
             return scenario;

@@ -23,9 +23,7 @@ public class AnalysisTests
     {
         ApplicationLauncher.Instance.skipOnboarding = true;
         app.Do("click", "click Yes", "click Cancel", "wait 2");
-        for (int i = 0; i < 30 && !app.Screen.Contains("[" + card + "]"); i++)
-            app.Do("click >");
-        Assert.Contains("[" + card + "]", app.Screen);
+        app.Page(card);
         return Settle(app, "click Start");
     }
 

@@ -69,6 +69,19 @@ public sealed class App : IDisposable
         return Screen;
     }
 
+    /// <summary>
+    /// Turns content selection's pages, forward then back, until the card with that title shows.
+    /// </summary>
+    public string Page(string card)
+    {
+        Until("[Start]");
+        foreach (string turn in new[] { ">", "<" })
+            for (int i = 0; i < 30 && !Screen.Contains("[" + card + "]") && Screen.Contains("[" + turn + "]"); i++)
+                Do("click " + turn);
+        Xunit.Assert.Contains("[" + card + "]", Screen);
+        return Screen;
+    }
+
     public void Dispose()
     {
         Application.logMessageReceived -= OnLog;

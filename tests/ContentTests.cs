@@ -26,17 +26,8 @@ public class ContentTests
         AppSettings.HardPaused = false;
         app.Do("click", "click Yes", "click Cancel", "wait 1");
         if (card != null)
-            Page(app, card);
+            app.Page(card);
         return app;
-    }
-
-    static string Page(App app, string card)
-    {
-        app.Until("[Start]");
-        for (int i = 0; i < 20 && !app.Screen.Contains("[" + card + "]"); i++)
-            app.Do("click >");
-        Assert.Contains("[" + card + "]", app.Screen);
-        return app.Screen;
     }
 
     static string Stages = "A talk in two parts";
@@ -58,7 +49,7 @@ public class ContentTests
     public void CardsListTheDemoUnitsAndBackGoesToTheCategories()
     {
         using var app = Demo();
-        string card = Page(app, Stages);
+        string card = app.Page(Stages);
         Assert.Contains("Warm up, then give your talk", card);
         Assert.Contains("10 min", card);
         Assert.Contains("Not started", card);
@@ -85,7 +76,7 @@ public class ContentTests
         Assert.Contains("[Demo modules]", series);
         Assert.Contains(" modules", series);
         Assert.Contains("Demo modules", app.Do("click Demo modules"));
-        Page(app, Stages);
+        app.Page(Stages);
         Assert.Contains("[Demo modules]", app.Do("click Back"));
     }
 
@@ -122,7 +113,7 @@ public class ContentTests
         Assert.True(UserProfileManager.Instance.userProfile.HasCompletedOnboarding());
 
         app.Do("click Continue");
-        Page(app, Stages);
+        app.Page(Stages);
         string avatars = app.Do("click Start");
         Assert.Contains("Choose your avatar", avatars);
         Assert.Contains("[Alex]", avatars);
@@ -168,7 +159,7 @@ public class ContentTests
         Assert.Contains("Leave this module?", app.Do("click Leave module"));
         app.Do("click Leave", "wait 1");
         Assert.Equal(50f, UserProfileManager.Instance.userProfile.ModuleProgression.Get("demo-stages"));
-        Assert.Contains("In progress", Page(app, Stages));
+        Assert.Contains("In progress", app.Page(Stages));
 
         string menu = app.Do("click Start");
         Assert.Contains("[Warm-up]", menu);
@@ -198,7 +189,7 @@ public class ContentTests
         using var app = Demo(Stages);
         Start(app);
         app.Do("click Continue", "click Continue", "click Continue", "click Continue", "wait 1");
-        Page(app, Stages);
+        app.Page(Stages);
         string menu = app.Do("click Start");
         Assert.Contains("[Warm-up]", menu);
         Assert.Contains("Choose your avatar", app.Do("click Warm-up"));
@@ -254,7 +245,7 @@ public class ContentTests
         app.Do("click Continue", "wait 1");
         Assert.Contains("step: ContentSelection", app.Screen);
         Assert.True(UserProfileManager.Instance.userProfile.ModuleProgression.HasCompleted("demo-stages"));
-        string card = Page(app, Stages);
+        string card = app.Page(Stages);
         Assert.Contains("Complete", card);
         Assert.Contains("[Restart]", card);
     }

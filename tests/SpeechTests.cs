@@ -32,14 +32,7 @@ public class SpeechTests
     /// </summary>
     static string StartUnit(App app, string card)
     {
-        string screen = app.Do("wait 1");
-        foreach (string page in new[] { "click >", "click <" })
-        {
-            for (int i = 0; i < 30 && !screen.Contains("[" + card + "]") && !screen.Contains("nothing to click"); i++)
-                screen = app.Do(page);
-            screen = app.Do("screen");
-        }
-        Assert.Contains("[" + card + "]", screen);
+        app.Page(card);
         return app.Do("click Start", "wait 3");
     }
 

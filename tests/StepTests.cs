@@ -24,13 +24,7 @@ public class StepTests
         app.Do(settings);
         app.Do("click Cancel");
         UserProfileManager.Instance.userProfile.SetAvatar("Alex");
-        string screen = Until(app, "[Start]");
-        for (int page = 0; page < 20 && !screen.Contains("[" + title + "]"); page++)
-        {
-            app.Do("click >");
-            screen = app.Do("wait 1");
-        }
-        Assert.Contains("[" + title + "]", screen);
+        app.Page(title);
         return app.Do("click Start");
     }
 

@@ -35,9 +35,7 @@ public class ToolTests
     {
         ConfigManager.Set("skipOnboarding", "true");
         UserProfileManager.Instance.userProfile.SetAvatar("Alex");
-        for (int i = 0; i < 30 && !app.Screen.Contains("[" + card + "]"); i++)
-            app.Do("click >");
-        Assert.Contains("[" + card + "]", app.Screen);
+        app.Page(card);
         return app.Do("click Start", "wait 2");
     }
 

@@ -247,7 +247,7 @@ namespace Mibeza.Example
         // espeak-ng renders the words, which the microphone plays from now; `least` is how long they take to say.
         static bool Say(string words, out float least)
         {
-            string wav = Path.Combine(Path.GetTempPath(), "mibeza-example-say.wav");
+            string wav = Path.Combine(Path.GetTempPath(), "mibeza-example-say-" + Environment.ProcessId + ".wav");
             least = 0f;
             try
             {

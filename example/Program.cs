@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace Mibeza.Example
@@ -19,8 +20,8 @@ namespace Mibeza.Example
             string line;
             while (!Host.Quit && (line = Console.ReadLine()) != null)
             {
-                line = line.Trim();
-                if (line.Length > 0 && !line.StartsWith("#"))
+                line = Regex.Replace(line, @"(^|\s)#.*$", "").Trim();
+                if (line.Length > 0)
                 {
                     if (Console.IsInputRedirected)
                     {

@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 /// <summary>
@@ -23,6 +24,26 @@ public class StartTests
         Assert.Contains("step: ContentSelection", demo);
         Assert.Contains("Welcome to Mibeza", demo);
         Assert.True(Mibeza.AppSettings.DemoMode);
+    }
+
+    [Fact]
+    public void StoreKeyLaunchIsRefusedWithItsDialog()
+    {
+        Environment.SetEnvironmentVariable("MIBEZA_INTENT_EXTRAS", "storeKey=K1;launchModule=demo-scene");
+        try
+        {
+            using var app = new App();
+            app.Do("click", "click Yes");
+
+            string refused = app.Until("Store login failed");
+            Assert.Contains("step: Licence", refused);
+            Assert.Contains("[Quit]", refused);
+            Assert.Contains(app.Log, line => line.Contains("applogin-integrator-storekey failed: HTTP/1.1 403"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("MIBEZA_INTENT_EXTRAS", null);
+        }
     }
 
     [Fact]

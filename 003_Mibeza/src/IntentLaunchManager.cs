@@ -52,11 +52,15 @@ public class IntentLaunchManager : Singleton<IntentLaunchManager>
 
   private void Init()
   {
-    // Debug parameters apply only in the editor with useDebugLaunch set. Otherwise the parameters
-    // keep their default null strings, so Valid() returns false.
+    // Debug parameters apply only in the editor with useDebugLaunch set; outside the editor the
+    // parameters come from the launch intent.
     if (Application.isEditor && useDebugLaunch)
     {
       _appLaunchParameters = debugLaunchParameters;
+    }
+    else if (!Application.isEditor)
+    {
+      _appLaunchParameters = GetLaunchIntent();
     }
 
     _hasInit = true;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Android's Permission and UnityEngine's AndroidJava* (engine stand-in): a desktop has no Android permissions to refuse, so all are granted; there is no Java runtime.
+// Stand-in for UnityEngine.Android's Permission and UnityEngine's AndroidJava* (engine stand-in): a desktop has no Android permissions to refuse, so all are granted; there is no Java runtime, but UnityPlayer's currentActivity hands in a launch intent whose string extras are those MIBEZA_INTENT_EXTRAS sets ("name=value;name=value"), none without it.
 using System;
 
 namespace UnityEngine.Android
@@ -20,21 +20,35 @@ namespace UnityEngine.Android
 
 namespace UnityEngine
 {
+    // The player class, its current activity and the activity's intent all answer as one object.
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args)
+        internal AndroidJavaObject()
         {
-            throw new PlatformNotSupportedException("No Java runtime outside Android: " + className);
         }
 
+        // getIntent gives the intent; getStringExtra(name) the value MIBEZA_INTENT_EXTRAS gives the name, or null.
         public T Call<T>(string methodName, params object[] args)
         {
+            if (methodName == "getIntent")
+            {
+                return (T)(object)new AndroidJavaObject();
+            }
+            foreach (string entry in (Environment.GetEnvironmentVariable("MIBEZA_INTENT_EXTRAS") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] pair = entry.Split('=', 2);
+                if (pair.Length == 2 && pair[0].Trim() == (string)args[0])
+                {
+                    return (T)(object)pair[1].Trim();
+                }
+            }
             return default;
         }
 
+        // currentActivity, the activity that the launcher started.
         public T GetStatic<T>(string fieldName)
         {
-            return default;
+            return (T)(object)new AndroidJavaObject();
         }
 
         public void Dispose()
@@ -44,7 +58,7 @@ namespace UnityEngine
 
     public class AndroidJavaClass : AndroidJavaObject
     {
-        public AndroidJavaClass(string className) : base(className)
+        public AndroidJavaClass(string className)
         {
         }
     }

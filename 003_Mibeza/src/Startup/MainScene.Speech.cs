@@ -14,13 +14,13 @@ namespace Mibeza.Startup
     {
         static partial void AddSpeech(Transform root, Transform canvas)
         {
-            var voices = ScriptableObject.CreateInstance<TTSEmotionalVoiceConfig>();
+            // Built as the engine loads the asset: its list is set first, then it is enabled.
+            var voices = new TTSEmotionalVoiceConfig();
             voices.ttsEmotionalVoiceConfig = new List<TTSEmotionalVoiceConfigEntry>
             {
                 new TTSEmotionalVoiceConfigEntry { llmEmotion = LLMEmotion.chat, volume = 100f, rate = 1f, minIntensity = 0.1f, maxIntensity = 2f },
                 new TTSEmotionalVoiceConfigEntry { llmEmotion = LLMEmotion.angry, volume = 100f, rate = 1.1f, minIntensity = 0.5f, maxIntensity = 2f },
             };
-            // The engine enabled the asset before its list was set; enabling it again builds the look-up.
             voices.OnEnable();
             var tts = Views.Add<TextToSpeechManager>(root, "TextToSpeech");
             Views.Set(tts, "ttsEmotionalVoiceConfig", voices);

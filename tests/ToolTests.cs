@@ -176,8 +176,8 @@ public class ToolTests
         }
         var bank = TTSService.voiceBank;
         Assert.Equal("2", bank.schema.version);
-        Assert.Equal(new[] { "ryan", "sonia" }, bank.voices.Select(v => v.voiceKey).Take(2));
-        Assert.NotEmpty(bank.voices[0].providers);
+        Assert.Equal(new[] { "en-GB-RyanNeural", "en-GB-SoniaNeural" }, bank.voices.Select(v => v.voiceKey).Take(2));
+        Assert.Equal(new[] { "en" }, bank.voices[0].providers[0].languages);
     }
 
     [Fact]

@@ -136,6 +136,7 @@ namespace Mibeza.Startup
             var finished = Finished(graph, name + "Finished");
             var send = Llm<LLMTriggerNode>(graph, name + "Send", request, true);
             var wait = Llm<LLMWaitNode>(graph, name + "Wait", request, true);
+            wait.llmWaitConfig.loadingPopupID = "demo/llm/chat/wait";
             var arrived = Llm<BranchOnLLMResponseStateNode>(graph, name + "Arrived", request, true);
             var save = Llm<LLMProcessResponseNode>(graph, name + "Save", request, true);
             Link(said.stop, "exit", finished);

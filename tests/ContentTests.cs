@@ -61,6 +61,12 @@ public class ContentTests
         Assert.Contains("1 pathway", categories);
         string courses = app.Do("click Pathways");
         Assert.Contains("[Talking with customers]", courses);
+        string units = app.Do("click Talking with customers");
+        Assert.Contains("Customer complaint", units);
+        Assert.Contains("Interview answers", units);
+        // Eight units a page: the course's two are on one, with no page to turn to.
+        Assert.DoesNotContain("[>]", units);
+        Assert.Contains("[Talking with customers]", app.Do("click Back"));
         Assert.Contains("What would you like to do?", app.Do("click Back"));
     }
 

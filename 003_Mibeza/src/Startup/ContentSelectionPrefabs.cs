@@ -285,6 +285,7 @@ namespace Mibeza.Startup
             Views.Set(item, "statusUI", Status(card.transform));
             Views.Set(item, "statusLabel", Views.Text(card.transform, "State"));
             Views.Set(item, "downloadGaugeUI", Gauge(card.transform));
+            Views.Set(item, "animator", card.AddComponent<Animator>());
             Views.Set(ui, "unitButtonPrefab", card);
             Back(prefab, prefab.GetComponent<CourseUnitSelectorHandler>());
             return prefab;

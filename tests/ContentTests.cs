@@ -138,6 +138,7 @@ public class ContentTests
         Start(app);
         string choice = app.Until("Choose a scenario");
         Assert.Contains("Catching up in a café", choice);
+        Assert.DoesNotContain("A meeting at work", choice);
         Assert.Contains("A meeting at work", app.Do("click >"));
 
         app.Do("click Choose");
@@ -153,6 +154,12 @@ public class ContentTests
         Start(app);
         string failed = app.Until("Scenarios not available");
         Assert.Contains("[OK]", failed);
+        app.Do("click OK");
+        app.Until("[Refresh]");
+        int fetches = app.Log.Count(line => line.Contains("URL call") && line.Contains("customisations?content="));
+        app.Do("click Refresh");
+        app.Until("Scenarios not available");
+        Assert.Equal(fetches + 1, app.Log.Count(line => line.Contains("URL call") && line.Contains("customisations?content=")));
     }
 
     [Fact]

@@ -281,7 +281,8 @@ public class StepTests
         using var app = new App();
         Start(app, "A quiz");
 
-        Assert.Contains("Interview answers", Until(app, "[Choose]"));
+        Assert.Contains("Presenting basics", Until(app, "[Choose]"));
+        Assert.Contains("Interview answers", app.Do("click >"));
         app.Do("click Choose");
         Assert.Contains("Two questions on answering interview questions.", Until(app, "[Start the quiz]"));
         Assert.Equal("demo-quiz-interviews", ContentTracker.selectedCustomisationID);

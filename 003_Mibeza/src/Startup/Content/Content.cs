@@ -231,13 +231,13 @@ namespace Mibeza.Startup
             Views.Set(sequence, "selectionDialogUI", dialog);
             var ui = Views.Add<CustomisationsSelectionUI>(dialog.transform, "Customisations");
             Views.Set(sequence, "selectionUI", ui);
-            Views.Set(ui, "refreshButton", Views.Button(ui.transform, "Refresh", Localisation.GetText("REFRESH")));
+            Views.Set(ui, "refreshButton", Views.Button(dialog.transform, "Refresh", Localisation.GetText("REFRESH")));
             var holder = Views.Object("Pages", ui.transform).transform;
             Views.Set(ui, "holder", holder);
             Views.Set(ui, "maxPerPage", 1);
             Views.Set(ui, "pagination", ContentSelectionPrefabs.Pagination(ui.transform, holder));
             var page = Views.Prefab("Page");
-            page.AddComponent<CanvasGroup>();
+            page.AddComponent<CanvasGroup>().alpha = 0f;
             Views.Set(ui, "pagePrefab", page);
             var element = Views.Prefab("Customisation");
             // A card is chosen by its button; its toggle takes no clicks.

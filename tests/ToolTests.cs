@@ -109,6 +109,11 @@ public class ToolTests
         Assert.Contains("[<]", next);
         Assert.Contains("[<]", app.Do("key cancel", "key next", "key next"));
         Assert.DoesNotContain("(focused)", app.Do("key cancel"));
+
+        for (int i = 0; i < 10 && UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.name != "Start"; i++)
+            app.Do("key next");
+        app.Do("key submit");
+        Assert.Contains(app.Log, line => line.Contains("Loading scenario: "));
     }
 
     [Fact]

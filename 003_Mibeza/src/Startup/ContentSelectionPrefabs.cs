@@ -132,6 +132,7 @@ namespace Mibeza.Startup
             var card = Views.Prefab(name);
             card.AddComponent<Image>();
             card.AddComponent<Button>();
+            card.AddComponent<Mibeza.Utility.BSButton>();
             card.AddComponent<CanvasGroup>();
             item = card.AddComponent<T>();
             return card;
@@ -252,6 +253,7 @@ namespace Mibeza.Startup
             var tab = Views.Prefab("Tab");
             tab.AddComponent<Image>();
             tab.AddComponent<Button>();
+            tab.AddComponent<Mibeza.Utility.BSButton>();
             Views.Text(tab.transform, "Text");
             Views.Set(tabs, "tabPrefab", tab);
             var pages = Views.Object("TabPages", tabs.transform).transform;
@@ -365,6 +367,7 @@ namespace Mibeza.Startup
             var avatar = Views.Prefab("Avatar");
             avatar.AddComponent<Image>();
             avatar.AddComponent<Button>();
+            avatar.AddComponent<Mibeza.Utility.BSButton>();
             Views.Add<Image>(avatar.transform, "Mask");
             Views.Add<Image>(avatar.transform.Find("Mask"), "AvatarImage");
             Views.Set(ui, "itemPrefab", avatar);

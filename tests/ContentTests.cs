@@ -160,6 +160,11 @@ public class ContentTests
         app.Do("click Refresh");
         app.Until("Scenarios not available");
         Assert.Equal(fetches + 1, app.Log.Count(line => line.Contains("URL call") && line.Contains("customisations?content=")));
+
+        // The server is back: Refresh lists the scenarios.
+        ConfigManager.Set("LMS/endpoint", app.Backend.Url);
+        app.Do("click OK", "click Refresh");
+        app.Until("[Choose]");
     }
 
     [Fact]

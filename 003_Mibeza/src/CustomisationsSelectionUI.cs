@@ -54,6 +54,7 @@ public class CustomisationsSelectionUI : MonoBehaviour
             gameObject.SetActive(false);
             return;
         }
+        gameObject.SetActive(true);
 
         // Clearing before the early return would leave stale pages behind; here old pages are
         // removed only when there is something new to show.

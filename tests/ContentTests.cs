@@ -104,7 +104,7 @@ public class ContentTests
     public void CheckForUpdatesAsksAndRestarts()
     {
         using var app = Demo();
-        app.Do("click Settings");
+        app.Do("click Menu", "click Settings");
         Assert.Contains("[Yes]", app.Do("click Check for updates"));
         Assert.DoesNotContain("Checking for updates", app.Do("click No"));
         app.Do("click Check for updates");
@@ -174,7 +174,7 @@ public class ContentTests
         Start(app);
         app.Do("click Continue", "click Continue");
         Assert.Contains("step: Talk", app.Screen);
-        Assert.Contains("Leave this module?", app.Do("click Leave module"));
+        Assert.Contains("Leave this module?", app.Do("click Menu", "click Leave module"));
         app.Do("click Leave", "wait 1");
         Assert.Equal(50f, UserProfileManager.Instance.userProfile.ModuleProgression.Get("demo-stages"));
         Assert.Contains("In progress", app.Page(Stages));
@@ -194,7 +194,7 @@ public class ContentTests
         Start(app);
         app.Do("click Continue", "click Continue");
         app.Until("step: Talk");
-        string menu = app.Do("click Checkpoints");
+        string menu = app.Do("click Menu", "click Checkpoints");
         Assert.Contains("[Warm-up]", menu);
         Assert.Contains("[Your talk]", menu);
         Assert.Contains("Take three slow breaths", app.Do("click Warm-up"));
@@ -244,11 +244,11 @@ public class ContentTests
         Assert.DoesNotContain("Paused", app.Do("key pause", "wait 1"));
         Assert.Equal(1f, UnityEngine.Time.timeScale);
 
-        Assert.Contains("step: Talk", app.Do("click Skip"));
-        app.Do("click Leave module", "click Leave", "wait 1");
+        Assert.Contains("step: Talk", app.Do("click Menu", "click Skip"));
+        app.Do("click Menu", "click Leave module", "click Leave", "wait 1");
         Assert.Contains("step: ContentSelection", app.Screen);
 
-        Assert.Contains("Quit Mibeza?", app.Do("click Quit"));
+        Assert.Contains("Quit Mibeza?", app.Do("click Menu", "click Quit"));
         Assert.Contains("the application quit", app.Do("click Quit"));
     }
 

@@ -23,6 +23,7 @@ public class SpeechTests
         ContentTracker.ResetSelections();
         ConfigManager.Set("skipOnboarding", "true");
         app.Do("click", "click Yes", "click Cancel");
+        app.Until("[Menu]");
         UserProfileManager.Instance.userProfile.SetAvatar("Alex");
         return app;
     }
@@ -57,7 +58,7 @@ public class SpeechTests
     public void SaidPhraseGoesOnAndSaidLabelPressesItsButton()
     {
         using var app = Demo(new App(1f));
-        app.Do("click Accessibility", "click Speech control", "click Apply");
+        app.Do("click Menu", "click Accessibility", "click Speech control", "click Apply");
         Assert.True(ConfigManager.GetBool("speechControl"));
 
         string phrase = StartUnit(app, "Voice commands");
@@ -185,7 +186,7 @@ public class SpeechTests
     public void TypedConversationWithTheScenarioAvatarIsSpokenSurvivesAFailedReplyEndsByTheServerAndIsReported()
     {
         using var app = Demo(new App(1f));
-        app.Do("click Accessibility", "click Voice alternative input", "click Apply");
+        app.Do("click Menu", "click Accessibility", "click Voice alternative input", "click Apply");
         StartUnit(app, "Conversation practice");
         app.Do("click Select");
         Assert.Contains("Job interview", app.Until("[Choose]"));

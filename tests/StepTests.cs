@@ -13,16 +13,16 @@ public class StepTests
 {
     /// <summary>
     /// From the logo to Demo mode, as a user who has been through the onboarding and chosen
-    /// their avatar (with the settings lines, if any, typed before the code entry is cancelled),
-    /// then the unit's card and its Start.
+    /// their avatar (with the settings lines, if any, typed at content selection), then the
+    /// unit's card and its Start.
     /// </summary>
     static string Start(App app, string title, params string[] settings)
     {
         ContentTracker.ResetSelections();
         ConfigManager.Set("skipOnboarding", "true");
-        app.Do("click", "click Yes");
+        app.Do("click", "click Yes", "click Cancel");
+        app.Until("[Menu]");
         app.Do(settings);
-        app.Do("click Cancel");
         UserProfileManager.Instance.userProfile.SetAvatar("Alex");
         app.Page(title);
         return app.Do("click Start");
@@ -84,7 +84,7 @@ public class StepTests
     public void SceneWithCaptionsTurnedOffInTheSettingsShowsNoCaption()
     {
         using var app = new App();
-        Start(app, "A scripted scene", "click Accessibility", "click Captions", "click Apply");
+        Start(app, "A scripted scene", "click Menu", "click Accessibility", "click Captions", "click Apply");
         Assert.False(AppSettings.CaptionsEnabled);
 
         string watched = "";
@@ -306,11 +306,12 @@ public class StepTests
         using var app = new App();
         Start(app, "Your journal");
 
-        Assert.Contains("[Journal]\n2\nunread", Until(app, "Two tips are in your journal"));
+        Until(app, "Two tips are in your journal");
+        Assert.Contains("[Journal]\n2\nunread", app.Do("click Menu"));
         app.Do("click Journal");
         string journal = Until(app, "Share the agenda");
         Assert.Contains("[Meeting tips]\n  1\n  unread", journal);
-        Assert.Contains("[Journal]\n1\nunread", journal);
+        Assert.Contains("[Journal]\n1\nunread", app.Do("click Menu"));
         app.Do("click >");
         Until(app, "Keep to time");
         app.Do("click Close");

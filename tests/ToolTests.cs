@@ -25,6 +25,7 @@ public class ToolTests
     {
         ContentTracker.ResetSelections();
         app.Do("click", "click Yes", "click Cancel");
+        app.Until("[Menu]");
         return app;
     }
 
@@ -53,12 +54,12 @@ public class ToolTests
     public void SettingsAreEditedCancelledAndAppliedThenKeptWhenTheConfigIsLoadedAgain()
     {
         using var app = Demo(new App());
-        string settings = app.Do("click Settings");
+        string settings = app.Do("click Menu", "click Settings");
         foreach (string view in new[] { "[x] Voice recognition", "[Personal device]", "[Device language]", "[Check for updates]", "[Reactivate licence]", "[Cancel]", "[Apply]" })
             Assert.Contains(view, settings);
 
         Assert.Contains("[English]", app.Do("click Device language"));
-        Assert.Contains("[Device language]", app.Do("click Cancel", "click Settings"));
+        Assert.Contains("[Device language]", app.Do("click Cancel", "click Menu", "click Settings"));
 
         app.Do("click Device language", "click Voice recognition");
         Assert.Contains("step: ContentSelection", app.Do("click Apply", "wait 1"));
@@ -74,7 +75,7 @@ public class ToolTests
     public void ReactivatingTheLicenceRestartsAtCodeEntry()
     {
         using var app = Demo(new App());
-        app.Do("click Settings");
+        app.Do("click Menu", "click Settings");
         string asked = app.Do("click Reactivate licence");
         Assert.Contains("[Reactivate licence](off)", asked);
         Assert.Contains("the app restarts and asks for an access code", asked);
@@ -90,7 +91,7 @@ public class ToolTests
     public void AccessibilityTogglesAreAppliedAndEachKeyMovesOrPressesOnce()
     {
         using var app = Demo(new App());
-        app.Do("click Accessibility", "click Captions", "click Magnifier", "click >");
+        app.Do("click Menu", "click Accessibility", "click Captions", "click Magnifier", "click >");
         Assert.Contains("[x] Head movement analysis", app.Screen);
         string applied = app.Do("click Head movement analysis", "click Apply");
         Assert.False(ConfigManager.GetBool("captionsEnabled"));
@@ -121,12 +122,12 @@ public class ToolTests
     {
         using var app = Demo(new App());
         using var outside = Outside(Path.Combine(Application.persistentDataPath, "tracker"));
-        app.Do("click Accessibility", "click >", "click >", "click Screen reader", "click Apply", "wait 1");
+        app.Do("click Menu", "click Accessibility", "click >", "click >", "click Screen reader", "click Apply", "wait 1");
         string bank = Path.Combine(Application.persistentDataPath, "ScreenReader", "MibezaApp");
         Assert.True(File.Exists(bank + ".zip"));
         var reader = UnityEngine.Object.FindObjectOfType<ScreenReaderManager>().GetComponent<AudioSource>();
 
-        app.Do("click Settings", "wait 1");
+        app.Do("click Menu", "click Settings", "wait 1");
         Assert.Equal(Samples(Path.Combine(bank, "en", "announcements-popup-appeared.wav")), reader.clip.samples);
         app.Do("click Cancel", "wait 1");
 
@@ -189,7 +190,7 @@ public class ToolTests
     public void SixQuickClicksOnTheSettingsTitleOpenTheDebugMenuAndItsOverlays()
     {
         using var app = Demo(new App());
-        app.Do("click Settings", "click Settings title x6");
+        app.Do("click Menu", "click Settings", "click Settings title x6");
         Assert.True(ConfigManager.GetBool("developerMode"));
 
         string debug = app.Do("click Cancel", "click MenuButton", "click Debug");
@@ -201,7 +202,7 @@ public class ToolTests
         Assert.True(ConfigManager.GetBool("unlockUnits"));
 
         // Closed by opening another panel, then opened again: one click still flips its overlay once.
-        app.Do("click Settings", "click Cancel", "click MenuButton", "click Debug");
+        app.Do("click MenuButton", "click Settings", "click Cancel", "click MenuButton", "click Debug");
         Assert.Contains("[Skip]", app.Do("click Shortcut overlay"));
         Assert.DoesNotContain("[Unlock all units]", app.Do("click Close", "wait 1"));
     }

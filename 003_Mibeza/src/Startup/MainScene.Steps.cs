@@ -36,7 +36,7 @@ namespace Mibeza.Startup
         static void Journal(Transform root, Transform canvas)
         {
             var pda = Views.Add<PDAManager>(root, "PDAManager");
-            var button = canvas.Find("Menu/journal");
+            var button = canvas.Find("Menu/Items/journal");
             UnityEventTools.AddPersistentListener(button.GetComponent<Button>().onClick, pda.OpenJournalBrowser);
             var unread = Views.Object("Unread", button, false);
             Views.Set(pda, "unreadIndicator", unread);

@@ -15,8 +15,12 @@ namespace Mibeza.Startup
             var menu = go.AddComponent<CollapsibleMenu>();
             Views.Set(menu, "collapsibleMenuAnimator", go.AddComponent<Animator>());
             Views.Set(menu, "menuButton", Views.Button(go.transform, "MenuButton", Localisation.GetText("menu/menu")));
+            // The items' panel, shown by the prefab's open animation and hidden by its close animation.
+            var items = Views.Object("Items", go.transform, false);
+            menu.onMenuOpen += () => items.SetActive(true);
+            menu.onMenuClose += () => items.SetActive(false);
             foreach (var button in new[] { "journal", "checkpoints", "leave", "skipSubgraph", "settings", "profile", "avatar", "skipInduction", "quit", "pincode", "debug", "accessibility" })
-                Views.Set(menu, button + "Button", Views.Button(go.transform, button, Localisation.GetText("menu/" + button)));
+                Views.Set(menu, button + "Button", Views.Button(items.transform, button, Localisation.GetText("menu/" + button)));
         }
     }
 }

@@ -191,7 +191,11 @@ public class ContentTests
     public void CheckpointMenuInTheUnitJumpsBackIntoTheWarmUp()
     {
         using var app = Demo(Stages);
-        Start(app);
+        int begun = app.Log.Count;
+        // With an avatar chosen, seated in the user's seat.
+        UserProfileManager.Instance.userProfile.completedOnboarding = true;
+        app.Do("click Start", "click Sam");
+        Start(app, "Select");
         app.Do("click Continue", "click Continue");
         app.Until("step: Talk");
         string menu = app.Do("click Menu", "click Checkpoints");
@@ -199,6 +203,8 @@ public class ContentTests
         Assert.Contains("[Your talk]", menu);
         Assert.Contains("Take three slow breaths", app.Do("click Warm-up"));
         Assert.Contains("graph: demo-stages/warmup", app.Screen);
+        Assert.False(AppSettings.SoftPaused);
+        Assert.DoesNotContain(app.Log.GetRange(begun, app.Log.Count - begun), line => line.Contains("Exception"));
     }
 
     [Fact]

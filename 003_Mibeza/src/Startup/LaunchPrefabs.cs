@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Reflection;
+using Mibeza.Avatars;
 using Mibeza.UI;
 using TMPro;
 using UnityEngine;
@@ -34,8 +35,16 @@ namespace Mibeza.Startup
             logo.environmentRef = new AssetReference(LobbyEnvironment);
             Views.Set(logo, "continueButton", Views.Button(prefab.transform, "Continue", "Continue"));
             Views.Set(logo, "tutorialPanel", Views.Dialog(prefab.transform, "Tutorial"));
-            Addressables.RegisterScene(LobbyEnvironment, () => new GameObject("Lobby"));
+            Addressables.RegisterScene(LobbyEnvironment, Lobby);
             return prefab;
+        }
+
+        /// <summary>
+        /// The lobby environment, where a unit without a staging of its own plays: the user's seat.
+        /// </summary>
+        static void Lobby()
+        {
+            new GameObject("UserSeat").AddComponent<AvatarSeat>().transform.SetParent(new GameObject("Lobby").transform, false);
         }
 
         public static GameObject InternetCheck()

@@ -298,6 +298,11 @@ public class StepTests
         string posted = Posted(app, "posted");
         Assert.Contains("demo-quiz-interviews", posted);
         Assert.Contains("q1a", posted);
+
+        // A second start lists the quizzes again.
+        app.Page("A quiz");
+        app.Do("click Start");
+        Assert.Contains("Presenting basics", Until(app, "[Choose]"));
     }
 
     [Fact]

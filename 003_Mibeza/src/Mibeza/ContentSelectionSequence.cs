@@ -176,6 +176,7 @@ namespace Mibeza
 
             //Reset
             ContentTracker.selectedCheckpoint = null;
+            ContentTracker.selectedCustomisationID = null;
 
             yield return dialogUI.ShowCR();
 

@@ -41,8 +41,8 @@ namespace Mibeza
                 
         public override bool ShouldSkip()
         {
-            // Skipped once a customisation id is already chosen, so a later pass through the flow
-            // does not ask again.
+            // Skipped once a customisation id is chosen for this unit (content selection clears
+            // it), so a later pass through the unit's flow does not ask again.
             return !string.IsNullOrEmpty(ContentTracker.selectedCustomisationID);
         }
         #endregion

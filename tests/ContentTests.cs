@@ -205,6 +205,10 @@ public class ContentTests
         Assert.Contains("graph: demo-stages/warmup", app.Screen);
         Assert.False(AppSettings.SoftPaused);
         Assert.DoesNotContain(app.Log.GetRange(begun, app.Log.Count - begun), line => line.Contains("Exception"));
+        // The checkpoints passed again add nothing to the progress.
+        app.Do("click Continue", "click Continue");
+        app.Until("step: Talk");
+        Assert.Equal(50f, UserProfileManager.Instance.userProfile.ModuleProgression.Get("demo-stages"));
     }
 
     [Fact]

@@ -119,8 +119,10 @@ public class CheckpointNode : StepNode
             return;
         }
         
-        // update local module user progression, we don't push data until the end because we could rewind checkpoints
-        var localModuleCompletion = up.userProfile.ModuleProgression.Update(sm.CurrentScenario.ID, ContentTracker.selectedUniquePathwayUnitID, modulePercentage, percentageType);
+        // update local module user progression once per checkpoint, we don't push data until the end because we could rewind checkpoints
+        var localModuleCompletion = sm.currentSession.passedCheckpoints.Exists(c => c.id == StateManagement.GetStateString(id))
+            ? up.userProfile.ModuleProgression.Get(sm.CurrentScenario.ID, ContentTracker.selectedUniquePathwayUnitID)
+            : up.userProfile.ModuleProgression.Update(sm.CurrentScenario.ID, ContentTracker.selectedUniquePathwayUnitID, modulePercentage, percentageType);
 
         // pass the checkpoint in the session
         var session = sm.currentSession;

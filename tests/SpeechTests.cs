@@ -180,6 +180,14 @@ public class SpeechTests
         app.Until("Your turn: press Speak");
         app.Do("click Finish");
         app.Until("step: ContentSelection");
+
+        // Finish on a typed turn ends the chat too.
+        app.Do("click Accessibility", "click Voice alternative input", "click Apply");
+        StartUnit(app, "Chat with Alex");
+        app.Do("click Select");
+        app.Until("[Start typing]");
+        app.Do("click Finish");
+        app.Until("step: ContentSelection");
     }
 
     [Fact]

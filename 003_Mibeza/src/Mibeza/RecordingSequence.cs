@@ -951,9 +951,14 @@ namespace Mibeza
                     break;
                 case Command.RecordingSkip:
                 {
-                    // Remote skip of the recording is honoured only when allowSkip is set.
-                    // SkipNode skips regardless.
-                    if (allowSkip)
+                    // Remote skip of the recording is honoured only when allowSkip is set; a typed
+                    // turn has no recording panel, so it skips the step on the next frame, as a
+                    // skipped recording does. SkipNode skips regardless.
+                    if (allowSkip && voiceAlternativeInput)
+                    {
+                        Invoke(nameof(RequestSkip), 0f);
+                    }
+                    else if (allowSkip)
                     {
                         currentRecordingControlPanel.SkipRecording();
                     }

@@ -182,7 +182,7 @@ public class SpeechTests
         app.Until("step: ContentSelection");
 
         // Finish on a typed turn ends the chat too.
-        app.Do("click Accessibility", "click Voice alternative input", "click Apply");
+        app.Do("click Menu", "click Accessibility", "click Voice alternative input", "click Apply");
         StartUnit(app, "Chat with Alex");
         app.Do("click Select");
         app.Until("[Start typing]");

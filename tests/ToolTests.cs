@@ -154,9 +154,15 @@ public class ToolTests
         using var app = Demo(new App());
         StartUnit(app, "Branching on state");
         Assert.Contains("Attempts left", app.Until("[Continue]"));
-        Assert.Contains("You are confident and not nervous", app.Do("click Continue", "wait 1"));
+        Assert.Contains("You are confident and not nervous", app.Do("click Continue", "click Confident", "wait 1"));
         app.Do("click Continue");
         Assert.Contains("This interview asks for answers in the STAR structure", app.Until("STAR answers"));
+
+        // The second play counts a second attempt, and another answer takes the other exit.
+        app.Do("click Continue");
+        StartUnit(app, "Branching on state");
+        Assert.Contains("You have used your two attempts", app.Until("[Continue]"));
+        Assert.Contains("Take a moment to prepare", app.Do("click Continue", "click Nervous", "wait 1"));
         Assert.Contains(app.Log, l => l.Contains("FENRATRAReporting: ProcessQueue"));
 
         string events = Path.Combine(Application.persistentDataPath, "backend", "events.jsonl");

@@ -16,21 +16,26 @@ namespace Mibeza.Startup
         }
 
         /// <summary>
-        /// With two attempts made, a calm and confident learner and the job interview's
-        /// customisation (answers in the STAR structure): fewer than three attempts (key),
+        /// Each play counts an attempt, the learner answers how they feel, and the job interview's
+        /// customisation asks for answers in the STAR structure: fewer than two attempts (key),
         /// confident and not nervous (expression), STAR answers (customisation key).
         /// </summary>
         static Scenario StateBranches()
         {
-            var scenario = NewScenario(out var graph,
-                new SerializableKeyValuePair("attempts", "2"),
-                new SerializableKeyValuePair("confident", "yes"),
-                new SerializableKeyValuePair("nervous", "false"));
+            var scenario = NewScenario(out var graph);
+            var count = Node<SessionSumNode>(graph, "Count");
+            Views.Set(count, "properties", new List<SessionSumNode.KeyValue> { new SessionSumNode.KeyValue { key = "attempts", value = 1 } });
+            var feeling = Node<GenericPopup>(graph, "Feeling");
+            feeling.prefab = StepPrefabs.Popup("Feeling");
+            feeling.translationID = "demo-state/feeling";
+            feeling.buttons = new List<string> { "confident", "nervous" };
+            feeling.hasButtons = true;
+            Buttons(feeling);
 
             var attempts = Node<StateBranchNode>(graph, "Attempts");
             Views.Set(attempts, "key", "attempts");
             Views.Set(attempts, "type", StateBranchNode.ComparisonType.IsLesser);
-            Views.Set(attempts, "value", "3");
+            Views.Set(attempts, "value", "2");
             var ready = Node<StateBranchNode>(graph, "Ready");
             Views.Set(ready, "useExpression", true);
             Views.Set(ready, "expression", "confident && !nervous");
@@ -48,8 +53,11 @@ namespace Mibeza.Startup
                 new ActivityEventsBank.ActivityEventsPayload { id = "demo-state/readiness", states = new[] { "confident", "nervous" } },
             };
 
-            Link(Node<StartNode>(graph, "Start"), "exit", attempts);
-            Branch(graph, attempts, "demo-state/attemptsLeft", "demo-state/noAttempts", Score(graph, activities, "demo-state/attempts", ready));
+            Link(Node<StartNode>(graph, "Start"), "exit", count);
+            Link(count, "exit", attempts);
+            Branch(graph, attempts, "demo-state/attemptsLeft", "demo-state/noAttempts", Score(graph, activities, "demo-state/attempts", feeling));
+            Link(feeling, "buttons 0", Answer(graph, "Confident", "true", "false", ready));
+            Link(feeling, "buttons 1", Answer(graph, "Nervous", "false", "true", ready));
             Branch(graph, ready, "demo-state/ready", "demo-state/notReady", Score(graph, activities, "demo-state/readiness", customisation));
             Link(customisation, "exit", structure);
             Branch(graph, structure, "demo-state/star", "demo-state/freeAnswers", end);
@@ -66,6 +74,21 @@ namespace Mibeza.Startup
             score.activityEventsID = id;
             Link(score, "exit", next);
             return score;
+        }
+
+        /// <summary>
+        /// Saves the answer as the states confident and nervous, then goes on.
+        /// </summary>
+        static SetNode Answer(BSNodeGraph graph, string name, string confident, string nervous, XNode.Node next)
+        {
+            var answer = Node<SetNode>(graph, name);
+            Views.Set(answer, "properties", new List<SetNode.KeyValue>
+            {
+                new SetNode.KeyValue { key = "confident", value = confident },
+                new SetNode.KeyValue { key = "nervous", value = nervous },
+            });
+            Link(answer, "exit", next);
+            return answer;
         }
 
         /// <summary>

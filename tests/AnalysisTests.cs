@@ -104,7 +104,9 @@ public class AnalysisTests
         Assert.Contains("[Words]", review);
         Assert.Contains("[Pitch]", review);
         Assert.Contains("[Volume]", review);
+        Assert.Contains("[Fillers]", review);
         Assert.Matches(@"\d+ words", review);
+        Assert.Matches(@"You used \d+ filler words", review);
         string panel = app.Do("click Words", "wait 1");
         Assert.Contains("Word count", panel);
         Assert.DoesNotContain("[Volume]", panel);
@@ -191,8 +193,9 @@ public class AnalysisTests
         string panel = app.Do("click Speaking pace", "wait 1");
         Assert.Contains(pace.feedback, panel);
         Assert.Contains("[Filler words]", app.Do("click Back", "wait 1"));
+        Assert.Contains("You used 1 filler words: basically.", app.Do("click Filler words", "wait 1"));
 
-        app.Do("click Continue", "wait 3");
+        app.Do("click Back", "wait 1", "click Continue", "wait 3");
         Assert.Matches("\"submitted\": *true", File.ReadAllText(Directory.GetFiles(Environment.GetEnvironmentVariable("MIBEZA_DATA_PATH"), submitted.id + "*", SearchOption.AllDirectories).Single()));
     }
 
@@ -221,7 +224,7 @@ public class AnalysisTests
         Settle(app, "click Choose");
         for (int i = 0; i < 20 && !app.Screen.Contains("[Speak]\n"); i++)
             app.Do("wait 1");
-        app.Do("click Speak", "wait 1", "say thank you all for coming", "wait 1", "click Stop", "wait 8");
+        app.Do("click Speak", "wait 1", "say we basically agree thank you", "wait 1", "click Stop", "wait 8");
     }
 
     /// <summary>

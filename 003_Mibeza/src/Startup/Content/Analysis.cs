@@ -236,6 +236,7 @@ namespace Mibeza.Startup
                 new AnalysisPanel { id = "words", pageID = "main", type = AnalysisPanelType.WordCount, usingScoreCriterias = new[] { "words" } },
                 new AnalysisPanel { id = "pitch", pageID = "main", type = AnalysisPanelType.PitchIntonation, usingScoreCriterias = new[] { "pitch" } },
                 new AnalysisPanel { id = "volume", pageID = "main", type = AnalysisPanelType.MicrophoneVolumeAverage, usingScoreCriterias = new[] { "volume" } },
+                new AnalysisPanel { id = "fillers", pageID = "main", type = AnalysisPanelType.FillerWords, usingScoreCriterias = new[] { "fillers" } },
             };
             config.scoreCriterias = new[]
             {

@@ -119,7 +119,7 @@ namespace Mibeza.Startup
         /// <summary>
         /// The AnalysisReview sequence: the review dialog (shown on awake, as its RunCR only marks
         /// it visible) with its title, description, pages of panel buttons and their pagination,
-        /// continue, and the panels of word count, pitch and volume.
+        /// continue, and the panels of word count, pitch, volume and filler words.
         /// </summary>
         public static GameObject AnalysisReview()
         {
@@ -165,6 +165,7 @@ namespace Mibeza.Startup
                 ResultPanel<WordCountPanelUI>("WordCountPanel", "statisticsText"),
                 ResultPanel<PitchIntonationPanelUI>("PitchPanel", "scoreText"),
                 ResultPanel<MicrophoneVolumeAveragePanelUI>("VolumePanel", "scoreText"),
+                ResultPanel<FillerWordsPanelUI>("FillerWordsPanel", "statisticsText"),
             };
             return prefab;
         }

@@ -97,9 +97,10 @@ public class SpeechTests
         Assert.Contains("Choose your avatar", StartUnit(app, "Feedback from the coach"));
         Assert.Contains("Tell me about a time you solved a problem at work.", app.Do("click Select", "wait 8"));
 
-        Assert.Contains("The coach is reading your answer", Say(app, "yes please two three"));
-        string breakdown = app.Do("wait 3");
-        Assert.Contains("Your answer, step by step", breakdown);
+        app.Until("[Start recording]");
+        app.Do("click Start recording", "wait 4", "say yes please two three", "wait 1", "click Stop recording");
+        app.Until("The coach is reading your answer");
+        string breakdown = app.Until("Your answer, step by step");
         string situation = State("STAR_situation");
         Assert.False(string.IsNullOrWhiteSpace(situation), "the reply's fields were not stored");
         Assert.Contains("Situation: " + situation, breakdown);

@@ -68,15 +68,7 @@ namespace Unity.Services.RemoteConfig
         // The value that MIBEZA_REMOTE_CONFIG gives the key, or null.
         static string Value(string key)
         {
-            foreach (string entry in (Environment.GetEnvironmentVariable("MIBEZA_REMOTE_CONFIG") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
-            {
-                string[] pair = entry.Split('=', 2);
-                if (pair.Length == 2 && pair[0].Trim() == key)
-                {
-                    return pair[1].Trim();
-                }
-            }
-            return null;
+            return UnityEngine.EngineLoop.Setting("MIBEZA_REMOTE_CONFIG", key);
         }
     }
 

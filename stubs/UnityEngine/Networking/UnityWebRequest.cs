@@ -194,15 +194,8 @@ namespace UnityEngine.Networking
         /// </summary>
         static Uri Redirect(Uri target)
         {
-            foreach (string entry in (Environment.GetEnvironmentVariable("MIBEZA_HOSTS") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
-            {
-                string[] pair = entry.Split('=', 2);
-                if (pair.Length == 2 && string.Equals(pair[0].Trim(), target.Host, StringComparison.OrdinalIgnoreCase))
-                {
-                    return new Uri(new Uri(pair[1].Trim()), target.PathAndQuery);
-                }
-            }
-            return target;
+            string address = EngineLoop.Setting("MIBEZA_HOSTS", target.Host, StringComparison.OrdinalIgnoreCase);
+            return address == null ? target : new Uri(new Uri(address), target.PathAndQuery);
         }
 
         HttpRequestMessage BuildMessage(Uri target)

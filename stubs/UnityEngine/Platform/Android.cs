@@ -34,15 +34,7 @@ namespace UnityEngine
             {
                 return (T)(object)new AndroidJavaObject();
             }
-            foreach (string entry in (Environment.GetEnvironmentVariable("MIBEZA_INTENT_EXTRAS") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
-            {
-                string[] pair = entry.Split('=', 2);
-                if (pair.Length == 2 && pair[0].Trim() == (string)args[0])
-                {
-                    return (T)(object)pair[1].Trim();
-                }
-            }
-            return default;
+            return (T)(object)EngineLoop.Setting("MIBEZA_INTENT_EXTRAS", (string)args[0]);
         }
 
         // currentActivity, the activity that the launcher started.

@@ -176,6 +176,7 @@ public class AccountTests
         using var app = new App();
         app.Do("click", "click Yes", "click Cancel");
 
+        app.Until("[Menu]");
         app.Do("click Menu");
         Assert.Contains("[Cancel]", app.Do("click Sign in"));
         string refused = app.Do("type E123", "click Validate");
@@ -193,6 +194,7 @@ public class AccountTests
         AppSettings.ClearLocalOperationMode();
         ConfigManager.Set("allowGuests", "true");
 
+        app.Until("[Menu]");
         app.Do("click Menu", "click Sign in");
         string refused = app.Do("click Continue as guest");
         Assert.Contains("Licence refused", refused);

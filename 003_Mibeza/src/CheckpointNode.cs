@@ -119,15 +119,17 @@ public class CheckpointNode : StepNode
             return;
         }
         
+        string stateString = StateManagement.GetStateString(id);
+
         // update local module user progression once per checkpoint, we don't push data until the end because we could rewind checkpoints
-        var localModuleCompletion = sm.currentSession.passedCheckpoints.Exists(c => c.id == StateManagement.GetStateString(id))
+        var localModuleCompletion = sm.currentSession.passedCheckpoints.Exists(c => c.id == stateString)
             ? up.userProfile.ModuleProgression.Get(sm.CurrentScenario.ID, ContentTracker.selectedUniquePathwayUnitID)
             : up.userProfile.ModuleProgression.Update(sm.CurrentScenario.ID, ContentTracker.selectedUniquePathwayUnitID, modulePercentage, percentageType);
 
         // pass the checkpoint in the session
         var session = sm.currentSession;
         // The session stores the state-resolved id, which is also what gets reported below.
-        session.PassCheckpoint(StateManagement.GetStateString(id), modulePercentage, completeLastCheckpoint, percentageType);
+        session.PassCheckpoint(stateString, modulePercentage, completeLastCheckpoint, percentageType);
         
         // The id "complete" in any letter case always completes the checkpoint at once.
         if (completeNow || string.Equals(id, "complete", System.StringComparison.InvariantCultureIgnoreCase))
@@ -137,8 +139,6 @@ public class CheckpointNode : StepNode
 
         //fire it off to local store
         sm.SaveCurrentSessionToLocalStorage();
-        
-        string stateString = StateManagement.GetStateString(id);
         
         //submit checkpoint data
         if (!AppSettings.DemoMode)

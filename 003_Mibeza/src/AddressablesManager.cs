@@ -440,7 +440,7 @@ public class AddressablesManager
                     Addressables.Release(unit.scenario);
                     // Must follow Release, since the dependency cache cannot be cleared while the
                     // assets are loaded.
-                    Addressables.ClearDependencyCacheAsync(unit.scenario);
+                    Addressables.ClearDependencyCacheAsync(unit.scenarioAddressable);
                     unit.ResetDownloadStatus();
                 }
 
@@ -448,7 +448,7 @@ public class AddressablesManager
                 {
                     if (scene.IsValid())
                     {
-                        Addressables.Release(scene);
+                        scene.ReleaseAsset();
                         Addressables.ClearDependencyCacheAsync(scene);
                     }
                 }

@@ -111,6 +111,14 @@ namespace UnityEngine.AddressableAssets
             return Fail<SceneInstance>(key);
         }
 
+        // Unloads the scene that the handle loaded and releases the handle.
+        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(AsyncOperationHandle<SceneInstance> handle, bool autoReleaseHandle = true)
+        {
+            SceneManager.UnloadSceneAsync(handle.Result.Scene);
+            handle.Release();
+            return Succeed(handle.Result);
+        }
+
         public static AsyncOperationHandle<long> GetDownloadSizeAsync(object key)
         {
             long bytes = 0L;
@@ -206,6 +214,12 @@ namespace UnityEngine.AddressableAssets
         public bool IsValid()
         {
             return m_Handle.IsValid();
+        }
+
+        public void ReleaseAsset()
+        {
+            m_Handle.Release();
+            m_Handle = default;
         }
 
         public override string ToString()

@@ -39,7 +39,7 @@ public class AnalogueClock : MonoBehaviour{
             minuteHand.localEulerAngles =  new Vector3(0, 0, (t.Minute*60 + newSec) * 0.1f);
 
             // Hour hand:
-            hourHand.localEulerAngles =  new Vector3(0, 0, (t.Hour*120 + t.Minute) * 0.1f);
+            hourHand.localEulerAngles =  new Vector3(0, 0, (t.Hour*60 + t.Minute) * 0.5f);
 
         }
     }

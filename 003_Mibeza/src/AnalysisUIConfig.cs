@@ -54,7 +54,7 @@ public class AnalysisUIConfig : ScriptableObject, IIdentifiable
             {
                 var scoreCriteria = GetScoreCriteriaByID(scoreCriteriaKey);
 
-                if(scoreCriteria.Completed)
+                if(!scoreCriteria.Completed)
                 {
                     return false;
                 }

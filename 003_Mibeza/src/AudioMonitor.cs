@@ -39,19 +39,19 @@ public class AudioMonitor : MonoBehaviour
                 if (!logEnvironment &&
                     (source.outputAudioMixerGroup == AudioController.Instance.mixer.GetAudioMixerGroup(Mixer.Group.Environmental)))
                 {
-                    return;
+                    continue;
                 }
                 
                 if (!logVoices &&
                     (source.outputAudioMixerGroup == AudioController.Instance.mixer.GetAudioMixerGroup(Mixer.Group.Voices)))
                 {
-                    return;
+                    continue;
                 }
 
                 if (!logUI &&
                     (source.outputAudioMixerGroup == AudioController.Instance.mixer.GetAudioMixerGroup(Mixer.Group.UI)))
                 {
-                    return;
+                    continue;
                 }
                 
                 // This uses LogError so the line shows up even when the console filters out plain

@@ -179,7 +179,7 @@ public class AudioVisualiserUI : MonoBehaviour
 	private void CalibrateValueRange(Stats stats)
 	{
 		var r = stats.max - stats.min;
-		var mid = r * 0.5f;
+		var mid = stats.min + r * 0.5f;
 		var margin = r * (1.0f + calibrationMargin);
 
 		valueRange.x = Mathf.Max(mid - margin * 0.5f, 0);
@@ -379,7 +379,7 @@ public class AudioVisualiserUI : MonoBehaviour
         }
 
 		// convert to normalised range before pushing into buffer (otherwise certain values may exceed range on re-calibrate)
-		var value = lastSample == NullValue ? valueRange.x : Mathf.InverseLerp(valueRange.x, valueRange.y, lastSample);
+		var value = lastSample == NullValue ? 0f : Mathf.InverseLerp(valueRange.x, valueRange.y, lastSample);
 
 		// Freeze stops pushing once stopped. RunOff keeps scrolling.
 		if (currentMode != Mode.Stop || stopBehaviour == StopBehaviour.RunOff)
@@ -435,7 +435,7 @@ public class AudioVisualiserUI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Each bar averages bars i-half through i+half-1. Positions past either end reuse bar i. A
+	/// Each bar averages windowSize bars starting at i-half. Positions past either end reuse bar i. A
 	/// window of 4 sums bars i-2 to i+1 and divides by 4.
 	/// </summary>
 	static void Smooth_MovingAverage(in float[] input, ref float[] output, int windowSize = 5)
@@ -453,7 +453,7 @@ public class AudioVisualiserUI : MonoBehaviour
 			else
 			{
 				float avg = 0.0f;
-				for (int j = i - half; j < i + half; j++)
+				for (int j = i - half; j < i - half + windowSize; j++)
 				{
 					avg += (j < 0 || j >= len) ? input[i] : input[j];
 				}

@@ -23,6 +23,7 @@ public class AvatarBranch : StepNode
     {
         // Unity object truthiness: a missing scenario leaves the ports unchanged.
         if (scenario == false) return;
+        if (avatarManager == null) avatarManager = Singleton<AvatarManager>.Instance;
         List<string> avatarIDs = avatarManager.GetUserAvatarsIDsForUnit();
         foreach (string avatarID in avatarIDs)
         {

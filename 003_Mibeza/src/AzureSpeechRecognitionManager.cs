@@ -277,7 +277,7 @@ public class AzureSpeechRecognitionManager : Singleton<AzureSpeechRecognitionMan
 
         // Recognition only starts when voice is available. The microphone coroutine runs either
         // way, so a full recording can still be captured offline.
-        if (AppSettings.Features.VoiceAvailable)
+        if (AppSettings.Features.VoiceAvailable && recognizer != null)
         {
             AddPhrases();
             recognizer.StartContinuousRecognitionAsync().ConfigureAwait(false);

@@ -123,7 +123,7 @@ public class BSNodeGraph : NodeGraph
         {
 	        var sg = node as SubGraphNode;
 	        // A subgraph match wins over start nodes that come later in this graph.
-	        if (sg)
+	        if (sg && sg.subGraph != null)
 	        {
 		        entryPoint = FindEntryPointRecursive(sg.subGraph, startNodeID);
 		        if (entryPoint != null)

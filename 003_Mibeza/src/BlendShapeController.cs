@@ -71,7 +71,10 @@ public class BlendShapeController
 
         for (int j = 0; j < accumlator.Length; j++)
         {
-            renderer.SetBlendShapeWeight(usedBlendShapesIndexes[j], accumlator[j]);
+            if (usedBlendShapesIndexes[j] >= 0)
+            {
+                renderer.SetBlendShapeWeight(usedBlendShapesIndexes[j], accumlator[j]);
+            }
         }
 
 

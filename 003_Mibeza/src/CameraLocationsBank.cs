@@ -41,7 +41,7 @@ public class CameraLocationsBank : MonoBehaviour
         var currentSceneRef = EnvironmentManager.Instance.currentStaging.Scene;
         foreach (var sceneCameras in camerasBank)
         {
-            if (sceneCameras.sceneReference == currentSceneRef)
+            if (sceneCameras.sceneReference.AssetGUID == currentSceneRef.AssetGUID)
             {
                 foreach (var location in sceneCameras.locations)
                 {

@@ -37,7 +37,7 @@ public class CameraShake : MonoBehaviour
 
     public void StopShake()
     {
-        initPosition = targetTransform.localPosition;
+        targetTransform.localPosition = initPosition;
         DOTween.To(() => { return shakeIntensity; }, (x) => shakeIntensity = x, 0, rampDuration);
     }
 

@@ -32,9 +32,15 @@ public class ChangeAvatarAge : ScriptTarget
 
     public AgeInfo.Age defaultAge;
     AgeInfo.Age currentAge;
+    bool ageSet;
 
     void OnEnable()
     {
+        if (!ageSet)
+        {
+            currentAge = defaultAge;
+            ageSet = true;
+        }
         Mibeza.Reveal.OnMaterialTypeChanged += MaterialChange;
     }
 
@@ -70,6 +76,7 @@ public class ChangeAvatarAge : ScriptTarget
         // Parsing ignores case, so "Old" and "old" both work. An unknown name throws
         // ArgumentException from Enum.Parse.
         currentAge = (ChangeAvatarAge.AgeInfo.Age)System.Enum.Parse(typeof(ChangeAvatarAge.AgeInfo.Age), command, true);
+        ageSet = true;
         // A Reveal component on the same GameObject is required, and its type decides the material
         // set.
         MaterialChange(GetComponent<Reveal>().currentMaterialType);

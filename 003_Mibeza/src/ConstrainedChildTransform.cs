@@ -52,11 +52,11 @@ public class ConstrainedChildTransform : MonoBehaviour
         // rotation difference.
         diff = rot.eulerAngles - origin.eulerAngles;
         
-        // Maps 0..360 differences to -180..180; for example 350 becomes -10, so a small turn is
+        // Maps -360..360 differences to -180..180; for example 350 becomes -10, so a small turn is
         // not clamped as a large one.
-        diff.x = diff.x > 180f ? diff.x - 360f : diff.x;
-        diff.y = diff.y > 180f ? diff.y - 360f : diff.y;
-        diff.z = diff.z > 180f ? diff.z - 360f : diff.z;
+        diff.x = Mathf.DeltaAngle(0f, diff.x);
+        diff.y = Mathf.DeltaAngle(0f, diff.y);
+        diff.z = Mathf.DeltaAngle(0f, diff.z);
 
         diff.x = Mathf.Clamp(diff.x, -limits.x, limits.x);
         diff.y = Mathf.Clamp(diff.y, -limits.y, limits.y);

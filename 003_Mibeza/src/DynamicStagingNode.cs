@@ -36,13 +36,12 @@ public class DynamicStagingNode : StepNode
         int i = 0;
         foreach (CharacterInfo characterInfo in characterInfos)
         {
-            // Free seats are checked only against earlier entries, so a later named seat can
-            // repeat one already given out.
+            // Free seats are checked against earlier entries and every named seat in the list.
             if (String.IsNullOrEmpty(characterInfo.seat))
             {
                 for (int j = 1; j <= seats.Length; j++)
                 {
-                    if (!seats.Contains($"Seat{j}"))
+                    if (!seats.Contains($"Seat{j}") && !characterInfos.Any(c => c.seat == $"Seat{j}"))
                     {
                         seats[i] = $"Seat{j}";
                         break;

@@ -47,8 +47,9 @@ public class FeedbackTool : MonoBehaviour
     {
         feedbackPanel.SetActive(false);
         submitting = false;
-        // OnEnable adds listeners without removing any, so each re-enable adds another handler to
+        // OnEnable clears earlier runtime listeners first, so each re-enable leaves one handler on
         // each button.
+        reportButton.onClick.RemoveAllListeners();
         reportButton.onClick.AddListener(() =>
         {
             reportButton.gameObject.SetActive(false);
@@ -56,6 +57,7 @@ public class FeedbackTool : MonoBehaviour
             MenuActions.SetSoftPauseState(true);
         });
 
+        submitButton.onClick.RemoveAllListeners();
         submitButton.onClick.AddListener(() =>
         {
             // The default epic is kept unless the current unit offers feedback with its own epic.
@@ -66,6 +68,7 @@ public class FeedbackTool : MonoBehaviour
             StartCoroutine(Upload());
         });
 
+        closeFeedbackPanelButton.onClick.RemoveAllListeners();
         closeFeedbackPanelButton.onClick.AddListener(() =>
         {
             HideReportFeedbackPanel();

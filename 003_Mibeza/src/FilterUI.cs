@@ -28,7 +28,7 @@ public class FilterUI : MonoBehaviour
     {
         this.id = id;
         this.text.text = text;
-        value = filterState;
+        SetValue(filterState);
         button.onClick.AddListener(() => ToggleFilter());
     }
 

@@ -78,9 +78,11 @@ public class GenerateAudioNode : StepNode
                 break;
 
             case TTSService.ElevenLabs:
-                // If the manager instance is null, the null-conditional operator yields null and
+                // If the manager instance is null, no clip is produced and
                 // the node takes falseExit.
-                clip = await Mibeza.Voice.ElevenLabsManager.Instance?.GetElevenLabsAsync(transcript, requestData, voiceID);
+                var elevenLabsManager = Mibeza.Voice.ElevenLabsManager.Instance;
+                if (elevenLabsManager != null)
+                    clip = await elevenLabsManager.GetElevenLabsAsync(transcript, requestData, voiceID);
                 break;
         }
 

@@ -29,8 +29,8 @@ public class HarmonizeSiblingTextSizes : MonoBehaviour
             foreach (var item in allTextMeshProUGUI)
             {
                 textMeshProUGUI = item;
-                // if i is 0 then this is the first value
-                if (i == 0)
+                // if the name has not been seen yet then this is the first value
+                if (!minTextSizes.ContainsKey(textMeshProUGUI.name))
                 {
                     minTextSizes.Add(textMeshProUGUI.name, textMeshProUGUI.fontSize);
                 }

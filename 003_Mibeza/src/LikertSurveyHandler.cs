@@ -29,10 +29,18 @@ public class LikertSurveyHandler : MonoBehaviour
         }
     }
 
+    private void OnEnable()
+    {
+        // The first subscription happens in Start; this re-adds it after a disable.
+        if (surveyUI != null)
+        {
+            surveyUI.OnRatingPressed += RecordRating;
+        }
+    }
+
     private void OnDisable()
     {
-        // Subscribed in Start but removed on disable, so re-enabling leaves RecordRating
-        // unsubscribed.
+        // Removed on disable; OnEnable adds RecordRating back when re-enabled.
         surveyUI.OnRatingPressed -= RecordRating;
     }
 

@@ -48,14 +48,17 @@ namespace Mibeza.Activities
             // A fresh token source for every start, so a stopped run cannot be picked up again.
             this.cancellationTokenSource = new CancellationTokenSource();
             // Not awaited; the sequence runs on its own and MachineRunning reports its progress.
-            RunMachineSequential(this.cancellationTokenSource.Token);
+            RunMachineSequential(this.cancellationTokenSource.Token).ContinueWith(t =>
+            {
+                machineRunning = false;
+                Debug.LogException(t.Exception);
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
         public void StopMachine()
         {
             DestroyInstantiatedPrefab();
-            // StopMachine needs StartMachine to have run first, since the token source is only
-            // created there.
-            this.cancellationTokenSource.Cancel();
+            // The token source is only created by StartMachine, so it may not exist yet.
+            this.cancellationTokenSource?.Cancel();
             machineRunning = false;
         }
         private async Task<bool> RunMachineSequential(CancellationToken cancellationToken)
@@ -69,9 +72,10 @@ namespace Mibeza.Activities
                 
                 if (InstantiatePrefab(this.prefabs[i], this.datas[i]))
                 {
-                    // Initialise may set the state to Failed; Run then sets it to Running anyway.
+                    // Initialise may set the state to Failed; such an activity is not run.
                     instantiatedHandler.Initialise();
-                    instantiatedHandler.Run();
+                    if (instantiatedHandler.activityState != ActivityHandler.ActivityState.Failed)
+                        instantiatedHandler.Run();
                     // Polled every 100 ms; the next activity starts once this one leaves Running,
                     // whether it ended Done, Failed or by being destroyed.
                     while (instantiatedHandler.activityState == ActivityHandler.ActivityState.Running)

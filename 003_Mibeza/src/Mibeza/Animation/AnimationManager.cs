@@ -533,7 +533,7 @@ namespace Mibeza.Animation
 			// last one, so it fires at once.
 			if (fromTime > 0f)
 			{
-				for (int i = 0; i < part.animations.Count; i++)
+				for (int i = 0; part.animations != null && i < part.animations.Count; i++)
 				{
 					animationIndex = i;
 					if (part.animations[i].timeCode > fromTime)
@@ -542,7 +542,7 @@ namespace Mibeza.Animation
 					}
 				}
 				
-				for (int i = 0; i < part.triggers.Count; i++)
+				for (int i = 0; part.triggers != null && i < part.triggers.Count; i++)
 				{
 					triggerIndex = i;
 					if (part.triggers[i].timeCode > fromTime)
@@ -551,7 +551,7 @@ namespace Mibeza.Animation
 					}
 				}
 				
-				for (int i = 0; i < part.captions.Count; i++)
+				for (int i = 0; part.captions != null && i < part.captions.Count; i++)
 				{
 					captionIndex = i;
 					if (part.captions[i].timeCode > fromTime)
@@ -560,7 +560,7 @@ namespace Mibeza.Animation
 					}
 				}
 				
-				for (int i = 0; i < part.cameraInstructions.Count; i++)
+				for (int i = 0; part.cameraInstructions != null && i < part.cameraInstructions.Count; i++)
 				{
 					cameraInstructionIndex = i;
 					if (part.cameraInstructions[i].timeCode > fromTime)
@@ -688,7 +688,7 @@ namespace Mibeza.Animation
 				// is due while captions are off.
 				bool needToHidePreviousCaptions = previousCaptionWasAlwaysShow && !captionIsAlwaysShow && !AppSettings.CaptionsEnabled && !suppressCaptions;
 				
-				if (displayNeedsToBeUpdated)
+				if (displayNeedsToBeUpdated && captionsListExists)
 				{
 					while (part.captions.Count > captionIndex && part.captions[captionIndex].timeCode <= playTime)
 					{

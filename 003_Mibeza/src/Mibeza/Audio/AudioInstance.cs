@@ -91,7 +91,8 @@ namespace Mibeza.Audio
             {
                 // Starts the fade-out so it finishes at the clip end, e.g. a 10 s clip with 2 s
                 // fade starts fading at 8 s.
-                if (audioSource.time >= audioSource.clip.length - fadeOutTime || !audioSource.isPlaying)
+                bool lastPass = !audioSource.loop || (loopCount != -1 && currentloopCount >= loopCount - 1);
+                if ((lastPass && audioSource.time >= audioSource.clip.length - fadeOutTime) || !audioSource.isPlaying)
                 {
 	                completed=true; 
                 	Stop(fadeOutTime);

@@ -46,6 +46,7 @@ namespace Mibeza.Audio
         {
             if(queue!=null)
                 queue.Clear();
+            current = null;
             return this;
         }
 

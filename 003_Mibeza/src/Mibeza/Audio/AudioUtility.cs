@@ -36,9 +36,9 @@ namespace Mibeza.Audio
 
         private static AudioMixerGroup GetMixerGroup()
         {
-            // Takes the first group whose path matches "Master"; mixer must be set first or this
-            // throws.
-            return mixer.FindMatchingGroups("Master")[0];
+            // Takes the first group whose path matches "Master"; with no mixer set the source
+            // plays without a group.
+            return mixer != null ? mixer.FindMatchingGroups("Master")[0] : null;
         }
 
         private static GameObject CreateAudioObject(AudioClip clip, float volume = 1f)
@@ -137,15 +137,17 @@ namespace Mibeza.Audio
                     data = Convert24BitByteArrayToAudioClipData(fileBytes, headerOffset, subchunk2);
                     break;
                 case 32:
-                    data = Convert32BitByteArrayToAudioClipData(fileBytes, headerOffset, subchunk2);
+                    data = formatCode == "IEEE"
+                        ? ConvertIEEE32BitByteArrayToAudioClipData(fileBytes, headerOffset)
+                        : Convert32BitByteArrayToAudioClipData(fileBytes, headerOffset, subchunk2);
                     break;
                 default:
                     throw new Exception(bitDepth + " bit depth is not supported.");
             }
 
-            // Sample count passed here is the total across all channels, as Unity's per-channel
-            // count is derived by dividing by channels.
-            AudioClip audioClip = AudioClip.Create(name, data.Length, (int)channels, sampleRate, false);
+            // Sample count passed here is per channel, so the interleaved total is divided by
+            // channels.
+            AudioClip audioClip = AudioClip.Create(name, data.Length / channels, (int)channels, sampleRate, false);
             audioClip.SetData(data, 0);
 
             return audioClip;
@@ -175,7 +177,9 @@ namespace Mibeza.Audio
                     data = Convert24BitByteArrayToAudioClipData(fileBytes, headerOffset, subchunk2);
                     break;
                 case 32:
-                    data = Convert32BitByteArrayToAudioClipData(fileBytes, headerOffset, subchunk2);
+                    data = formatCode == "IEEE"
+                        ? ConvertIEEE32BitByteArrayToAudioClipData(fileBytes, headerOffset)
+                        : Convert32BitByteArrayToAudioClipData(fileBytes, headerOffset, subchunk2);
                     break;
                 default:
                     throw new Exception(bitDepth + " bit depth is not supported.");
@@ -220,7 +224,7 @@ namespace Mibeza.Audio
             int i = 0;
             while (i < wavSize)
             {
-                data[i] = (float)source[i + headerOffset] / maxValue;
+                data[i] = (float)(source[i + headerOffset] - 128) / maxValue;
                 ++i;
             }
 
@@ -302,6 +306,20 @@ namespace Mibeza.Audio
                 // Four bytes are read as a signed integer and scaled by Int32.MaxValue.
                 data[i] = (float)BitConverter.ToInt32(source, offset) / maxValue;
                 ++i;
+            }
+
+            return data;
+        }
+
+        private static float[] ConvertIEEE32BitByteArrayToAudioClipData(byte[] source, int headerOffset)
+        {
+            int wavSize = BitConverter.ToInt32(source, headerOffset);
+            headerOffset += sizeof(int);
+
+            float[] data = new float[wavSize / sizeof(float)];
+            for (int i = 0; i < data.Length; ++i)
+            {
+                data[i] = BitConverter.ToSingle(source, i * sizeof(float) + headerOffset);
             }
 
             return data;

@@ -133,7 +133,7 @@ namespace Mibeza.Audio
 
 				if (!setVolumeSuccess)
 				{
-					Debug.LogError(string.Format("volume setting failed for group: {0}", group));
+					UnityEngine.Debug.LogError(string.Format("volume setting failed for group: {0}", group));
 
 					StackTrace stackTrace = new StackTrace(1, true);
 					ErrorHandlingManager.Instance.HandleError("EA001", stackTrace.ToString(), null, true);

@@ -163,7 +163,7 @@ namespace Mibeza.Avatars
         /// </summary>
         public void LateUpdate()
         {
-            if( IsInSittingStance == true )
+            if( IsInSittingStance == true && root != null )
             {
                 if ( AppSettings.Features.VR && embodiedByUser)
                 {
@@ -236,7 +236,7 @@ namespace Mibeza.Avatars
 
             animancer.enabled = true;
 
-            if( currentSeat.wheelchairAvailable )
+            if( currentSeat != null && currentSeat.wheelchairAvailable )
             {
                 if( isDisabled )
                 {

@@ -165,6 +165,10 @@ namespace Mibeza.Avatars
             if (prefab == null) {
                 if (Singleton<StepSequencer>.Instance.InsideContent()) { // Editor mode
                     prefab = avatarBank.GetAvatarInfoByID(avatarModelName).loadedAvatar;
+                    if (prefab == null) {
+                        Debug.LogError("Avatar model " + avatarModelName + " is not loaded");
+                        return null;
+                    }
                 }
                 else {
                     Singleton<UserProfileManager>.Instance.userProfile.ClearAvatar();
@@ -235,6 +239,9 @@ namespace Mibeza.Avatars
                     // wears the same model as the user.
                     string bankAvatarID = (member.bankID == AvatarBank.USER_AVATAR_TWIN_ID) ? userAvatarBankID : member.bankID;
                     Avatar loadedAvatar = LoadAvatar(member.character, bankAvatarID);
+                    if (!loadedAvatar) {
+                        continue;
+                    }
                     loadedAvatar.eyesAndHead.UpdateStareIntensity();
 
                     if (member.customAnimationSet) {

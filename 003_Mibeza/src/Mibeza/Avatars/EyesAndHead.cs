@@ -29,9 +29,9 @@ namespace Mibeza.Avatars
                 nextEyeContactUpdateTime = Time.time + 3f;
                 if (ik)
                 {
-                    // The head IK follows the new target directly, while the eyes read
-                    // lookAtTarget each frame.
-                    ik.solver.target = lookAtTarget;
+                    // The head IK is eased towards the new target through IKPosition in
+                    // UpdateHead, while the eyes read lookAtTarget each frame.
+                    ik.solver.target = null;
                 }
             }
         }

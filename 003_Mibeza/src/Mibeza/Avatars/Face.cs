@@ -73,6 +73,8 @@ namespace Mibeza.Avatars
 
         private Coroutine browsRaiseCoroutine;
 
+        private float[] preBrowState;
+
         private void Start()
         {
             if (!faceRenderer)
@@ -186,7 +188,7 @@ namespace Mibeza.Avatars
 
             // Each brow's weight is saved before the raise and restored afterward, so the brows
             // come back to their level at the start and not to zero.
-            var preBrowState = new float[eyeBrowBlendshapesIndex.Length];
+            preBrowState = new float[eyeBrowBlendshapesIndex.Length];
 
             for (var i = 0; i < eyeBrowBlendshapesIndex.Length; i++)
             {
@@ -266,8 +268,16 @@ namespace Mibeza.Avatars
                 // stop any running eyebrow raise so the eyebrows don't stay up after the expression changes
                 if (browsRaiseCoroutine != null)
                 {
-                    eyebrowsUp = false;
                     StopCoroutine(browsRaiseCoroutine);
+                    if (eyebrowsUp)
+                    {
+                        for (var i = 0; i < eyeBrowBlendshapesIndex.Length; i++)
+                        {
+                            if (eyeBrowBlendshapesIndex[i] != -1)
+                                faceRenderer.DOBlendShapeWeight(eyeBrowBlendshapesIndex[i], preBrowState[i], raiseSpeed);
+                        }
+                    }
+                    eyebrowsUp = false;
                 }
                 
                 // Set names are looked up by the enum member's name, so each set must carry the
@@ -311,10 +321,9 @@ namespace Mibeza.Avatars
                 return;
             }
 
-            // This loop runs over the mesh's blend-shape count but indexes blendShapeMap and
-            // blendWeights, which are sized from the expression set, so those sizes must match the
-            // mesh.
-            for (int i = 0, n = faceRenderer.sharedMesh.blendShapeCount; i < n; i++)
+            // This loop runs over the entries present in both blendShapeMap and blendWeights,
+            // which are sized from the expression set, and maps each to its mesh index.
+            for (int i = 0, n = Mathf.Min(blendShapeMap.Length, expression.blendWeights.Length); i < n; i++)
             {
                 var isReserved = false;
 

@@ -122,8 +122,10 @@ namespace Mibeza.Avatars
                 transform.position = Vector3.zero;
 
                 // The standing idle is looked up under the Stand_Neutral stance, so a set without
-                // that entry passes null to Animate.
-                Animate(animationSet.FindAnimation(TAG_IDLE, Stances.Stand_Neutral), true);
+                // that entry leaves the avatar unanimated.
+                AvatarAnimation standingIdle = animationSet.FindAnimation(TAG_IDLE, Stances.Stand_Neutral);
+                if (standingIdle != null)
+                    Animate(standingIdle, true);
             }
             else
             {

@@ -95,8 +95,8 @@ namespace Mibeza {
                                 int pointerDirection = currentValue > 0 ? -1 : 1;
                                 // Repeating the last answer value nudges away from prevAnswerValue
                                 // and then settles back on it instead of moving.
-                                DOTween.To(() => currentValue, x => animator.SetFloat(tvAnimatorId, currentValue = x), prevAnswerValue + stepLength * 0.2f * pointerDirection, 0.45f).OnComplete(() =>
-                                    DOTween.To(() => currentValue, x => animator.SetFloat(tvAnimatorId, currentValue = x), prevAnswerValue + stepLength * 0 * -pointerDirection, 0.45f).SetEase(Ease.OutBounce));
+                                DOTween.To(() => currentValue, x => animator.SetFloat(tvAnimatorId, currentValue = x), stepLength * prevAnswerValue + stepLength * 0.2f * pointerDirection, 0.45f).OnComplete(() =>
+                                    DOTween.To(() => currentValue, x => animator.SetFloat(tvAnimatorId, currentValue = x), stepLength * prevAnswerValue + stepLength * 0 * -pointerDirection, 0.45f).SetEase(Ease.OutBounce));
                             }
                             else
                             {

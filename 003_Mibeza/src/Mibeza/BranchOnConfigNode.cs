@@ -45,7 +45,7 @@ namespace Mibeza
                     b = ConfigManager.Get(configKey) != testValue;
                     break;
                 case Condition.IsEmpty:
-                    b = ConfigManager.Get(configKey) != null;
+                    b = string.IsNullOrEmpty(ConfigManager.Get(configKey));
                     break;
                 // Ignores testValue and uses the boolean reading of the key directly.
                 case Condition.Boolean:

@@ -84,24 +84,24 @@ namespace Mibeza {
         }
 
         public void SetRotation(Vector3 rot) {
-            // The vector is read as euler angles after conversion into local space, then applied
+            // The vector is read as world euler angles and converted into local space, then applied
             // immediately.
-            targetLocalRotation = Quaternion.Euler(transform.InverseTransformDirection(rot));
+            targetLocalRotation = Quaternion.Inverse(transform.parent.rotation) * Quaternion.Euler(rot);
             UpdateCamera();
         }
 
         public void SetWorldRotation(Quaternion worldRot) {
             // Roll is dropped so the rig stays level even when the given rotation is tilted.
-            var targetLocalEuler = (worldRot * Quaternion.Inverse(transform.parent.rotation)).eulerAngles;
+            var targetLocalEuler = (Quaternion.Inverse(transform.parent.rotation) * worldRot).eulerAngles;
             targetLocalEuler.z = 0;
             targetLocalRotation = Quaternion.Euler(targetLocalEuler);
             UpdateCamera();
         }
 
         public void SetPositionAndRotation(Vector3 worldPosition, Quaternion worldRotation, bool animate) {
-            // Target position is converted into this transform's own space before being assigned
+            // Target position is converted into the parent's space before being assigned
             // to localPosition.
-            var targetLocal = transform.InverseTransformPoint(worldPosition);
+            var targetLocal = transform.parent.InverseTransformPoint(worldPosition);
             var targetWorldRotation = Quaternion.Inverse(transform.parent.rotation) * worldRotation;
             
             if (animate) {

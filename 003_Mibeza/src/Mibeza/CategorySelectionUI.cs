@@ -146,14 +146,13 @@ namespace Mibeza
                 case PanelType.ModulesFlat:
                     var allowedModules = Singleton<UserProfileManager>.Instance.userProfile.userSessionConfig.AvailableContentDictionary;
                     // Counts manifest modules that appear in the user's available-content
-                    // dictionary; this throws if that dictionary is null.
+                    // dictionary; a null dictionary counts as none.
                     count = Enumerable.Count(ScenarioManifest.GetUnitInfosByType(Singleton<ScenarioManager>.Instance.Manifest.units.ToList(), UnitType.Module, false),
-                        x => allowedModules.ContainsKey(x.ID));
+                        x => allowedModules != null && allowedModules.ContainsKey(x.ID));
                     break;
                 case PanelType.Courses:
-					// Throws if AvailableCourses is null, even though Populate treats null as
-					// unavailable.
-					count = Singleton<UserProfileManager>.Instance.userProfile.userSessionConfig.AvailableCourses.Count;
+					// A null AvailableCourses counts as none, matching Populate.
+					count = Singleton<UserProfileManager>.Instance.userProfile.userSessionConfig.AvailableCourses?.Count ?? 0;
 					break;
                 case PanelType.Exercises:
                     count = ScenarioManifest.GetUnitInfosByType(Singleton<ScenarioManager>.Instance.Manifest.units.ToList(), UnitType.Exercise, false).Count;

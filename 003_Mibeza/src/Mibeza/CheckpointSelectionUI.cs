@@ -193,9 +193,9 @@ namespace Mibeza
 			activeItemIndex = -1;
 			Transform currentCheckpointParent =
 				Instantiate(checkpointCardParent, checkpointsPageHolder);
-			// This local shadows the numCheckpoints field, so the NumCheckpoints property does not
-			// change here.
-			int numCheckpoints = 0;
+			// Counts into the numCheckpoints field, so the NumCheckpoints property reflects the
+			// cards shown.
+			numCheckpoints = 0;
 			bool hideLockedCheckpoints =
 				ConfigManager.GetBool(ConfigManager.Keys.HideLockedCheckpoints);
 			foreach (CheckpointNode checkpointNode in orderedCheckpointNodes)
@@ -316,7 +316,7 @@ namespace Mibeza
 			if (!Singleton<StepSequencer>.Instance.InsideContent()                                                               ||
 			    !scenario.highlightCurrentCheckpoint                                                                             ||
 			    checkpointID != Singleton<ScenarioManager>.Instance.currentSession.CurrentCheckpointID                           ||
-			    scenario.lockedSettings.Any(lockedCheckpoint => lockedCheckpoint.lockedCheckpoint == checkpointID &&
+			    scenario.lockedSettings != null && scenario.lockedSettings.Any(lockedCheckpoint => lockedCheckpoint.lockedCheckpoint == checkpointID &&
 			                                                    sessionForModule?.GetCheckpointProgressState(checkpointID) == Session.CheckpointProgressState.NotPassed))
 			{
 				return;
@@ -355,8 +355,8 @@ namespace Mibeza
 				}
 
 				// Checkpoints that need voice input ask for confirmation first when alternative
-				// input is on. The selection then happens in the popup callback, and
-				// fromCheckpoint is not set.
+				// input is on. The selection then happens in the popup callback, which also
+				// sets fromCheckpoint.
 				if (checkpointNode.requiresVoiceInput && ConfigManager.GetBool("voiceAlternativeInput", false))
 				{
 					StartCoroutine(ShowVoiceAltInputWarningPopup_CR(checkpointNode));
@@ -391,6 +391,7 @@ namespace Mibeza
 						if (popupButton == 0)
 						{
 							onSelection?.Invoke(checkpoint);
+							Singleton<EnvironmentManager>.Instance.fromCheckpoint = true;
 						}
 					});
 			}

@@ -97,7 +97,7 @@ namespace Mibeza
             {
                 selectionUI = lastSpawnedDialogUIs.GetComponent<SelectionUI>();
                 selectionUI.Populate(inputs);
-            }, onShow, onHide, hardPaused);
+            }, onShow, onHide + onSelected, hardPaused);
             return selectionUI;
         }
 
@@ -108,7 +108,7 @@ namespace Mibeza
             {
                 userInputUI = lastSpawnedDialogUIs.GetComponent<UserInputUI>();
                 userInputUI.Populate(inputs, inputValidation);
-            }, onShow, onHide, hardPaused);
+            }, onShow, onHide + onSelected, hardPaused);
             return userInputUI;
         }
 
@@ -117,24 +117,29 @@ namespace Mibeza
             positionForUser?.SetPosition();
             lastSpawnedDialogUIs.Populate(title, message, button1, button2, button3);
             // onSelection is cleared on the first pick so repeated presses cannot hide twice. The
-            // hide callback reads lastSpawnedDialogUIs, which is the latest dialog at the moment
-            // it runs and not necessarily this one.
-            lastSpawnedDialogUIs.onSelection = x =>
+            // hide callback reads the dialog captured here, so it acts on this dialog only.
+            DialogUI dialogUI = lastSpawnedDialogUIs;
+            dialogUI.onSelection = x =>
             {
                 if (hardPaused)
                 {
                     MenuActions.SetHardPauseState(false, true);
                 }
-                lastSpawnedDialogUIs.onSelection = null;
-                Hide(() =>
+                dialogUI.onSelection = null;
+                dialogUI.Hide(() =>
                 {
                     if (affectSoftPause)
                     {
                         AppSettings.SoftPaused = false;
                     }
-                    onHide?.Invoke(lastSpawnedDialogUIs.SelectedOption);
+                    onHide?.Invoke(dialogUI.SelectedOption);
                     DestroyInactiveUIs();
                 });
+                if (affectSoftPause)
+                {
+                    AppSettings.SoftPaused = false;
+                }
+                affectSoftPause = true;
             };
         }
 

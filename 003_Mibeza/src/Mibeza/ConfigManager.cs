@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using Mibeza.Utility;
 using CommandTerminal;
 using Newtonsoft.Json;
@@ -216,7 +217,7 @@ namespace Mibeza
                 return defaultValue;
             }
             
-            if (float.TryParse(value, out float floatValue))
+            if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float floatValue) || float.TryParse(value, out floatValue))
             {
                 return floatValue;
             }
@@ -399,10 +400,16 @@ namespace Mibeza
                         string finalKey = "";
                         foreach (string entry in stack)
                         {
-                            finalKey += $"{entry}/";
+                            finalKey = $"{entry}/" + finalKey;
                         }
 
                         finalKey += value.ToString();
+
+                        if (reader.Value == null)
+                        {
+                            reader.Skip();
+                            continue;
+                        }
 
                         string v = reader.Value.ToString();
 

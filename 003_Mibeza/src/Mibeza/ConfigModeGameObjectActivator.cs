@@ -13,11 +13,11 @@ namespace Mibeza {
 			Reset();
         }
 
-		void OnEnable() {
+		void Awake() {
 			ConfigManager.OnChange += Reset;
 		}
 
-		void OnDisable() {
+		void OnDestroy() {
 			ConfigManager.OnChange -= Reset;
 		}
 
@@ -25,8 +25,8 @@ namespace Mibeza {
 			bool value = ConfigManager.GetBool(key, false);
 			// With reverse set, the object is shown when the flag is false.
 			bool htmlVRValue = reverse ? !value : value;
-			// If this deactivates the object, OnDisable unsubscribes it, so it will not turn
-			// itself back on after later config changes.
+			// The handler stays subscribed while the object is inactive, so later config
+			// changes can turn it back on.
 			gameObject.SetActive(htmlVRValue);
 		}
     }

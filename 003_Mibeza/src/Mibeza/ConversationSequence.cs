@@ -512,6 +512,7 @@ namespace Mibeza
 
                     AppSettings.SoftPauseAllowed = true;
                     yield return optionsDialog.HideCR();
+                    inConversation = true;
 
                     if(skip) break;
                     responses.Add(new ReportingEvents.ConversedResponse
@@ -647,11 +648,12 @@ namespace Mibeza
 
             yield return ReviewUICR();
 
-            // A restart exit is requested, and the category or custom exit below still runs
-            // afterwards.
+            // A restart exit is requested, and the category or custom exit below is then not
+            // taken.
             if(shouldRestart)
             {
                 nodeOwner.OnExit("restart");
+                yield break;
             }
 
 

@@ -110,8 +110,11 @@ namespace Mibeza
 					}
 				}
 			}
-			// Throws on an empty course list, because visibilities would have no first entry.
-			tabUI.InitialiseTabs(visibilities[0]);
+			// An empty course list has no visibilities, so there is no first tab to initialise.
+			if (visibilities.Count > 0)
+			{
+				tabUI.InitialiseTabs(visibilities[0]);
+			}
 		}
 
 		private void SpawnCourseCard(List<Course> courses, int courseIndex, Transform currentPage)

@@ -200,8 +200,7 @@ namespace Mibeza
         /// </summary>
         private void SetupBrowserPanel()
         {
-            // Adds another listener on every call, so after several refreshes one click runs
-            // UserSelectedNoSlides more than once.
+            noSlidesButton.onClick.RemoveAllListeners();
             noSlidesButton.onClick.AddListener(()=>UserSelectedNoSlides());
             browserPanelDialogUI.transform.FindInChildren("Title").GetComponent<TextMeshProUGUI>().text =
                 Localisation.GetText($"{localisationID}/{BROWSER_ID}/title");
@@ -331,14 +330,14 @@ namespace Mibeza
                 uploadPanelDialogUI.transform.FindInChildren("Description").GetComponent<TextMeshProUGUI>().text =
                     Localisation.GetText($"{localisationID}/{UPLOAD_ID}/userNotLoggedIn");
                 learnMorePanelButton.gameObject.SetActive(true);
-                // Adds a listener each time this setup runs, so repeated opens stack duplicate URL
-                // openings.
+                learnMorePanelButton.onClick.RemoveAllListeners();
                 learnMorePanelButton.onClick.AddListener((() =>
                 {
                     Application.OpenURL(Localisation.GetText($"{localisationID}/{UPLOAD_ID}/learnMoreURL"));
                 }));
             }
 
+            openUploadPanelButton.onClick.RemoveAllListeners();
             openUploadPanelButton.onClick.AddListener(() =>
             {
                 RequestHelper request = new RequestHelper
@@ -359,6 +358,7 @@ namespace Mibeza
                 browserPanelDialogUI.Hide(() => uploadPanelDialogUI.Show());
             });
             
+            closeUploadPanelButton.onClick.RemoveAllListeners();
             closeUploadPanelButton.onClick.AddListener(()=> uploadPanelDialogUI.Hide(()=>browserPanelDialogUI.Show()));
         }
 
@@ -374,7 +374,9 @@ namespace Mibeza
             
             // Confirming closes the whole browser, which saves the session and sets
             // userConfirmedSelection.
+            confirmUserSlidesSelectionButton.onClick.RemoveAllListeners();
             confirmUserSlidesSelectionButton.onClick.AddListener((() => previewPanelDialogUI.Hide(()=> CloseDocumentBrowser())));
+            pickAnotherButton.onClick.RemoveAllListeners();
             pickAnotherButton.onClick.AddListener((()=> previewPanelDialogUI.Hide(()=>browserPanelDialogUI.Show())));
         }
 

@@ -102,7 +102,11 @@ namespace Mibeza
       uwr.downloadHandler = new DownloadHandlerFile(path);
       yield return uwr.SendWebRequest();
       if (uwr.result != UnityWebRequest.Result.Success)
+      {
         Debug.LogError(uwr.error);
+        if (File.Exists(path))
+          File.Delete(path);
+      }
       else
         BSLogger.Log("File successfully downloaded and saved to " + path,BSLogger.LogClassification.Info);
     }
@@ -170,9 +174,10 @@ namespace Mibeza
           if (userDocument.name == fileInfo.Name)
             exists = true;
           
-          // Set if any server entry's date differs from this file's folder, so with two or more
-          // server documents of different dates every local file is removed.
-          if (userDocument.created.RemoveSpecialCharactersFromString() !=
+          // Set if the server entry with this file's name has a date that differs from this
+          // file's folder.
+          if (userDocument.name == fileInfo.Name &&
+              userDocument.created.RemoveSpecialCharactersFromString() !=
               fileInfo.Directory.Name)
             wrongDirectory = true;
         }

@@ -33,6 +33,7 @@ namespace Mibeza
 		private string loadedEnvironment;
 		private AssetReference loadedEnvironmentRef;
 		private AsyncOperation loadingOperation;
+		private AsyncOperationHandle<SceneInstance> loadedSceneHandle;
 
         public event Action OnLocationChange;
 
@@ -63,7 +64,7 @@ namespace Mibeza
 			}
 
 			// Only load the environment if the environment to load is not already loaded
-			if (loadedEnvironmentRef != addressableRef)
+			if (addressableRef.RuntimeKeyIsValid() && (loadedEnvironmentRef == null || loadedEnvironmentRef.AssetGUID != addressableRef.AssetGUID))
 			{
 				// Unload the previously loaded scene
 				if (loadedScene.name != null)
@@ -72,10 +73,10 @@ namespace Mibeza
 					// before the scene goes away.
 					loadedProps.Clear();
 
-					AsyncOperation unloadScene = SceneManager.UnloadSceneAsync(loadedScene);
+					AsyncOperationHandle<SceneInstance> unloadScene = Addressables.UnloadSceneAsync(loadedSceneHandle);
 
 					// Wait until unload is done
-					yield return new WaitUntil(() => unloadScene.isDone);
+					yield return new WaitUntil(() => unloadScene.IsDone);
 				}
 
 				// Start loading the environment
@@ -88,6 +89,7 @@ namespace Mibeza
 				// later call that reloads nothing.
 				loadedEnvironment = loadScene.Result.Scene.name;
 				loadedEnvironmentRef = addressableRef;
+				loadedSceneHandle = loadScene;
 			}
 
 			// Get the loaded scene
@@ -468,7 +470,7 @@ namespace Mibeza
 			}
 			
 			// Props comparison
-			if (currentStaging.props.Length != staging.props.Length)
+			if ((currentStaging.props?.Length ?? 0) != (staging.props?.Length ?? 0))
 			{
 				if(debugMode) Debug.Log("STAGING COMPARISON: Props are different");
 				return false;
@@ -476,7 +478,7 @@ namespace Mibeza
 
 			// Props are compared in order, so the same props in a different order count as a
 			// different staging.
-			for (int i = 0; i < currentStaging.props.Length; i++)
+			for (int i = 0; i < (currentStaging.props?.Length ?? 0); i++)
 			{
 				if (currentStaging.props[i].path != staging.props[i].path)
 				{

@@ -115,6 +115,12 @@ namespace Mibeza
             Task<EvaluationCustomisation> evaluationCustomisationDataTask = FetchEvaluationDataFromServer();
             yield return new WaitUntil(() => evaluationCustomisationDataTask.IsCompleted);
             waitSpinner.SetActive(false);
+            if (evaluationCustomisationDataTask.Result == null)
+            {
+                yield return mainDialogUI.HideCR();
+                nodeOwner.OnExit("exit");
+                yield break;
+            }
             // Every pass rebuilds the data and a new ActivitiesMachine from the same fetched
             // result.
             do {
@@ -149,7 +155,7 @@ namespace Mibeza
 
         /// <summary>
         /// Returns null when internet is off or the response is null, after reporting an error
-        /// code. SetupData receives that null as is.
+        /// code. TimelineCR exits the sequence on that null.
         /// </summary>
         async Task<EvaluationCustomisation> FetchEvaluationDataFromServer()
         {

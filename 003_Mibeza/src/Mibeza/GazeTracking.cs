@@ -99,9 +99,9 @@ namespace Mibeza
                     foreach (BSGazeTarget t in BSGazeTarget.gazeTargets)
                     {
                         // The cross product's length is the perpendicular distance from the target
-                        // to the ray, but it also counts targets behind the viewer; targets within
+                        // to the ray; only targets in front of the viewer count, and targets within
                         // 0.4 units of the eye are ignored.
-                        if (Vector3.Cross(ray.direction, t.transform.position - ray.origin).magnitude < t.Size && Vector3.Distance(t.transform.position, ray.origin) > 0.4f)
+                        if (Vector3.Dot(ray.direction, t.transform.position - ray.origin) > 0f && Vector3.Cross(ray.direction, t.transform.position - ray.origin).magnitude < t.Size && Vector3.Distance(t.transform.position, ray.origin) > 0.4f)
                         {
                             currentTarget = t;
                             t.RayOver = true;

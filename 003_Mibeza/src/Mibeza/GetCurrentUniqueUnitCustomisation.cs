@@ -26,9 +26,12 @@ namespace Mibeza
 
             var operationHandle = CustomisationsStorage.FetchCustomisationData<bool>(customisationID, locale);
             yield return new WaitUntil(() => operationHandle.IsCompleted);
-            // Waits for a true result as well as completion; a fetch that finishes with false
-            // keeps this sequence waiting forever.
-            yield return new WaitUntil(() => operationHandle.Result);
+            // A fetch that finishes with false skips deserialisation and hides the loading dialog.
+            if (!operationHandle.Result)
+            {
+                yield return loadingUI.HideCR();
+                yield break;
+            }
 
             try
             {

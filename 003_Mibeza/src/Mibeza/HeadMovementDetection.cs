@@ -30,9 +30,9 @@ namespace Mibeza
             {
                 if (Time.time > nextTick)
                 {
-                    // nextTick advances by 0.5 from zero. When tracking starts late, samples are
-                    // taken on consecutive frames until it catches up with Time.time.
-                    nextTick += samplingRate;
+                    // nextTick is set 0.5 after the current sample, so samples stay spaced
+                    // however late tracking starts or resumes.
+                    nextTick = Time.time + samplingRate;
                     // Each sample is the dot product of the current and previous gaze directions:
                     // 1 means no turn, 0 means a 90 degree turn.
                     sumOfDotProducts += Vector3.Dot(previousHeadForward, eyeTransform.forward);

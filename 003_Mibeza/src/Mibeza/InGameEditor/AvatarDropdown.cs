@@ -72,7 +72,7 @@ namespace Mibeza.InGameEditor
         void Populate()
         {
             // Nothing to list from until one of the two sources exists.
-            if(!avatarManager && !avatarAnimationPreview)
+            if(!avatarManager && (!avatarAnimationPreview || avatarAnimationPreview.availableAvatarsInScene == null))
             {
                 return;
             }

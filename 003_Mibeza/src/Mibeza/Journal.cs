@@ -217,11 +217,12 @@ namespace Mibeza
                 // article.
                 currentFeedItemIndex = pagination.CurrentPage;
                 // Marks the visible article read as soon as its page appears.
-                PDAManager.journalSections[currentSectionIndex].articles[currentFeedItemIndex].UpdateReadStatus();
+                var journalSection = GetJournalSection(currentSectionIndex);
+                journalSection.articles[currentFeedItemIndex].UpdateReadStatus();
 
                 currentMainHolder.GetChild(currentFeedItemIndex)?.GetComponentInChildren<JournalArticleUI>()
-                .UpdateUnreadIndicator(PDAManager.journalSections[currentSectionIndex].articles[currentFeedItemIndex]);
-                sections[currentSectionIndex].GetComponent<JournalSectionItemUI>().UpdateUnreadCounter(PDAManager.journalSections[currentSectionIndex]);
+                .UpdateUnreadIndicator(journalSection.articles[currentFeedItemIndex]);
+                sections[currentSectionIndex].GetComponent<JournalSectionItemUI>().UpdateUnreadCounter(journalSection);
                 PDAManager.currentPdaDevice.UpdateTotalUnread();
             }
             catch (Exception e)
@@ -272,8 +273,8 @@ namespace Mibeza
         {
             try
             {
-                // The button's sibling index is used both as the container index and the
-                // journalSections index.
+                // The button's sibling index is used as the container index and mapped to the
+                // matching shown journal section.
                 var siblingIndex = sectionButton.transform.GetSiblingIndex();
 
                 //Update the prev sections last read page
@@ -288,10 +289,9 @@ namespace Mibeza
                 currentSectionIndex = siblingIndex;
                 currentMainHolder.gameObject.SetActive(true);
                 pagination.Setup();
-                pagination.GotoItem(PDAManager.journalSections[siblingIndex].GetOldestUnreadFeedIndex());
+                var section = GetJournalSection(siblingIndex);
+                pagination.GotoItem(section.GetOldestUnreadFeedIndex());
                 HighlightSection(currentSectionIndex);
-
-                var section = PDAManager.journalSections[siblingIndex];
                 sectionButton.GetComponent<JournalSectionItemUI>().UpdateUnreadCounter(section);
 
                 ReportingManager.Handler?.PostEvent(ReportingEvents.Verbs.Read, section.sectionLocalisatonId, JsonConvert.SerializeObject(new ReportingEvents.ReadEvent{ source = "journal" }));
@@ -303,6 +303,13 @@ namespace Mibeza
                     $"current graph: {Singleton<StepSequencer>.Instance.currentGraph.name}, " +
                     $"current step: {Singleton<StepSequencer>.Instance.CurrentStep.name}");
             }
+        }
+
+        private JournalSection GetJournalSection(int shownIndex)
+        {
+            return PDAManager.journalSections
+                .Where(s => !string.IsNullOrEmpty(s.GetHeaderText()))
+                .ElementAt(shownIndex);
         }
 
         public void SetCurrentSection(int goToSectionIndex)
@@ -318,7 +325,7 @@ namespace Mibeza
             currentMainHolder.gameObject.SetActive(true);
             pagination.PageHolder = contentContainerHolder.GetChild(goToSectionIndex);
             pagination.Setup();
-            pagination.GotoItem(PDAManager.journalSections[goToSectionIndex].GetOldestUnreadFeedIndex());
+            pagination.GotoItem(GetJournalSection(goToSectionIndex).GetOldestUnreadFeedIndex());
         }
 
         private void PopulateSectionItems(JournalSection journalSection)

@@ -50,6 +50,7 @@ namespace Mibeza.LLM
         }
     }
     
+    [Serializable]
     public class LLMParametersJSONInputActiveListeningHealthcare : LLMParametersJSONInput
     {
         public string avatar;

@@ -52,6 +52,7 @@ namespace Mibeza.LLM
             return true;
         }
     }
+    [Serializable]
     public class LLMParametersJSONInputActiveListeningWork : LLMParametersJSONInput
     {
         public string userRole;

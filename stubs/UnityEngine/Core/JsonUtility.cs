@@ -134,7 +134,15 @@ namespace UnityEngine
             {
                 return type.IsValueType ? Activator.CreateInstance(type) : null;
             }
-            return JsonConvert.DeserializeObject(json, type, s_Settings);
+            try
+            {
+                return JsonConvert.DeserializeObject(json, type, s_Settings);
+            }
+            catch (JsonException e)
+            {
+                // Unity reports text it cannot parse as an ArgumentException.
+                throw new ArgumentException("JSON parse error: " + e.Message, e);
+            }
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)

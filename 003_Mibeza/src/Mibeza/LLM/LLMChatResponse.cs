@@ -53,7 +53,15 @@ namespace Mibeza.LLM
 
             // The error body is parsed as this base type, so only the shared fields such as error
             // are read.
-            LLMChatResponseData tempResponse = string.IsNullOrEmpty(jsonString) ? null : JsonUtility.FromJson<LLMChatResponseData>(jsonString);
+            LLMChatResponseData tempResponse = null;
+            try
+            {
+                tempResponse = string.IsNullOrEmpty(jsonString) ? null : JsonUtility.FromJson<LLMChatResponseData>(jsonString);
+            }
+            catch (ArgumentException)
+            {
+                // A body that is not JSON carries no error fields.
+            }
             error = tempResponse?.error;
             status = LLMResponseStatus.Failed;
 

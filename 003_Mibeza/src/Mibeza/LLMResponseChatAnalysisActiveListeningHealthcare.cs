@@ -78,9 +78,9 @@ namespace Mibeza
                 if (scoreField != null)
                 {
                     object scoreValue = scoreField.GetValue(data);
-                    // Scores are stored as strings and parsed with the current culture. Text that
+                    // Scores are stored as strings and parsed with the invariant culture. Text that
                     // does not parse leaves the result at 0.
-                    if (scoreValue != null && float.TryParse(scoreValue.ToString(), out float scoreFloat))
+                    if (scoreValue != null && float.TryParse(scoreValue.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float scoreFloat))
                     {
                         resultValue = scoreFloat;
                     }

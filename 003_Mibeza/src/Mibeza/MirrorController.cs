@@ -273,7 +273,10 @@ namespace Mibeza
 
                 // The 180-degree turn makes the surface face the player instead of facing away
                 // from them.
-                transform.Rotate(new Vector3(0, 180, 0));
+                if (!location || currentConfig.allowMirrorSurfaceRotation)
+                {
+                    transform.Rotate(new Vector3(0, 180, 0));
+                }
             }
         }
 

@@ -85,6 +85,7 @@ namespace Mibeza
             // bundle version.
             if (notificationData != null && notificationData.notificationOn &&
                 notificationData.deployment == Singleton<ApplicationLauncher>.Instance.DeploymentOptions.id &&
+                notificationData.bundleVersions != null &&
                 notificationData.bundleVersions.Contains(BuildInfo.BUNDLE_VERSION))
             {
                 dialogUI.Populate(notificationData.notificationTitle, notificationData.notificationText,

@@ -174,6 +174,7 @@ namespace DG.Tweening
         internal bool started;
         internal bool completed;
         internal bool killed;
+        internal bool paused;
         internal object target;
         internal TweenCallback onComplete;
 
@@ -318,11 +319,33 @@ namespace DG.Tweening
         {
             foreach (Tween tween in tweens.ToArray())
             {
-                if (!tween.killed)
+                if (!tween.killed && !tween.paused)
                 {
                     tween.Advance(tween.ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime);
                 }
             }
+        }
+
+        // The live tweens that are not paused; null when there are none.
+        internal static List<Tween> Playing()
+        {
+            List<Tween> playing = tweens.FindAll(t => !t.killed && !t.paused);
+            return playing.Count > 0 ? playing : null;
+        }
+
+        // Kills the tweens of this target (completing them first if asked); returns how many.
+        internal static int Kill(object target, bool complete)
+        {
+            int count = 0;
+            foreach (Tween tween in tweens.ToArray())
+            {
+                if (!tween.killed && tween.target == target)
+                {
+                    tween.Kill(complete);
+                    count++;
+                }
+            }
+            return count;
         }
 
         internal static void Clear()
@@ -375,6 +398,11 @@ namespace DG.Tweening
         internal static TweenerCore<Color, Color, ColorOptions> To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
         {
             return TweenManager.Add(new TweenerCore<Color, Color, ColorOptions>(getter, setter, endValue, duration, v => v, (a, b, t) => a + (b - a) * t));
+        }
+
+        public static List<Tween> PlayingTweens()
+        {
+            return TweenManager.Playing();
         }
 
         public static Sequence Sequence()
@@ -457,10 +485,27 @@ namespace DG.Tweening
             }
             t.Kill();
         }
+
+        public static T Pause<T>(this T t) where T : Tween
+        {
+            t.paused = true;
+            return t;
+        }
+
+        public static T Play<T>(this T t) where T : Tween
+        {
+            t.paused = false;
+            return t;
+        }
     }
 
     public static class ShortcutExtensions
     {
+        public static int DOKill(this Component target, bool complete = false)
+        {
+            return TweenManager.Kill(target, complete);
+        }
+
         public static TweenerCore<float, float, FloatOptions> DOFade(this AudioSource target, float endValue, float duration)
         {
             return DOTween.To(() => target.volume, v => target.volume = v, endValue, duration).SetTarget(target);

@@ -77,8 +77,9 @@ namespace Mibeza
 
             yield return screenFade.FadeOutCR(.3f, true);
 
-            // Kills all active tweens, including ones still running in the scene.
-            DOTween.Clear(false);
+            // Pauses all playing tweens, including ones still running in the scene.
+            List<Tween> pausedTweens = DOTween.PlayingTweens() ?? new List<Tween>();
+            foreach (Tween tween in pausedTweens) tween.Pause();
 
             bool defaultHandsState = Singleton<PlayerRigManager>.Instance.IsShowingDefaultHands();
             
@@ -135,6 +136,8 @@ namespace Mibeza
             Singleton<PlayerRigManager>.Instance.ShowDefaultHands(defaultHandsState);
 
             pauseEnvironment.SetActive(false);
+
+            foreach (Tween tween in pausedTweens) tween.Play();
 
             foreach (IPausable listener in pauseListeners)
             {

@@ -613,7 +613,7 @@ namespace Mibeza
                 // word's value, so 0 shows black and 1 shows full cyan.
                 Color c = new Color(0, 127.5f, 127.5f); // Cyan
                 Color.RGBToHSV(c, out float hue, out float saturation, out float value);
-                c = Color.HSVToRGB(hue, saturation, values[i]);
+                c = Color.HSVToRGB(hue, saturation, i < values.Count ? values[i] : 0f);
                 // Each word is wrapped in a rich-text colour tag and followed by a space.
                 taggedString += "<color=#" + ColorUtility.ToHtmlStringRGB(c) + ">" + textArray[i] + "</color> ";
             }

@@ -648,10 +648,10 @@ namespace Mibeza
                         if (!AppSettings.Platform.Equals(AppSettings.Platforms.WINDOWS) &&
                             !AppSettings.Platform.Equals(AppSettings.Platforms.MACOS))
                         {
-                            // The division inside the parentheses is an integer division, so it
-                            // truncates before the cast. Example: 5 targets over 2 segments gives
-                            // 2, not 2.5. This value is then divided by the eye contact count.
-                            scoreCriteria.resultValue = (float)(analysisData.eyeContactTargetCount / analysisData.analysisSessionCount) / (float)PerformanceAnalysisHelper.GetEyeContactCount();
+                            // The target count is cast before dividing, so the per-segment average
+                            // keeps its fraction. Example: 5 targets over 2 segments gives 2.5.
+                            // This value is then divided by the eye contact count.
+                            scoreCriteria.resultValue = ((float)analysisData.eyeContactTargetCount / analysisData.analysisSessionCount) / (float)PerformanceAnalysisHelper.GetEyeContactCount();
                             scoreCriteria.completionStatus = ScoreCriteria.Status.Completed;
                         }
                     }

@@ -89,6 +89,7 @@ namespace Mibeza
 
             //Turn script localised
             scriptToPlay = Script.GetLocalisedVersion(AppSettings.CurrentLanguageCode, scriptToPlay);
+            currentSection = scriptToPlay.GetSectionUsingID(sectionToPlay);
             MoveAudioSource(true);
 
             // The timing is 1 s of setup, then the "show" trigger, then 1 s before the section

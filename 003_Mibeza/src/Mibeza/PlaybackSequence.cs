@@ -235,6 +235,10 @@ namespace Mibeza
                 return playbackAvatar.avatarRecorder.IsPlaying() && !forward && !interrupt;
             });
 
+            // Stop the motion and silence the avatar when the wait ended early
+            playbackAvatar.avatarRecorder.StopPlayback();
+            playbackAvatar.Say(null);
+
             // Revert to normal audio and camera
             if (recordingData.postPlaybackCameraInstruction.IsAssigned())
             {

@@ -118,7 +118,7 @@ namespace Mibeza
         /// </summary>
         public float Duration => frameCount / fps;
         /// <summary>
-        /// Can be lower than frames.Count after TrimEnd, which shortens only this count.
+        /// Matches frames.Count; TrimEnd shortens both.
         /// </summary>
         public int frameCount;
         public float fps;
@@ -349,6 +349,7 @@ namespace Mibeza
             }
 
             playbackTime = 0;
+            currentPlaybackFrame = 0;
             isPlaying = true;
         }
 
@@ -572,8 +573,8 @@ namespace Mibeza
             return new CaptureFrame
             {
                 head = PointerCaptureFrame.Lerp(currentFrame.head, nextFrame.head, lerpDeltaAmount),
-                leftHand = recording.hasArmData ? PointerCaptureFrame.Lerp(currentFrame.leftHand, nextFrame.leftHand, lerpDeltaAmount) : null,
-                rightHand = recording.hasArmData ? PointerCaptureFrame.Lerp(currentFrame.rightHand, nextFrame.rightHand, lerpDeltaAmount) : null,
+                leftHand = recording.hasArmData && currentFrame.leftHand != null && nextFrame.leftHand != null ? PointerCaptureFrame.Lerp(currentFrame.leftHand, nextFrame.leftHand, lerpDeltaAmount) : null,
+                rightHand = recording.hasArmData && currentFrame.rightHand != null && nextFrame.rightHand != null ? PointerCaptureFrame.Lerp(currentFrame.rightHand, nextFrame.rightHand, lerpDeltaAmount) : null,
                 time = time,
                 eyeLock = nextFrame.eyeLock
             };
@@ -616,6 +617,7 @@ namespace Mibeza
 
             // Stores the index found, not index plus one, as the frame count.
             recording.frameCount = index;
+            recording.frames.RemoveRange(index, recording.frames.Count - index);
         }
 
         protected void SetRigFromCaptureFrame(CaptureFrame frame)

@@ -19,6 +19,9 @@ namespace Mibeza
         // Concurrent queue keeps reads and writes thread-safe.
         private ConcurrentQueue<T> memQueue = new ConcurrentQueue<T>();
 
+        // Guards replacing memQueue against concurrent enqueues.
+        private readonly object queueLock = new object();
+
         // Flush the queue contents after these many messages. It can be as low/high as you want. Remember your target platform memory constraints while setting this value though
         private float lastPostTime = 0;
         private int maxBatchSize = 10;
@@ -84,7 +87,10 @@ namespace Mibeza
             lastPostTime = time;
 
             // First, let's read any data that might have been queued in a prev session
-            PrependPersistentQueueTo(ref memQueue);
+            lock (queueLock)
+            {
+                PrependPersistentQueueTo(ref memQueue);
+            }
 
             // Decide how much of the data we'll send based on queue and batch size:
             int processCount = Mathf.Min(memQueue.Count, maxBatchSize);
@@ -97,9 +103,12 @@ namespace Mibeza
                 || (internetReachableDelegate != null && !internetReachableDelegate.Invoke()))
             {
                 // Offline, the whole queue is saved and cleared; the next tick prepends it again.
-                SaveQueueToPersistentStorage(memQueue);
-                // And clear the current queue
-                memQueue = new ConcurrentQueue<T>();
+                lock (queueLock)
+                {
+                    SaveQueueToPersistentStorage(memQueue);
+                    // And clear the current queue
+                    memQueue = new ConcurrentQueue<T>();
+                }
                 return;
             }
 
@@ -127,7 +136,10 @@ namespace Mibeza
                 return false;
             }
 
-            memQueue.Enqueue(obj);
+            lock (queueLock)
+            {
+                memQueue.Enqueue(obj);
+            }
 
             return true;
         }

@@ -292,7 +292,7 @@ namespace Mibeza
             yield return new WaitForSeconds(1.5f);
 
             // Send report data
-            var analysisData = recordingData.recordingTakeData.recordings?.Last().analysisData;
+            var analysisData = recordingData.recordingTakeData.recordings?.LastOrDefault()?.analysisData;
             
             if (analysisData != null)
             {
@@ -916,7 +916,7 @@ namespace Mibeza
         {
             // A hard pause ends an active take by stopping the panel, which ends the RecordCR wait
             // loops.
-            if (currentRecordingControlPanel.State == RecordingControlPanel.States.Recording)
+            if (currentRecordingControlPanel != null && currentRecordingControlPanel.State == RecordingControlPanel.States.Recording)
             {
                 currentRecordingControlPanel.StopRecording();
             }
@@ -935,7 +935,7 @@ namespace Mibeza
                 {
                     // Start commands are ignored while already recording, and stop commands unless
                     // recording, so repeated commands do nothing.
-                    if (currentRecordingControlPanel.State != RecordingControlPanel.States.Recording)
+                    if (currentRecordingControlPanel != null && currentRecordingControlPanel.State != RecordingControlPanel.States.Recording)
                     {
                         currentRecordingControlPanel.OverrideStateToRecording();
                     }
@@ -943,7 +943,7 @@ namespace Mibeza
                     break;
                 case Command.RecordingStop:
                 {
-                    if (currentRecordingControlPanel.State == RecordingControlPanel.States.Recording)
+                    if (currentRecordingControlPanel != null && currentRecordingControlPanel.State == RecordingControlPanel.States.Recording)
                     {
                         currentRecordingControlPanel.OverrideStateToStopped();
                     }

@@ -255,8 +255,9 @@ namespace Mibeza
            
             var sessionPath = GetSessionPath(id);
             // A new session is created unless loadFromFile is set and a stored file exists. When
-            // it is loaded, currentSession is not assigned here, so the previous value stays.
-            if (LoadSessionFromLocalStorage(sessionPath) == null || !loadFromFile)
+            // it is loaded, it becomes currentSession.
+            var loadedSession = loadFromFile ? LoadSessionFromLocalStorage(sessionPath) : null;
+            if (loadedSession == null)
             {
                 var session = CreateSession(currentUnitInfo.scenario);
                 if (currentUnitInfo.isOnboardingUnit)
@@ -266,6 +267,10 @@ namespace Mibeza
 
                 currentSession = session;
                 SaveCurrentSessionToLocalStorage();
+            }
+            else
+            {
+                currentSession = loadedSession;
             }
             
             PatchCurrentSession();

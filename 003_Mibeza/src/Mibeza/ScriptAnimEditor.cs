@@ -338,6 +338,8 @@ namespace Mibeza
 				direction.subject = CurrentPart.character.ToLower();
 				direction.lookAt = "";
 				direction.timeCode = 0f;
+				if (CurrentPart.animations == null)
+					CurrentPart.animations = new System.Collections.Generic.List<AvatarDirection>();
                 CurrentPart.animations.Add(direction);
             }
 			else
@@ -517,7 +519,7 @@ namespace Mibeza
 
 			// update the UI with the new direction, so the Playhead appears at the right animation
 			if (inExperience && playTime == 0f)
-				OnClipChanged();
+				UpdateUI();
 			
 			Scenegraph.GetComponentInChild<TextMeshProUGUI>(timelineUI.gameObject, "Timecode").text = $"{Singleton<AnimationManager>.Instance.CurrentPlayTime:0.0} / {clipLength:0.0}";
 		}

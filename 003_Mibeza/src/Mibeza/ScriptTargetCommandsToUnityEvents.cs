@@ -30,8 +30,8 @@ namespace Mibeza
 
         public override string GetName()
         {
-            // An empty ID is not null, so an empty string is returned instead of the object name.
-            return scriptTargetID ?? gameObject.name;
+            // A null or empty ID falls back to the object name.
+            return string.IsNullOrEmpty(scriptTargetID) ? gameObject.name : scriptTargetID;
         }
 
         // Commands fired from ScriptCommand.RunOnTargetLocalOnly

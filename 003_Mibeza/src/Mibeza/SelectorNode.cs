@@ -41,7 +41,7 @@ namespace Mibeza
         void InitFilteredSet()
         {
             // On these early returns the set is left as it was, so a first visit with no session
-            // fails in GetNextFromSelection.
+            // has nothing to select from.
             if (!Application.isPlaying || Singleton<ScenarioManager>.Instance?.currentSession == null)
             {
                 Debug.LogError("Not in play mode or session is missing");
@@ -105,6 +105,12 @@ namespace Mibeza
             base.OnEnter();
 
             if (RequiresInitialisation) InitFilteredSet();
+            if (orderedIndices == null || orderedIndices.Length == 0)
+            {
+                Debug.LogError("Selection set is empty or was not built");
+                OnExit();
+                return;
+            }
             Singleton<ScenarioManager>.Instance.currentSession.SetState(key, GetNextFromSelection());
 
             OnExit();

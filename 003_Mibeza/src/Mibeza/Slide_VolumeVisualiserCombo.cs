@@ -75,7 +75,7 @@ namespace Mibeza
 					if(restoreStats)
 					{
 						RestoreStatsFromSession();
-						calibrated = true;
+						calibrated |= !string.IsNullOrEmpty(ScenarioManager.Instance.currentSession?.GetState(SessionStateKey));
 					}
 					volumeVisualiserUI.Listen(!calibrated);
 					fftVisualiserUI.StartListening();

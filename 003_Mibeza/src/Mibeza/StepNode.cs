@@ -70,10 +70,11 @@ namespace Mibeza
     /// </summary>
     public virtual T InstantiateSequence<T>() where T : class
     {
-      // Builds a bare GameObject with a new component of T; it is not stored in sequenceGO, so
-      // leaving the step does not destroy it.
-      T component = new GameObject().AddComponent(typeof(T)) as T;
-      Sequence sequence = component as Sequence;
+      // Builds a bare GameObject with a new component of T; it is stored in sequenceGO, so
+      // leaving the step destroys it.
+      sequenceGO = new GameObject();
+      T component = sequenceGO.AddComponent(typeof(T)) as T;
+      sequence = component as Sequence;
       if (sequence == null) {
         UnityEngine.Debug.LogError("The sequence could not be created because generic does not derive from Sequence");
         return default(T);

@@ -93,7 +93,7 @@ namespace Mibeza
             
             AppSettings.SoftPauseAllowed = true;
             
-            if(resetResults)
+            if(resetResults && survey)
             {
                 // Clearing lets a repeated survey start from empty results.
                 survey.results.Clear();
@@ -109,7 +109,7 @@ namespace Mibeza
             
             // Records which question this node asked, so later runs of the same Likert survey can
             // tell it has been answered.
-            if (survey.GetType() == typeof(LikertSurvey))
+            if (survey && survey.GetType() == typeof(LikertSurvey))
             {
                 (survey as LikertSurvey).questionsAnswered.Add((nodeOwner as SurveyNode).questionID);
                 if ((nodeOwner as SurveyNode).branchResult)

@@ -90,11 +90,11 @@ namespace Mibeza
 
         public static void Show(UIType popupType, PopupOptions popupOptions, float delay = 0, Action<int> callback = null, Action onCompleteShow = null, bool hardPaused = false)
         {
-            // Soft pause is set before Hide; while affectSoftPause is true, Hide then clears it. A
-            // delayed dialog therefore waits without soft pause, and one shown straight away is
-            // left unpaused too.
-            if (affectSoftPause) { AppSettings.SoftPaused = true; }
+            // Soft pause is set after Hide, and only while affectSoftPause was true before Hide
+            // reset it, so both delayed and immediate dialogs keep the soft pause.
+            bool softPause = affectSoftPause;
             Hide();
+            if (softPause) { AppSettings.SoftPaused = true; }
 
             // Find returns null when no entry matches popupType, and reading dialogUI from it then
             // throws.
@@ -131,8 +131,9 @@ namespace Mibeza
                     if (affectSoftPause) { AppSettings.SoftPaused = false; }
                     // currentDialogUI is read here before it is set to null, so the order of these
                     // lines matters.
-                    callback?.Invoke(currentDialogUI.SelectedOption);
+                    var selectedOption = currentDialogUI.SelectedOption;
                     currentDialogUI = null;
+                    callback?.Invoke(selectedOption);
                 });
             };
         }
@@ -164,8 +165,9 @@ namespace Mibeza
             // Both countdowns subtract the frame time, and each acts only when it crosses 0.
             if (timer <= 0 && notificationTimer <= 0) return;
 
+            bool dialogTiming = timer > 0;
             timer -= Time.deltaTime;
-            if (timer <= 0)
+            if (dialogTiming && timer <= 0)
             {
                 currentDialogUI?.Show();
                 timer = 0;

@@ -37,6 +37,7 @@ namespace Mibeza
             {
                 // Starting at zero and tweening to the stored level gives a fade-in rather than a
                 // jump.
+                audioSource.DOKill();
                 audioSource.volume = 0;
                 audioSource.Play();
                 audioSource.DOFade(_volume, fadeInOutTime);

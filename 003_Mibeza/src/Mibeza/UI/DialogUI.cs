@@ -104,9 +104,20 @@ namespace Mibeza.UI
             {
                 // The transparent full-panel Image and Button make the whole dialog a click
                 // target, so clicking anywhere on it counts as continuing.
-                UnityEngine.UI.Image image = gameObject.AddComponent<UnityEngine.UI.Image>();
-                gameObject.AddComponent<UnityEngine.UI.Button>();
-                BSButton button = gameObject.AddComponent<BSButton>();
+                UnityEngine.UI.Image image = gameObject.GetComponent<UnityEngine.UI.Image>();
+                if (image == null)
+                {
+                    image = gameObject.AddComponent<UnityEngine.UI.Image>();
+                }
+                if (gameObject.GetComponent<UnityEngine.UI.Button>() == null)
+                {
+                    gameObject.AddComponent<UnityEngine.UI.Button>();
+                }
+                BSButton button = gameObject.GetComponent<BSButton>();
+                if (button == null)
+                {
+                    button = gameObject.AddComponent<BSButton>();
+                }
                 // The BSButton is disabled while its fields are set and then re-enabled, so its
                 // enable-time logic runs with the voice trigger and muted sound already in place.
                 button.enabled = false;

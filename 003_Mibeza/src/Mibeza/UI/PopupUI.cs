@@ -2,6 +2,7 @@ using DG.Tweening;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -80,17 +81,21 @@ namespace Mibeza.UI {
         }
 
         /// <summary>
-        /// Removes the current layer, but only if it is the top layer
+        /// Removes the current layer from the stack, wherever it sits
         /// </summary>
         /// <param name="thisLayer">This layer.</param>
         private void RemoveLayer(Layers thisLayer)
         {
-            // A panel that is not at the top leaves the stack as it is, so closing panels in a
-            // different order from the one they opened can leave stale entries.
+            // A panel that is not at the top is taken out of the stack while the order of the
+            // remaining entries is kept, so panels can close in any order.
             if (thisLayer > Layers.Default && thisLayer == TopLayer)
             {
                 layers.Pop();
                 OnLayerChange?.Invoke(thisLayer, TopLayer);
+            }
+            else if (thisLayer > Layers.Default && layers.Contains(thisLayer))
+            {
+                layers = new Stack<Layers>(layers.Where(l => l != thisLayer).Reverse());
             }
         }
 
@@ -157,11 +162,14 @@ namespace Mibeza.UI {
             {
                 justActivated = false;
                 StartCoroutine(RefreshCanvases());
-                StartCoroutine(InvokeOnAnimationCompleteCR(() =>
+                if (animator)
                 {
-                    onComplete?.Invoke();
-                    onShow?.Invoke();
-                }));
+                    StartCoroutine(InvokeOnAnimationCompleteCR(() =>
+                    {
+                        onComplete?.Invoke();
+                        onShow?.Invoke();
+                    }));
+                }
 
             }
         }

@@ -65,14 +65,15 @@ namespace Mibeza.UI
         /// </summary>
         private void Scroll(int numElements)
         {
-            var targetNormalizedPosition = Mathf.Clamp01(scrollRect.verticalNormalizedPosition + normalisedSliderIncrement * numElements);
-
-            scrollRect.DOVerticalNormalizedPos(targetNormalizedPosition, ScrollAnimationDuration)
-                .OnComplete(UpdateButtonsStates);
-
             // Index is clamped to the last full page; it updates immediately while the tween runs,
             // and buttons refresh only when the tween completes.
             firstVisibleElementIndex = Mathf.Clamp(firstVisibleElementIndex - numElements, 0, contentHolder.childCount - maxVisibleElements);
+
+            var targetNormalizedPosition = Mathf.Clamp01(1 - normalisedSliderIncrement * firstVisibleElementIndex);
+
+            scrollRect.DOKill();
+            scrollRect.DOVerticalNormalizedPos(targetNormalizedPosition, ScrollAnimationDuration)
+                .OnComplete(UpdateButtonsStates);
         }
 
         void UpdateButtonsStates()
@@ -104,7 +105,7 @@ namespace Mibeza.UI
         {
             // Puts the item at or near the bottom of the view; indices below maxVisibleElements
             // show the first page.
-            firstVisibleElementIndex = index < maxVisibleElements ? 0 : index - maxVisibleElements;
+            firstVisibleElementIndex = index < maxVisibleElements ? 0 : index - maxVisibleElements + 1;
             scrollRect.verticalNormalizedPosition = 1 - normalisedSliderIncrement * firstVisibleElementIndex;
             UpdateButtonsStates();
         }

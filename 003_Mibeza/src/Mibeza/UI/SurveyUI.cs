@@ -295,8 +295,8 @@ namespace Mibeza.UI
                 curvedUI.AddEffectToChildren();
             }
 
-            // Buttons are instantiated on every Init without removing earlier ones, and skip
-            // listeners are added each time too.
+            // Buttons from an earlier Init are replaced with new ones, while skip
+            // listeners are added each time.
             PopulateScoreButtons(survey);
         }
 
@@ -344,6 +344,14 @@ namespace Mibeza.UI
                                                                                -2f) +
                                                                               10);    
             }
+
+            foreach(var oldButton in scoringButtons) {
+                if(oldButton) {
+                    oldButton.transform.SetParent(null, false);
+                    Destroy(oldButton.gameObject);
+                }
+            }
+            scoringButtons.Clear();
 
             for(var i = survey.minScore; i<= survey.maxScore; i++) {
                 // The loop variable is copied so each click listener captures its own score.

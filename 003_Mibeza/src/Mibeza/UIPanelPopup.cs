@@ -9,13 +9,13 @@ namespace Mibeza
 
 		private void Start()
 		{
-			GetComponentInChildren<UIPanel>();
+			panel = GetComponentInChildren<UIPanel>();
 		}
 
 		private void Update()
 		{
-			// Nothing here assigns panel, so this check is only true if panel is set somewhere
-			// else.
+			// Start assigns panel from the children, so this check is only true if a child panel
+			// was found.
 			if (panel && (panel.Visible != lastPanelVisibilty))
 			{
 				if (!panel.Visible)

@@ -144,17 +144,13 @@ namespace Mibeza
                 .OnComplete(() => { particleSystem?.Play(); });
         }
         /// <summary>
-        /// Returns early while particleSystem is null, and nothing else in this class assigns it,
-        /// so the particle lookup below is never reached.
+        /// Looks up the particle system under the given bar's animator; a bar without one leaves
+        /// particleSystem null.
         /// </summary>
         private void GetParticleSystemData(UnityEngine.Animator animator)
         {
-            if (particleSystem == null)
-            {
-                return;
-            }
             particleSystem = animator.gameObject.GetComponentInChildren<UnityEngine.ParticleSystem>(true);
-            particleSystemRectTransform = particleSystem.GetComponent<UnityEngine.RectTransform>();
+            particleSystemRectTransform = particleSystem?.GetComponent<UnityEngine.RectTransform>();
             particleParentWidth = animator.GetComponent<UnityEngine.RectTransform>().sizeDelta.x;
         }
         /// <summary>

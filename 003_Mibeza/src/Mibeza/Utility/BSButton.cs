@@ -61,9 +61,9 @@ namespace Mibeza.Utility
 
         void OnEnable()
         {
-            // Under a hard pause, scaled time stops, so unscaled time is stored instead.
+            // Stored in unscaled time, since scaled time stops under a hard pause.
             // PressButton compares this against Time.unscaledTime either way.
-            enabledTime = AppSettings.HardPaused ? Time.unscaledTime : Time.time;
+            enabledTime = Time.unscaledTime;
             button?.onClick.AddListener(OnLinkedButtonClick);
             StartCoroutine(WaitAndSetSize());
 
@@ -169,10 +169,9 @@ namespace Mibeza.Utility
 
         void LockUIPressesTemporarily()
         {
-            // Under a hard pause the cooldown is stamped in unscaled time, while PressButton
-            // always reads unscaled time. So without the pause, scaled and unscaled clocks are
-            // mixed.
-            var time = AppSettings.HardPaused ? Time.unscaledTime : Time.time;
+            // The cooldown is stamped in unscaled time, matching the clock PressButton
+            // always reads.
+            var time = Time.unscaledTime;
 
             UIInput.TriggerUILock();
             UIInput.coolDownTimer = time + COOLDOWN_TIME;

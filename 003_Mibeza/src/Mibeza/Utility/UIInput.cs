@@ -78,10 +78,9 @@ namespace Mibeza.Utility
 
         private void Update()
         {
-            float compareTime = AppSettings.HardPaused ? Time.unscaledTime : Time.time;
-            // While hard paused, scaled time is frozen, so unscaled time keeps the cooldown
-            // expiring.
-            if (coolDownTimer < compareTime && shouldRunTimer)
+            // BSButton stamps the cooldown in unscaled time, which keeps running while hard
+            // paused, so it is compared against unscaled time too.
+            if (coolDownTimer < Time.unscaledTime && shouldRunTimer)
             {
                 shouldRunTimer = false;
                 // Restores the lock state captured when TriggerUILock was called.

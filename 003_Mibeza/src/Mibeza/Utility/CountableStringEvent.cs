@@ -38,7 +38,7 @@ namespace Mibeza.Utility
             // never invoked.
             lock (listeners)
             {
-                foreach (var l in listeners)
+                foreach (var l in listeners.ToArray())
                     l.Invoke(str);
             }
         }

@@ -15,7 +15,8 @@ namespace Mibeza.Utility
                 retValue += s + "\n";
             }
             // Remove final '\n'
-            retValue = retValue.Substring(0, retValue.Length - 1);
+            if (retValue.Length > 0)
+                retValue = retValue.Substring(0, retValue.Length - 1);
             return retValue;
         }
 

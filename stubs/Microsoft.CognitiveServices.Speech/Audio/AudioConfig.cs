@@ -7,8 +7,13 @@ using System.Threading;
 
 namespace Microsoft.CognitiveServices.Speech.Audio
 {
-    public class AudioConfig
+    public class AudioConfig : IDisposable
     {
+        // The stand-in holds no native handle or file: the WAV file is read whole when the config is made.
+        public void Dispose()
+        {
+        }
+
         internal PushAudioInputStream Stream { get; private set; }
 
         public static AudioConfig FromStreamInput(PushAudioInputStream audioStream)

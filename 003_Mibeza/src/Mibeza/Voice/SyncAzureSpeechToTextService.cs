@@ -50,9 +50,9 @@ namespace Mibeza.Voice
                 return null;
             }
 
-            AudioConfig audioInput = AudioConfig.FromWavFileInput(clipPath);
+            using AudioConfig audioInput = AudioConfig.FromWavFileInput(clipPath);
 
-            var recognizer = new SpeechRecognizer(config, sourceLanguageConfig, audioInput);
+            using var recognizer = new SpeechRecognizer(config, sourceLanguageConfig, audioInput);
 
             var result = await recognizer.RecognizeOnceAsync();
             if (result.Reason == ResultReason.RecognizedSpeech)

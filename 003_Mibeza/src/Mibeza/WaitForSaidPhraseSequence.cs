@@ -168,6 +168,7 @@ namespace Mibeza
             yield return CleanUpSpeechRecognitionCR();
 
             AppSettings.SoftPauseAllowed = true;
+            AppSettings.HardPauseAllowed = true;
         }
     }
 }

@@ -147,7 +147,11 @@ namespace Mibeza
             // key moment chunk
             float duration = Time.time - startTime;
 
-            if (gazeTracking) Singleton<GazeTracking>.Instance.StopTracking();
+            if (gazeTracking)
+            {
+                Singleton<GazeTracking>.Instance.StopTracking();
+                gazeTracking = false;
+            }
 
             // Short watches are dropped unless trackUser forces a report.
             if (duration > WatchSequence.MinReportingDuration || trackUser)
@@ -363,6 +367,13 @@ namespace Mibeza
             if (scriptSectionWordTimings)
             {
                 animationManager.OnSectionFinishPlaying -= FinishPlayingMultiTakePartPlayback;
+            }
+
+            ShortcutController.OnShortcutRequest -= DealWithShortcutRequest;
+            if (gazeTracking)
+            {
+                Singleton<GazeTracking>.Instance?.StopTracking();
+                gazeTracking = false;
             }
 
             animationManager.EnableProgressionControls = previousEnableProgressionControls;

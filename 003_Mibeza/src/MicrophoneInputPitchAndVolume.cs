@@ -72,8 +72,8 @@ public class MicrophoneInputPitchAndVolume : MonoBehaviour
             Permission.RequestUserPermission(Permission.Microphone);
         }
 
-        // Created here once and appended to for every pitch batch; ResetSilence does not clear it,
-        // so samples from earlier recordings stay in the silence scan.
+        // Created here once and appended to for every pitch batch; ResetSilence clears it
+        // when a new recording starts.
         analysisSamples = new();
     }
 
@@ -136,6 +136,7 @@ public class MicrophoneInputPitchAndVolume : MonoBehaviour
     private void ResetSilence()
     {
         silenceInformation = new();
+        analysisSamples.Clear();
 
         silenceOverlay.RemoveOverlay();
     }

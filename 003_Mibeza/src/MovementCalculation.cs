@@ -32,7 +32,7 @@ public class MovementCalculation : MonoBehaviour, ITracker
     }
     public void ResetCalculation()
     {
-        prevPos = Vector3.zero;
+        prevPos = transform.localPosition;
         totalDistance = 0;
         currentDistance = 0;
         timePassed = 0;
@@ -51,6 +51,7 @@ public class MovementCalculation : MonoBehaviour, ITracker
 
     public void ResumeTracking()
     {
+        prevPos = transform.localPosition;
         trackMovement = true;
     }
 

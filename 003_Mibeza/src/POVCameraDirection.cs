@@ -56,7 +56,7 @@ public class POVCameraDirection : BaseCameraDirection
             else
             {
                 //  Some markers are not avatars, so look for a camera target in the scene
-                CameraTarget cameraTarget = UnityEngine.Object.FindObjectOfType<CameraTarget>();
+                CameraTarget cameraTarget = Array.Find(UnityEngine.Object.FindObjectsOfType<CameraTarget>(), x => x.cameraTargetID == target);
                 
                 if (cameraTarget)
                 {
@@ -77,7 +77,7 @@ public class POVCameraDirection : BaseCameraDirection
 
         // Set the camera position in front of the pov character at same height, then adjust the angle to look at the target
 
-        camController.SetPosition(povAvatar.transform.position + Vector3.up * povAvatar.HeadTransform.position.y);
+        camController.SetPosition(povAvatar.transform.position + Vector3.up * (povAvatar.HeadTransform.position.y - povAvatar.transform.position.y));
         // The 60 and 7 values are passed to LookAt along with the animate flag.
         camController.LookAt(targetsAveragePosition, 60f, 7f, animate);
     }

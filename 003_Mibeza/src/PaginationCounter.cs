@@ -56,6 +56,7 @@ public class PaginationCounter : MonoBehaviour
         {
             Destroy(transform1.gameObject);
         }
+        counterParent.DetachChildren();
 
         totalPages = 0;
         counterParent.gameObject.SetActive(true);

@@ -199,6 +199,14 @@ namespace UnityEngine
             Lifecycle.ActiveChanged(m_GameObject, wasActive);
         }
 
+        public void DetachChildren()
+        {
+            foreach (Transform child in m_Children.ToArray())
+            {
+                child.SetParent(null);
+            }
+        }
+
         public Transform GetChild(int index)
         {
             return m_Children[index];

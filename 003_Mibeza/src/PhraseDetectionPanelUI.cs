@@ -49,8 +49,13 @@ public class PhraseDetectionPanelUI : MonoBehaviour, IAnalysisPanel
         titleText.text = Localisation.GetText($"{id}/analysis/{panel.GetId()}/title");
         ready = scoreCriteria != null && scoreCriteria.Completed;
 
-        // scoreCriteria is dereferenced before the ready check, so a missing PhraseCount criteria
-        // throws here.
+        // A missing PhraseCount criteria has no phrases to show, so only the error status is set.
+        if (scoreCriteria == null)
+        {
+            overallScore = ScoreCriteria.GradeType.Unknown;
+            stat = AnalysisPanelUIHelper.SetErrorStatusText(true, false);
+            return;
+        }
         string scorePhrases = Localisation.GetText(id + "/" + scoreCriteria.parameters);
         // The cleaned list drives which words are shown; the raw string with alternatives drives
         // matching.

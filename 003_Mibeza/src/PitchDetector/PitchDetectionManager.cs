@@ -78,7 +78,7 @@ namespace PitchDetector
             // sampleLength and dB are passed by ref and may be updated by the detector before the
             // event reports dB.
             List<float> pitchList = Detector.getPitch(samples, 0, ref sampleLength, ref dB, micSampleRate, true, last);
-            onPitchDetected?.Invoke(pitchList, sampleRate, dB);
+            onPitchDetected?.Invoke(pitchList, sampleLength, dB);
         }
 
         public bool Record

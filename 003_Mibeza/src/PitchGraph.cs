@@ -132,11 +132,13 @@ public class PitchGraph : MonoBehaviour
         foreach (var pitch in pitchList)
         {
             // The cast truncates, so 220.7 is stored as 220.
-            allPitchValues.Add((int) pitch);
-
             if (IsValidPitch(pitch))
             {
                 validPitches.Add((int) pitch);
+            }
+            else
+            {
+                allPitchValues.Add((int) pitch);
             }
         }
 		

@@ -49,7 +49,7 @@ public class PlayAudienceAnimationNode : StepNode
             if (randomSpeed)
                 avatarSpeed = Random.Range(minSpeed, maxSpeed);
 
-            avatar.Animate(animationTag, stance, speed: avatarSpeed);
+            avatar.Animate(animationTag, stance, delay: avatarDelay, speed: avatarSpeed);
         }
 
         OnExit();

@@ -132,6 +132,7 @@ public class QuestionnaireFreeformDialogUI : EvaluationDialog
                 // Validate that there is an actual answer and not just whitespace.
                 if (valueToSend != string.Empty)
                 {
+                    StopDictation();
                     Hide(() =>
                     {
                         data.RaiseContinueEvent(data.id, valueToSend);
@@ -308,6 +309,20 @@ public class QuestionnaireFreeformDialogUI : EvaluationDialog
         UpdateDictatingUI();
     }
 
+    private void OnDestroy()
+    {
+        if (speechRecognitionManager != null)
+        {
+            if (isDictating)
+            {
+                speechRecognitionManager.StopListening();
+            }
+            speechRecognitionManager.onInterimResultReceived -= UpdateDictationText;
+            speechRecognitionManager.onFinalResultReceived -= FinaliseDictationText;
+        }
+        isDictating = false;
+    }
+
     /// <summary>
     /// Runs every frame, so losing microphone permission, internet or config approval stops
     /// dictation at once through UpdateDictatingUI.
@@ -423,6 +438,7 @@ public class QuestionnaireFreeformDialogUI : EvaluationDialog
     public void StopDictation()
     {
         isDictating = false; //turn off dictate mode  
+        lastInterimResult = "";
 
         if (CanDictate())
         {

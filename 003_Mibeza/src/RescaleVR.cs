@@ -64,7 +64,7 @@ public class RescaleVR : MonoBehaviour
         float size = Vector3.Distance(center, rightClavicle.position);
         // Divides by avatarShouldersDistance, so that field must be non-zero.
         float shoulderDistDecimal = playerShouldersDistance / avatarShouldersDistance;
-        shoulderDistDecimal *= s * size;
+        shoulderDistDecimal *= size;
         var dir = (rightClavicle.position - leftClavicle.position).normalized;
         rightClavicle.position = center + dir * shoulderDistDecimal;
         leftClavicle.position = center - dir * shoulderDistDecimal;

@@ -59,10 +59,9 @@ public class ScenarioManifest : ScriptableObject
 	/// </summary>
 	public UnitInfo GetOnboardingUnitFor(string moduleID)
 	{
-		// Array.Find returns null when moduleID is unknown, so this line throws instead of falling
-		// back to the default.
+		// Array.Find returns null when moduleID is unknown, so this falls back to the default.
 		string overrideOnboardingUnit =
-			System.Array.Find(units, x => x.ID == moduleID).overrideDefaultOnboardingWith;
+			System.Array.Find(units, x => x.ID == moduleID)?.overrideDefaultOnboardingWith;
 		string onboardingUnitID = string.IsNullOrEmpty(overrideOnboardingUnit) ? defaultOnboardingUnit : overrideOnboardingUnit;
 		return GetUnitInfoWithID(onboardingUnitID);
 	}

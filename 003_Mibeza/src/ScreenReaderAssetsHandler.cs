@@ -36,6 +36,9 @@ public class ScreenReaderAssetsHandler
         if (Features.VR)
             yield break;
 
+        if (bank == null)
+            yield break;
+
 
         string fileName = bank.fileName;
         // The zip itself is the cache marker: while it exists the download and extraction are both

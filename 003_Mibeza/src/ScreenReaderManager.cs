@@ -175,7 +175,7 @@ public class ScreenReaderManager : MonoBehaviour, ICommand
                                     }
                                     else
                                     {
-                                        GenerateAndPlayAudioClipForText(component.text);
+                                        GenerateAndPlayAudioClipForText(component.text, "runtimeGenerated" + component.GetInstanceID());
                                     }
                                 }
                             }

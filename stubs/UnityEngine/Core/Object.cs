@@ -29,6 +29,11 @@ namespace UnityEngine
             set { m_Name = value; }
         }
 
+        public int GetInstanceID()
+        {
+            return m_Id;
+        }
+
         public override int GetHashCode()
         {
             return m_Id;

@@ -16,15 +16,13 @@ public class ScriptSectionWordTimings : ScriptableObject
         var prevIndex = sectionsWordTimings.FindIndex(p => p.sectionID == previousSectionID && p.speechPartID == previousSpeechPartID);
         var nextIndex = sectionsWordTimings.FindIndex(n => n.sectionID == nextSectionID && n.speechPartID == nextSpeechPartID);
 
-        // Equal indices, including both being -1 when neither pair is found, yield (0, 0) with no
-        // mapping.
-        if (prevIndex == nextIndex)
+        // Equal indices, or either pair not being found, yield (0, 0) with no mapping.
+        if (prevIndex == nextIndex || prevIndex < 0 || nextIndex < 0)
         {
             return (0, 0);
         }
 
-        // A missing previous entry gives prevIndex -1 here and FindIndex does not guard it, so
-        // both pairs are expected to exist.
+        // Both pairs exist from here on.
         for (int i = 0; i < sectionsWordTimings[prevIndex].processedWords.Count; i++)
         {
             var prevWord = sectionsWordTimings[prevIndex].processedWords[i];
@@ -36,8 +34,10 @@ public class ScriptSectionWordTimings : ScriptableObject
 
             if (playTime <= prevWord.timing)
             {
-                // The same index i + 1 is read from the next entry, so it needs at least as many
-                // processed words as the previous entry.
+                // The same index i + 1 is read from the next entry; when it has no word there,
+                // there is nothing to map to.
+                if (i + 1 >= sectionsWordTimings[nextIndex].processedWords.Count)
+                    return (-1, -1);
                 return (sectionsWordTimings[prevIndex].processedWords[i + 1].timing, sectionsWordTimings[nextIndex].processedWords[i + 1].timing);
             }
         }

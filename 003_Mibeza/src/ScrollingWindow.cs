@@ -164,12 +164,11 @@ public class ScrollingWindow : MonoBehaviour
 
 	public bool CanGoNext()
 	{
-		// With increment 1 this stops once the last element is in view; otherwise it keeps
-		// allowing moves until the first index reaches the element count.
+		// This stops once the last element is in view, for any increment.
 		if (scrollIncrement == 1)
 			return NumElements - numElementsPerPage - firstVisibleIndex > 0;
 		else
-			return firstVisibleIndex < NumElements;
+			return NumElements - numElementsPerPage - firstVisibleIndex > 0;
 	}
 
 	public bool CanGoPrevious()

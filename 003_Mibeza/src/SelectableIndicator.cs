@@ -13,7 +13,7 @@ public class SelectableIndicator : MonoBehaviour, IHideable
 
     public bool Visible
     {
-        get { return indicator.activeInHierarchy; }
+        get { return indicator && indicator.activeInHierarchy; }
     }
 
     public void Show(System.Action onComplete = null)

@@ -48,6 +48,7 @@ public class SelectionUI : MonoBehaviour
         // 3 and 1 toggles.
         var pages = Mathf.CeilToInt((float)options.Length / maxPerPage);
 
+        ClearPages();
         var generatedPages = new List<GameObject>();
         for(var i = 0; i < pages; i++)
         {
@@ -102,6 +103,7 @@ public class SelectionUI : MonoBehaviour
 
         var pages = Mathf.CeilToInt((float)titles.Length / maxPerPage);
 
+        ClearPages();
         var generatedPages = new List<GameObject>();
         for (var i = 0; i < pages; i++)
         {
@@ -150,6 +152,22 @@ public class SelectionUI : MonoBehaviour
         pagination.onPageAppear += UpdateToggles;
 
         GetComponentInParent<PositionForUser>().ReInitiatedCurvedUI();
+    }
+
+    private void ClearPages()
+    {
+        if (toggles == null) return;
+        foreach (var toggle in toggles)
+        {
+            if (toggle == null) continue;
+            var page = toggle.transform.parent;
+            if (page != null && page.parent == holder)
+            {
+                page.SetParent(null);
+                Destroy(page.gameObject);
+            }
+        }
+        toggles = null;
     }
 
     private void UpdateToggles()

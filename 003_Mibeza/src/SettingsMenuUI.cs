@@ -94,7 +94,7 @@ public class SettingsMenuUI : DialogUI
     private int currentMicrophoneDeviceIndex = 0;
 
     private const string DEVICE_STRING_ID = "device";
-    private const string USAGEMODE_SHARED1 = "shared";
+    private const string USAGEMODE_SHARED1 = "shared1";
     private const string USAGEMODE_PERSONAL = "personal";
 
     /// <summary>
@@ -332,7 +332,8 @@ public class SettingsMenuUI : DialogUI
             if (currentMicrophoneDeviceIndex < 0)
             {
                 currentMicrophoneDeviceIndex = 0;
-                BSMicrophone.Instance.Device = Microphone.devices[0];
+                if (Microphone.devices.Length > 0)
+                    BSMicrophone.Instance.Device = Microphone.devices[0];
             }
         }
         else

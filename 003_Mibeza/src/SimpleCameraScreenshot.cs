@@ -85,7 +85,7 @@ public class SimpleCameraScreenshot : MonoBehaviour
         blobSceenShotTexture.ReadPixels( new Rect( 0, 0, width, height ), 0, 0 );
         RenderTexture.active = null;
         captureCamera.targetTexture = null;
-        Destroy( rt );
+        if( Application.isPlaying ) Destroy( rt ); else DestroyImmediate( rt );
 
         return blobSceenShotTexture.EncodeToPNG();
     }
@@ -174,9 +174,18 @@ public class SimpleCameraScreenshot : MonoBehaviour
         RenderTexture.active = orig_RenderTexture;
         RenderTexture.ReleaseTemporary( render );
 
-        Destroy( tex_black );
-        Destroy( tex_white );
-        Destroy( tex_transparent );
+        if( Application.isPlaying )
+        {
+            Destroy( tex_black );
+            Destroy( tex_white );
+            Destroy( tex_transparent );
+        }
+        else
+        {
+            DestroyImmediate( tex_black );
+            DestroyImmediate( tex_white );
+            DestroyImmediate( tex_transparent );
+        }
 
         return data;
     }

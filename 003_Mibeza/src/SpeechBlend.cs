@@ -320,7 +320,7 @@ public class SpeechBlend : MonoBehaviour
         else if (distance > voiceAudioSource.maxDistance)
             volume = 0;
         else
-            volume = voiceAudioSource.minDistance / tmp * voiceAudioSource.spatialBlend;
+            volume = Mathf.Lerp(1f, tmp, voiceAudioSource.spatialBlend);
 
         return volume;
     }

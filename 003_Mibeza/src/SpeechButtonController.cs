@@ -30,6 +30,8 @@ public class SpeechButtonController : MonoBehaviour
 
     void OnEnable()
     {
+        if (listeningToOnPhraseProcessed)
+            azureSpeechRecognitionManager?.PhraseProcessedEvent.AddListener(OnPhraseProcessed);
         // Each enable adds another lambda. OnDisable nulls the static delegate, dropping every
         // subscriber, including other controllers'.
         ToggleSpeechControl += enabled =>
@@ -47,6 +49,7 @@ public class SpeechButtonController : MonoBehaviour
     void OnDisable()
     {
         ToggleSpeechControl = null;
+        azureSpeechRecognitionManager?.PhraseProcessedEvent.RemoveListener(OnPhraseProcessed);
     }
 
     public void ActivateSpeechController()
@@ -58,6 +61,7 @@ public class SpeechButtonController : MonoBehaviour
     public void DeactivateSpeechController()
     {
         azureSpeechRecognitionManager?.PhraseProcessedEvent.RemoveListener(OnPhraseProcessed);
+        listeningToOnPhraseProcessed = false;
         azureSpeechRecognitionManager?.StopListening();
     }
 
@@ -104,10 +108,9 @@ public class SpeechButtonController : MonoBehaviour
 
                 foreach (var matchingPhrase in matchingPhrases)
                 {
-                    // Matches when the whole stripped transcript occurs inside a configured
-                    // phrase, not the reverse, so a short transcript can match a longer phrase.
+                    // Matches when a configured phrase occurs inside the stripped transcript.
                     // The first available button in buttonInfos order wins.
-                    if (matchingPhrase.ToLower().Contains(strippedRecognisedString.ToLower(), System.StringComparison.OrdinalIgnoreCase)
+                    if (strippedRecognisedString.Contains(matchingPhrase.ToLower(), System.StringComparison.OrdinalIgnoreCase)
                         && buttonInfo.button.GetComponent<BSButton>().Available())
                     {
                         buttonInfo.Press();
@@ -128,11 +131,11 @@ public class SpeechButtonController : MonoBehaviour
 
         foreach (var altPair in alternativePhrases)
         {
-            // Only the first matching pair is applied. Detection ignores case and punctuation but
-            // Replace does not, so the text can come back unchanged.
+            // Only the first matching pair is applied. Detection and Replace both ignore case and
+            // the said phrase's punctuation.
             if (speechText.ToLower().Contains(altPair.saidPhrase.StripPunctuation().ToLower()))
             {
-                returnedText = speechText.Replace(altPair.saidPhrase, altPair.alternativePhrase);
+                returnedText = speechText.Replace(altPair.saidPhrase.StripPunctuation(), altPair.alternativePhrase, System.StringComparison.OrdinalIgnoreCase);
                 break;
             }
         }

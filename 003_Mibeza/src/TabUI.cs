@@ -160,6 +160,7 @@ public class TabUI : MonoBehaviour
             // Lists are cleared after destruction so a later CreateTab starts at index 0.
             tabButtons.Clear();
             tabPages.Clear();
+            currentTabID = null;
         }
         catch (Exception ex)
         {
@@ -197,7 +198,8 @@ public class TabUI : MonoBehaviour
         var currentPage = tabPages.FirstOrDefault(p => p.name == TabPageName(currentTabID));
         if (currentPage != null)
         {
-            var cg = currentPage.GetComponent<CanvasGroup>() ?? currentPage.gameObject.AddComponent<CanvasGroup>();
+            var cg = currentPage.GetComponent<CanvasGroup>();
+            if (cg == null) cg = currentPage.gameObject.AddComponent<CanvasGroup>();
 
             // The page is deactivated only once the fade ends; input is blocked at once so it
             // cannot be clicked while fading.
@@ -211,7 +213,9 @@ public class TabUI : MonoBehaviour
         if (newPage != null)
         {
             newPage.gameObject.SetActive(true);
-            CanvasGroup cg = newPage.GetComponent<CanvasGroup>() ?? newPage.gameObject.AddComponent<CanvasGroup>();
+            CanvasGroup cg = newPage.GetComponent<CanvasGroup>();
+            if (cg == null) cg = newPage.gameObject.AddComponent<CanvasGroup>();
+            cg.DOKill();
             // Alpha is forced to 0 before fading in, so a page reused mid-fade still starts from
             // transparent.
             cg.alpha = 0;

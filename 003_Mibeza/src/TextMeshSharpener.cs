@@ -15,10 +15,12 @@ public class TextMeshSharpener : MonoBehaviour
 
         //Store the fontsize to restore it afterwards
         int fsize = tm.fontSize;
+        if (fsize <= 0)
+            return;
 
 
         //Change the fontsize so it matches the current canvas heigth and camera ortographic size
-        tm.fontSize = Mathf.RoundToInt(tm.fontSize / (texelsPerPixel * pixelsPerUnit));
+        tm.fontSize = Mathf.Max(1, Mathf.RoundToInt(tm.fontSize / (texelsPerPixel * pixelsPerUnit)));
 
         //Store the difference between the original fontsize and the modified in a variable to adjust the textSize
         float textScale = (float)fsize/(float)tm.fontSize;

@@ -39,6 +39,9 @@ public class TranscriptPanelUI : MonoBehaviour, IAnalysisPanel
 
     private bool spawnedChat = false;
 
+    // Objects spawned by a build that has not finished yet; removed before the next build starts.
+    private readonly List<GameObject> partialChatObjects = new List<GameObject>();
+
     public string Statistic {
         get {
             return stat;
@@ -130,6 +133,12 @@ public class TranscriptPanelUI : MonoBehaviour, IAnalysisPanel
             yield break;
         }
 
+        foreach (GameObject leftover in partialChatObjects)
+        {
+            if (leftover != null) Destroy(leftover);
+        }
+        partialChatObjects.Clear();
+
         CanvasGroup holderCanvas = this.holder.GetComponent<CanvasGroup>();
         holderCanvas.alpha = 0;
 
@@ -142,6 +151,7 @@ public class TranscriptPanelUI : MonoBehaviour, IAnalysisPanel
             bool isUser = part.speaker == USER;
             GameObject spawnedGO = Instantiate(isUser ? userMessagePrefab : speakerMessagePrefab, holder);
             instantiatedGOs.Add(spawnedGO);
+            partialChatObjects.Add(spawnedGO);
 
             string speaker = part.speaker;
 
@@ -178,6 +188,7 @@ public class TranscriptPanelUI : MonoBehaviour, IAnalysisPanel
                 currentPageChildCount = 0;
                 currentPage = Instantiate(pagePrefab, holder);
                 pages.Add(currentPage);
+                partialChatObjects.Add(currentPage);
             }
 
             // Spacing is added once per bubble already on the page. Example: page 600 high,
@@ -223,6 +234,7 @@ public class TranscriptPanelUI : MonoBehaviour, IAnalysisPanel
 
         // Set only after a full build so later enables do not duplicate the chat.
         spawnedChat = true;
+        partialChatObjects.Clear();
         holderCanvas.alpha = 1;
     }
 

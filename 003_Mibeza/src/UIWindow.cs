@@ -165,6 +165,7 @@ public class UIWindow : MonoBehaviour
                 element.Init();
                 
                 // Put first so it becomes the default selection.
+                uiElements.Remove(element);
                 uiElements.Insert(0, element);
             }
         }

@@ -54,6 +54,7 @@ public class UIWindowSingleObservation : UIWindow
                 }
             }
 
+            reordered.AddRange(uiElements);
             uiElements = reordered;
         }
 

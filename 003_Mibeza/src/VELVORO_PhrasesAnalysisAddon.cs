@@ -86,9 +86,9 @@ public class VELVORO_PhrasesAnalysisAddon : MonoBehaviour
 
             var savedScore = Mibeza.Utility.Singleton<Mibeza.ScenarioManager>.Instance.currentSession.GetState(keyFileName);
             
-            // int.Parse throws if the saved state for this key is not a whole number. An unset
-            // state is included in that case.
-            phrasesSet.Add(new PhrasesSetInfo(keyFileName, int.Parse(savedScore), false, Mibeza.Localisation.GetText(key, true)));
+            // A saved state that is not a whole number, including an unset state, starts the
+            // score at 0.
+            phrasesSet.Add(new PhrasesSetInfo(keyFileName, int.TryParse(savedScore, out var parsedScore) ? parsedScore : 0, false, Mibeza.Localisation.GetText(key, true)));
         }
     }
 
@@ -107,8 +107,8 @@ public class VELVORO_PhrasesAnalysisAddon : MonoBehaviour
         if(isVoiceAlternativeInputIsOn)
             return;
 
-        // The transcript only grows here. Every analysis sees all phrases spoken since Start, not
-        // only those from the latest recording.
+        // The transcript grows here and is cleared after each analysis, so every analysis sees
+        // only the phrases from the latest recording.
         transcript += spokenPhrase + " ";
     }
 
@@ -126,6 +126,8 @@ public class VELVORO_PhrasesAnalysisAddon : MonoBehaviour
             phrasesSet[i].matchedPhrasesCount =
                 Mibeza.Utility.TextUtils.GetKeywordMatchesOrAlternatives(transcript, phrasesSet[i].phraseBucket).Count();
         }
+
+        transcript = "";
 
         //Find the bucket with the highest score. If tied, defaults to the first found.
         var phraseSet = phrasesSet.OrderByDescending(item => item.matchedPhrasesCount).First();
@@ -154,6 +156,7 @@ public class VELVORO_PhrasesAnalysisAddon : MonoBehaviour
             // exists in the scene.
             tvAnimationMaster = FindObjectOfType<Mibeza.UI.TVAnimationMaster>();
         }
-        tvAnimationMaster.StartAnimation(animationID);
+        if (tvAnimationMaster)
+            tvAnimationMaster.StartAnimation(animationID);
     }
 }

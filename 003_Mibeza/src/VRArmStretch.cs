@@ -79,9 +79,9 @@ public class VRArmStretch : MonoBehaviour
         defaultTotalLength = avgLowerLength * 2f;
 
 
-        // The forearm position is recorded once in world space, so moving the rig afterwards
-        // shifts the base that the offset is added to.
-        forearmOriginalPosition = forearm.position;
+        // The forearm position is recorded relative to the upper arm, so the base that the offset
+        // is added to follows the rig as it moves.
+        forearmOriginalPosition = upperArm.InverseTransformPoint(forearm.position);
         currentOffset = Vector3.zero;
     }
 
@@ -111,6 +111,6 @@ public class VRArmStretch : MonoBehaviour
         {
             currentOffset = extraStretch;
         }
-        forearm.position = forearmOriginalPosition + currentOffset;
+        forearm.position = upperArm.TransformPoint(forearmOriginalPosition) + currentOffset;
     }
 }

@@ -10,14 +10,14 @@ public class VRIKWristRotationLimits : MonoBehaviour{
     public RotationLimitSpline[] wristRotationLimits;
 
     private void Init(){
-        ik = GetComponent<VRIK>();
+        if(ik==null) ik = GetComponent<VRIK>();
 
         SetupRotationLimits();
     }
 
     private void SetupRotationLimits(){
         // Each call adds new components, so setup must run only once; EnableRotationLimits guards
-        // this by checking ik for null.
+        // this by checking wristRotationLimits for being unset or empty.
         RotationLimitSpline leftRotLimit = ik.references.leftHand.gameObject.AddComponent<RotationLimitSpline>();
         leftRotLimit.axis = new Vector3(0f,1f,1f);
         leftRotLimit.twistLimit = 80f;
@@ -87,7 +87,7 @@ public class VRIKWristRotationLimits : MonoBehaviour{
     }
 
     public void EnableRotationLimits(){
-        if(ik==null){
+        if(wristRotationLimits==null || wristRotationLimits.Length==0){
             Init();
         }
         // Each call adds the handler again, so enabling twice applies the limits twice per solver

@@ -9,6 +9,7 @@ using Mibeza;
 public class VRLODBiasSetter : MonoBehaviour
 {
     private const float DEFAULT_NON_VR_FOV = 60;
+    private static float? s_baseLodBias;
     void Start()
     {
         if (AppSettings.Features.VR)
@@ -20,8 +21,10 @@ public class VRLODBiasSetter : MonoBehaviour
                 var defaultFOV = DEFAULT_NON_VR_FOV * Mathf.Deg2Rad;
                 var fov = Singleton<PlayerRigManager>.Instance.ActiveRig.camera.fieldOfView * Mathf.Deg2Rad;
 
-                // The multiplication works on a global setting, so each Start multiplies it again.
-                QualitySettings.lodBias *= Mathf.Tan(fov/2.0f) / Mathf.Tan(defaultFOV/2);
+                // The multiplication works on a global setting, so it is applied to the original value.
+                if (!s_baseLodBias.HasValue)
+                    s_baseLodBias = QualitySettings.lodBias;
+                QualitySettings.lodBias = s_baseLodBias.Value * Mathf.Tan(fov/2.0f) / Mathf.Tan(defaultFOV/2);
             }
         }
     }

@@ -19,12 +19,12 @@ public class VisibleFromUserSeat : MonoBehaviour
     {
     }
 
-    private void OnEnable()
+    private void Awake()
     {
         EventsManager.Subscribe<AvatarMovedSeatEvent>(OnAvatarMovedSeatEvent);
     }
 
-    private void OnDisable()
+    private void OnDestroy()
     {
         EventsManager.Unsubscribe<AvatarMovedSeatEvent>(OnAvatarMovedSeatEvent);
     }
@@ -44,7 +44,7 @@ public class VisibleFromUserSeat : MonoBehaviour
         // invert turns the list into the seats that cannot see the object.
         if (invert)
         {
-            // Deactivating this object runs OnDisable and unsubscribes, so it won't react to later
+            // Deactivating this object keeps the subscription, so it still reacts to later
             // seat moves.
             gameObject.SetActive(!avatarSeats.Contains(seat));
         }

@@ -69,6 +69,7 @@ public class VolumeGraph : MonoBehaviour
         pointList = new List<Vector2>();
         valuesList = new List<float>();
         movingAverageCount = 0;
+        movingAverage = 0;
         ResetLineRenderer();
         EmptyMarkers();
         SetupThresholds();

@@ -180,6 +180,10 @@ public class WorldSpaceDisplayScreen : ScriptTarget
                 // "prefab", is added and looked up later.
                 DestroyImmediate(oldSlide.gameObject);
             }
+            if (slide != null)
+            {
+                Destroy(slide);
+            }
             slide = Instantiate(slideTrigger.slidePrefab, canvasHolder.transform, false);
             slide.name = "prefab";
             currentSlideTemplateObj = slideTrigger.slidePrefab;

@@ -71,9 +71,9 @@ public class GenerateAudioNode : StepNode
 
                 float[] floatdata = AudioUtility.ByteToFloatArrayConversion(rawdata);
 
-                // The clip length passed here is floatdata.Length, the total sample count across
-                // all channels.
-                clip = AudioClip.Create("AzureTTS", floatdata.Length, channels, sampleRate, false);
+                // The clip length passed here is per channel, so the interleaved total is divided
+                // by channels.
+                clip = AudioClip.Create("AzureTTS", floatdata.Length / channels, channels, sampleRate, false);
                 clip.SetData(floatdata, 0);
                 break;
 

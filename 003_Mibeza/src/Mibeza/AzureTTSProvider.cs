@@ -75,9 +75,9 @@ namespace Mibeza
 
                         float[] floatArray = AudioUtility.ByteToFloatArrayConversion(wavData);
 
-                        // floatArray.Length is passed as the sample count per channel, which
-                        // equals the frame count only for mono audio.
-                        AudioClip clip = AudioClip.Create("AzureTTS", floatArray.Length, channels, sampleRate, false);
+                        // The sample count per channel is the interleaved total divided by
+                        // channels.
+                        AudioClip clip = AudioClip.Create("AzureTTS", floatArray.Length / channels, channels, sampleRate, false);
                         clip.SetData(floatArray, 0);
 
                         return clip;

@@ -263,7 +263,7 @@ namespace Mibeza
                 float[] samples = Audio.AudioUtility.ByteToFloatArrayConversion(ttsData);
 
                 // Create Unity AudioClip
-                ttsClip = AudioClip.Create("ScriptPlayerTTS", samples.Length, audioChannels, sampleRate, false);
+                ttsClip = AudioClip.Create("ScriptPlayerTTS", samples.Length / audioChannels, audioChannels, sampleRate, false);
                 ttsClip.SetData(samples, 0);
             }
 

@@ -146,9 +146,9 @@ namespace Mibeza
                             ushort audioChannels = System.BitConverter.ToUInt16(wavData, 22);
                             int audioFrequency = System.BitConverter.ToInt32(wavData, 24);
                             float[] audioData = AudioUtility.ByteToFloatArrayConversion(wavData);
-                            // lengthSamples is the length of the whole float array. Unity counts
-                            // samples per channel, so this is only exact for mono data.
-                            replyAudioClip = AudioClip.Create(name: "AzureTTS", lengthSamples: audioData.Length, channels: audioChannels, frequency: audioFrequency, stream: false);
+                            // lengthSamples is per channel, so the whole float array's length is
+                            // divided by the channel count.
+                            replyAudioClip = AudioClip.Create(name: "AzureTTS", lengthSamples: audioData.Length / audioChannels, channels: audioChannels, frequency: audioFrequency, stream: false);
                             replyAudioClip.SetData(data: audioData, offsetSamples: 0);
                         }
 

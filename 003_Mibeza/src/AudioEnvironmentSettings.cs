@@ -43,7 +43,9 @@ public static class AudioSourceExtensions
     /// <returns>The audiosource</returns>
     public static AudioSource PlayWithFade(this AudioSource ob, float fadeTime, float endVolume = 1)
     {
-        // Starts from silence whatever the previous volume was.
+        // Starts from silence whatever the previous volume was; a fade-out still running is
+        // killed, so its completion does not stop the new play.
+        ob.DOKill();
         ob.volume = 0;
         ob.Play();
         ob.DOFade(endVolume, fadeTime);

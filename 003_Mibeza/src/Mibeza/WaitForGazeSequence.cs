@@ -21,10 +21,12 @@ namespace Mibeza
         public float exitTime = 10f;
         
         bool lookingAtTarget;
+        bool tracking;
 
         protected override IEnumerator TimelineCR()
         {
             Singleton<GazeTracking>.Instance.StartTracking();
+            tracking = true;
 
             var timer = 0.0f;
             bool reminderPlayed = false;
@@ -58,6 +60,13 @@ namespace Mibeza
             }
             
             Singleton<GazeTracking>.Instance.StopTracking();
+            tracking = false;
+        }
+
+        private void OnDestroy()
+        {
+            // A sequence destroyed mid-wait, e.g. on a skip, still stops the tracking it started.
+            if (tracking) Singleton<GazeTracking>.Instance?.StopTracking();
         }
     }
 }

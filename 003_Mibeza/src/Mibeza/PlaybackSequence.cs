@@ -650,6 +650,12 @@ namespace Mibeza
             return base.PostTimelineCR();
         }
 
+        private void OnDestroy()
+        {
+            // A sequence destroyed during playback still leaves the static shortcut event.
+            ShortcutController.OnShortcutRequest -= DealWithShortcutRequest;
+        }
+
         private void DealWithShortcutRequest(ControlEvent x)
         {
             // Each request sets both flags, so a rewind clears a pending fast-forward and the

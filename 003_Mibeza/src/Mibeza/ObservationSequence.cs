@@ -1185,6 +1185,12 @@ namespace Mibeza
             }
         }
 
+        private void OnDestroy()
+        {
+            // A sequence destroyed during a round still leaves the static shortcut event.
+            ShortcutController.OnShortcutRequest -= HandleShortcutRequest;
+        }
+
         void HandleShortcutRequest(ShortcutController.ControlEvent controlEvent)
         {
             // Each request sets one flag and clears the other, so forward and rewind never both

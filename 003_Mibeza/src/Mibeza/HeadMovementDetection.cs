@@ -66,6 +66,7 @@ namespace Mibeza
 
         public void ResumeTracking()
         {
+            previousHeadForward = eyeTransform.forward;
             HeadSampling(true);
         }
 

@@ -46,9 +46,15 @@ namespace Mibeza.LLM
         {
             string jsonString = (ex as RequestException)?.Response;
 
-            // A non-empty body that isn't valid JSON makes FromJson throw inside the error
-            // handler.
-            LLMResponseData tempResponse = string.IsNullOrEmpty(jsonString) ? null : JsonUtility.FromJson<LLMResponseData>(jsonString);
+            LLMResponseData tempResponse = null;
+            try
+            {
+                tempResponse = string.IsNullOrEmpty(jsonString) ? null : JsonUtility.FromJson<LLMResponseData>(jsonString);
+            }
+            catch (ArgumentException)
+            {
+                // A body that is not JSON carries no error fields.
+            }
             error = tempResponse?.error;
             status = LLMResponseStatus.Failed;
 

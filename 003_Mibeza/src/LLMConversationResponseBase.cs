@@ -22,7 +22,15 @@ public class LLMConversationResponseBase
         Proyecto26.RequestException exception = ex as Proyecto26.RequestException;
         string errorString = exception?.Response;
 
-        LLMResponseData llmres = string.IsNullOrEmpty(errorString) ? null : JsonUtility.FromJson<LLMResponseData>(errorString);
+        LLMResponseData llmres = null;
+        try
+        {
+            llmres = string.IsNullOrEmpty(errorString) ? null : JsonUtility.FromJson<LLMResponseData>(errorString);
+        }
+        catch (ArgumentException)
+        {
+            // A body that is not JSON carries no error fields.
+        }
         error = llmres?.error;
         status = LLMResponseStatus.Failed;
 

@@ -77,8 +77,8 @@ namespace Mibeza
                 {
                     object scoreValue = scoreField.GetValue(data);
                     // A score string that does not parse, or is null, leaves the value at 0.
-                    // Parsing uses the current culture.
-                    if (scoreValue != null && float.TryParse(scoreValue.ToString(), out float scoreFloat))
+                    // Parsing uses the invariant culture.
+                    if (scoreValue != null && float.TryParse(scoreValue.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float scoreFloat))
                     {
                         resultValue = scoreFloat;
                     }

@@ -58,7 +58,8 @@ public class GPConversationButtonHandler : MonoBehaviour
     private void SetupButtons()
     {
         // Reuses an existing detector or adds one, so a prefab need not carry it.
-        voicePhraseDetector = GetComponent<VoicePhraseDetector>() ?? gameObject.AddComponent<VoicePhraseDetector>();
+        voicePhraseDetector = GetComponent<VoicePhraseDetector>();
+        if (voicePhraseDetector == null) voicePhraseDetector = gameObject.AddComponent<VoicePhraseDetector>();
         buttonPhrases.Clear();
         for (var i = 0; i < buttonSpawner.spawnedButtons.Count; i++)
         {

@@ -115,7 +115,7 @@ public class UIWindow : MonoBehaviour
 
     /// <summary>
     /// Elements named in the preferred list, or their child elements, are placed in that order, and
-    /// any element not named is dropped.
+    /// any element not named follows in collection order.
     /// </summary>
     public virtual void ReorderBasedOnPreference()
     {
@@ -151,6 +151,7 @@ public class UIWindow : MonoBehaviour
 
             // Only replaced when a preference exists, so an empty preference keeps the collection
             // order.
+            reordered.AddRange(uiElements);
             uiElements = reordered;
         }
 

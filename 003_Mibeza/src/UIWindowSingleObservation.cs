@@ -61,6 +61,7 @@ public class UIWindowSingleObservation : UIWindow
         // Always add a clickable window component at the start otherwise I can't click it!
         UIElement uiElement = gameObject.AddComponentIfMissing<UIElement>();
         uiElement.Init();
+        uiElements.Remove(uiElement);
         uiElements.Insert(0, uiElement);
    
     }

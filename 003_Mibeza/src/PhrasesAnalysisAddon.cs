@@ -56,9 +56,9 @@ public class PhrasesAnalysisAddon : MonoBehaviour
         {
             string setID = Path.GetFileName(foundPath);
             string stateValue = Singleton<ScenarioManager>.Instance.currentSession.GetState(setID);
-            // The session state for every set ID must already hold an integer, or int.Parse throws
-            // here.
-            phrasesSet.Add(new PhrasesSetInfo(setID, int.Parse(stateValue), Localisation.GetText(foundPath)));
+            // A session state that is not a whole number, including an unset state, starts the
+            // score at 0.
+            phrasesSet.Add(new PhrasesSetInfo(setID, int.TryParse(stateValue, out var score) ? score : 0, Localisation.GetText(foundPath)));
         }
     }
 
@@ -89,6 +89,7 @@ public class PhrasesAnalysisAddon : MonoBehaviour
         {
             phrasesSet[i].matchedPhrasesCount = TextUtils.GetKeywordMatchesOrAlternatives(transcript, phrasesSet[i].phraseBucket).Count();
         }
+        transcript = "";
         // Ties go to the earliest set in list order. If nothing matches, the first set still gains
         // a point, and an empty set list throws.
         PhrasesSetInfo winSetInfo = phrasesSet.OrderByDescending(item => item.matchedPhrasesCount).First();
@@ -106,6 +107,7 @@ public class PhrasesAnalysisAddon : MonoBehaviour
         {
             tvAnimationMaster = FindObjectOfType<Mibeza.UI.TVAnimationMaster>();
         }
-        tvAnimationMaster.StartAnimation(animationID);
+        if (tvAnimationMaster)
+            tvAnimationMaster.StartAnimation(animationID);
     }
 }

@@ -56,8 +56,9 @@ public class SAGE_M2_PhrasesAnalysisAddon : MonoBehaviour
             string setID = Path.GetFileName(foundPath);
             string stateValue = Singleton<ScenarioManager>.Instance.currentSession.GetState(setID);
             // The flag always starts false and is never read back from state, so only the current
-            // winner's flag gets written.
-            phrasesSet.Add(new PhrasesSetInfo(setID, int.Parse(stateValue), false, Localisation.GetText(foundPath)));
+            // winner's flag gets written. A state that is not a whole number, including an unset
+            // state, starts the score at 0.
+            phrasesSet.Add(new PhrasesSetInfo(setID, int.TryParse(stateValue, out var score) ? score : 0, false, Localisation.GetText(foundPath)));
         }
     }
 
@@ -86,6 +87,7 @@ public class SAGE_M2_PhrasesAnalysisAddon : MonoBehaviour
         {
             phrasesSet[i].matchedPhrasesCount = TextUtils.GetKeywordMatchesOrAlternatives(transcript, phrasesSet[i].phraseBucket).Count();
         }
+        transcript = "";
         // Ties go to the first set in list order. An empty list throws.
         PhrasesSetInfo winSetInfo = phrasesSet.OrderByDescending(item => item.matchedPhrasesCount).First();
         winSetInfo.score++;
@@ -102,6 +104,7 @@ public class SAGE_M2_PhrasesAnalysisAddon : MonoBehaviour
         {
             tvAnimationMaster = FindObjectOfType<Mibeza.UI.TVAnimationMaster>();
         }
-        tvAnimationMaster.StartAnimation(animationID);
+        if (tvAnimationMaster)
+            tvAnimationMaster.StartAnimation(animationID);
     }
 }

@@ -54,13 +54,13 @@ public class MostPhrasesAnalysisAddon : MonoBehaviour
     private void GetCategories()
     {
         phrasesSet = new List<PhrasesSetInfo>();
-        // Each set's ID is the last segment of its localisation path, and its current session
-        // state must parse as an integer or int.Parse throws.
+        // Each set's ID is the last segment of its localisation path; a current session state
+        // that is not a whole number, including an unset state, starts the score at 0.
         foreach (string foundPath in Localisation.GetPartialKeyMatches(localisationID))
         {
             string setID = Path.GetFileName(foundPath);
             string stateValue = Singleton<ScenarioManager>.Instance.currentSession.GetState(setID);
-            phrasesSet.Add(new PhrasesSetInfo(setID, int.Parse(stateValue), Localisation.GetText(foundPath)));
+            phrasesSet.Add(new PhrasesSetInfo(setID, int.TryParse(stateValue, out var score) ? score : 0, Localisation.GetText(foundPath)));
         }
     }
 
@@ -102,6 +102,7 @@ public class MostPhrasesAnalysisAddon : MonoBehaviour
                 // Animation IDs take the form "<setID>_<score>", for example set "calm" with a new
                 // score of 3 plays "calm_3".
                 AnimateFiller($"{defaultID}_{phrasesSet[i].score}");
+                transcript = "";
                 return;
             }
         }
@@ -124,6 +125,7 @@ public class MostPhrasesAnalysisAddon : MonoBehaviour
                                                                 phrasesSet[i].matchedPhrasesCount.ToString());
             }
         }
+        transcript = "";
         if (!tooMany)
             AnimateFiller($"{winSetInfo.ID}_{winSetInfo.score}");
     }
@@ -136,6 +138,7 @@ public class MostPhrasesAnalysisAddon : MonoBehaviour
         {
             tvAnimationMaster = FindObjectOfType<Mibeza.UI.TVAnimationMaster>();
         }
-        tvAnimationMaster.StartAnimation(animationID);
+        if (tvAnimationMaster)
+            tvAnimationMaster.StartAnimation(animationID);
     }
 }

@@ -52,9 +52,9 @@ public class PhrasesCounterAddon : MonoBehaviour
         {
             string setID = Path.GetFileName(foundPath);
             string stateValue = Singleton<ScenarioManager>.Instance.currentSession.GetState(setID);
-            // Each matched set needs an integer value already in session state, or int.Parse
-            // throws.
-            phrasesSet.Add(new PhrasesSetInfo(setID, int.Parse(stateValue), Localisation.GetText(foundPath)));
+            // A session state that is not a whole number, including an unset state, starts the
+            // score at 0.
+            phrasesSet.Add(new PhrasesSetInfo(setID, int.TryParse(stateValue, out var score) ? score : 0, Localisation.GetText(foundPath)));
         }
     }
 
@@ -83,6 +83,7 @@ public class PhrasesCounterAddon : MonoBehaviour
         {
             phrasesSet[i].matchedPhrasesCount = TextUtils.GetKeywordMatchesOrAlternatives(transcript, phrasesSet[i].phraseBucket).Count();
         }
+        transcript = "";
         // A stable sort, so on a tie the first set in list order wins. A set still wins when every
         // count is 0.
         PhrasesSetInfo winSetInfo = phrasesSet.OrderByDescending(item => item.matchedPhrasesCount).First();

@@ -47,16 +47,16 @@ public class ExpressionSet : ScriptableObject
             usedBlendShapes = new List<string>();
         }
 
-        Mesh meshiePoo = targetRenderer.sharedMesh;
-        int blendShapesCount = meshiePoo.blendShapeCount;
+        Mesh mesh = targetRenderer.sharedMesh;
+        int blendShapesCount = mesh.blendShapeCount;
         Expression expression = GetExpression(currentExpressionKey);
         for (int i = 0; i < blendShapesCount; i++)
         {
             // usedBlendShapes only grows. Names with a nonzero weight are added once and are never
             // removed.
-            if (targetRenderer.GetBlendShapeWeight(i) != 0 && !usedBlendShapes.Contains(meshiePoo.GetBlendShapeName(i)))
+            if (targetRenderer.GetBlendShapeWeight(i) != 0 && !usedBlendShapes.Contains(mesh.GetBlendShapeName(i)))
             {
-                usedBlendShapes.Add(meshiePoo.GetBlendShapeName(i));
+                usedBlendShapes.Add(mesh.GetBlendShapeName(i));
             }
 
             expression.blendWeights[i] = targetRenderer.GetBlendShapeWeight(blendShapeIndexes[i]);

@@ -52,9 +52,9 @@ public class PaginationCounter : MonoBehaviour
     {
         // Each call to Setup adds dots under counterParent, so the old ones must be destroyed here
         // or a second Setup would add to them.
-        foreach (Transform transform1 in counterParent)
+        foreach (Transform dot in counterParent)
         {
-            Destroy(transform1.gameObject);
+            Destroy(dot.gameObject);
         }
         counterParent.DetachChildren();
 

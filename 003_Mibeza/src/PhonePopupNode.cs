@@ -68,16 +68,16 @@ public class PhonePopupNode : StepNode
     {
         base.OnEnter();
 
-        var psn_instance = InstantiateSequenceFromBank<PhonePopupSequence>("PhonePopup");
+        var popupSequence = InstantiateSequenceFromBank<PhonePopupSequence>("PhonePopup");
 
-        psn_instance.popupType = popupType;
-        psn_instance.localisationID = LocalisationID;
-        psn_instance.script = script;
-        psn_instance.sectionToPlay = sectionToPlay;
-        psn_instance.buttonIDs = buttons;
+        popupSequence.popupType = popupType;
+        popupSequence.localisationID = LocalisationID;
+        popupSequence.script = script;
+        popupSequence.sectionToPlay = sectionToPlay;
+        popupSequence.buttonIDs = buttons;
         // The lists are passed by reference, so edits made by the sequence change the node's data.
-        psn_instance.nodeMessageList = nodeMessageList;
-        psn_instance.showProgressionControls = showProgressionControls;
-        psn_instance.videoCameraPositionScriptTarget = videoCameraPositionScriptTarget;
+        popupSequence.nodeMessageList = nodeMessageList;
+        popupSequence.showProgressionControls = showProgressionControls;
+        popupSequence.videoCameraPositionScriptTarget = videoCameraPositionScriptTarget;
     }
 }

@@ -89,9 +89,9 @@ public class UserProfileMenuUI : DialogUI
 			text = text.Replace("{{className}}", instance.userProfile.userSessionConfig.className);
 			loggedInCustomisedText.text = text;
 		}
-		string text2 = Localisation.GetText("settings/userProfile/organisation");
-		text2 = text2.Replace("{{accountName}}", AppSettings.Persistent.displayName);
-		accountNameText.text = text2;
+		string organisationText = Localisation.GetText("settings/userProfile/organisation");
+		organisationText = organisationText.Replace("{{accountName}}", AppSettings.Persistent.displayName);
+		accountNameText.text = organisationText;
 		string userAvatarName = Singleton<UserProfileManager>.Instance.userProfile.GetUserAvatarName();
 		Sprite sprite = null;
 		if (!string.IsNullOrEmpty(userAvatarName))

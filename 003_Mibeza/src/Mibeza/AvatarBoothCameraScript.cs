@@ -26,14 +26,14 @@ public class AvatarBoothCameraScript : MonoBehaviour
     string avatarName = "temp";
     for (int loop = 0; loop < avatarsParent.childCount; loop++)
     {
-      for( int mash = 0; mash < avatarsParent.childCount; mash++ )
+      for( int childIndex = 0; childIndex < avatarsParent.childCount; childIndex++ )
       {
         // Exactly one child is active for each shot; the others are turned off.
-        avatarsParent.GetChild(mash).gameObject.SetActive(loop == mash);
+        avatarsParent.GetChild(childIndex).gameObject.SetActive(loop == childIndex);
 
-        if ( loop == mash )
+        if ( loop == childIndex )
         {
-          avatarName = avatarsParent.GetChild(mash).gameObject.name;
+          avatarName = avatarsParent.GetChild(childIndex).gameObject.name;
         }
       }
       

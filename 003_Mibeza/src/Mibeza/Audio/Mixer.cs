@@ -55,14 +55,14 @@ namespace Mibeza.Audio
 			//ensure the value is < 100 and > 0
 			linear = Mathf.Clamp(linear, 0, 100);
 			//map that to a 0 > 1 range
-			float linear3 = linear / 100;
+			float linear01 = linear / 100;
 			
 			//if it's 0, return the lowest value
-			if (linear3 == 0)
+			if (linear01 == 0)
 				return -80f;
 			else
 				//other wise convert to decibels through some black magic
-				return 20.0f * Mathf.Log10(linear3);
+				return 20.0f * Mathf.Log10(linear01);
 		}
 
 		/// <summary>

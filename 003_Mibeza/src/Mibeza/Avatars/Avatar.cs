@@ -85,10 +85,10 @@ namespace Mibeza.Avatars
         
         public bool embodiedByUser { get; private set; }
         
-        public void SetEmbodied(bool hack)
+        public void SetEmbodied(bool embodied)
         {
-            embodiedByUser = hack;
-            AvatarManager.OnEmbodimentChange?.Invoke(this, hack);
+            embodiedByUser = embodied;
+            AvatarManager.OnEmbodimentChange?.Invoke(this, embodied);
         }
 
         public enum EmbodyOptions
@@ -273,12 +273,12 @@ namespace Mibeza.Avatars
                 child.gameObject.layer = LayerMask.NameToLayer( "AvatarRig_Hands" );
             }
 
-            Component transform1 = transform.FindInChildren( "hand_r" );
-            Rigidbody rigidbody1 = transform1.AddComponentIfMissing<Rigidbody>();
-            rigidbody1.isKinematic = true;
-            rigidbody1.useGravity = false;
-            transform1.gameObject.layer = LayerMask.NameToLayer( "AvatarRig_Hands" );
-            foreach ( Transform child in transform1.GetComponentsInChildren<Transform>() )
+            Component rightHandBone = transform.FindInChildren( "hand_r" );
+            Rigidbody rightHandBody = rightHandBone.AddComponentIfMissing<Rigidbody>();
+            rightHandBody.isKinematic = true;
+            rightHandBody.useGravity = false;
+            rightHandBone.gameObject.layer = LayerMask.NameToLayer( "AvatarRig_Hands" );
+            foreach ( Transform child in rightHandBone.GetComponentsInChildren<Transform>() )
             {
                 child.gameObject.layer = LayerMask.NameToLayer( "AvatarRig_Hands" );
             }

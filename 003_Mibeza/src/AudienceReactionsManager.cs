@@ -94,7 +94,7 @@ public class AudienceReactionsManager : MonoBehaviour
         audience.Shuffle();
 
         // Take clamps a count above the list size and returns nothing for zero or negative counts.
-        var group = audience.Take((int)((float)audience.Count * coverage)).ToList();
+        var group = audience.Take((int)(audience.Count * coverage)).ToList();
         var tags = GetAudienceReactionTags(audienceStance);
 
         foreach (var s in group)

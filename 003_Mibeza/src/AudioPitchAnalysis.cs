@@ -227,7 +227,7 @@ public class AudioPitchAnalysis : MonoBehaviour
             samplesProcessed += sampleWindow;
 
             // Convert samples processed to time in seconds
-            timeInSecs = ((float)samplesProcessed / (float)clipToAnalyse.frequency);
+            timeInSecs = (float)samplesProcessed / clipToAnalyse.frequency;
         }
     }
 

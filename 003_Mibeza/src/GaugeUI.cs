@@ -16,7 +16,7 @@ public class GaugeUI : MonoBehaviour
 	/// </summary>
 	public void UpdateGauge(int value, string descriptor)
 	{
-		fillImage.fillAmount = Mathf.Clamp01((float)value / 100f);
+		fillImage.fillAmount = Mathf.Clamp01(value / 100f);
 		text.text = $"{value}{descriptor}";
 	}
 }

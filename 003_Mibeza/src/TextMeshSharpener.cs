@@ -23,7 +23,7 @@ public class TextMeshSharpener : MonoBehaviour
         tm.fontSize = Mathf.Max(1, Mathf.RoundToInt(tm.fontSize / (texelsPerPixel * pixelsPerUnit)));
 
         //Store the difference between the original fontsize and the modified in a variable to adjust the textSize
-        float textScale = (float)fsize/(float)tm.fontSize;
+        float textScale = (float)fsize/tm.fontSize;
         //Change the textSize proportionally to the modified fontsize so it mantains scale
         transform.localScale *= textScale;
             

@@ -105,7 +105,7 @@ public class UINavigator : MonoBehaviour, ICommand
                 if (dist < closestDist)
                 {
                     closestDist = dist;
-                    closest = selectable as Selectable;
+                    closest = selectable;
                 }
             }
         }

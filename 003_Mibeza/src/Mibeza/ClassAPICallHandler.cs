@@ -32,7 +32,7 @@ namespace Mibeza {
 				response.classLearners = response.classLearners.OrderBy(learner => learner.displayName).ToArray();
 				string[] learnerNames = new string[response.classLearners.Count()];
 				for (int i = 0; i < response.classLearners.Length; i++) {
-					learnerNames[i] = ((string)response.classLearners[i].displayName);
+					learnerNames[i] = response.classLearners[i].displayName;
 				}
 
 				// Guests need both the local config flag and the server's permission.
@@ -67,7 +67,7 @@ namespace Mibeza {
 				var popupOptions = new CommonUIManager.PopupOptions("", description, Localisation.GetText("SUBMIT", true), allowSelfRegister ? Localisation.GetText(prefix + "/enterName", true) : null, allowGuests ? Localisation.GetText(prefix + "/guest", true) : null);
 
 				SelectionUI selectionUI = null;
-				selectionUI = (SelectionUI)CommonUIManager.Instance.Show(CommonUIManager.UIType.Selection, popupOptions, learnerNames,
+				selectionUI = CommonUIManager.Instance.Show(CommonUIManager.UIType.Selection, popupOptions, learnerNames,
 					index => {
 						switch (index) {
 							case 0:
@@ -82,7 +82,7 @@ namespace Mibeza {
 								var inputFieldNames = new string[2] { Localisation.GetText(prefixSelfRegistration + "/name", true), Localisation.GetText(prefixSelfRegistration + "/email", true) };
 								var validationTypes = new TMPro.TMP_InputField.CharacterValidation[2] { TMPro.TMP_InputField.CharacterValidation.Name, TMPro.TMP_InputField.CharacterValidation.EmailAddress };
 								UserInputUI userInputUI = null;
-								userInputUI = (UserInputUI)CommonUIManager.Instance.Show(CommonUIManager.UIType.UserInput, popupOptionsSelfRegistration, inputFieldNames, validationTypes,
+								userInputUI = CommonUIManager.Instance.Show(CommonUIManager.UIType.UserInput, popupOptionsSelfRegistration, inputFieldNames, validationTypes,
 								index2 => {
 									switch (index2) {
 										case 0:

@@ -727,7 +727,7 @@ namespace Mibeza
                 {
                     observations = observations.ToArray(),
                     attempt = retries + 1,
-                    percentageCorrect = Mathf.RoundToInt(observations.Aggregate(0f, (current, next) => current += next.correct ? (1f) : 0) / (float)currentObservationRound.observations.Length * 100f),
+                    percentageCorrect = Mathf.RoundToInt(observations.Aggregate(0f, (current, next) => current += next.correct ? (1f) : 0) / currentObservationRound.observations.Length * 100f),
                     maxObservations = currentObservationRound.observations.Length,
                     livesUsed = currentRoundLives
                 })

@@ -651,7 +651,7 @@ namespace Mibeza
                             // The target count is cast before dividing, so the per-segment average
                             // keeps its fraction. Example: 5 targets over 2 segments gives 2.5.
                             // This value is then divided by the eye contact count.
-                            scoreCriteria.resultValue = ((float)analysisData.eyeContactTargetCount / analysisData.analysisSessionCount) / (float)PerformanceAnalysisHelper.GetEyeContactCount();
+                            scoreCriteria.resultValue = ((float)analysisData.eyeContactTargetCount / analysisData.analysisSessionCount) / PerformanceAnalysisHelper.GetEyeContactCount();
                             scoreCriteria.completionStatus = ScoreCriteria.Status.Completed;
                         }
                     }

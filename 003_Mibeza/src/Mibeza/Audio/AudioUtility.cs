@@ -147,7 +147,7 @@ namespace Mibeza.Audio
 
             // Sample count passed here is per channel, so the interleaved total is divided by
             // channels.
-            AudioClip audioClip = AudioClip.Create(name, data.Length / channels, (int)channels, sampleRate, false);
+            AudioClip audioClip = AudioClip.Create(name, data.Length / channels, channels, sampleRate, false);
             audioClip.SetData(data, 0);
 
             return audioClip;

@@ -345,7 +345,7 @@ namespace Mibeza.UI {
                     transforCount = 0;
                 }
 
-                transform.DOLocalMove(initialShowPosition + (new Vector3(0, 0, 1) * LAYER_MOVEMENT_DISTANCE * (int)transforCount), 0.3f);
+                transform.DOLocalMove(initialShowPosition + (new Vector3(0, 0, 1) * LAYER_MOVEMENT_DISTANCE * transforCount), 0.3f);
 
                 transform.AddComponentIfMissing<CanvasGroup>().interactable = transforCount == 0;
             }

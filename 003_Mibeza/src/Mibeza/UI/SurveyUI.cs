@@ -326,7 +326,7 @@ namespace Mibeza.UI
             }
 
             if(ratingFillParent) {
-                fillFullLength = (float)currentFill.parent.GetComponent<RectTransform>().sizeDelta.x;
+                fillFullLength = currentFill.parent.GetComponent<RectTransform>().sizeDelta.x;
             }
 
             // Inclusive range: minScore 1 and maxScore 5 give 5 buttons. A range of a single score

@@ -210,7 +210,7 @@ namespace Mibeza.Utility
 			for (int i = 1; i < (destinationLength - 1); ++i)
 			{
 				// Figure out how far "through" the output array we're at
-				float ratio = (float)i * (float)(sourceLength - 1) / (float)(destinationLength - 1);
+				float ratio = (float)i * (sourceLength - 1) / (destinationLength - 1);
 
 				// This value will *only* be referenced by values for just
 				// a portion of the input, which gives us our interpolation

@@ -274,7 +274,7 @@ public class AudioVisualiserUI : MonoBehaviour
 			int n = 0;
 			foreach (var p in pitchlist)
 			{
-				if (p > 50f && p < 900f)
+				if (p > minPitchValue && p < maxPitchValue)
 				{
 					pitchQueue.Enqueue(p);
 					pitchTimingQueue.Enqueue(now + n * pitchValueGap);

@@ -99,7 +99,7 @@ namespace Mibeza.VR
             isClicking = BSInput.Current.GetScalar(ButtonType.Trigger, hand) > TRIGGER_THRESHOLD;
             // The thumb counts as moving only outside a ±0.05 dead zone on the joypad x axis.
             isMovingThumb = BSInput.Current.GetAxis(ButtonType.Joypad, hand).x > TRIGGER_THRESHOLD ||
-                            BSInput.Current.GetAxis(ButtonType.Joypad, hand).x < -0.05f;
+                            BSInput.Current.GetAxis(ButtonType.Joypad, hand).x < -TRIGGER_THRESHOLD;
         }
 
         /// <summary>

@@ -48,8 +48,7 @@ public class DebugCameraController : MonoBehaviour
     private Vector3 GetBaseInput()
     {
         // Always returns a zero vector, so there is no keyboard movement.
-        Vector3 p_Velocity = new Vector3();
-        return p_Velocity;
+        return new Vector3();
     }
 
     public void DoCalculation()

@@ -10,8 +10,7 @@ namespace Mibeza
         {
             // If no Error entry exists, FirstOrDefault returns a default value. Whether .dialogUI
             // then throws depends on whether uiOptions holds classes or structs.
-            var ui = SystemUIManager.Instance.uiOptions.Where(uiOption => uiOption.popupType == SystemUIManager.UIType.Error).FirstOrDefault().dialogUI;
-            return ui;
+            return SystemUIManager.Instance.uiOptions.Where(uiOption => uiOption.popupType == SystemUIManager.UIType.Error).FirstOrDefault().dialogUI;
         }
 
         public static void ErrorSampleCallback()

@@ -268,8 +268,7 @@ namespace Mibeza
             {
                 // Any value that is not a string, such as a nested object, throws a JsonException,
                 // and the method then returns null.
-                var jsonDictionary = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(input);
-                return jsonDictionary;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(input);
             }
             catch (Newtonsoft.Json.JsonException ex)
             {

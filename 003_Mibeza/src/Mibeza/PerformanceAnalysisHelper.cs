@@ -154,8 +154,7 @@ namespace Mibeza
             string[] keywordArray = TextUtils.SplitAndCleanCSV(keywordBucket, true, '|', ',');
 
             // Call the count occurrence function
-            var occurrenceResults = TextUtils.CountOccurrencesOf(haystack, keywordArray);
-            return occurrenceResults;
+            return TextUtils.CountOccurrencesOf(haystack, keywordArray);
         }
         
         /// <summary>
@@ -227,8 +226,7 @@ namespace Mibeza
         {
             // Only targets looked at for at least minEyeContactDuration seconds count as
             // contacted.
-            int count = GazeTracking.CountGazeTargetsWithMinGazeTime("eyes", minEyeContactDuration);
-            return count;
+            return GazeTracking.CountGazeTargetsWithMinGazeTime("eyes", minEyeContactDuration);
         }
 
         /// <summary>

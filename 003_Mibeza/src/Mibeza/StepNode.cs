@@ -46,8 +46,7 @@ namespace Mibeza
       }
       // The sequence is given its owning node so it can call back to exit or skip.
       sequence.nodeOwner = this;
-      T specificSequence = sequenceGO.GetComponent<T>();
-      return specificSequence;
+      return sequenceGO.GetComponent<T>();
     }
 
     /// <summary>

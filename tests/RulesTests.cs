@@ -8,9 +8,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class MendTests : IDisposable
+public class RulesTests : IDisposable
 {
-    public MendTests()
+    public RulesTests()
     {
         EngineLoop.Reset();
         UnityEngine.Debug.writer = System.IO.TextWriter.Null;

@@ -76,6 +76,56 @@ public class RulesTests : IDisposable
     }
 
     [Fact]
+    public void WavFilesDecodeByTheirChannelsAndSampleFormat()
+    {
+        // Two stereo frames, three unsigned 8-bit samples of silence, one 32-bit float sample of 0.5.
+        Assert.Equal(2, AudioUtility.ToAudioClip(Wav(2, 16, 1, new byte[] { 0, 64, 0, 192, 0, 64, 0, 192 })).samples);
+        var silence = new float[3];
+        AudioUtility.ToAudioClip(Wav(1, 8, 1, new byte[] { 128, 128, 128 })).GetData(silence, 0);
+        Assert.Equal(new float[3], silence);
+        var half = new float[1];
+        AudioUtility.ToAudioClip(Wav(1, 32, 3, BitConverter.GetBytes(0.5f))).GetData(half, 0);
+        Assert.Equal(0.5f, half[0]);
+    }
+
+    static byte[] Wav(short channels, short bits, short format, byte[] data)
+    {
+        var wav = new System.IO.MemoryStream();
+        var writer = new System.IO.BinaryWriter(wav);
+        writer.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+        writer.Write(36 + data.Length);
+        writer.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+        writer.Write(16);
+        writer.Write(format);
+        writer.Write(channels);
+        writer.Write(16000);
+        writer.Write(16000 * channels * bits / 8);
+        writer.Write((short)(channels * bits / 8));
+        writer.Write(bits);
+        writer.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+        writer.Write(data.Length);
+        writer.Write(data);
+        return wav.ToArray();
+    }
+
+    [Fact]
+    public void ConfigJsonKeepsNestedKeysInOrderAndReadsNumbersWhateverTheCulture()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            ConfigManager.FromJson(ConfigManager.Layer.Volatile, "{\"audio\": {\"mixer\": {\"voices\": \"0.5\"}}, \"unset\": null, \"after\": \"1\"}");
+            Assert.Equal(0.5f, ConfigManager.GetNumber("audio/mixer/voices"));
+            Assert.Equal("1", ConfigManager.Get("after"));
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
     public void LettersGoOnePerSlotInShuffledOrder()
     {
         var font = new GameObject("font");

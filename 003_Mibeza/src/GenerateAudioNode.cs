@@ -63,18 +63,8 @@ public class GenerateAudioNode : StepNode
                 if (rawdata == null)
                     break;
 
-                // These offsets follow the standard WAV header layout: channel count at byte 22
-                // (16-bit) and sample rate at byte 24 (32-bit). The returned data must therefore
-                // start with that header.
-                ushort channels = System.BitConverter.ToUInt16(rawdata, 22);
-                int sampleRate = System.BitConverter.ToInt32(rawdata, 24);
-
-                float[] floatdata = AudioUtility.ByteToFloatArrayConversion(rawdata);
-
-                // The clip length passed here is per channel, so the interleaved total is divided
-                // by channels.
-                clip = AudioClip.Create("AzureTTS", floatdata.Length / channels, channels, sampleRate, false);
-                clip.SetData(floatdata, 0);
+                // The returned data must start with a standard WAV header.
+                clip = AudioUtility.ToAudioClip(rawdata, 0, "AzureTTS");
                 break;
 
             case TTSService.ElevenLabs:

@@ -68,19 +68,7 @@ namespace Mibeza
                     {
                         byte[] wavData = result.AudioData;
 
-                        // In the standard WAV header the channel count sits at byte 22 and the
-                        // sample rate at byte 24.
-                        ushort channels = BitConverter.ToUInt16(wavData, 22);
-                        int sampleRate = BitConverter.ToInt32(wavData, 24);
-
-                        float[] floatArray = AudioUtility.ByteToFloatArrayConversion(wavData);
-
-                        // The sample count per channel is the interleaved total divided by
-                        // channels.
-                        AudioClip clip = AudioClip.Create("AzureTTS", floatArray.Length / channels, channels, sampleRate, false);
-                        clip.SetData(floatArray, 0);
-
-                        return clip;
+                        return AudioUtility.ToAudioClip(wavData, 0, "AzureTTS");
                     }
                     else if (result.Reason == ResultReason.Canceled)
                     {

@@ -140,16 +140,7 @@ namespace Mibeza
                             AzureTTSVoice azureTTSVoice = AzureTextToSpeech.GetAzureTTSVoiceById(characterInfo.voiceID);
                             azureTTSVoice.emotionalParameter = TextToSpeechManager.Instance.BuildParam(emotion.ToString(), emotionIntensity);
                             byte[] wavData = await TextToSpeechManager.Instance.GetTTSData(reply, azureTTSVoice);
-                            // Reads the WAV header: channel count at byte offset 22 and sample
-                            // rate at 24, both little-endian. For example, a mono 24000 Hz file
-                            // gives channels 1 and frequency 24000.
-                            ushort audioChannels = System.BitConverter.ToUInt16(wavData, 22);
-                            int audioFrequency = System.BitConverter.ToInt32(wavData, 24);
-                            float[] audioData = AudioUtility.ByteToFloatArrayConversion(wavData);
-                            // lengthSamples is per channel, so the whole float array's length is
-                            // divided by the channel count.
-                            replyAudioClip = AudioClip.Create(name: "AzureTTS", lengthSamples: audioData.Length / audioChannels, channels: audioChannels, frequency: audioFrequency, stream: false);
-                            replyAudioClip.SetData(data: audioData, offsetSamples: 0);
+                            replyAudioClip = AudioUtility.ToAudioClip(wavData, 0, "AzureTTS");
                         }
 
                         SpeechPart speechPart = PrepareSpeechPart(characterInfo, replyAudioClip);

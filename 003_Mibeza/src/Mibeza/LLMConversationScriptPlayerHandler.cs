@@ -253,18 +253,8 @@ namespace Mibeza
 
                 var ttsData = await TextToSpeechManager.Instance.GetTTSData(originalPart.transcript, voice);
 
-                // Get channels and sample rate from byte[]
-                ushort audioChannels = BitConverter.ToUInt16(ttsData, 22);
-                // Offsets 22 and 24 match the channel and sample-rate fields of a standard WAV
-                // header, so ttsData must begin with such a header.
-                int sampleRate = BitConverter.ToInt32(ttsData, 24);
-
-                // Convert to samples
-                float[] samples = Audio.AudioUtility.ByteToFloatArrayConversion(ttsData);
-
-                // Create Unity AudioClip
-                ttsClip = AudioClip.Create("ScriptPlayerTTS", samples.Length / audioChannels, audioChannels, sampleRate, false);
-                ttsClip.SetData(samples, 0);
+                // ttsData must begin with a standard WAV header.
+                ttsClip = Audio.AudioUtility.ToAudioClip(ttsData, 0, "ScriptPlayerTTS");
             }
 
             //AudioClips cannot be serialized, so we're attempting to retrain the captions and animation data

@@ -109,41 +109,9 @@ namespace Mibeza.Audio
 
         public static AudioClip ToAudioClip(byte[] fileBytes, int offsetSamples = 0, string name = "wav")
         {
-            // Reads the fmt chunk size at byte 16; the data chunk header follows it, so a standard
-            // 16-byte fmt gives headerOffset 20 + 16 + 4 = 40.
-            int subchunk1 = BitConverter.ToInt32(fileBytes, 16);
-
-            string formatCode = FormatCode(BitConverter.ToUInt16(fileBytes, 20));
             ushort channels = BitConverter.ToUInt16(fileBytes, 22);
             int sampleRate = BitConverter.ToInt32(fileBytes, 24);
-
-            ushort bitDepth = BitConverter.ToUInt16(fileBytes, 34);
-
-            // Points at the data chunk's size field, skipping the "fmt " chunk whatever its
-            // length; assumes no other chunk sits between fmt and data.
-            int headerOffset = 20 + subchunk1 + 4;
-            int subchunk2 = BitConverter.ToInt32(fileBytes, headerOffset);
-
-            float[] data;
-            switch (bitDepth)
-            {
-                case 8:
-                    data = Convert8BitByteArrayToAudioClipData(fileBytes, headerOffset, subchunk2);
-                    break;
-                case 16:
-                    data = Convert16BitByteArrayToAudioClipData(fileBytes, headerOffset, subchunk2);
-                    break;
-                case 24:
-                    data = Convert24BitByteArrayToAudioClipData(fileBytes, headerOffset, subchunk2);
-                    break;
-                case 32:
-                    data = formatCode == "IEEE"
-                        ? ConvertIEEE32BitByteArrayToAudioClipData(fileBytes, headerOffset)
-                        : Convert32BitByteArrayToAudioClipData(fileBytes, headerOffset, subchunk2);
-                    break;
-                default:
-                    throw new Exception(bitDepth + " bit depth is not supported.");
-            }
+            float[] data = ByteToFloatArrayConversion(fileBytes);
 
             // Sample count passed here is per channel, so the interleaved total is divided by
             // channels.
@@ -159,9 +127,13 @@ namespace Mibeza.Audio
         /// </summary>
         public static float[] ByteToFloatArrayConversion(byte[] fileBytes)
         {
+            // Reads the fmt chunk size at byte 16; the data chunk header follows it, so a standard
+            // 16-byte fmt gives headerOffset 20 + 16 + 4 = 40.
             int subchunk1 = BitConverter.ToInt32(fileBytes, 16);
             string formatCode = FormatCode(BitConverter.ToUInt16(fileBytes, 20));
             ushort bitDepth = BitConverter.ToUInt16(fileBytes, 34);
+            // Points at the data chunk's size field, skipping the "fmt " chunk whatever its
+            // length; assumes no other chunk sits between fmt and data.
             int headerOffset = 20 + subchunk1 + 4;
             int subchunk2 = BitConverter.ToInt32(fileBytes, headerOffset);
             float[] data;

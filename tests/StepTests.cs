@@ -147,12 +147,18 @@ public class StepTests
         Until(app, "Click to start.");
         app.Do("click");
         Assert.Contains("Lives\n  2", Until(app, "[Flag]"));
-        Until(app, "Sorry, can I just say one thing first?");
+        Until(app, "Let us look at this month's figures.");
         Assert.Contains("Lives\n  1", app.Do("click"));
+        Until(app, "Sorry, can I just say one thing first?");
+        app.Do("click");
         Assert.True(Round(0).observations[0].detected);
+        Until(app, "[Keep watching]");
+        app.Do("click Keep watching");
 
         string results = Until(app, "Your observations");
         Assert.Contains("[Retry]", results);
+        // A preroll longer than the parts before the moment replays from the first part.
+        Round(0).observations[0].replayPreroll = 4;
         app.Do("click Sam interrupts Alex");
         Until(app, "Sorry, can I just say one thing first?");
         Until(app, "Sam cuts in before Alex has begun.");

@@ -434,18 +434,17 @@ namespace Mibeza
                 // gives 0 + 1 = 1.
                 replayLength += 1;//Add one to compensate for last part not counted in the loop above
 
-                // Clamps the preroll start at the first part: a speech part at index 1 with a
-                // preroll of 3 starts at 0 rather than -2.
-                partIndexToPlayFrom = (partIndexToPlayFrom - preRoll) < 0 ? 0 : (partIndexToPlayFrom - preRoll);
+                // Clamps the preroll at the first part: a speech part at index 1 with a preroll of
+                // 3 starts at 0 with a preroll of 1.
+                preRoll = Mathf.Min(preRoll, partIndexToPlayFrom);
+                partIndexToPlayFrom -= preRoll;
 
                 // Lets the replay icon play before speech starts; replaying is set only after this
                 // so clicks before it cannot interrupt.
                 yield return new WaitForSeconds(.8f);
                 replaying = true;
                 interruptedReplay = false;
-                // Plays preroll + length parts counted from the clamped start, so when the start
-                // was clamped to 0 fewer preroll parts exist and the loop runs past the
-                // observation's own parts instead.
+                // Plays the preroll parts, then the observation's own parts.
                 for (int i = 0; i < preRoll + replayLength; i++)
                 {
                     SpeechPart part = replaySection.parts[partIndexToPlayFrom++];
@@ -620,6 +619,9 @@ namespace Mibeza
             // observing enables flag input in Update and lets HandleUserSkip claim a skip.
             observing = true;
             userAlive = true;
+            // Running out of lives in the previous round took the buttons away; each round has
+            // its own lives.
+            ChangeNonVRButtonsState(true);
             currentlyPlayingObservation = null;
             nextObservation = null;
             OnObservationRoundStart?.Invoke();
@@ -729,7 +731,7 @@ namespace Mibeza
                     attempt = retries + 1,
                     percentageCorrect = Mathf.RoundToInt(observations.Aggregate(0f, (current, next) => current += next.correct ? (1f) : 0) / currentObservationRound.observations.Length * 100f),
                     maxObservations = currentObservationRound.observations.Length,
-                    livesUsed = currentRoundLives
+                    livesUsed = currentObservationRound.roundLives - currentRoundLives
                 })
             );
         }

@@ -3,8 +3,10 @@ using System.Linq;
 using System.Reflection;
 using Mibeza;
 using Mibeza.Audio;
+using Mibeza.Avatars;
 using Mibeza.Utility;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
 using Xunit;
 
@@ -73,6 +75,40 @@ public class RulesTests : IDisposable
         Assert.Equal(AudioInstance.Status.Waiting, second.State);
         Assert.True(EngineLoop.RunUntil(() => second.State == AudioInstance.Status.Playing, 100));
         Assert.Equal(AudioInstance.Status.Stopped, first.State);
+
+        // Stop stops the whole queue: what was left in it does not start.
+        AudioInstance playing = Sound(clip), waiting = Sound(clip);
+        var stopped = new GameObject("stopped").AddComponent<AudioQueue>().Add(playing).Add(waiting);
+        EngineLoop.Frame();
+        stopped.Stop();
+        for (int i = 0; i < 10; i++)
+            EngineLoop.Frame();
+        Assert.Equal(AudioInstance.Status.Stopped, playing.State);
+        Assert.Equal(AudioInstance.Status.Waiting, waiting.State);
+    }
+
+    [Fact]
+    public void SeatsOfTheSameNameInTwoAreasAreEachFoundByTheirArea()
+    {
+        string room = Guid.NewGuid().ToString("N");
+        var seats = new System.Collections.Generic.List<AvatarSeat>();
+        Addressables.RegisterScene(room, () =>
+        {
+            foreach (string area in new[] { "Front", "Back" })
+            {
+                var seat = new GameObject("Chair").AddComponent<AvatarSeat>();
+                seat.seatingArea = new AvatarSeat.SeatingArea { SeatArea = area, SeatID = "Chair" };
+                seats.Add(seat);
+            }
+        });
+        var environment = new GameObject("environment").AddComponent<EnvironmentManager>();
+        EngineLoop.SetSerializedField(environment, "holdingEnvironment", new GameObject("holding"));
+        environment.StartCoroutine(environment.LoadEnvironment(new AssetReference(room)));
+
+        Assert.True(EngineLoop.RunUntil(() => environment.GetSeat("Chair", "Back") != null, 100));
+        Assert.Same(seats[1], environment.GetSeat("Chair", "Back"));
+        Assert.Same(seats[0], environment.GetSeat("Chair", "Front"));
+        Assert.Same(seats[0], environment.GetSeat("Chair"));
     }
 
     [Fact]

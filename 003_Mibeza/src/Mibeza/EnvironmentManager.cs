@@ -111,13 +111,14 @@ namespace Mibeza
 			
 			// Get all the seats, make lower case for better string comparison and populate dictionary
 			GameObject[] rootObjects = loadedScene.GetRootGameObjects();
-			// Seat names are lower-cased to act as keys. Two seats whose names differ only by case
-			// throw on Add, because Dictionary.Add rejects a duplicate key.
+			// Seat names are lower-cased to act as keys. Seats of different areas may share a name:
+			// a later one is keyed by its area too, so that GetSeat with an area still finds it.
 			foreach (var root in rootObjects)
 			{
 				AvatarSeat[] seatsComponents = root.GetComponentsInChildren<AvatarSeat>();
 				foreach (var seat in seatsComponents)
-					seats.Add(seat.name.ToLower(), seat);
+					if (!seats.TryAdd(seat.name.ToLower(), seat))
+						seats.Add(seat.seatingArea.SeatArea.ToLower() + "/" + seat.name.ToLower(), seat);
 			}
 		}
 

@@ -65,6 +65,7 @@ namespace Mibeza.Audio
         {
             if(current!=null)
                 current.Stop();
+            Clear();
         }
 
         /// <summary>

@@ -538,16 +538,14 @@ namespace Mibeza
                             Localisation.GetText("languageNotSupported", true),
                             Localisation.GetText(ID_CONTINUE, true),
                             Localisation.GetText("CANCEL", true), ""),
-                            callback: (x) =>
+                            callback: async (x) =>
                             {
                                 // Button 0 is Continue; cancel leaves the language unchanged and
                                 // skips onComplete.
                                 if (x == 0)
                                 {
                                     SetENLocaleForUnit();
-                                    // Not awaited, so onComplete runs before the download or load
-                                    // finishes.
-                                    ReadyScenarioAsync(downloadableUI, unitInfo, downloadNeeded);
+                                    await ReadyScenarioAsync(downloadableUI, unitInfo, downloadNeeded);
                                     onComplete?.Invoke();
                                 }
                             });

@@ -123,13 +123,12 @@ namespace Mibeza
             }
             else
             {
-                // Sound after brief quiet under 1 s leaves silenceTimer counting up, so short gaps
-                // add up.
+                // Any sound restarts the count, so short gaps do not add up.
+                silenceTimer = 0;
                 if (!silenceTriggered)
                     return;
 
                 onSilenceEnd?.Invoke();
-                silenceTimer = 0;
                 silenceTriggered = false;
             }
         }

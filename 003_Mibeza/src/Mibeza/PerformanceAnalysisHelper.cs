@@ -404,7 +404,7 @@ namespace Mibeza
             }
             info += $"TSD: {CalculateStandardDeviation(allPitches):0}\n";
             
-            return Singleton<PerformanceAnalysisManager>.Instance.AnalysisData.transcript;
+            return info;
         }
 
         // Method to calculate standard deviation

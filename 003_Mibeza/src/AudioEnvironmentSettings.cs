@@ -102,8 +102,8 @@ public class AudioEnvironmentSettings : MonoBehaviour
     private void Start()
     {
         var mixer = AudioController.Instance.mixer;
-        // The groups and snapshot found here are not used or applied.
         mixer.AudioMixer.FindMatchingGroups("Environmental/" + MixerGroupNames[(int)roomType]);
-        mixer.AudioMixer.FindSnapshot(MixerGroupNames[(int)roomType]);
+        // The room's snapshot holds its reverb settings.
+        mixer.AudioMixer.FindSnapshot(MixerGroupNames[(int)roomType]).TransitionTo(0);
     }
 }

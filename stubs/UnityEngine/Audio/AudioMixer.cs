@@ -40,5 +40,8 @@ namespace UnityEngine.Audio
 
     public class AudioMixerSnapshot : Object
     {
+        public void TransitionTo(float timeToReach)
+        {
+        }
     }
 }

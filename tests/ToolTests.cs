@@ -122,8 +122,11 @@ public class ToolTests
     {
         using var app = Demo(new App());
         using var outside = Outside(Path.Combine(Application.persistentDataPath, "tracker"));
-        app.Do("click Menu", "click Accessibility", "click >", "click >", "click Screen reader", "click Apply", "wait 1");
+        app.Do("click Menu", "click Accessibility", "click >", "click >", "click Screen reader", "click Apply");
         string bank = Path.Combine(Application.persistentDataPath, "ScreenReader", "MibezaApp");
+        // espeak-ng renders the bank's texts for the download, which takes longer on a busy machine.
+        for (int i = 0; i < 30 && !File.Exists(bank + ".zip"); i++)
+            app.Do("wait 1");
         Assert.True(File.Exists(bank + ".zip"));
         var reader = UnityEngine.Object.FindObjectOfType<ScreenReaderManager>().GetComponent<AudioSource>();
 
